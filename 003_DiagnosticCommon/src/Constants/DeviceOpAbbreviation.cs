@@ -1,0 +1,47 @@
+namespace Diagnostic.Common.Constants
+{
+	/// <summary>
+	/// Values match DeviceOperation member for member up to ELBOWEDIT at 32. DeviceOperation then
+	/// inserts pipe and aux members, so BLUPDATECANCEL is 33 here but 41 there.
+	/// </summary>
+	public enum DeviceOpAbbreviation
+	{
+		NONE = 0,
+		CONNECT,
+		FACTORY,
+		TERMREAD,
+		TERMWRITE,
+		TERMSCRIPT,
+		RECORD,
+		EXPORT,
+		RELOAD,
+		INIT,
+		STREAM,
+		ZERO,
+		POLL,
+		MPCREAD,
+		MPCSAVE,
+		MPCLOAD,
+		MPCRECALCFACT,
+		MPCRECALCTABLE,
+		MPCEDIT,
+		MPCAUTOVALID,
+		MPCAUTOERROR,
+		FIELDCHARREAD,
+		FIELDCHARSAVE,
+		FIELDCHARLOAD,
+		FIELDCHARACTIVATE,
+		FIELDCHARDEACTIVATE,
+		FIELDCHAREDIT,
+		ELBOWREAD,
+		ELBOWSAVE,
+		ELBOWLOAD,
+		ELBOWACTIVATE,
+		ELBOWDEACTIVATE,
+		ELBOWEDIT,
+		BLUPDATECANCEL,
+		BLUPDATEVALID,
+		BLUPDATEERROR,
+		LASTSTEPCOMPLETE
+	}
+}

@@ -1,0 +1,10 @@
+namespace Diagnostic.Common.Data.Abstract
+{
+    /// <summary>
+    /// One calibration point.
+    /// </summary>
+    public interface ICalibrationItem
+    {
+        string CalPoint { get; set; }
+    }
+}

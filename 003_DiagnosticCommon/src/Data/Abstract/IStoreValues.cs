@@ -1,0 +1,10 @@
+namespace Diagnostic.Common.Data.Abstract
+{
+    /// <summary>
+    /// Section name under which values are stored.
+    /// </summary>
+    public interface IStoreValues
+    {
+        string Section { get; }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Diagnostic.Common.Data
+{
+}

@@ -1,0 +1,14 @@
+using Diagnostic.Common.Data;
+using Diagnostic.Common.Data.Abstract;
+
+namespace Diagnostic.Common.ViewModel
+{
+    public abstract class DataViewModelBase : ViewModelBase, IDataAttribute
+    {
+        public string Name { get; set; }
+
+        public string AttributeName { get; set; }
+
+        public clsDataField DataField { get; set; }
+    }
+}

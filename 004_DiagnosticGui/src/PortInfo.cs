@@ -1,0 +1,6 @@
+public class PortInfo
+{
+    public string port;
+    public string name;
+    public string caption;
+}

@@ -1,0 +1,10 @@
+namespace DiagnosticGui.ViewModels
+{
+    enum BuildConfig
+    {
+        Debug,
+        Developer,
+        Release,
+        ReleasePublic
+    }
+}

@@ -1,0 +1,17 @@
+using Diagnostic.Common.Services.Abstract;
+using Prism.Ioc;
+
+namespace DiagnosticGui.ViewModels.Diagrams
+{
+    /// <summary>
+    /// Diagram screen for this system layout; all behaviour comes from the base flow meter view
+    /// model.
+    /// </summary>
+    public class Sys1000DHWEnergySystemViewModel : DiagnosticGui.ViewModels.Abstract.Sys1000FlowMeterViewModelBase
+    {
+        
+        public Sys1000DHWEnergySystemViewModel(IContainerProvider containerProvider,IDataService dataService) : base(containerProvider, dataService)
+        {
+        }
+    }
+}
