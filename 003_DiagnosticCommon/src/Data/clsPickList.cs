@@ -6,9 +6,9 @@ using System.Linq;
 namespace Diagnostic.Common.Data
 {
     /// <summary>
-    /// clsPickList holds a list of name:value1,value2,value3 etc strings.
+    /// PickList holds a list of name:value1,value2,value3 etc strings.
     /// </summary>
-    public class clsPickList
+    public class PickList
     {
         public bool Valid;
 
@@ -28,7 +28,7 @@ namespace Diagnostic.Common.Data
         /// Parse a picklist string.
         /// </summary>
         /// <param name="sSource">name:value1,2,3, for example</param>
-        public clsPickList(string sSource)
+        public PickList(string sSource)
         {
             this.SourceRecord = sSource;
 
