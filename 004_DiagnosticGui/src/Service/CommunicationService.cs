@@ -164,7 +164,7 @@ namespace DiagnosticGui.Service
                 }
                 /// Load the basic database and read the default data from the device:
                 ///      MacID, Vendor ID, Firmware version, communications Info.
-                await dataService.LoadBasicDatabase();
+                await dataService.LoadBasicDatabase(applicationService.DeviceDetails.FirmwareVersion);
                 // ReadDefaultData sets the default MAC ID, vendor ID, firmware version and device
                 // type that the checks below rely on.
                 if (!Communication.ReadDefaultData())
