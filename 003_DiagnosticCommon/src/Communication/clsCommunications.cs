@@ -38,6 +38,11 @@ namespace Diagnostic.Common.Communication
         private readonly object portLock = new object();
 
         /// <summary>
+        /// The attribute that holds the device's factory login state.
+        /// </summary>
+        private const string FactoryPasswordAttribute = "factorypassword";
+
+        /// <summary>
         /// Running message ids for the communications statistics log; 0 means "not set" there, so
         /// the first message is 1.
         /// </summary>
@@ -334,7 +339,7 @@ namespace Diagnostic.Common.Communication
         }
 
         /// <summary>
-        /// Writes the factory password attribute: the password to log in, zero to log out. The
+        /// Writes the factory password attribute: 1 logs in (factory mode on), 0 logs out. The
         /// attribute's access levels for the current user decide whether the write is allowed.
         /// </summary>
         public bool SetFactoryPassword_LoggedInState(bool boolLoginNotLogout, out string stringError)
@@ -347,13 +352,12 @@ namespace Diagnostic.Common.Communication
                 return false;
             }
 
-            ulong value = boolLoginNotLogout ? Constant.FactoryPassword : 0;
-            byte[] bytes = BitConverter.GetBytes(value);
-            int length = field.intDataLength > 0 && field.intDataLength <= bytes.Length ? field.intDataLength : bytes.Length;
+            byte[] bytes = BitConverter.GetBytes(boolLoginNotLogout ? 1UL : 0UL);
+            int length = Math.Max(1, Math.Min(field.intDataLength, bytes.Length));
 
             if (!ReadWriteAttribute(true, accessLevelService.CurrentAccess, field, false, bytes.Take(length).ToList(), out clsDataContainer _, out ProtocolMsgType mt))
             {
-                stringError = "Unable to " + (boolLoginNotLogout ? "set" : "clear") + " factory mode: " + mt;
+                stringError = "Unable to turn factory mode " + (boolLoginNotLogout ? "on" : "off") + ": " + mt;
                 LogFile.LogWarning(sFn, stringError);
                 return false;
             }
@@ -366,9 +370,9 @@ namespace Diagnostic.Common.Communication
             field = null;
             error = "";
             clsCSVDatabase db = dataService?.Database;
-            if (db == null || !db.IsLoaded || !db.GetDatafieldByName(Constant.FactoryPasswordAttribute, out field))
+            if (db == null || !db.IsLoaded || !db.GetDatafieldByName(FactoryPasswordAttribute, out field))
             {
-                error = "'" + Constant.FactoryPasswordAttribute + "' is not in the attribute database";
+                error = "'" + FactoryPasswordAttribute + "' is not in the attribute database";
                 return false;
             }
 
