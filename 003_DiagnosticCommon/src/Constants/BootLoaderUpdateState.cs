@@ -7,6 +7,11 @@ namespace Diagnostic.Common.Constants
 	/// </summary>
 	public enum BootLoaderUpdateState
 	{
+		/// <summary>
+		/// No update in progress: the state machine's start state, and the only state an update
+		/// can begin from.
+		/// </summary>
+		NONE = 0,
 		INITIALIZATION = 100,
 		VERIFY_FIRMWARE_FILE_VALID = 101,
 		CONNECTION = 200,

@@ -275,7 +275,7 @@ namespace Diagnostic.Common.States
                             this.FirmwareErrorString = "The Bootloader did not respond to REQUEST_TARGET_WRITE_STATUS: FirmwareActionResponse="
                                 + FirmwareActionResponse.ToString();
                         }
-                        else if (FirmwareStatusResponse != BootLoaderStatus.NO_ERROR)
+                        else if (FirmwareStatusResponse != BootLoaderStatus.SUCCESS)
                         {
                             this.FirmwareMachineState = BootLoaderUpdateState.ERROR_CANCELLING_UPDATE;
                             Diagnostic.Common.Logging.LogFile.LogWarning(hereIam + " =====================================");
@@ -491,7 +491,7 @@ namespace Diagnostic.Common.States
                             this.FirmwareErrorString = "The Bootloader did not respond to APP_ERASE_CHECK_STATUS: FirmwareActionResponse = "
                                 + FirmwareActionResponse.ToString();
                         }
-                        else if (FirmwareStatusResponse != BootLoaderStatus.NO_ERROR)
+                        else if (FirmwareStatusResponse != BootLoaderStatus.SUCCESS)
                         { // Error...
                             this.FirmwareMachineState = BootLoaderUpdateState.ERROR_CANCELLING_UPDATE;
                             Diagnostic.Common.Logging.LogFile.LogWarning(hereIam + " =====================================");
@@ -657,7 +657,7 @@ namespace Diagnostic.Common.States
                                     this.FirmwareErrorString = "The Bootloader responded to BURN_STATUS_REQUEST with " + FirmwareStatusResponse.ToString();
                                 }
                             }
-                            else if (FirmwareStatusResponse != BootLoaderStatus.NO_ERROR)
+                            else if (FirmwareStatusResponse != BootLoaderStatus.SUCCESS)
                             {
                                 this.FirmwareMachineState = BootLoaderUpdateState.ERROR_CANCELLING_UPDATE;
                                 Diagnostic.Common.Logging.LogFile.LogWarning(hereIam + " =====================================");
@@ -742,7 +742,7 @@ namespace Diagnostic.Common.States
                             this.FirmwareErrorString = "The Bootloader did not respond to REQUEST_APP_CRC_STATUS: FirmwareActionResponse="
                                 + FirmwareActionResponse.ToString();
                         }
-                        else if (FirmwareStatusResponse != BootLoaderStatus.NO_ERROR)
+                        else if (FirmwareStatusResponse != BootLoaderStatus.SUCCESS)
                         { // Error...
                             Diagnostic.Common.Logging.LogFile.LogWarning(" " + this.FirmwareMachineState.ToString() + " Error:");
                             Diagnostic.Common.Logging.LogFile.LogWarning("The Bootloader responded to LOCAL_APP_REQUEST_APP_CRC_STATUS with "
@@ -811,7 +811,7 @@ namespace Diagnostic.Common.States
                             this.FirmwareErrorString = "The Bootloader did not respond to LOCAL_APP_BURN_REQUEST_BURN_STATUS with READ_ACK: Response = "
                                 + FirmwareActionResponse.ToString();
                         }
-                        else if (FirmwareStatusResponse != BootLoaderStatus.NO_ERROR)
+                        else if (FirmwareStatusResponse != BootLoaderStatus.SUCCESS)
                         { // Error...
                             this.FirmwareMachineState = BootLoaderUpdateState.ERROR_CANCELLING_UPDATE;
                             Diagnostic.Common.Logging.LogFile.LogWarning(hereIam + " =====================================");
@@ -859,7 +859,7 @@ namespace Diagnostic.Common.States
                             this.FirmwareErrorString = "The Bootloader did not respond to LOCAL_APP_BURN_REQUEST_VERIFY_STATUS with READ_ACK: Response = "
                                 + FirmwareActionResponse.ToString();
                         }
-                        else if (FirmwareStatusResponse != BootLoaderStatus.NO_ERROR)
+                        else if (FirmwareStatusResponse != BootLoaderStatus.SUCCESS)
                         { // Error...
                             this.FirmwareMachineState = BootLoaderUpdateState.ERROR_CANCELLING_UPDATE;
                             Diagnostic.Common.Logging.LogFile.LogWarning(hereIam + " =====================================");
@@ -943,7 +943,7 @@ namespace Diagnostic.Common.States
                             this.FirmwareErrorString = "The Bootloader cannot Abort the APPLICATION BURN Command: response = "
                                 + FirmwareStatusResponse.ToString();
                         }
-                        else if (FirmwareStatusResponse != BootLoaderStatus.NO_ERROR)
+                        else if (FirmwareStatusResponse != BootLoaderStatus.SUCCESS)
                         {
                             this.FirmwareMachineState = BootLoaderUpdateState.ERROR_CANCELLING_UPDATE;
                             Diagnostic.Common.Logging.LogFile.LogWarning(hereIam + " =====================================");

@@ -173,13 +173,13 @@ namespace DiagnosticGui.Controller
                         // other value is exported as a failure.
                         switch (cFirmware.DeviceEventUpdateResult)
                         {
-                            case BootloaderUpdateResult.SUCCESS:
+                            case BootloaderUpdateResult.VALID:
                                 DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_SUCCESSFUL, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
-                            case BootloaderUpdateResult.CANCELED:
+                            case BootloaderUpdateResult.CANCELLED:
                                 DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_CANCELLED, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
-                            case BootloaderUpdateResult.UNK:
+                            case BootloaderUpdateResult.UNKNOWN:
                             default:
                                 DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_FAILED, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
@@ -1112,12 +1112,12 @@ namespace DiagnosticGui.Controller
 
                     // Only this state sets SUCCESS. Begin exports the device event from this
                     // value.
-                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.SUCCESS;
+                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.VALID;
                     break;
 
                 case BootLoaderUpdateState.ERROR_STATE:
                     message = cFirmware.FirmwareErrorString;
-                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.FAILED;
+                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.ERROR;
                     break;
 
                 case BootLoaderUpdateState.CANCELING_UPDATE:
@@ -1127,7 +1127,7 @@ namespace DiagnosticGui.Controller
                     cFirmware.FirmwareErrorString = "Firmware Update Canceled by End-User";
                     message = cFirmware.FirmwareErrorString;
                     tempDisplayString = cFirmware.FirmwareErrorString;
-                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.CANCELED;
+                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.CANCELLED;
                     break;
 
                 case BootLoaderUpdateState.CANCEL_UPDATE_START:

@@ -348,7 +348,7 @@ namespace DiagnosticGui.Controller
 
                 // Closes the live plot window opened in Toggle; its close callback calls
                 // Toggle(false), which writes "0" to fmZeroStart.
-                eventAggregator.GetEvent<DialogEvent>().Publish(new DialogEventArgs(WindowAction.CLOSE));
+                eventAggregator.GetEvent<DialogEvent>().Publish(new DialogEventArgs(WindowAction.Close));
 
                 DeviceEvents.ExportDeviceEvent(
                     FUNC_NAME,
@@ -449,7 +449,7 @@ namespace DiagnosticGui.Controller
                                 case "fmzeropreviousstatus":
                                     string value = response.Uint8type.ToString();
                                     clsPickLists.GetDescriptionAbbreviationForPickListAttributeValue(Attr, value, dataService.Database, out string description, out string abbreviation, out _);
-                                    applicationService.LiveDetails.PreviousStatusLabel = clsPickLists.GetCaptionBasedOnFormat(Attr, value, description, abbreviation, PickListLabelCaptionFormat.NUMBER_NAME_DESCRIPTION);
+                                    applicationService.LiveDetails.PreviousStatusLabel = clsPickLists.GetCaptionBasedOnFormat(Attr, value, description, abbreviation, PickListLabelCaptionFormat.VALUE_COLON_ABBREVIATION_MINUS_DESCRIPTION);
                                     break;
                                 case "fmoffsetprev":
                                     applicationService.LiveDetails.PreviousOffset = string.Format("{0:#,0.000000}", response.F32type);
@@ -665,7 +665,7 @@ namespace DiagnosticGui.Controller
                                 applicationService.LiveDetails.TableIndex = $"{response.Uint32type}";
                                 break;
                             case "fmzerostatus":
-                                dataService.SetCaptionForPickListAttribute("fmzerostatus", applicationService.LiveDetails, "ZeroStatus", PickListLabelCaptionFormat.NUMBER_NAME_DESCRIPTION);
+                                dataService.SetCaptionForPickListAttribute("fmzerostatus", applicationService.LiveDetails, "ZeroStatus", PickListLabelCaptionFormat.VALUE_COLON_ABBREVIATION_MINUS_DESCRIPTION);
                                 // Status 1 only ends a zero that this controller believes is
                                 // active; any other status below 7 seen while inactive means a
                                 // zero is running on the device, so the mode is switched on and
@@ -692,7 +692,7 @@ namespace DiagnosticGui.Controller
                                 applicationService.LiveDetails.Averages = $"{response.Uint16type}";
                                 break;
                             case "fmzeropreviousstatus":
-                                dataService.SetCaptionForPickListAttribute("fmzeropreviousstatus", applicationService.LiveDetails, "PreviousStatus", PickListLabelCaptionFormat.NUMBER_NAME_DESCRIPTION);
+                                dataService.SetCaptionForPickListAttribute("fmzeropreviousstatus", applicationService.LiveDetails, "PreviousStatus", PickListLabelCaptionFormat.VALUE_COLON_ABBREVIATION_MINUS_DESCRIPTION);
                                 break;
                             case "fmoffset":
                                 applicationService.LiveDetails.LiveValue9 = string.Format("{0:#,0.000000}", response.F32type);

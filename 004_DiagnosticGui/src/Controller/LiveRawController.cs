@@ -172,7 +172,7 @@ namespace DiagnosticGui.Controller
                 // rereads the calibration table.
                 this.PollAttributes_V2(functionName);
 
-                eventAggregator.GetEvent<DialogEvent>().Publish(new DialogEventArgs(WindowAction.CLOSE));
+                eventAggregator.GetEvent<DialogEvent>().Publish(new DialogEventArgs(WindowAction.Close));
                 
                 // The device event export covers the log range from the recorded start location to
                 // the current end of the log file.

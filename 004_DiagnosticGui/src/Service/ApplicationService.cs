@@ -102,10 +102,10 @@ namespace DiagnosticGui.Service
                 // neither is set.
                 if (DataLoggingDetails.ExportAllAttributes) return AttributeGroupSelection.ALL;
 
-                if (DataLoggingDetails.ExportSelectedAttributes) return AttributeGroupSelection.SELECTED;
+                if (DataLoggingDetails.ExportSelectedAttributes) return AttributeGroupSelection.SELECTED_BY_CONTROL;
 
                 // Default = ExportTaggedAttributes
-                return AttributeGroupSelection.TAG;
+                return AttributeGroupSelection.SELECTED_BY_TAG;
             }
             set
             {
@@ -117,7 +117,7 @@ namespace DiagnosticGui.Service
                         DataLoggingDetails.ExportAllAttributes = true;
                         break;
 
-                    case AttributeGroupSelection.SELECTED:
+                    case AttributeGroupSelection.SELECTED_BY_CONTROL:
                         DataLoggingDetails.ExportSelectedAttributes = true;
                         break;
 
@@ -134,10 +134,10 @@ namespace DiagnosticGui.Service
             {
                 if (DataLoggingDetails.RecordAllAttributes) return AttributeGroupSelection.ALL;
 
-                if (DataLoggingDetails.RecordSelectedAttributes) return AttributeGroupSelection.SELECTED;
+                if (DataLoggingDetails.RecordSelectedAttributes) return AttributeGroupSelection.SELECTED_BY_CONTROL;
 
                 // Default
-                return AttributeGroupSelection.TAG;
+                return AttributeGroupSelection.SELECTED_BY_TAG;
             }
             set
             {
@@ -147,7 +147,7 @@ namespace DiagnosticGui.Service
                         DataLoggingDetails.RecordAllAttributes = true;
                         break;
 
-                    case AttributeGroupSelection.SELECTED:
+                    case AttributeGroupSelection.SELECTED_BY_CONTROL:
                         DataLoggingDetails.RecordSelectedAttributes = true;
                         break;
 
@@ -163,14 +163,14 @@ namespace DiagnosticGui.Service
             get
             {
                 // Streaming has no ALL choice; anything but SELECTED reads back as TAG.
-                if (StreamDetails.StreamSelectedAttributes) return AttributeGroupSelection.SELECTED;
+                if (StreamDetails.StreamSelectedAttributes) return AttributeGroupSelection.SELECTED_BY_CONTROL;
 
-                return AttributeGroupSelection.TAG;
+                return AttributeGroupSelection.SELECTED_BY_TAG;
             }
             set
             {
                 // ALL and TAG both set StreamAttributeTag.
-                if (value == AttributeGroupSelection.SELECTED)
+                if (value == AttributeGroupSelection.SELECTED_BY_CONTROL)
                     StreamDetails.StreamSelectedAttributes = true;
                 else
                     StreamDetails.StreamAttributeTag = true;
@@ -549,11 +549,11 @@ namespace DiagnosticGui.Service
 
                     switch (StreamAttributeGroup)
                     {
-                        case AttributeGroupSelection.SELECTED:
+                        case AttributeGroupSelection.SELECTED_BY_CONTROL:
                             filePrefix = "Stream.Selected";
                             break;
 
-                        case AttributeGroupSelection.TAG:
+                        case AttributeGroupSelection.SELECTED_BY_TAG:
                             filePrefix = "Stream.Tag-" + DataLoggingDetails.RecordTag;
                             break;
 
@@ -579,11 +579,11 @@ namespace DiagnosticGui.Service
 
                     switch (RecordAttributeGroup)
                     {
-                        case AttributeGroupSelection.SELECTED:
+                        case AttributeGroupSelection.SELECTED_BY_CONTROL:
                             filePrefix = "Log.Selected";
                             break;
 
-                        case AttributeGroupSelection.TAG:
+                        case AttributeGroupSelection.SELECTED_BY_TAG:
                             filePrefix = "Log.Tag-" + DataLoggingDetails.RecordTag;
                             break;
 
@@ -739,7 +739,7 @@ namespace DiagnosticGui.Service
                         attributesToOutput = dataService.Database.GetListOfAllAttributes();
                         break;
 
-                    case AttributeGroupSelection.TAG:
+                    case AttributeGroupSelection.SELECTED_BY_TAG:
                         // A missing tag reports the error key and leaves the list empty, which
                         // then triggers the warning below.
                         if (string.IsNullOrEmpty(tagToLookup))
@@ -811,7 +811,7 @@ namespace DiagnosticGui.Service
                 // The simulated port is built only in SIMULATION mode with a database path set and
                 // a loaded database. Every other case, including any exception in this block,
                 // falls through to a real serial port.
-                if (mode == Mode.SIMULATION && !string.IsNullOrEmpty(AttributesFileDetails.FilePath))
+                if (mode == Mode.Simulation && !string.IsNullOrEmpty(AttributesFileDetails.FilePath))
                 {
                     // The user is asked for a firmware version only when none is known yet. The
                     // database load needs it, and afterwards it is replaced by the database's own

@@ -445,9 +445,9 @@ namespace DiagnosticGui.Service
                                 applicationService.PipeConfigDetails.CustomPipeOD = straddedString2.PrintString(true);
                             }
 
-                            dataService.SetCaptionForPickListAttribute("sensortype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.SensorType), PickListLabelCaptionFormat.LabelID);
-                            dataService.SetCaptionForPickListAttribute("pipestdmaterial", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.Material), PickListLabelCaptionFormat.LabelID);
-                            dataService.SetCaptionForPickListAttribute("Pipestdnominalsize", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.BodySize), PickListLabelCaptionFormat.LabelID);
+                            dataService.SetCaptionForPickListAttribute("sensortype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.SensorType), PickListLabelCaptionFormat.DESCRIPTION);
+                            dataService.SetCaptionForPickListAttribute("pipestdmaterial", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.Material), PickListLabelCaptionFormat.DESCRIPTION);
+                            dataService.SetCaptionForPickListAttribute("Pipestdnominalsize", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.BodySize), PickListLabelCaptionFormat.DESCRIPTION);
 
                             dataService.ReadAttribute("velocityTableNum", out var straddedString3, out var tDb3);
                             applicationService.PipeConfigDetails.TableVelocityNum = straddedString3.PrintString(true);
@@ -594,7 +594,7 @@ namespace DiagnosticGui.Service
                     applicationService.DeviceDetails.ModelNumber = straddedString21.PrintString(true);
                 }
 
-                dataService.SetCaptionForPickListAttribute("metertype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.MeterType), PickListLabelCaptionFormat.LabelID);
+                dataService.SetCaptionForPickListAttribute("metertype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.MeterType), PickListLabelCaptionFormat.DESCRIPTION);
                 string cal_Day = "1";
                 string cal_Month = "1";
                 string cal_Year = "1";

@@ -78,7 +78,7 @@ namespace DiagnosticGui.Service
                      viewModel.DataField = item;
                      // Only READ permission is read-only here. Other permissions are editable,
                      // unlike NetworkDataService, which allows editing only for WRITE.
-                     viewModel.IsReadOnly = item.ePermission == AttributeFieldPermission.READ ? true : false;
+                     viewModel.IsReadOnly = item.ePermission == AttributeFieldPermission.READ_ONLY ? true : false;
                      await viewModel.ReadValue();
                      (viewModel as DiagnosticGui.ViewModels.Menu.LabelPickInputViewModel)?.InitSelectedValue();
                      this.items.Add(viewModel);

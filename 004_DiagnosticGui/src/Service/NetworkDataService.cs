@@ -104,13 +104,13 @@ namespace DiagnosticGui.Service
                            labelViewModel.AttributeName = dataField.strNameOriginal;
                            // Only WRITE permission makes the value editable. Every other
                            // permission is read-only.
-                           labelViewModel.IsReadOnly = dataField.ePermission == AttributeFieldPermission.WRITE ? false : true;
+                           labelViewModel.IsReadOnly = dataField.ePermission == AttributeFieldPermission.READ_WRITE ? false : true;
                         }
                         else
                         {
                            labelViewModel = this.Container.Resolve<LabelTextInputViewModel>();
                            labelViewModel.AttributeName = dataField.strNameOriginal;
-                           labelViewModel.IsReadOnly = dataField.ePermission == AttributeFieldPermission.WRITE ? false : true;
+                           labelViewModel.IsReadOnly = dataField.ePermission == AttributeFieldPermission.READ_WRITE ? false : true;
                         }
 
                         labelViewModel.Name = labelValue.Label;

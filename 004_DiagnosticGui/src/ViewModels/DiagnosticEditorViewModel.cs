@@ -67,12 +67,12 @@ namespace DiagnosticGui.ViewModels
             FormatCommand = new DelegateCommand(OnFormat);
             CommentSelectionCommand = new DelegateCommand(async () =>
             {
-                await CommentUncommentSelection(CommentAction.COMMENT);
+                await CommentUncommentSelection(CommentAction.Comment);
             });
 
             UncommentSelectionCommand = new DelegateCommand(async () =>
             {
-                await CommentUncommentSelection(CommentAction.UNCOMMENT);
+                await CommentUncommentSelection(CommentAction.Uncomment);
             });
 
             RenameSymbolCommand = new DelegateCommand(async () => {
@@ -212,7 +212,7 @@ namespace DiagnosticGui.ViewModels
             // from the middle of line 3 to the middle of line 5, that is lines 3, 4 and 5.
             var lines = text.Lines.SkipWhile(x => !x.Span.IntersectsWith(selection)).TakeWhile(x => x.Span.IntersectsWith(selection)).ToArray();
 
-            if (action == CommentAction.COMMENT)
+            if (action == CommentAction.Comment)
             {
                 foreach (var line in lines)
                 {
@@ -224,7 +224,7 @@ namespace DiagnosticGui.ViewModels
                     }
                 }
             }
-            else if (action == CommentAction.UNCOMMENT)
+            else if (action == CommentAction.Uncomment)
             {
                 foreach (var line in lines)
                 {
@@ -249,7 +249,7 @@ namespace DiagnosticGui.ViewModels
 
             // After uncommenting, the code that was commented sits at column 0, so it is
             // reformatted to restore its indentation.
-            if (action == CommentAction.UNCOMMENT)
+            if (action == CommentAction.Uncomment)
             {
                 OnFormat();
             }

@@ -248,7 +248,7 @@ namespace DiagnosticGui.ViewModels
                     
                     // Factor and table recalculation share this wrapper and differ only in the
                     // APP_MPE_CalibrationCalculate value passed.
-                    recordOperationsService.MPCRecalculateWrapper(APP_MPE_CalibrationCalculate.RecalculateMpeFactor, false);
+                    recordOperationsService.MPCRecalculateWrapper(APP_MPE_CalibrationCalculate.APPMPECALIBRATION_CALC_FACTOR, false);
                     
                     DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ReCalculateMpeFactor, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 }
@@ -271,7 +271,7 @@ namespace DiagnosticGui.ViewModels
                     
                     // The device event is exported only if the recalculation returns without
                     // throwing.
-                    recordOperationsService.MPCRecalculateWrapper(APP_MPE_CalibrationCalculate.RecalculateMpeTable, false);
+                    recordOperationsService.MPCRecalculateWrapper(APP_MPE_CalibrationCalculate.APPMPECALIBRATION_CALC_TABLE, false);
                     DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ReCalculateMpeTable, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 }
                 catch (Exception ex)

@@ -16,10 +16,10 @@ namespace Diagnostic.Common.Data.Abstract
         /// </summary>
         public void SetValue(string key, object value)
         {
-            PropertyInfo property = GetType().GetProperty(key, BindingFlags.Instance | BindingFlags.Public);
+            PropertyInfo property = this.GetType().GetProperty(key, BindingFlags.Instance | BindingFlags.Public);
             if (property == null || !property.CanWrite)
             {
-                throw new System.ArgumentException($"{GetType().Name} has no writable property '{key}'", nameof(key));
+                throw new System.ArgumentException($"{this.GetType().Name} has no writable property '{key}'", nameof(key));
             }
             property.SetValue(this, value);
         }
@@ -29,7 +29,7 @@ namespace Diagnostic.Common.Data.Abstract
         /// </summary>
         public object GetValue(string key)
         {
-            return GetType().GetProperty(key, BindingFlags.Instance | BindingFlags.Public)?.GetValue(this);
+            return this.GetType().GetProperty(key, BindingFlags.Instance | BindingFlags.Public)?.GetValue(this);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace DiagnosticGui.ViewModels.Abstract
         /// </summary>
         protected IDictionary<IDataDisplay, TProfileContentViewModel> profilesContents;
 
-        public LoadPriority Priority => LoadPriority.LOW;
+        public LoadPriority Priority => LoadPriority.Low;
 
         public virtual string ProfilesLabel
         {

@@ -1,4 +1,4 @@
-using Diagnostic.Common.Extensions;
+using Diagnostic.Common.Util;
 using Diagnostic.Common.Factory;
 using Diagnostic.Common.Util.Abstract;
 using OxyPlot;

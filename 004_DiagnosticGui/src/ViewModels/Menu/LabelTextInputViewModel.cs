@@ -136,11 +136,11 @@ namespace DiagnosticGui.ViewModels.Menu
                 {
                     switch (datacontainer.DataType)
                     {
-                        case AttributeDataType.BYTEARRAY:
+                        case AttributeDataType.DATA_TYPE_BYTEARRAY:
                             InputValue = datacontainer.Bytearray.ToSequenceString(AttributeName);
                             break;
 
-                        case AttributeDataType.STRING:
+                        case AttributeDataType.DATA_TYPE_STRING:
                             InputValue = datacontainer.Stringtype;
                             break;
                         default:
@@ -152,7 +152,7 @@ namespace DiagnosticGui.ViewModels.Menu
 
                     // Selection is enabled only for READWRITE fields. A name missing from the
                     // database disables it, as a read-only field does.
-                    if (DataService.Database.GetDatafieldByName(AttributeName.Trim().ToLower(), out var dataField) && dataField.ePermission == AttributeFieldPermission.READWRITE)
+                    if (DataService.Database.GetDatafieldByName(AttributeName.Trim().ToLower(), out var dataField) && dataField.ePermission == AttributeFieldPermission.READ_WRITE)
                     {
                         IsSelectionEnabled = true;
                         return;

@@ -28,7 +28,7 @@ namespace DiagnosticGui.ViewModels.Menu
 
         public bool ForceReadOnly { get; set; }
 
-        public LoadPriority Priority => LoadPriority.FOURTH;
+        public LoadPriority Priority => LoadPriority.Low;
 
         /// <summary>
         /// Exposes the same Values collection that the provider fills.

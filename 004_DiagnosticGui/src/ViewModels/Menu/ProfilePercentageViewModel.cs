@@ -48,7 +48,7 @@ namespace DiagnosticGui.ViewModels.Menu
 
         public int Max => max;
 
-        public LoadPriority Priority => LoadPriority.FOURTH;
+        public LoadPriority Priority => LoadPriority.Low;
 
         public ICommand PercentageChangedCommand { get; }
 

@@ -21,7 +21,7 @@ namespace DiagnosticGui.ViewModels.Menu
 
         public IEnumerable<IInputDataDisplay> DataValues { get; }
 
-        public LoadPriority Priority => LoadPriority.FOURTH;
+        public LoadPriority Priority => LoadPriority.Low;
 
         protected ILoader Loader => DataProvider as ILoader;
 
