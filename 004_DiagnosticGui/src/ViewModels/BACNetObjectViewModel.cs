@@ -14,7 +14,6 @@ using DiagnosticGui.ViewModels.Details;
 using DiagnosticGui.ViewModels.Menu;
 using MaterialDesignThemes.Wpf;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Mvvm;

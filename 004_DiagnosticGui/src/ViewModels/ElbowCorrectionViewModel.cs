@@ -16,7 +16,6 @@ using Diagnostic.Common.ViewModels;
 using DiagnosticGui.Constants;
 using DiagnosticGui.Service.Abstract;
 using Prism.Events;
-using Prism.Logging;
 using Prism.Regions;
 
 namespace DiagnosticGui.ViewModels
