@@ -124,7 +124,7 @@ namespace Diagnostic.Common.Logging
             Write(Severity.Info, LogInfoType.MESSAGE, "", Messages, null, true, false);
         }
 
-        public static void LogInfo(string Message, bool LogToScreen, bool Notify)
+        public static void LogInfo(string Message, bool LogToScreen, bool Notify = false)
         {
             Write(Severity.Info, LogInfoType.MESSAGE, "", new[] { Message }, null, LogToScreen, Notify);
         }
