@@ -1,11 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
+
+using Diagnostic.Common;
 
 using Diagnostic.Common.Communication;
 using Diagnostic.Common.Communication.Port;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
+using Diagnostic.Common.Logging;
+using Diagnostic.Common.Services;
+using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.States;
 using Xunit;
 
@@ -116,6 +122,94 @@ namespace Diagnostic.Tests
             Assert.Empty(port.Requests);
         }
 
+        [Fact]
+        public void ExchangesAreCountedInTheCommunicationsLog()
+        {
+            var log = new CommunicationsLog("1.1.9", "COM7/115200", "Test", null);
+            clsGlobals.CommsLogInUse = log;
+            try
+            {
+                int count = 0;
+                var port = new MeterPort(request => count++ switch
+                {
+                    0 => ReadReply(request, 0x2C, 0x01),
+                    1 => ReadReply(new byte[] { 255, 0x80, 3, 204, 1, 12 }, 0x2C, 0x01),
+                    2 => new byte[] { 0x06, 0x06 },
+                    _ => new byte[0]
+                });
+                var link = Open(port);
+                link.MaxCorruptedCommsOverloopAttempts = 1;
+                link.MaxCorruptedAttempts = 1;
+                link.MaxNoCommsAttempts = 1;
+
+                Assert.True(Read(link, out _, out _));
+                Assert.False(Read(link, out _, out _));
+                Assert.True(link.ReadWriteAttribute("pipesize", PipeSize, false, new List<byte> { 1, 0 }, 0, AttributeDataType.DATA_TYPE_UINT16, out _, out _));
+                Assert.False(Read(link, out _, out _));
+
+                Assert.Equal(3, log.ErrorLog_lTotalReadAttempts);
+                Assert.Equal(1, log.ErrorLog_lTotalReadSuccessful);
+                Assert.Equal(1, log.ErrorLog_lTotalWriteAttempts);
+                Assert.Equal(1, log.ErrorLog_lTotalWriteSuccessful);
+                Assert.Equal(1, log.ErrorLog_lErrorReadTimeout);
+                Assert.Equal((1, 4), (log.ErrorLog_lStartTxId, log.ErrorLog_lEndTxId));
+                Assert.Equal((1, 3), (log.ErrorLog_lStartRxId, log.ErrorLog_lEndRxId));
+                Assert.Equal(1, log.ErrorLog_lProtoclMsgTypeResults[(int) ProtocolMsgType.OUT_OF_SEQUENCE]);
+                Assert.Equal(1, log.ErrorLog_lProtoclMsgTypeResults[(int) ProtocolMsgType.NO_RESPONSE]);
+            }
+            finally
+            {
+                clsGlobals.CommsLogInUse = null;
+            }
+        }
+
+        [Fact]
+        public void DataServiceReadsAndWritesWithinTheAttributeRules()
+        {
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
+            var service = new DataService(null, access, null);
+            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
+            database.dbMain = new Dictionary<string, DataField>
+            {
+                ["pipesize"] = Field("PipeSize", PipeSize, ""),
+                ["metertag"] = Field("MeterTag", new clsIDList(204, 1, 12), ">=10")
+            };
+            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
+            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            var port = new MeterPort(request => request[1] == 0x80 ? ReadReply(request, 0x2C, 0x01) : new byte[] { 0x06, 0x06 });
+            service.SetCurrentConnection(Open(port));
+
+            Assert.True(service.ReadAttribute("PipeSize", out var value, out var read));
+            Assert.Equal((ProtocolMsgType.READ, (ushort) 300), (read, value.Uint16type));
+
+            // USER may only read it; ADMIN may write it.
+            Assert.False(service.WriteAttribute(new DataField("pipesize"), "450", true, out _));
+            Assert.Single(port.Requests);
+            access.CurrentAccess = UserInterfaceAccessLevel.ADMIN;
+            Assert.True(service.WriteAttribute(new DataField("pipesize"), "450", true, out var written));
+            Assert.Equal(ProtocolMsgType.WRITE_ACK, written);
+            Assert.Equal(new byte[] { 255, 0x81, 5, 204, 1, 11, 0xC2, 0x01, 33 }, port.Requests.Last());
+
+            // Writable from manufacturing step 10 on; the device has no step yet.
+            Assert.False(service.WriteAttribute(new DataField("metertag"), "7", true, out _));
+            Assert.Equal(2, port.Requests.Count);
+        }
+
+        private static DataField Field(string name, clsIDList ids, string writeState)
+        {
+            return new DataField(name)
+            {
+                cIDList = ids,
+                eDataType = AttributeDataType.DATA_TYPE_UINT16,
+                intDataLength = 2,
+                ePermission = AttributeFieldPermission.READ_WRITE,
+                strAccessLevels = "R,R,RW",
+                saAccessLevels = new[] { "R", "R", "RW" },
+                strWriteState = writeState,
+                cWriteState = new clsWriteState("Test", name, writeState)
+            };
+        }
+
         private static clsCommunications Open(MeterPort port)
         {
             var link = new clsCommunications(port, 255, null, null, null, null);
@@ -199,6 +293,18 @@ namespace Diagnostic.Tests
             }
 
             public void DiscardInBuffer() => input.Clear();
+        }
+
+        private sealed class AccessLevels : IAccessLevelService
+        {
+            public UserInterfaceAccessLevel CurrentAccess { get; set; }
+
+            public bool ProcessAccessLevel(string stringAttributeNameCIA, ref string sSourceAccessLevels, ref string[] saOutputAccessLevels, string stringCallerFunction, out List<string> lsErrors)
+            {
+                throw new NotSupportedException();
+            }
+
+            public void ChangeAccessLevel(UserInterfaceAccessLevel accessLevel) => CurrentAccess = accessLevel;
         }
     }
 }
