@@ -124,7 +124,7 @@ namespace Diagnostic.Common.Logging
             Write(Severity.Info, LogInfoType.MESSAGE, "", Messages, null, true, false);
         }
 
-        public static void LogInfo(string Message, bool LogToScreen, bool Notify)
+        public static void LogInfo(string Message, bool LogToScreen, bool Notify = false)
         {
             Write(Severity.Info, LogInfoType.MESSAGE, "", new[] { Message }, null, LogToScreen, Notify);
         }
@@ -148,7 +148,7 @@ namespace Diagnostic.Common.Logging
             Write(Severity.Warning, LogInfoType.MESSAGE, "", new[] { Message }, null, true, false);
         }
 
-        public static void LogWarning(string Message, bool Notify, bool Display)
+        public static void LogWarning(string Message, bool Notify, bool Display = false)
         {
             Write(Severity.Warning, LogInfoType.MESSAGE, "", new[] { Message }, null, true, Notify || Display);
         }
