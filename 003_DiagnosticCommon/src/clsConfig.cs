@@ -59,12 +59,12 @@ namespace Diagnostic.Common
         /// <summary>
         /// The user's roaming application data folder.
         /// </summary>
-        public static string ApplicationDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        public static string ApplicationDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
 
         /// <summary>
         /// The user's documents folder; data files go here when no folder was chosen.
         /// </summary>
-        public static string UserDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        public static string UserDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify);
 
         /// <summary>
         /// The program's folder in the user's documents (settings, logs), ending in a separator.
