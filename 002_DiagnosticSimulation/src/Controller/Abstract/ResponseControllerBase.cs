@@ -68,40 +68,40 @@ namespace Diagnostic.Simulation.Controller.Abstract
 			// were collected than the type needs.
 			switch (dataField.eDataType)
 			{
-				case AttributeDataType.UNSIGNEDINT8:
+				case AttributeDataType.DATA_TYPE_UINT8:
 					value = numbers[0].ToString();
 					break;
-				case AttributeDataType.UNSIGNEDINT16:
+				case AttributeDataType.DATA_TYPE_UINT16:
 					value = BitConverter.ToUInt16(numbers.ToArray(), 0).ToString();
 					break;
-				case AttributeDataType.UNSIGNEDINT32:
+				case AttributeDataType.DATA_TYPE_UINT32:
 					value = BitConverter.ToUInt32(numbers.ToArray(), 0).ToString();
 					break;
-				case AttributeDataType.UNSIGNEDINT64:
+				case AttributeDataType.DATA_TYPE_UINT64:
 					value = BitConverter.ToUInt64(numbers.ToArray(), 0).ToString();
 					break;
-				case AttributeDataType.SIGNEDINT8:
+				case AttributeDataType.DATA_TYPE_INT8:
 					value = ((sbyte) numbers[0]).ToString();
 					break;
-				case AttributeDataType.SIGNEDINT16:
+				case AttributeDataType.DATA_TYPE_INT16:
 					value = BitConverter.ToInt16(numbers.ToArray(), 0).ToString();
 					break;
-				case AttributeDataType.SIGNEDINT32:
+				case AttributeDataType.DATA_TYPE_INT32:
 					value = BitConverter.ToInt32(numbers.ToArray(), 0).ToString();
 					break;
-				case AttributeDataType.SIGNEDINT64:
+				case AttributeDataType.DATA_TYPE_INT64:
 					value = BitConverter.ToInt64(numbers.ToArray(), 0).ToString();
 					break;
-				case AttributeDataType.FLOAT:
+				case AttributeDataType.DATA_TYPE_F32:
 					value = BitConverter.ToSingle(numbers.ToArray(), 0).ToString();
 					break;
-				case AttributeDataType.SIGNEDDOUBLE:
+				case AttributeDataType.DATA_TYPE_F64:
 					value = BitConverter.ToDouble(numbers.ToArray(), 0).ToString();
 					break;
-				case AttributeDataType.SEQUENCE_ASCII:
+				case AttributeDataType.DATA_TYPE_BYTEARRAY:
 					value = dataField.ToSequenceString(numbers.ToArray());
 					break;
-				case AttributeDataType.STRING_ASCII:
+				case AttributeDataType.DATA_TYPE_STRING:
 					value = numbers.ToArray().ToStringEx();
 					break;
 				default:
@@ -117,43 +117,43 @@ namespace Diagnostic.Simulation.Controller.Abstract
 			byte[] payload;
 			switch (dataField.eDataType)
 			{
-				case AttributeDataType.UNSIGNEDINT8:
+				case AttributeDataType.DATA_TYPE_UINT8:
 					// Single-byte types are widened to short, which gives 2 bytes; VerifyBuffer
 					// trims the last one when the field length is 1.
 					payload = BitConverter.GetBytes((short) byte.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.UNSIGNEDINT16:
+				case AttributeDataType.DATA_TYPE_UINT16:
 					payload = BitConverter.GetBytes(ushort.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.UNSIGNEDINT32:
+				case AttributeDataType.DATA_TYPE_UINT32:
 					payload = BitConverter.GetBytes(uint.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.UNSIGNEDINT64:
+				case AttributeDataType.DATA_TYPE_UINT64:
 					payload = BitConverter.GetBytes(ulong.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.SIGNEDINT8:
+				case AttributeDataType.DATA_TYPE_INT8:
 					payload = BitConverter.GetBytes((short) sbyte.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.SIGNEDINT16:
+				case AttributeDataType.DATA_TYPE_INT16:
 					payload = BitConverter.GetBytes(short.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.SIGNEDINT32:
+				case AttributeDataType.DATA_TYPE_INT32:
 					payload = BitConverter.GetBytes(int.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.SIGNEDINT64:
+				case AttributeDataType.DATA_TYPE_INT64:
 					payload = BitConverter.GetBytes(long.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.FLOAT:
+				case AttributeDataType.DATA_TYPE_F32:
 					payload = BitConverter.GetBytes(float.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.SIGNEDDOUBLE:
+				case AttributeDataType.DATA_TYPE_F64:
 					payload = BitConverter.GetBytes(double.Parse(value, NumberStyles.Any));
 					break;
-				case AttributeDataType.SEQUENCE_ASCII:
-				case AttributeDataType.STRING_ASCII:
+				case AttributeDataType.DATA_TYPE_BYTEARRAY:
+				case AttributeDataType.DATA_TYPE_STRING:
 					payload = value.ToSequenceBytes();
 					break;
-				case AttributeDataType.NONE:
+				case AttributeDataType.DATA_TYPE_TBD:
 					payload = new byte[1];
 					break;
 				default:
@@ -171,43 +171,43 @@ namespace Diagnostic.Simulation.Controller.Abstract
 			object value = CalculateValue(dataField);
 			switch (dataField.eDataType)
 			{
-				case AttributeDataType.UNSIGNEDINT8:
+				case AttributeDataType.DATA_TYPE_UINT8:
 					payload = BitConverter.GetBytes((short) byte.Parse(value.ToString()));
 					break;
-				case AttributeDataType.UNSIGNEDINT16:
+				case AttributeDataType.DATA_TYPE_UINT16:
 					payload = BitConverter.GetBytes(ushort.Parse(value.ToString()));
 					break;
-				case AttributeDataType.UNSIGNEDINT32:
+				case AttributeDataType.DATA_TYPE_UINT32:
 					payload = BitConverter.GetBytes(uint.Parse(value.ToString()));
 					break;
-				case AttributeDataType.UNSIGNEDINT64:
+				case AttributeDataType.DATA_TYPE_UINT64:
 					payload = BitConverter.GetBytes(ulong.Parse(value.ToString()));
 					break;
-				case AttributeDataType.SIGNEDINT8:
+				case AttributeDataType.DATA_TYPE_INT8:
 					payload = BitConverter.GetBytes((short) sbyte.Parse(value.ToString()));
 					break;
-				case AttributeDataType.SIGNEDINT16:
+				case AttributeDataType.DATA_TYPE_INT16:
 					payload = BitConverter.GetBytes(short.Parse(value.ToString()));
 					break;
-				case AttributeDataType.SIGNEDINT32:
+				case AttributeDataType.DATA_TYPE_INT32:
 					payload = BitConverter.GetBytes(int.Parse(value.ToString()));
 					break;
-				case AttributeDataType.SIGNEDINT64:
+				case AttributeDataType.DATA_TYPE_INT64:
 					payload = BitConverter.GetBytes(long.Parse(value.ToString()));
 					break;
-				case AttributeDataType.FLOAT:
+				case AttributeDataType.DATA_TYPE_F32:
 					payload = BitConverter.GetBytes(float.Parse(value.ToString()));
 					break;
-				case AttributeDataType.SIGNEDDOUBLE:
+				case AttributeDataType.DATA_TYPE_F64:
 					payload = BitConverter.GetBytes(double.Parse(value.ToString()));
 					break;
-				case AttributeDataType.SEQUENCE_ASCII:
-				case AttributeDataType.STRING_ASCII:
+				case AttributeDataType.DATA_TYPE_BYTEARRAY:
+				case AttributeDataType.DATA_TYPE_STRING:
 					// The value is null when CalculateValue did not return a byte sequence, and
 					// VerifyBuffer then throws on the null buffer.
 					payload = (value as IEnumerable<byte>)?.ToArray();
 					break;
-				case AttributeDataType.NONE:
+				case AttributeDataType.DATA_TYPE_TBD:
 					payload = new byte[1];
 					break;
 				default:
@@ -248,14 +248,14 @@ namespace Diagnostic.Simulation.Controller.Abstract
 			object value = null;
 			switch (dataField.simType)
 			{
-				case SimulationType.NO_SIMULATION:
+				case SimulationType.NONE:
 					value = GetParsedValue(dataField.simDefault, dataField.eDataType, dataField.intDataLength);
 					break;
-				case SimulationType.NORMAL_DISTRIBUTION:
+				case SimulationType.R:
 					// The casts throw when the default or range text did not parse, because
 					// GetParsedValue then returns a plain object rather than a double.
 					var defaultValue = (double) GetParsedValue(dataField.simDefault, dataField.eDataType, dataField.intDataLength);
-					var range = (double) GetParsedValue(dataField.simRange, AttributeDataType.SIGNEDINT64, dataField.intDataLength);
+					var range = (double) GetParsedValue(dataField.simRange, AttributeDataType.DATA_TYPE_INT64, dataField.intDataLength);
 					// An even default is spread upward by up to range, and any other default
 					// downward. A negative result is mirrored; for example, 3 with range 5 can
 					// give |3 - 4.2| = 1.2.
@@ -272,7 +272,7 @@ namespace Diagnostic.Simulation.Controller.Abstract
 					// to that type.
 					value = CapValue(value, dataField.eDataType);
 					break;
-				case SimulationType.STATIC:
+				case SimulationType.F:
 					value = GetParsedValue(dataField.simDefault, dataField.eDataType, dataField.intDataLength);
 					break;
 				default:
@@ -307,7 +307,7 @@ namespace Diagnostic.Simulation.Controller.Abstract
 		{
 			switch (dataType)
 			{
-				case AttributeDataType.UNSIGNEDINT8:
+				case AttributeDataType.DATA_TYPE_UINT8:
 					// The unboxing casts require simValue to be a boxed double; any other boxed
 					// type throws.
 					if ((double) simValue > byte.MaxValue)
@@ -316,56 +316,56 @@ namespace Diagnostic.Simulation.Controller.Abstract
 						simValue = byte.MinValue;
 					simValue = Convert.ToByte(simValue);
 					break;
-				case AttributeDataType.UNSIGNEDINT16:
+				case AttributeDataType.DATA_TYPE_UINT16:
 					if ((double) simValue > ushort.MaxValue)
 						simValue = ushort.MaxValue;
 					else if ((double) simValue < ushort.MinValue)
 						simValue = ushort.MinValue;
 					simValue = Convert.ToUInt16(simValue);
 					break;
-				case AttributeDataType.UNSIGNEDINT32:
+				case AttributeDataType.DATA_TYPE_UINT32:
 					if ((double) simValue > uint.MaxValue)
 						simValue = uint.MaxValue;
 					else if ((double) simValue < uint.MinValue)
 						simValue = uint.MinValue;
 					simValue = Convert.ToUInt32(simValue);
 					break;
-				case AttributeDataType.UNSIGNEDINT64:
+				case AttributeDataType.DATA_TYPE_UINT64:
 					if ((double) simValue > ulong.MaxValue)
 						simValue = ulong.MaxValue;
 					else if ((double) simValue < ulong.MinValue)
 						simValue = ulong.MinValue;
 					simValue = Convert.ToUInt64(simValue);
 					break;
-				case AttributeDataType.SIGNEDINT8:
+				case AttributeDataType.DATA_TYPE_INT8:
 					if ((double) simValue > sbyte.MaxValue)
 						simValue = sbyte.MaxValue;
 					else if ((double) simValue < sbyte.MinValue)
 						simValue = sbyte.MinValue;
 					simValue = Convert.ToSByte(simValue);
 					break;
-				case AttributeDataType.SIGNEDINT16:
+				case AttributeDataType.DATA_TYPE_INT16:
 					if ((double) simValue > short.MaxValue)
 						simValue = short.MaxValue;
 					else if ((double) simValue < short.MinValue)
 						simValue = short.MinValue;
 					simValue = Convert.ToInt16(simValue);
 					break;
-				case AttributeDataType.SIGNEDINT32:
+				case AttributeDataType.DATA_TYPE_INT32:
 					if ((double) simValue > int.MaxValue)
 						simValue = int.MaxValue;
 					else if ((double) simValue < int.MinValue)
 						simValue = int.MinValue;
 					simValue = Convert.ToInt32(simValue);
 					break;
-				case AttributeDataType.SIGNEDINT64:
+				case AttributeDataType.DATA_TYPE_INT64:
 					if ((double) simValue > long.MaxValue)
 						simValue = long.MaxValue;
 					else if ((double) simValue < long.MinValue)
 						simValue = long.MinValue;
 					simValue = Convert.ToInt64(simValue);
 					break;
-				case AttributeDataType.FLOAT:
+				case AttributeDataType.DATA_TYPE_F32:
 					// Comparing against float.MinValue clamps at the most negative float, not at
 					// the smallest positive one.
 					if ((double) simValue > float.MaxValue)
@@ -374,16 +374,16 @@ namespace Diagnostic.Simulation.Controller.Abstract
 						simValue = float.MinValue;
 					simValue = Convert.ToSingle(simValue);
 					break;
-				case AttributeDataType.SIGNEDDOUBLE:
+				case AttributeDataType.DATA_TYPE_F64:
 					if ((double) simValue > double.MaxValue)
 						simValue = double.MaxValue;
 					else if ((double) simValue < double.MinValue)
 						simValue = double.MinValue;
 					simValue = Convert.ToDouble(simValue);
 					break;
-				case AttributeDataType.SEQUENCE_ASCII:
-				case AttributeDataType.STRING_ASCII:
-				case AttributeDataType.NONE:
+				case AttributeDataType.DATA_TYPE_BYTEARRAY:
+				case AttributeDataType.DATA_TYPE_STRING:
+				case AttributeDataType.DATA_TYPE_TBD:
 					break;
 			}
 			return simValue;
@@ -394,12 +394,12 @@ namespace Diagnostic.Simulation.Controller.Abstract
 			double result;
 			// ASCII types return a byte list instead of a double, and the caller treats it as raw
 			// payload.
-			if (dataType == AttributeDataType.SEQUENCE_ASCII || dataType == AttributeDataType.STRING_ASCII)
+			if (dataType == AttributeDataType.DATA_TYPE_BYTEARRAY || dataType == AttributeDataType.DATA_TYPE_STRING)
 			{
 				var bytes = new List<byte>();
 
 				var count = 0;
-				if (dataType == AttributeDataType.STRING_ASCII)
+				if (dataType == AttributeDataType.DATA_TYPE_STRING)
 				{
 					// Each char is kept as its low byte, because RemoveZeros drops the high byte
 					// from the 2-byte char. At most dataSize chars are taken, then a terminating 0
@@ -414,7 +414,7 @@ namespace Diagnostic.Simulation.Controller.Abstract
 					bytes.Add(0);
 				}
 
-				if (dataType == AttributeDataType.SEQUENCE_ASCII)
+				if (dataType == AttributeDataType.DATA_TYPE_BYTEARRAY)
 					bytes.AddRange(value.ToSequenceBytes());
 				return bytes;
 			}

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using Diagnostic.Common.Controller.Abstract;
-using Diagnostic.Common.Controller.Services.Interface;
-using Diagnostic.Common.Device.Abstract;
-using Diagnostic.Common.Device.Services.Interface;
-using Diagnostic.Common.Exception.Services.Interface;
-using Diagnostic.Common.Logger.Services.Interface;
+using Diagnostic.Common.Services.Abstract;
+using Diagnostic.Common.Logging;
 using Diagnostic.Common.Util.Abstract;
 
 using Diagnostic.Common.Constants;
-using Diagnostic.Common.Controller;
 using Diagnostic.Simulation.Constants;
 using Diagnostic.Simulation.Controller;
 
