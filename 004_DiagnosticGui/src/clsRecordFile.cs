@@ -569,7 +569,7 @@ namespace DiagnosticGui
                 clsGlobals.CommsLogInUse.ErrorLog_CloseCommunicationsLog(_boolShowCommsResults);
 
             // Note the file transfer in the event viewer
-            DeviceEvents.ExportDeviceEvent(strFunctionName, DeviceOperation.Recording,
+            DeviceEvents.ExportDeviceEvent(strFunctionName, DeviceOperation.RECORDING_STOP,
                 clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation,
                 LogFile.LogFileCurrentLength());
 

@@ -87,7 +87,7 @@ namespace DiagnosticGui.Controller
 
             return Task.Factory.StartNew(() =>
             {
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIRMWARE_UPLOAD_SUCCESSFUL);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.BOOTLOADER_UPDATE_VALID);
 
                 // Marking the update active before notifying lets listeners enable pause and
                 // cancel, and lets Update() cancel when the connection drops.
@@ -135,7 +135,7 @@ namespace DiagnosticGui.Controller
                         // The log start location is recorded again just before the transfer, so
                         // the exported device event covers only the log written from this point
                         // on.
-                        DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIRMWARE_UPLOAD_SUCCESSFUL);
+                        DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.BOOTLOADER_UPDATE_VALID);
 
                         var cFirmware = new clsSendFirmwareStateMachine(applicationService.FirmwareEncryptedFileDetails.FilePath);
 
@@ -174,14 +174,14 @@ namespace DiagnosticGui.Controller
                         switch (cFirmware.DeviceEventUpdateResult)
                         {
                             case BootloaderUpdateResult.VALID:
-                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_SUCCESSFUL, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.BOOTLOADER_UPDATE_VALID, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
                             case BootloaderUpdateResult.CANCELLED:
-                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_CANCELLED, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.BOOTLOADER_UPDATE_CANCEL, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
                             case BootloaderUpdateResult.UNKNOWN:
                             default:
-                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_FAILED, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.BOOTLOADER_UPDATE_ERROR, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
                         }
                     }

@@ -98,7 +98,7 @@ namespace DiagnosticGui.Controller
         {
             string FUNC_NAME = MethodInfo.GetCurrentMethod().Name;
             InitializeLiveValueLabels();
-            DeviceEvents.UpdateLogStartLocation(FUNC_NAME, DeviceOperation.POLLING_START);
+            DeviceEvents.UpdateLogStartLocation(FUNC_NAME, DeviceOperation.POLLING_END);
             applicationService.LiveDetails.PollingActive = true;
             // Setting the next poll to now lets the first update tick after Begin poll at once.
             this.m_dtNextNewPoll = DateTime.Now;
@@ -114,7 +114,7 @@ namespace DiagnosticGui.Controller
         public Task Cancel()
         {
             // Moves the log start marker so the exported event covers from here on.
-            DeviceEvents.UpdateLogStartLocation(MethodInfo.GetCurrentMethod().Name, DeviceOperation.POLLING_START);
+            DeviceEvents.UpdateLogStartLocation(MethodInfo.GetCurrentMethod().Name, DeviceOperation.POLLING_END);
             if (applicationService.LiveDetails.PollingActive)
             {
                 // Only a request; PollingActive stays true until OnUpdate handles the stop and
@@ -191,7 +191,7 @@ namespace DiagnosticGui.Controller
                 {
                     DeviceEvents.ExportDeviceEvent(
                         function,
-                        DeviceOperation.ZERO_START,
+                        DeviceOperation.ZERO_END,
                         clsGlobals.DeviceType,
                         clsGlobals.DeviceSerialNumber,
                         clsGlobals.DeviceEventStartLogLocation,
@@ -335,7 +335,7 @@ namespace DiagnosticGui.Controller
             {
                 //************** STOP POLLING ***************
 
-                DeviceEvents.UpdateLogStartLocation(FUNC_NAME, DeviceOperation.POLLING_START);
+                DeviceEvents.UpdateLogStartLocation(FUNC_NAME, DeviceOperation.POLLING_END);
                 applicationService.LiveDetails.PollingActive = false;
                 this.m_bPollingDoStop = false;
                 // Cleared so the next polling session reads the interpolation table again.
@@ -352,7 +352,7 @@ namespace DiagnosticGui.Controller
 
                 DeviceEvents.ExportDeviceEvent(
                     FUNC_NAME,
-                    DeviceOperation.POLLING_START,
+                    DeviceOperation.POLLING_END,
                     clsGlobals.DeviceType,
                     clsGlobals.DeviceSerialNumber,
                     clsGlobals.DeviceEventStartLogLocation,
@@ -489,7 +489,7 @@ namespace DiagnosticGui.Controller
             string FUNC_NAME = MethodInfo.GetCurrentMethod().Name;
             try
             {
-                DeviceEvents.UpdateLogStartLocation(FUNC_NAME, DeviceOperation.POLLING_START);
+                DeviceEvents.UpdateLogStartLocation(FUNC_NAME, DeviceOperation.POLLING_END);
                 clsConfig.OutputFunction(FUNC_NAME + " " + DateTime.Now, false);
                 string[] getAttributes = Array.Empty<string>();
                 string fmZeroAdjFlowV = "";

@@ -77,7 +77,7 @@ namespace DiagnosticGui.Controller
         /// </summary>
         public Task Begin()
         {   
-            DeviceEvents.UpdateLogStartLocation(MethodBase.GetCurrentMethod().Name, DeviceOperation.LIVE_DATA);
+            DeviceEvents.UpdateLogStartLocation(MethodBase.GetCurrentMethod().Name, DeviceOperation.POLLING_END);
 
             this.applicationService.LiveRawDetails.PollingActive = true;
 
@@ -102,7 +102,7 @@ namespace DiagnosticGui.Controller
         /// </summary>
         public Task Cancel()
         {
-            DeviceEvents.UpdateLogStartLocation(MethodBase.GetCurrentMethod().Name, DeviceOperation.LIVE_DATA);
+            DeviceEvents.UpdateLogStartLocation(MethodBase.GetCurrentMethod().Name, DeviceOperation.POLLING_END);
 
             if(applicationService.LiveRawDetails.PollingActive)
             {
@@ -160,7 +160,7 @@ namespace DiagnosticGui.Controller
 
             if ( m_bPollingDoStop ) 
             {
-                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.LIVE_DATA);
+                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.POLLING_END);
 
                 applicationService.LiveRawDetails.PollingActive = false;
 
@@ -176,7 +176,7 @@ namespace DiagnosticGui.Controller
                 
                 // The device event export covers the log range from the recorded start location to
                 // the current end of the log file.
-                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.LIVE_DATA, clsGlobals.DeviceType, 
+                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.POLLING_END, clsGlobals.DeviceType, 
                                                 clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
                 applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
@@ -209,7 +209,7 @@ namespace DiagnosticGui.Controller
 
             try
             {   
-                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.LIVE_DATA);
+                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.POLLING_END);
                 
                 clsConfig.OutputFunction($"{functionName} {DateTime.Now}");
                 

@@ -411,42 +411,42 @@ namespace DiagnosticGui.Service
             var fileToShow    = "";
             var error         = "";
 
-            // LOG_FILE_15S, STREAMING and CSV show the path the caller passes; the other types
+            // RECORDING_FILE, STREAMING_FILE and EXPORT_FILE show the path the caller passes; the other types
             // show a configured path.
             switch (eFileType)
             {
-                case FileTypeEnum.LOG_FILE_15S:
-                case FileTypeEnum.STREAMING:
+                case FileTypeEnum.RECORDING_FILE:
+                case FileTypeEnum.STREAMING_FILE:
                     fileToShow = stringOptionalFileToShow;
                     error      = "CSV Recording/Streaming File does not exist";
                     break;
 
-                case FileTypeEnum.APPLICATION_LOG:
+                case FileTypeEnum.APPLICATION_LOG_FILE:
                     fileToShow = clsConfig.GetApplicationLogFilePath();
                     error      = "Application Log File does not exist";
                     break;
 
-                case FileTypeEnum.CSV:
+                case FileTypeEnum.EXPORT_FILE:
                     fileToShow = stringOptionalFileToShow;
                     error      = "CSV Log Export File does not exist";
                     break;
 
-                case FileTypeEnum.DATABASE:
+                case FileTypeEnum.EXCEL_DATABASE_FILE:
                     fileToShow = AttributesFileDetails.FilePath;
                     error      = "Attribute Database File does not exist";
                     break;
 
-                case FileTypeEnum.BOOTLOADER_DATABASE:
+                case FileTypeEnum.EXCEL_FIRMWARE_DATABASE_FILE:
                     fileToShow = FirmwareFileDetails.FilePath;
                     error      = "BootLoader Attribute Database File does not exist";
                     break;
 
-                case FileTypeEnum.FIRMWARE:
+                case FileTypeEnum.FIRMWARE_ENCRYPTED_FILE:
                     fileToShow = FirmwareEncryptedFileDetails.FilePath;
                     error      = "Encrypted Firmware File does not exist";
                     break;
 
-                case FileTypeEnum.TERMINAL_FILE:
+                case FileTypeEnum.TERMINAL_SCRIPT_FILE:
                     fileToShow = TerminalFileDetails.FilePath;
                     error      = "Terminal Script File does not exist";
                     break;
@@ -488,15 +488,15 @@ namespace DiagnosticGui.Service
 
 
 
-                case FileTypeEnum.MULTIPOINT_EXPORT_ALL:
+                case FileTypeEnum.MPC_EXPORT_BOTH_MPC_TABLES_TO_FILE:
                     // Export and stream types always write into the data logging folder and ignore
-                    // the stringFolder argument. Only LOG_FILE_15S, CSV, LOG_FILE_PRE_INIT and
-                    // LOG_FILE_INIT format the folder the caller passes.
+                    // the stringFolder argument. Only RECORDING_FILE, EXPORT_FILE, LOG_EXPORT_BEFORE_INIT_FILE and
+                    // LOG_EXPORT_BEFORE_RELOAD_FILE format the folder the caller passes.
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix   =  "Export.MPC.All";
                     break;
 
-                case FileTypeEnum.MULTIPOINT_EXPORT:
+                case FileTypeEnum.MPC_EXPORT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix   =  "Export.MPC";
 
@@ -510,7 +510,7 @@ namespace DiagnosticGui.Service
                                                                         "Enter MPC Export Filename");
                     break;
 
-                case FileTypeEnum.FIELDCHAR:
+                case FileTypeEnum.FIELDCHAR_EXPORT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix   =  "Export.FieldChar";
 
@@ -525,7 +525,7 @@ namespace DiagnosticGui.Service
                     break;
 
 
-                case FileTypeEnum.ELBOWCORR:
+                case FileTypeEnum.ELBOW_EXPORT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix = "Export.Elbow";
 
@@ -543,7 +543,7 @@ namespace DiagnosticGui.Service
                 //Streaming and Log File
 
 
-                case FileTypeEnum.STREAMING:
+                case FileTypeEnum.STREAMING_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix   = "Stream";
 
@@ -573,7 +573,7 @@ namespace DiagnosticGui.Service
                     break;
 
 
-                case FileTypeEnum.LOG_FILE_15S:
+                case FileTypeEnum.RECORDING_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(stringFolder);
                     filePrefix   = "Log";
 
@@ -602,7 +602,7 @@ namespace DiagnosticGui.Service
                     break;
 
 
-                case FileTypeEnum.CSV:
+                case FileTypeEnum.EXPORT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(stringFolder);
                     filePrefix   = "Export";
 
@@ -632,12 +632,12 @@ namespace DiagnosticGui.Service
 
                 //Only File
 
-                case FileTypeEnum.LOG_FILE_PRE_INIT:
+                case FileTypeEnum.LOG_EXPORT_BEFORE_INIT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(stringFolder);
                     filePrefix = "Export.BeforeInit";
                     break;
 
-                case FileTypeEnum.LOG_FILE_INIT:
+                case FileTypeEnum.LOG_EXPORT_BEFORE_RELOAD_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(stringFolder);
                     filePrefix = "Export.BeforeReload";
                     break;
@@ -705,27 +705,27 @@ namespace DiagnosticGui.Service
             {
                 // Default selection for logging
                 var selection    = RecordAttributeGroup;
-                // Types other than LOG_FILE_15S, CSV and STREAMING keep these recording settings.
+                // Types other than RECORDING_FILE, EXPORT_FILE and STREAMING_FILE keep these recording settings.
                 var tagToLookup       = DataLoggingDetails.RecordTag;
                 var missingTagError   = "ERROR_NO_RECORD_TAG_SELECTED";
 
                 switch (fileType)
                 {
-                    case FileTypeEnum.LOG_FILE_15S:
+                    case FileTypeEnum.RECORDING_FILE:
                         fileTypeName  = "Recording";
                         selection     = RecordAttributeGroup;
                         tagToLookup   = DataLoggingDetails.RecordTag;
                         missingTagError  = "ERROR_NO_RECORD_TAG_SELECTED";
                         break;
 
-                    case FileTypeEnum.CSV:
+                    case FileTypeEnum.EXPORT_FILE:
                         fileTypeName = "Export";
                         selection    = ExportAttributeGroup;
                         tagToLookup  = DataLoggingDetails.ExportTag;
                         missingTagError = "ERROR_NO_EXPORT_TAG_SELECTED";
                         break;
 
-                    case FileTypeEnum.STREAMING:
+                    case FileTypeEnum.STREAMING_FILE:
                         fileTypeName = "Stream";
                         selection    = StreamAttributeGroup;
                         tagToLookup  = StreamDetails.StreamTag;
@@ -752,7 +752,7 @@ namespace DiagnosticGui.Service
                     default:
                         // SELECTED takes names from the register view models. Streaming has its
                         // own register set; every other type uses the logging one.
-                        if (fileType == FileTypeEnum.STREAMING)
+                        if (fileType == FileTypeEnum.STREAMING_FILE)
                             attributesToOutput.AddRange(StreamRegisterDetails.GetPropertyValues());
                         else
                             attributesToOutput.AddRange(LogRegisterDetails.GetPropertyValues());

@@ -758,7 +758,7 @@ namespace DiagnosticGui.Service
 
             try
             {
-                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.Connect);
+                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.CONNECT);
                 UiServices.SetBusyState();
                 eventAggregator.GetEvent<LedStateResetEvent>().Publish();
 
@@ -822,7 +822,7 @@ namespace DiagnosticGui.Service
                 }
 
                 UiServices.ClearBusyState();
-                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
             catch (Exception ex)
             {
@@ -961,7 +961,7 @@ namespace DiagnosticGui.Service
             string functionName = MethodBase.GetCurrentMethod().Name;
             try
             {
-                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.Connect);
+                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.CONNECT);
                 COMPortFunctions.DisplayAndReturnExtendedCOMPorts(out List<string> extendedPortNames);
 
                 if (applicationService.ConnectionDetails.BaudRate.Length == 0)
@@ -1008,7 +1008,7 @@ namespace DiagnosticGui.Service
                     LogFile.LogWarning("No COM Port Selected, Cannot continue..");
                 }
 
-                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
             catch (Exception ex)
             {

@@ -135,7 +135,7 @@ namespace DiagnosticGui.ViewModels
                 {
                     // Marks where this write starts in the log, so the exported device event below
                     // covers only this operation.
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.WriteConfig);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.AUXCONFIG_WRITE);
 
                     // Zero or negative access blocks the whole write before any attribute is sent.
                     if (accessLevelService.CurrentAccess <= 0)
@@ -246,7 +246,7 @@ namespace DiagnosticGui.ViewModels
                     ApplicationService.AuxIODetails.MeterFactorPPG = meterfactor;
 
                     // The export spans the log from the start marker to the current log length.
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.WriteConfig, clsGlobals.DeviceType,
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.AUXCONFIG_WRITE, clsGlobals.DeviceType,
                         clsGlobals.DeviceSerialNumber,
                         clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 

@@ -180,13 +180,13 @@ namespace DiagnosticGui.ViewModels
             string callingFunction = System.Reflection.MethodBase.GetCurrentMethod().Name;
             try
             {
-                DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.Connect);
+                DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.CONNECT);
                 UiServices.SetBusyState();
                 await communicationService.ConnectDetect();
                 UiServices.ClearBusyState();
                 // Not reached if the connect throws. A failed connect is logged but never exported
                 // as a device event.
-                DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
             catch (Exception ex)
             {
@@ -464,7 +464,7 @@ namespace DiagnosticGui.ViewModels
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
             //----------------------------------------------------------------
             //----------------------------------------------------------------
-            DeviceEvents.UpdateLogStartLocation(MethodName, DeviceOperation.mfgLastCompletedStep);
+            DeviceEvents.UpdateLogStartLocation(MethodName, DeviceOperation.LAST_STEP_COMPLETE);
             try
             {
                 //----------------------------------------------------------------
@@ -511,7 +511,7 @@ namespace DiagnosticGui.ViewModels
 
             // The device event is exported even when the write was skipped or failed. The log
             // range opened above is then always closed.
-            DeviceEvents.ExportDeviceEvent(MethodName, DeviceOperation.mfgLastCompletedStep, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+            DeviceEvents.ExportDeviceEvent(MethodName, DeviceOperation.LAST_STEP_COMPLETE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
         }
 
         private async Task OnConnectSerial()
@@ -519,11 +519,11 @@ namespace DiagnosticGui.ViewModels
             string callingFunction = System.Reflection.MethodBase.GetCurrentMethod().Name;
             try
             {
-                DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.Connect);
+                DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.CONNECT);
                 UiServices.SetBusyState();
                 await communicationService.ConnectSerial();
                 UiServices.ClearBusyState();
-                DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
             catch (Exception ex)
             {
@@ -537,11 +537,11 @@ namespace DiagnosticGui.ViewModels
             string callingFunction = System.Reflection.MethodBase.GetCurrentMethod().Name;
             try
             {
-                DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.Connect);
+                DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.CONNECT);
                 UiServices.SetBusyState();
                 await communicationService.ConnectUsb();
                 UiServices.ClearBusyState();
-                DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
             catch (Exception ex)
             {
@@ -603,7 +603,7 @@ namespace DiagnosticGui.ViewModels
                 {
                     try
                     {
-                        DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.Export);
+                        DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.EXPORT);
 
                         /*
                          * User interaction occurs during export (file collision checking and asking for response),
@@ -614,7 +614,7 @@ namespace DiagnosticGui.ViewModels
                                 ? ApplicationStates.Synchronizing
                                 : ApplicationStates.Idling);
                         ExportAttributesWrapper(path);
-                        DeviceEvents.ExportDeviceEvent(function, DeviceOperation.Export, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                        DeviceEvents.ExportDeviceEvent(function, DeviceOperation.EXPORT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                         applicationNotifier.Notify(
                             communicationService.Communication.IsConnected
                                 ? ApplicationStates.Synchronizing
@@ -652,11 +652,11 @@ namespace DiagnosticGui.ViewModels
 
                     //----------------------------------------------------------------
                     //----------------------------------------------------------------
-                    string filenameAndPathForCsv = ApplicationService.GetOutputFilename(FileTypeEnum.zLog, path);
+                    string filenameAndPathForCsv = ApplicationService.GetOutputFilename(FileTypeEnum.EXPORT_FILE, path);
                     // Each export starts a new file rather than adding to an earlier one.
                     bool appendFile = false; //app level, append file: no
                     bool restartLog = false;
-                    recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(filenameAndPathForCsv, appendFile, restartLog, FileTypeEnum.zLog, false);
+                    recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(filenameAndPathForCsv, appendFile, restartLog, FileTypeEnum.EXPORT_FILE, false);
                     //----------------------------------------------------------------
                     //----------------------------------------------------------------
                     ApplicationService.DataLoggingDetails.IsActive = false;

@@ -81,14 +81,14 @@ namespace DiagnosticGui.ViewModels
             string function = System.Reflection.MethodBase.GetCurrentMethod().Name;
             try
             {
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.LOADING_ELBOW_CORRECTION_ATTRIBUTES);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ELBOW_LOAD);
                 // The state is set to ELBOW_CORRECTION only while connected, and to UNKNOWN
                 // otherwise. The same check is repeated after the operation, since the connection
                 // can drop during it.
                 observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.ELBOW_CORRECTION : ApplicationStates.UNKNOWN);
                 if (resourceUtil.IsElbowCorrectionSupported(ApplicationService.DeviceDetails.FirmwareVersion, out var elbowCorrectionNotSupportedReason))
                 {
-                    if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.EC_FILE))
+                    if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.ELBOW_EXPORT_FILE))
                     {
                         clsConfig.OutputFunction("ELBOW_LOAD_SUCCESS");
                         // A successful write starts the transfer again, so the values shown are
@@ -104,7 +104,7 @@ namespace DiagnosticGui.ViewModels
                 {
                     LogFile.LogWarning(function, $"Elbow Correction Not Supported: {elbowCorrectionNotSupportedReason}");
                 }
-                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.LOADING_ELBOW_CORRECTION_ATTRIBUTES, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ELBOW_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.ELBOW_CORRECTION : ApplicationStates.UNKNOWN);
             }
             catch (System.Exception ex)
@@ -126,18 +126,18 @@ namespace DiagnosticGui.ViewModels
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.SAVING_ELBOW_CORRECTION_ATTRIBUTES);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ELBOW_SAVE);
                     if (resourceUtil.IsElbowCorrectionSupported(ApplicationService.DeviceDetails.FirmwareVersion, out var elbowCorrectionNotSupportedReason))
                     {
                         observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.ELBOW_CORRECTION : ApplicationStates.UNKNOWN);
-                        recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(Diagnostic.Common.Constants.FileTypeEnum.EC_FILE), true, false, FileTypeEnum.EC_FILE);
+                        recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(Diagnostic.Common.Constants.FileTypeEnum.ELBOW_EXPORT_FILE), true, false, FileTypeEnum.ELBOW_EXPORT_FILE);
                         observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.ELBOW_CORRECTION : ApplicationStates.UNKNOWN);
                     }
                     else
                     {
                         LogFile.LogWarning($"Elbow Correction Not Supported: {elbowCorrectionNotSupportedReason}");
                     }
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.SAVING_ELBOW_CORRECTION_ATTRIBUTES, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ELBOW_SAVE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 }
                 catch (System.Exception ex)
                 {

@@ -81,7 +81,7 @@ namespace DiagnosticGui.ViewModels
             {
                 // Records where this operation starts in the log file, so the exported device
                 // event covers only the log lines written after this point.
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIELD_CHARACTERIZE_ACTIVATE);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIELD_CHAR_ACTIVATE);
 
                 if (resourceUtil.IsFieldCharacterizationSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string message))
                 {
@@ -107,7 +107,7 @@ namespace DiagnosticGui.ViewModels
 
             try
             {
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIELD_CHARACTERIZE_DEACTIVATE);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIELD_CHAR_DEACTIVATE);
 
                 if (resourceUtil.IsFieldCharacterizationSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string message))
                 {
@@ -131,7 +131,7 @@ namespace DiagnosticGui.ViewModels
 
             try
             {
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIELD_CHARACTERIZE_WRITE_FROM_FILE);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIELD_CHAR_LOAD);
 
                 // The application state is set from the live connection before the write and set
                 // again afterwards, so the screen reflects any connect or disconnect that happens
@@ -140,7 +140,7 @@ namespace DiagnosticGui.ViewModels
 
                 if (resourceUtil.IsFieldCharacterizationSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string message))
                 {
-                    if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.FIELD_CHAR))
+                    if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.FIELDCHAR_EXPORT_FILE))
                     {
                         clsConfig.OutputFunction("FIELD_CHAR_LOAD_SUCCESS");
 
@@ -165,7 +165,7 @@ namespace DiagnosticGui.ViewModels
 
                 // The event is exported whether or not the load succeeded or was supported, but
                 // not when an exception is thrown, because the catch block skips it.
-                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIELD_CHARACTERIZE_WRITE_FROM_FILE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIELD_CHAR_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.COMMUNICATION : ApplicationStates.IDLE);
             }
             catch (Exception exception)
@@ -186,12 +186,12 @@ namespace DiagnosticGui.ViewModels
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIELD_CHARACTERIZE_READ_TO_FILE);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIELD_CHAR_SAVE);
 
                     if (resourceUtil.IsFieldCharacterizationSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string message))
                     {
                         observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.COMMUNICATION : ApplicationStates.IDLE);
-                        recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(FileTypeEnum.FIELD_CHAR), true, false, FileTypeEnum.FIELD_CHAR, false);
+                        recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(FileTypeEnum.FIELDCHAR_EXPORT_FILE), true, false, FileTypeEnum.FIELDCHAR_EXPORT_FILE, false);
                         observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.COMMUNICATION : ApplicationStates.IDLE);
                     }
                     else
@@ -199,7 +199,7 @@ namespace DiagnosticGui.ViewModels
                         LogFile.LogWarning(function, "Field Characterization Not Supported: " + message);
                     }
 
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIELD_CHARACTERIZE_READ_TO_FILE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIELD_CHAR_SAVE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 }
                 catch (Exception exception)
                 {

@@ -196,7 +196,7 @@ namespace DiagnosticGui.ViewModels
         {
             clsConfig.OutputFunction(MethodBase.GetCurrentMethod().Name);
 
-            if (recordOperationsService.SelectExistingFile(FileTypeEnum.ENC_DATA))
+            if (recordOperationsService.SelectExistingFile(FileTypeEnum.FIRMWARE_ENCRYPTED_FILE))
             {
                 LogFile.LogInfo(
                     "Saving Path to Selected Encrypted Firmware File: " + ApplicationService.FirmwareEncryptedFileDetails.FilePath);
@@ -248,7 +248,7 @@ namespace DiagnosticGui.ViewModels
             return Task.Factory.StartNew(() =>
             {
                 clsConfig.OutputFunction(function);
-                ApplicationService.ViewFile(FileTypeEnum.CURRENT_LOG);
+                ApplicationService.ViewFile(FileTypeEnum.APPLICATION_LOG_FILE);
             });
         }
 

@@ -111,7 +111,7 @@ namespace DiagnosticGui.ViewModels
             {
                 // Marks the log position so the exported device event below covers only the lines
                 // written during this change.
-                DeviceEvents.UpdateLogStartLocation(currentMethodName, DeviceOperation.EXIT);
+                DeviceEvents.UpdateLogStartLocation(currentMethodName, DeviceOperation.ACCESS_LEVEL);
 
                 initialUserIndex = accessLevelService.CurrentAccess;
                 if (clsConfig.PromptForUserCredentials(windowService, ProgramAction.USER_CONTEXT_CHG_PROMPT,
@@ -171,7 +171,7 @@ namespace DiagnosticGui.ViewModels
                     }
                 }
 
-                DeviceEvents.ExportDeviceEvent(currentMethodName, DeviceOperation.EXIT,
+                DeviceEvents.ExportDeviceEvent(currentMethodName, DeviceOperation.ACCESS_LEVEL,
                                                     clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber,
                                                     clsGlobals.DeviceEventStartLogLocation,
                                                     LogFile.LogFileCurrentLength());

@@ -137,17 +137,17 @@ namespace DiagnosticGui.ViewModels
                     // Marks where this operation's log lines begin. ExportDeviceEvent later
                     // receives that start location and the current log length, so this call has to
                     // come before the work it brackets.
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.MPCSaveValues);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.MPC_SAVE);
                     
                     // The busy state covers only the save call; the event export below runs after
                     // it has been cleared.
                     UiServices.SetBusyState();
-                    recordOperationsService.MPCSaveValuesWrapper(FileTypeEnum.MPC);
+                    recordOperationsService.MPCSaveValuesWrapper(FileTypeEnum.MPC_EXPORT_FILE);
                     UiServices.ClearBusyState();
 
                     // Reached only if the save did not throw, so a failed save leaves an error
                     // entry but no device event.
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.MPCSaveValues, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.MPC_SAVE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 }
                 catch (Exception ex)
                 {
@@ -164,7 +164,7 @@ namespace DiagnosticGui.ViewModels
             var function = MethodBase.GetCurrentMethod().Name;
             try
             {
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.MPCLoadValues);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.MPC_LOAD);
 
                 // The state is published before and after loading, each time from the connection
                 // status at that moment: Ready when connected, Offline otherwise.
@@ -172,12 +172,12 @@ namespace DiagnosticGui.ViewModels
 
                 // The load is awaited on the caller's context rather than started on a worker
                 // task. A reading is requested only when the wrapper returns true.
-                if (await recordOperationsService.MPCLoadValuesWrapper(FileTypeEnum.MPC, false))
+                if (await recordOperationsService.MPCLoadValuesWrapper(FileTypeEnum.MPC_EXPORT_FILE, false))
                 {
                     recordOperationsService.MPCReadingPending = true;
                 }
 
-                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.MPCLoadValues, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.MPC_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Ready : ApplicationStates.Offline);
             }
             catch (Exception ex)
@@ -196,7 +196,7 @@ namespace DiagnosticGui.ViewModels
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.MPCRefresh);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.MPC_READ_ALL);
                     
                     // Checks run in this order: connection, then bootloader, then firmware
                     // support. The first one that fails only logs a warning, and no reading is
@@ -243,14 +243,14 @@ namespace DiagnosticGui.ViewModels
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ReCalculateMpeFactor);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.MPC_RECALCULATE_FACTOR);
 
                     
                     // Factor and table recalculation share this wrapper and differ only in the
                     // APP_MPE_CalibrationCalculate value passed.
                     recordOperationsService.MPCRecalculateWrapper(APP_MPE_CalibrationCalculate.APPMPECALIBRATION_CALC_FACTOR, false);
                     
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ReCalculateMpeFactor, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.MPC_RECALCULATE_FACTOR, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 }
                 catch (Exception ex)
                 {
@@ -266,13 +266,13 @@ namespace DiagnosticGui.ViewModels
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ReCalculateMpeTable);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.MPC_RECALCULATE_TABLE);
 
                     
                     // The device event is exported only if the recalculation returns without
                     // throwing.
                     recordOperationsService.MPCRecalculateWrapper(APP_MPE_CalibrationCalculate.APPMPECALIBRATION_CALC_TABLE, false);
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ReCalculateMpeTable, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.MPC_RECALCULATE_TABLE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                 }
                 catch (Exception ex)
                 {

@@ -130,14 +130,14 @@ namespace DiagnosticGui.ViewModels
                 {
                     // Records the log position before the operation so ExportDeviceEvent can
                     // export only the log lines written since then.
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.LoadingElbowCorrection_DeviceEv);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ELBOW_LOAD);
                     observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
                     // Elbow correction depends on the firmware version; when it is not supported,
                     // the reason is logged and nothing is written.
                     if (resourceUtil.IsElbowCorrectionSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string reason))
                     {
                         // write all attributes from file to device, and wait for the type of write to report back.
-                        var val = await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.ElbowCorrection);
+                        var val = await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.ELBOW_EXPORT_FILE);
                         if (val)
                         {
                             clsConfig.OutputFunction("ELBOW_LOAD_SUCCESS");
@@ -156,7 +156,7 @@ namespace DiagnosticGui.ViewModels
                     }
 
                     // The device event is exported whether or not the load ran or succeeded.
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.LoadingElbowActivation_DeviceEv, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ELBOW_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
                     observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
                 }
@@ -177,13 +177,13 @@ namespace DiagnosticGui.ViewModels
                 {
                     // Marks where this operation starts in the log, for the device event exported
                     // at the end.
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.SavingElbowCorrection_DeviceEv);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ELBOW_SAVE);
                     if (resourceUtil.IsElbowCorrectionSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string reason))
                     {
                         observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
                         // Reads the elbow correction attributes from the device and writes them to
                         // the output file named for the elbow correction type.
-                        recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(FileTypeEnum.ElbowCorrection), true, false, FileTypeEnum.ElbowCorrection);
+                        recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(FileTypeEnum.ELBOW_EXPORT_FILE), true, false, FileTypeEnum.ELBOW_EXPORT_FILE);
                         observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
                     }
                     else
@@ -192,7 +192,7 @@ namespace DiagnosticGui.ViewModels
                     }
 
 
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.SavingElbowActivation_DeviceEv, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ELBOW_SAVE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
                 }
                 catch (Exception e)
@@ -217,7 +217,7 @@ namespace DiagnosticGui.ViewModels
                 try
                 {
 
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.WritingPipeConfig_DeviceEv);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.PIPECONFIG_WRITE);
                     // access level service
                     if (accessLevelService.CurrentAccess <= 0)
                     {
@@ -318,7 +318,7 @@ namespace DiagnosticGui.ViewModels
                     dataField = new DataField("LastConfigUpdateDay");
                     dataService.WriteAttribute(dataField, selValue, false, out msgType);
 
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.WritingPipeConfig_DeviceEv, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.PIPECONFIG_WRITE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
                     // get the stuff we need to display
                     dataService.ReadAttribute("velocityTableNum", out var clsDataContainer, out var returnType);
@@ -569,12 +569,12 @@ namespace DiagnosticGui.ViewModels
 
             try
             { 
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.LoadingPipeConfig_DeviceEv);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.PIPECONFIG_LOAD);
 
                 applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
 
                 // write all attributes from file to device, and wait for the type of write to report back.
-                if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.PipeConfig))
+                if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.EXPORT_FILE_RELOAD))
                 {
                   clsConfig.OutputFunction("RELOAD_SUCCESS");  
                 }
@@ -583,7 +583,7 @@ namespace DiagnosticGui.ViewModels
                   clsConfig.OutputFunction("RELOAD_FAILED");
                 }
 
-                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.LoadingPipeConfig_DeviceEv, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.PIPECONFIG_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
                 applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
             }
