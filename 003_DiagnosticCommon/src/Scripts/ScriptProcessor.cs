@@ -484,10 +484,9 @@ namespace Diagnostic.Common.Scripts
 
                 LogFile.LogInfo(Function, "Entered text: " + input);
 
-                // An empty payload and false are passed, and only RESPONSE or MWA_MSG counts as
-                // success.
+                // An empty payload and false are passed, and only WRITE_ACK counts as success.
                 ProtocolMsgType responseType = (ProtocolMsgType)DataService.WriteAttribute(attribute, value, new byte[0], false);
-                if (responseType== ProtocolMsgType.RESPONSE || responseType == ProtocolMsgType.MWA_MSG)
+                if (responseType== ProtocolMsgType.WRITE_ACK)
                 {
                     resultString = "WRITE  of '" + key.Trim() + "',  Value: '" + value.Trim() + "' successful.";
                     LogFile.LogInfo("", true);

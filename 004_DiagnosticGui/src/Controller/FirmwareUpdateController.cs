@@ -1332,7 +1332,7 @@ namespace DiagnosticGui.Controller
                     LogFile.LogInfo(function, clsConfig.PadLead("Response", 30) + sendResponse.ToString(), true, false);
                     // Any response other than ACK stops the remaining parts from being sent, and
                     // the method returns false.
-                    if (sendResponse != ProtocolMsgType.ACK)
+                    if (sendResponse != ProtocolMsgType.WRITE_ACK)
                     {
                         LogFile.LogInfo(function, " - WRITE FAILED, CANNOT CONTINUE...", false, false);
                         boolSuccess = false;

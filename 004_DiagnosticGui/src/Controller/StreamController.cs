@@ -154,7 +154,7 @@ namespace DiagnosticGui.Controller
                         out wrongReadWriteLevelAlsoErrorMessage))
                     {
                         LogFile.LogWarning(function, wrongReadWriteLevelAlsoErrorMessage, false, false);
-                        this.userMessageService.ShowAccessLevelError(AccessLevelOperation.CSV, wrongReadWriteLevelAlsoErrorMessage, errorType, this.accessLevelService.CurrentAccess);
+                        this.userMessageService.ShowAccessLevelError(AccessLevelOperation.STREAM, wrongReadWriteLevelAlsoErrorMessage, errorType, this.accessLevelService.CurrentAccess);
                         return;
                     }
 

@@ -289,7 +289,7 @@ namespace DiagnosticGui.Service
                 applicationService.DeviceDetails.SerialNumber = Communication.msDefaultSerialNumber;
                 applicationService.DeviceDetails.ModelNumber = Communication.msDefaultModelNumber;
                 applicationService.DeviceDetails.DaugtherCardVersion = string.Empty;
-                clsGlobals.DeviceMeterType = MeterType.METER_TYPE_NOT_SET;
+                clsGlobals.DeviceMeterType = MeterType.NONE;
 
                 applicationNotifier.Notify(Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
 
@@ -369,13 +369,13 @@ namespace DiagnosticGui.Service
                         {
                             // Basic access turns factory mode on and any other level turns it off;
                             // failures are only logged, and only when a message came back.
-                            if (!clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.Connect, accessLevelService.CurrentAccess, Communication, dataService.Database, out string psMsg) && psMsg.Length > 0)
+                            if (!clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.DEVICE_CONNECTION, accessLevelService.CurrentAccess, Communication, dataService.Database, out string psMsg) && psMsg.Length > 0)
                             {
                                 LogFile.LogWarning(sFunctionName, "Error Setting Factory Mode ON: " + psMsg);
                             }
                         }
                         else if (accessLevelService.CurrentAccess != UserInterfaceAccessLevel.AccessBasic
-                            && !clsConfig.DetectAndSetFactoryPassword(false, ProgramAction.Connect, accessLevelService.CurrentAccess, Communication, dataService.Database, out string miscMsg)
+                            && !clsConfig.DetectAndSetFactoryPassword(false, ProgramAction.DEVICE_CONNECTION, accessLevelService.CurrentAccess, Communication, dataService.Database, out string miscMsg)
                             && miscMsg.Length > 0)
                         {
                             LogFile.LogWarning(sFunctionName, "Error Setting Factory Mode OFF: " + miscMsg);

@@ -106,7 +106,7 @@ namespace DiagnosticGui.ViewModels
                 {
                     AlarmWarningItemViewModel alarmLogempty = new AlarmWarningItemViewModel();
                     alarmLogempty.Value = "No Alarm or Warning at this time";
-                    alarmLogempty.Type = AlarmWarningType.Default;
+                    alarmLogempty.Type = AlarmWarningType.None;
                     Application.Current?.Dispatcher.Invoke(() => {
                         AlarmWarnings.Add(alarmLogempty);
                     });

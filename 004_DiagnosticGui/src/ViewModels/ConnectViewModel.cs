@@ -474,7 +474,7 @@ namespace DiagnosticGui.ViewModels
                     {
                         string attributeToBeWritten = "mfgLastCompletedStep";
                         string valueToBeWritten = newStepComplete;
-                        ProtocolMsgType msgStatus = ProtocolMsgType.NoType;
+                        ProtocolMsgType msgStatus = ProtocolMsgType.ERROR;
                         DataField dataField = new DataField(attributeToBeWritten);
 
                         if (clsConfig.IsValidInteger(newStepComplete))
@@ -611,14 +611,14 @@ namespace DiagnosticGui.ViewModels
                          */
                         applicationNotifier.Notify(
                             communicationService.Communication.IsConnected
-                                ? ApplicationStates.Synchronizing
-                                : ApplicationStates.Idling);
+                                ? ApplicationStates.CONNECTED
+                                : ApplicationStates.DISCONNECTED);
                         ExportAttributesWrapper(path);
                         DeviceEvents.ExportDeviceEvent(function, DeviceOperation.EXPORT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                         applicationNotifier.Notify(
                             communicationService.Communication.IsConnected
-                                ? ApplicationStates.Synchronizing
-                                : ApplicationStates.Idling);
+                                ? ApplicationStates.CONNECTED
+                                : ApplicationStates.DISCONNECTED);
                     }
                     catch (Exception ex)
                     {

@@ -398,7 +398,7 @@ namespace DiagnosticGui.ViewModels
                 // refesh device events saved / viewed
                 DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.RELOAD);
 
-                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
 
                 // read all attributes from file
                 if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.EXPORT_FILE_RELOAD))
@@ -412,7 +412,7 @@ namespace DiagnosticGui.ViewModels
 
                 DeviceEvents.ExportDeviceEvent(function, DeviceOperation.RELOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
-                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
             }
             catch (Exception ex)
             {
@@ -433,7 +433,7 @@ namespace DiagnosticGui.ViewModels
                 {
                     DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.INITIALIZE);
 
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     // The busy state is set after the first notify and cleared before the device
                     // event is exported.
                     UiServices.SetBusyState();
@@ -450,7 +450,7 @@ namespace DiagnosticGui.ViewModels
                     UiServices.ClearBusyState();
                     DeviceEvents.ExportDeviceEvent(function, DeviceOperation.INITIALIZE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 }
                 catch (Exception ex)
                 {
@@ -536,7 +536,7 @@ namespace DiagnosticGui.ViewModels
                 if (!dataService.Database.ConfirmAllAttributesAreReadableWritableForAccessLevel(accessLevelService.CurrentAccess, readAccessPermission, recordFile.Registers, false, out var missingPermissionAttribute))
                 {
                     LogFile.LogWarning(function, missingPermissionAttribute);
-                    UserMessageService.ShowAccessLevelError(AccessLevelOperation.LoadAttributes, missingPermissionAttribute, groupOfParameters, accessLevelService.CurrentAccess);
+                    UserMessageService.ShowAccessLevelError(AccessLevelOperation.RECORD, missingPermissionAttribute, groupOfParameters, accessLevelService.CurrentAccess);
                     // On refusal only Start is enabled again; Stop stays disabled because no
                     // thread was started.
                     IsStartEnabled = true;
@@ -556,7 +556,7 @@ namespace DiagnosticGui.ViewModels
             // refuses or an exception is caught, IsActive ends false and Stop stays disabled.
             ApplicationService.DataLoggingDetails.IsActive = threadStartSuccessful;
             IsStopEnabled = ApplicationService.DataLoggingDetails.IsActive;
-            applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+            applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
         }
 
         private Task OnStopRecording()
@@ -596,7 +596,7 @@ namespace DiagnosticGui.ViewModels
                 try
                 {
                     DeviceEvents.ExportDeviceEvent(function, DeviceOperation.RECORDING_STOP, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 }
                 catch (Exception ex)
                 {
@@ -615,10 +615,10 @@ namespace DiagnosticGui.ViewModels
                 try
                 {
                     DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.EXPORT);
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     ExportAttributesWrapper();
                     DeviceEvents.ExportDeviceEvent(function, DeviceOperation.EXPORT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 }
                 catch (Exception ex)
                 {
@@ -675,7 +675,7 @@ namespace DiagnosticGui.ViewModels
                         returnFileName = "";
                         var Report = new List<string>();
                         // The order of this array sets the order of the sections in the report.
-                        var parseAttributeList = new[] { AttributeItem.CalcFunc, AttributeItem.InputFunc, AttributeItem.OutputFunc, AttributeItem.DisplayFunc, AttributeItem.Def, AttributeItem.INIT, AttributeItem.FieldWidth };
+                        var parseAttributeList = new[] { AttributeItem.ACCESS_LEVEL, AttributeItem.PICK_LIST, AttributeItem.TAG_SET, AttributeItem.MFG_WRITE_STATE, AttributeItem.SIM_DEFAULT, AttributeItem.SIM_TYPE, AttributeItem.SIM_RANGE };
                         foreach (var parseAttribute in parseAttributeList)
                         {
                             if (!dataService.Database.GenerateAttributeColumnReport(parseAttribute, dataService.Database, false, out var cntNonDefault, out var attributeReportStrings))
@@ -801,7 +801,7 @@ namespace DiagnosticGui.ViewModels
                 if (!dataService.Database.ConfirmAllAttributesAreReadableWritableForAccessLevel(accessLevelService.CurrentAccess, readAccessPermission, recordFile.Registers, false, out var missingPermissionAttribute))
                 {
                     LogFile.LogWarning(function, missingPermissionAttribute);
-                    UserMessageService.ShowAccessLevelError(AccessLevelOperation.LoadAttributes, missingPermissionAttribute, groupOfParameters, accessLevelService.CurrentAccess);
+                    UserMessageService.ShowAccessLevelError(AccessLevelOperation.RECORD, missingPermissionAttribute, groupOfParameters, accessLevelService.CurrentAccess);
                     IsStartEnabled = true;
                 }
                 else
@@ -817,7 +817,7 @@ namespace DiagnosticGui.ViewModels
 
             ApplicationService.DataLoggingDetails.IsActive = threadStartSuccessful;
             IsStopEnabled = ApplicationService.DataLoggingDetails.IsActive;
-            applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+            applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
         }
 
         private async Task OnDownloadDataLog()

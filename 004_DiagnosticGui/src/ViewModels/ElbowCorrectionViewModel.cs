@@ -85,7 +85,7 @@ namespace DiagnosticGui.ViewModels
                 // The state is set to ELBOW_CORRECTION only while connected, and to UNKNOWN
                 // otherwise. The same check is repeated after the operation, since the connection
                 // can drop during it.
-                observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.ELBOW_CORRECTION : ApplicationStates.UNKNOWN);
+                observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 if (resourceUtil.IsElbowCorrectionSupported(ApplicationService.DeviceDetails.FirmwareVersion, out var elbowCorrectionNotSupportedReason))
                 {
                     if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.ELBOW_EXPORT_FILE))
@@ -105,7 +105,7 @@ namespace DiagnosticGui.ViewModels
                     LogFile.LogWarning(function, $"Elbow Correction Not Supported: {elbowCorrectionNotSupportedReason}");
                 }
                 DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ELBOW_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
-                observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.ELBOW_CORRECTION : ApplicationStates.UNKNOWN);
+                observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
             }
             catch (System.Exception ex)
             {
@@ -129,9 +129,9 @@ namespace DiagnosticGui.ViewModels
                     DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ELBOW_SAVE);
                     if (resourceUtil.IsElbowCorrectionSupported(ApplicationService.DeviceDetails.FirmwareVersion, out var elbowCorrectionNotSupportedReason))
                     {
-                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.ELBOW_CORRECTION : ApplicationStates.UNKNOWN);
+                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                         recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(Diagnostic.Common.Constants.FileTypeEnum.ELBOW_EXPORT_FILE), true, false, FileTypeEnum.ELBOW_EXPORT_FILE);
-                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.ELBOW_CORRECTION : ApplicationStates.UNKNOWN);
+                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     }
                     else
                     {

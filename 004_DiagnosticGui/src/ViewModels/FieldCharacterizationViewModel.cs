@@ -136,7 +136,7 @@ namespace DiagnosticGui.ViewModels
                 // The application state is set from the live connection before the write and set
                 // again afterwards, so the screen reflects any connect or disconnect that happens
                 // during the file write.
-                observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.COMMUNICATION : ApplicationStates.IDLE);
+                observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
 
                 if (resourceUtil.IsFieldCharacterizationSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string message))
                 {
@@ -166,7 +166,7 @@ namespace DiagnosticGui.ViewModels
                 // The event is exported whether or not the load succeeded or was supported, but
                 // not when an exception is thrown, because the catch block skips it.
                 DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIELD_CHAR_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
-                observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.COMMUNICATION : ApplicationStates.IDLE);
+                observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
             }
             catch (Exception exception)
             {
@@ -190,9 +190,9 @@ namespace DiagnosticGui.ViewModels
 
                     if (resourceUtil.IsFieldCharacterizationSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string message))
                     {
-                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.COMMUNICATION : ApplicationStates.IDLE);
+                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                         recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(FileTypeEnum.FIELDCHAR_EXPORT_FILE), true, false, FileTypeEnum.FIELDCHAR_EXPORT_FILE, false);
-                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.COMMUNICATION : ApplicationStates.IDLE);
+                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     }
                     else
                     {

@@ -114,12 +114,12 @@ namespace DiagnosticGui.ViewModels
                 DeviceEvents.UpdateLogStartLocation(currentMethodName, DeviceOperation.ACCESS_LEVEL);
 
                 initialUserIndex = accessLevelService.CurrentAccess;
-                if (clsConfig.PromptForUserCredentials(windowService, ProgramAction.USER_CONTEXT_CHG_PROMPT,
+                if (clsConfig.PromptForUserCredentials(windowService, ProgramAction.USER_LOGIN,
                     accessLevelService.CurrentAccess, ref foundUserIndex))
                 {
                     if (accessLevelService.CurrentAccess != foundUserIndex)
                     {
-                        LogFile.LogWarning(currentMethodName, $"{ProgramAction.USER_CONTEXT_CHG_PROMPT}, " +
+                        LogFile.LogWarning(currentMethodName, $"{ProgramAction.USER_LOGIN}, " +
                             $"Changing User Context; Old: {accessLevelService.CurrentAccess}, New: {foundUserIndex}");
                         accessLevelService.ChangeAccessLevel(foundUserIndex);
                     }
@@ -142,7 +142,7 @@ namespace DiagnosticGui.ViewModels
                 // was already FACTORY.
                 if (accessLevelService.CurrentAccess == UserInterfaceAccessLevel.FACTORY)
                 {
-                    if (clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.FACTORY_MODE_CHG, accessLevelService.CurrentAccess,
+                    if (clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.USER_LOGIN, accessLevelService.CurrentAccess,
                                     communicationService.Communication, dataService.Database, out newPath) == false)
                     {
                         // A failed call with an empty newPath is not logged.
@@ -159,7 +159,7 @@ namespace DiagnosticGui.ViewModels
                     if (accessLevelService.CurrentAccess != UserInterfaceAccessLevel.FACTORY &&
                         initialUserIndex == UserInterfaceAccessLevel.FACTORY)
                     {
-                        if (clsConfig.DetectAndSetFactoryPassword(false, ProgramAction.FACTORY_MODE_CHG,
+                        if (clsConfig.DetectAndSetFactoryPassword(false, ProgramAction.USER_LOGIN,
                                         accessLevelService.CurrentAccess, communicationService.Communication,
                                         dataService.Database, out newPath) == false)
                         {

@@ -168,7 +168,7 @@ namespace DiagnosticGui.ViewModels
 
                 // The state is published before and after loading, each time from the connection
                 // status at that moment: Ready when connected, Offline otherwise.
-                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Ready : ApplicationStates.Offline);
+                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
 
                 // The load is awaited on the caller's context rather than started on a worker
                 // task. A reading is requested only when the wrapper returns true.
@@ -178,7 +178,7 @@ namespace DiagnosticGui.ViewModels
                 }
 
                 DeviceEvents.ExportDeviceEvent(function, DeviceOperation.MPC_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
-                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Ready : ApplicationStates.Offline);
+                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
             }
             catch (Exception ex)
             {
@@ -214,7 +214,7 @@ namespace DiagnosticGui.ViewModels
                         // A reading is requested only while no calibration update is running (Idle
                         // or Complete). In any other state the request is dropped with a warning,
                         // not queued.
-                        if (recordOperationsService.MPCState == MPCState.Idle || recordOperationsService.MPCState == MPCState.Complete)
+                        if (recordOperationsService.MPCState == MPCState.NOT_USED || recordOperationsService.MPCState == MPCState.TIMER_COMPLETE)
                         {
                             recordOperationsService.MPCReadingPending = true;
                         }

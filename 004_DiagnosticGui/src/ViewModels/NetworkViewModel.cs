@@ -118,7 +118,7 @@ namespace DiagnosticGui.ViewModels
             // parts. The ToolTip values are sample entries for the user.
             this.categories = new Dictionary<NetworkMode, IList<object>>()
             {
-                { NetworkMode.NetCfgMstpMode, new List<object>()
+                { NetworkMode.BACNET_MS_TP, new List<object>()
                 {
                     new LabelDate() { Label = "Set Date", Value = new Tuple<string, string, string>("curDateYear", "curDateMonth", "curDateDay") },
                     new LabelTime() { Label = "Set Time", Value = new Tuple<string, string, string>("curTimeHour", "curTimeMinute", "curTimeSecond") },
@@ -131,7 +131,7 @@ namespace DiagnosticGui.ViewModels
                 }
                 },
                 {
-                    NetworkMode.NetCfgBacnetMode, new List<object>()
+                    NetworkMode.BACNET_TCP_NA, new List<object>()
                     {
                         new LabelDate() { Label = "Set Date", Value = new Tuple<string, string, string>("curDateYear", "curDateMonth", "curDateDay") },
                         new LabelTime() { Label = "Set Time", Value = new Tuple<string, string, string>("curTimeHour", "curTimeMinute", "curTimeSecond") },
@@ -144,7 +144,7 @@ namespace DiagnosticGui.ViewModels
                     }
                 },
                 {
-                    NetworkMode.NetCfgBIPMode, new List<object>()
+                    NetworkMode.BACNET_IP, new List<object>()
                     {
                         new LabelDate() { Label = "Set Date", Value = new Tuple<string, string, string>("curDateYear", "curDateMonth", "curDateDay") },
                         new LabelTime() { Label = "Set Time", Value = new Tuple<string, string, string>("curTimeHour", "curTimeMinute", "curTimeSecond") },
@@ -158,7 +158,7 @@ namespace DiagnosticGui.ViewModels
                     }
                 },
                 {
-                    NetworkMode.NetCfgRTUMode, new List<object>()
+                    NetworkMode.MODBUS_RTU, new List<object>()
                     {
                         new LabelDate() { Label = "Set Date", Value = new Tuple<string, string, string>("curDateYear", "curDateMonth", "curDateDay") },
                         new LabelTime() { Label = "Set Time", Value = new Tuple<string, string, string>("curTimeHour", "curTimeMinute", "curTimeSecond") },
@@ -172,7 +172,7 @@ namespace DiagnosticGui.ViewModels
                     }
                 },
                 {
-                    NetworkMode.NetCfgTCPMode, new List<object>()
+                    NetworkMode.MODBUS_TCP, new List<object>()
                     {
                         new LabelDate() { Label = "Set Date", Value = new Tuple<string, string, string>("curDateYear", "curDateMonth", "curDateDay") },
                         new LabelTime() { Label = "Set Time", Value = new Tuple<string, string, string>("curTimeHour", "curTimeMinute", "curTimeSecond") },

@@ -131,7 +131,7 @@ namespace DiagnosticGui.ViewModels
                     // Records the log position before the operation so ExportDeviceEvent can
                     // export only the log lines written since then.
                     DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ELBOW_LOAD);
-                    observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     // Elbow correction depends on the firmware version; when it is not supported,
                     // the reason is logged and nothing is written.
                     if (resourceUtil.IsElbowCorrectionSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string reason))
@@ -158,7 +158,7 @@ namespace DiagnosticGui.ViewModels
                     // The device event is exported whether or not the load ran or succeeded.
                     DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ELBOW_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
-                    observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 }
                 catch (Exception e)
                 {
@@ -180,11 +180,11 @@ namespace DiagnosticGui.ViewModels
                     DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ELBOW_SAVE);
                     if (resourceUtil.IsElbowCorrectionSupported(ApplicationService.DeviceDetails.FirmwareVersion, out string reason))
                     {
-                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                         // Reads the elbow correction attributes from the device and writes them to
                         // the output file named for the elbow correction type.
                         recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(ApplicationService.GetOutputFilename(FileTypeEnum.ELBOW_EXPORT_FILE), true, false, FileTypeEnum.ELBOW_EXPORT_FILE);
-                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                        observerNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     }
                     else
                     {
@@ -571,7 +571,7 @@ namespace DiagnosticGui.ViewModels
             { 
                 DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.PIPECONFIG_LOAD);
 
-                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
 
                 // write all attributes from file to device, and wait for the type of write to report back.
                 if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.EXPORT_FILE_RELOAD))
@@ -585,7 +585,7 @@ namespace DiagnosticGui.ViewModels
 
                 DeviceEvents.ExportDeviceEvent(function, DeviceOperation.PIPECONFIG_LOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
-                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
             }
             catch (Exception e)
             {

@@ -13,7 +13,7 @@ namespace DiagnosticGui.ViewModels.Menu
 
         private string info;
 
-        public HintType Type => HintType.TEXT;
+        public HintType Type => HintType.Operation;
         public string Hint
         {
             get => hint;
