@@ -570,12 +570,13 @@ namespace Diagnostic.Common.Data
           string stringMaXimumFirmware = thisline[(int)E_AttributeCSVData.MAXIMUM_FIRMWARE_VERSION];
 
           string sWriteState = thisline[(int)E_AttributeCSVData.WRITE_STATE];
+          string sPickList = thisline[(int)E_AttributeCSVData.PICK_LIST_COLUMN];
 
           PickList cPickList = null;
           // The pick list is resolved against dbPickLists, so pick lists must be loaded before
-          // this method runs. sWriteState is passed by ref and may be rewritten before the
+          // this method runs. sPickList is passed by ref and may be rewritten before the
           // DataField gets it.
-          clsPickLists.ProcessPickList(dbPickLists, stringNameNoSpaces + "," + clsConfig.GetDescriptionForIDList(cID), ref sWriteState, ref cPickList, THIS_METHOD, out List<string> lsErrors);
+          clsPickLists.ProcessPickList(dbPickLists, stringNameNoSpaces + "," + clsConfig.GetDescriptionForIDList(cID), ref sPickList, ref cPickList, THIS_METHOD, out List<string> lsErrors);
           // Pick list problems are only logged. The attribute is still loaded, with whatever
           // cPickList holds.
           if (lsErrors.Count > 0)
@@ -588,7 +589,6 @@ namespace Diagnostic.Common.Data
           }
 
           string sAccessLevel = thisline[(int)E_AttributeCSVData.ACCESS_LEVEL_COLUMN];
-          string sPickList = thisline[(int)E_AttributeCSVData.PICK_LIST_COLUMN];
           string sTags = thisline[(int)E_AttributeCSVData.TAG_COLUMN];
           string sSimDefault = thisline[(int)E_AttributeCSVData.SIMULATION_DEFAULT];
 
@@ -609,11 +609,11 @@ namespace Diagnostic.Common.Data
             boolAttrIsElbow,
             stringMinimumFirmware,
             stringMaXimumFirmware,
-            sWriteState,
-            cPickList,
-            sAccessLevel,
             sPickList,
+            cPickList,
             sTags,
+            sAccessLevel,
+            sWriteState,
             boolAttributeFlushBetweenWeights,
             sSimDefault,
             eSimulationType,
