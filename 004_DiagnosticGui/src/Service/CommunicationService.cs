@@ -365,16 +365,16 @@ namespace DiagnosticGui.Service
                             ManufacturingStep.InitializeManufacturingData(sFunctionName, applicationService.ManufacturingDetails);
                         }
 
-                        if (accessLevelService.CurrentAccess == UserInterfaceAccessLevel.AccessBasic)
+                        if (accessLevelService.CurrentAccess == UserInterfaceAccessLevel.FACTORY)
                         {
-                            // Basic access turns factory mode on and any other level turns it off;
+                            // FACTORY access turns factory mode on and any other level turns it off;
                             // failures are only logged, and only when a message came back.
                             if (!clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.DEVICE_CONNECTION, accessLevelService.CurrentAccess, Communication, dataService.Database, out string psMsg) && psMsg.Length > 0)
                             {
                                 LogFile.LogWarning(sFunctionName, "Error Setting Factory Mode ON: " + psMsg);
                             }
                         }
-                        else if (accessLevelService.CurrentAccess != UserInterfaceAccessLevel.AccessBasic
+                        else if (accessLevelService.CurrentAccess != UserInterfaceAccessLevel.FACTORY
                             && !clsConfig.DetectAndSetFactoryPassword(false, ProgramAction.DEVICE_CONNECTION, accessLevelService.CurrentAccess, Communication, dataService.Database, out string miscMsg)
                             && miscMsg.Length > 0)
                         {
@@ -1206,7 +1206,7 @@ namespace DiagnosticGui.Service
             try
             {
                 clsIDList[] AttribIDsToReadAndCheck = { clsAttributeIDs.MacIDIDs };
-                AttributeDataType[] Datatype = { AttributeDataType.DataTypeRestoreLast };
+                AttributeDataType[] Datatype = { AttributeDataType.DATA_TYPE_TBD };
                 clsDataContainer[] readValue = new clsDataContainer[1];
                 ProtocolMsgType[] PrMsgs = new ProtocolMsgType[1];
 

@@ -142,7 +142,7 @@ namespace DiagnosticGui.ViewModels
                     {
                         var operation = "Insufficient Access level ";
                         var message = "Writing Pipe configuration";
-                        userMessageService.ShowAccessLevelError(AccessLevelOperation.Write, operation, message,
+                        userMessageService.ShowAccessLevelError(AccessLevelOperation.RELOAD, operation, message,
                             accessLevelService.CurrentAccess);
                         return;
                     }

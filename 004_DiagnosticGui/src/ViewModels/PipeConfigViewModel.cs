@@ -223,7 +223,7 @@ namespace DiagnosticGui.ViewModels
                     {
                         var title = "Insufficient Access level ";
                         var Operation = "Writing Pipe configuration";
-                        userMessageService.ShowAccessLevelError(AccessLevelOperation.Read, title, Operation, accessLevelService.CurrentAccess);
+                        userMessageService.ShowAccessLevelError(AccessLevelOperation.RELOAD, title, Operation, accessLevelService.CurrentAccess);
                         return;
                     }
                     // A configurator name must have at least three characters. Shorter names are
@@ -563,7 +563,7 @@ namespace DiagnosticGui.ViewModels
             {
                 var title = "Insufficient Access level ";
                 var Operation = "Loading Pipe configuration";
-                userMessageService.ShowAccessLevelError(AccessLevelOperation.Read, title, Operation, accessLevelService.CurrentAccess);
+                userMessageService.ShowAccessLevelError(AccessLevelOperation.RELOAD, title, Operation, accessLevelService.CurrentAccess);
                 return;
             }
 

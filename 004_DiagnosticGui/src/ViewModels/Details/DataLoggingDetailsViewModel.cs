@@ -143,7 +143,7 @@ namespace DiagnosticGui.ViewModels.Details
         /// </summary>
         private int waveformWaveformSequenceCount = 1;
         private int waveformWaveformReadCount = 1;
-        private ReloadArchiveSelection archiveSelection = ReloadArchiveSelection.PVs;
+        private ReloadArchiveSelection archiveSelection = ReloadArchiveSelection.ALL;
 
         public DataLoggingDetailsViewModel(IDataService dataService)
         {
