@@ -291,10 +291,10 @@ namespace DiagnosticGui.Service
 
         public IEnumerable<string> GetMultipointCalibrationAttributes()
         {
-            // DeviceType.None and any type not listed give an empty list, not an exception.
+            // DeviceType.NONE and any type not listed give an empty list, not an exception.
             switch (clsGlobals.DeviceType)
             {
-                case DeviceType.None:
+                case DeviceType.NONE:
                     return Array.Empty<string>();
 
                 case DeviceType.Sigma_8:
