@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
+using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
 using Diagnostic.Common.Logging;
 using Diagnostic.Common.States;
@@ -39,6 +40,11 @@ namespace Diagnostic.Simulation.Device
 		private const string StreamingDurationAttribute = "streamingduration";
 		private const string StreamingVariableCountAttribute = "streamingvariablecount";
 		private const string StreamingVariableAttribute = "streamingvariable";
+		/// <summary>
+		/// The identity attributes the program reads when it connects.
+		/// </summary>
+		private const string VendorIdAttribute = "vendorid";
+		private const string DeviceTypeAttribute = "devicetype";
 
 		private readonly Func<clsCSVDatabase> database;
 		private readonly ResponseController responseController;
@@ -206,9 +212,9 @@ namespace Diagnostic.Simulation.Device
 		{
 			if (dataField.cIDList.Equals(clsAttributeIDs.MacIDIDs))
 				return writeMac;
-			if (dataField.cIDList.Equals(clsAttributeIDs.VendorIDIDs))
+			if (dataField.strNameLowercase == VendorIdAttribute)
 				return writeVendor;
-			if (dataField.cIDList.Equals(clsAttributeIDs.DeviceTypeIDs))
+			if (dataField.strNameLowercase == DeviceTypeAttribute)
 				return writeDeviceType;
 			return writeSimulationValues;
 		}
