@@ -13,6 +13,10 @@ using Diagnostic.Common.Logging;
 using Diagnostic.Common.Services;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.States;
+using Diagnostic.Common.Util;
+using Diagnostic.Common.Util.Abstract;
+using Diagnostic.Simulation.Communication.Port;
+using Prism.Unity;
 using Xunit;
 
 namespace Diagnostic.Tests
@@ -193,6 +197,52 @@ namespace Diagnostic.Tests
             // Writable from manufacturing step 10 on; the device has no step yet.
             Assert.False(service.WriteAttribute(new DataField("metertag"), "7", true, out _));
             Assert.Equal(2, port.Requests.Count);
+        }
+
+        [Fact]
+        public void IdentityIsReadFromTheSimulatedMeter()
+        {
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
+            var service = new DataService(null, access, null);
+            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
+            database.dbMain = new Dictionary<string, DataField>();
+            database.dbAttributesByCIA = new Dictionary<string, DataField>();
+            void Add(string name, clsIDList ids, AttributeDataType type, int length, string value)
+            {
+                var field = Field(name, ids, "");
+                field.eDataType = type;
+                field.intDataLength = length;
+                field.simDefault = value;
+                field.simType = SimulationType.F;
+                database.dbMain.Add(field.strNameLowercase, field);
+                database.dbAttributesByCIA.Add(clsConfig.GetDescriptionForIDList(ids), field);
+            }
+            Add("macid", clsAttributeIDs.MacIDIDs, AttributeDataType.DATA_TYPE_UINT8, 1, "10");
+            Add("vendorid", new clsIDList(3, 1, 2), AttributeDataType.DATA_TYPE_UINT8, 1, "1");
+            Add("devicetype", new clsIDList(3, 1, 3), AttributeDataType.DATA_TYPE_UINT8, 1, "2");
+            Add("firmwareversion", new clsIDList(3, 1, 4), AttributeDataType.DATA_TYPE_BYTEARRAY, 3, "1.1.9");
+            Add("serialnumber", new clsIDList(3, 1, 5), AttributeDataType.DATA_TYPE_STRING, 16, "SN1234");
+            Add("modelnumber", new clsIDList(3, 1, 6), AttributeDataType.DATA_TYPE_STRING, 16, "M-100");
+            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
+            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            var container = new UnityContainerExtension();
+            container.RegisterInstance(typeof(IResourceUtil), new ResourceUtil());
+            var link = new clsCommunications(new SerialPortSimulation(service, container), 255, null, access, service, null);
+            service.SetCurrentConnection(link);
+            DeviceType detected = DeviceType.NONE;
+            link.DeviceDetected += (sender, args) => detected = args.Type;
+
+            Assert.True(link.OpenPort("COM0", 115200));
+            Assert.True(link.ReadDefaultData());
+
+            Assert.Equal((byte) 10, link.mbDefaultMacID);
+            Assert.Equal(VendorID.DRANOVIA, link.meDefaultVendorID);
+            Assert.Equal("1.1.9", link.msDefaultFirmwareVersion);
+            Assert.Equal(("SN1234", "M-100"), (link.msDefaultSerialNumber, link.msDefaultModelNumber));
+            Assert.Equal(DeviceType.MAGNETIC_PLATFORM, detected);
+            Assert.Equal(DeviceType.MAGNETIC_PLATFORM, clsGlobals.DeviceType);
+            Assert.True(service.ReadAttribute("serialnumber", out var serial, out _));
+            Assert.Equal("SN1234", serial.Stringtype);
         }
 
         private static DataField Field(string name, clsIDList ids, string writeState)
