@@ -326,7 +326,8 @@ namespace Diagnostic.Common.Services
         #region Private Methods
 
         /// <summary>
-        /// An .enc file is decrypted to a file beside it, loaded, and that file is deleted again.
+        /// An .enc file is decrypted to a file beside it, loaded, and that file is deleted again;
+        /// null when it cannot be decrypted (no key imported, damaged file).
         /// </summary>
         private clsCSVDatabase LoadDatabase(string path, string firmwareVersion)
         {
@@ -336,7 +337,17 @@ namespace Diagnostic.Common.Services
                 return new clsCSVDatabase(path, firmwareVersion, userMessageService, accessLevelService);
             }
 
-            string decrypted = cryptoService.DecryptFile(new FileInfo(path), CancellationToken.None).Result;
+            string decrypted;
+            try
+            {
+                decrypted = cryptoService.DecryptFile(new FileInfo(path), CancellationToken.None).Result;
+            }
+            catch (Exception ex)
+            {
+                LogFile.LogError(sFn, "Unable to decrypt the attribute database '" + path + "'", ex);
+                return null;
+            }
+
             try
             {
                 return new clsCSVDatabase(decrypted, firmwareVersion, userMessageService, accessLevelService);
