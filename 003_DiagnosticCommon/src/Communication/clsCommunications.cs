@@ -468,7 +468,17 @@ namespace Diagnostic.Common.Communication
                         switch (mtResult)
                         {
                             case ProtocolMsgType.READ:
-                                cDataContainer = new clsDataContainer(payload, eDataType);
+                                try
+                                {
+                                    cDataContainer = new clsDataContainer(payload, eDataType);
+                                }
+                                catch (ArgumentException ex)
+                                {
+                                    // The reply is shorter than the attribute's data type.
+                                    LogFile.LogError(sFn, "'" + name + "' reply does not hold a " + eDataType, ex);
+                                    mtResult = ProtocolMsgType.ERROR;
+                                    return false;
+                                }
                                 return true;
                             case ProtocolMsgType.WRITE_ACK:
                                 return true;
