@@ -47,9 +47,8 @@ namespace Diagnostic.Common
         /// bootloader version, every other device a firmware version.
         /// </summary>
         public static readonly string[] DeviceTypeFirmwareVersionLabels =
-            Enum.GetValues(typeof(DeviceType)).Cast<DeviceType>()
-                .OrderBy(x => (int)x)
-                .Select(x => (x == DeviceType.BOOTLOADER_SAME70 || x == DeviceType.BOOTLOADER_STM32) ? "Bootloader Version" : "Firmware Version")
+            Enumerable.Range(0, Enum.GetValues(typeof(DeviceType)).Cast<int>().Max() + 1)
+                .Select(x => ((DeviceType)x == DeviceType.BOOTLOADER_SAME70 || (DeviceType)x == DeviceType.BOOTLOADER_STM32) ? "Bootloader Version" : "Firmware Version")
                 .ToArray();
 
         #endregion
