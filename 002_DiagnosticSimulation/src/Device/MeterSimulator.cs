@@ -221,7 +221,17 @@ namespace Diagnostic.Simulation.Device
 
 		private void OnWrite(IList<byte> frame, DataField dataField)
 		{
-			if (!responseController.WriteValue(frame, dataField))
+			bool written;
+			try
+			{
+				written = responseController.WriteValue(frame, dataField);
+			}
+			catch (Exception error)
+			{
+				fault = error;
+				written = false;
+			}
+			if (!written)
 			{
 				stateMachine.Fire(DeviceCommands.ERROR);
 				return;
