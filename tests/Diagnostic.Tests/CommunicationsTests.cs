@@ -171,15 +171,7 @@ namespace Diagnostic.Tests
         public void DataServiceReadsAndWritesWithinTheAttributeRules()
         {
             var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
-            var service = new DataService(null, access, null);
-            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
-            database.dbMain = new Dictionary<string, DataField>
-            {
-                ["pipesize"] = Field("PipeSize", PipeSize, ""),
-                ["metertag"] = Field("MeterTag", new clsIDList(204, 1, 12), ">=10")
-            };
-            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
-            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            var service = Service(access, Field("PipeSize", PipeSize, ""), Field("MeterTag", new clsIDList(204, 1, 12), ">=10"));
             var port = new MeterPort(request => request[1] == 0x80 ? ReadReply(request, 0x2C, 0x01) : new byte[] { 0x06, 0x06 });
             service.SetCurrentConnection(Open(port));
 
@@ -202,29 +194,23 @@ namespace Diagnostic.Tests
         [Fact]
         public void IdentityIsReadFromTheSimulatedMeter()
         {
-            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
-            var service = new DataService(null, access, null);
-            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
-            database.dbMain = new Dictionary<string, DataField>();
-            database.dbAttributesByCIA = new Dictionary<string, DataField>();
-            void Add(string name, clsIDList ids, AttributeDataType type, int length, string value)
+            DataField Simulated(string name, clsIDList ids, AttributeDataType type, int length, string value)
             {
                 var field = Field(name, ids, "");
                 field.eDataType = type;
                 field.intDataLength = length;
                 field.simDefault = value;
                 field.simType = SimulationType.F;
-                database.dbMain.Add(field.strNameLowercase, field);
-                database.dbAttributesByCIA.Add(clsConfig.GetDescriptionForIDList(ids), field);
+                return field;
             }
-            Add("macid", clsAttributeIDs.MacIDIDs, AttributeDataType.DATA_TYPE_UINT8, 1, "10");
-            Add("vendorid", new clsIDList(3, 1, 2), AttributeDataType.DATA_TYPE_UINT8, 1, "1");
-            Add("devicetype", new clsIDList(3, 1, 3), AttributeDataType.DATA_TYPE_UINT8, 1, "2");
-            Add("firmwareversion", new clsIDList(3, 1, 4), AttributeDataType.DATA_TYPE_BYTEARRAY, 3, "1.1.9");
-            Add("serialnumber", new clsIDList(3, 1, 5), AttributeDataType.DATA_TYPE_STRING, 16, "SN1234");
-            Add("modelnumber", new clsIDList(3, 1, 6), AttributeDataType.DATA_TYPE_STRING, 16, "M-100");
-            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
-            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
+            var service = Service(access,
+                Simulated("macid", clsAttributeIDs.MacIDIDs, AttributeDataType.DATA_TYPE_UINT8, 1, "10"),
+                Simulated("vendorid", new clsIDList(3, 1, 2), AttributeDataType.DATA_TYPE_UINT8, 1, "1"),
+                Simulated("devicetype", new clsIDList(3, 1, 3), AttributeDataType.DATA_TYPE_UINT8, 1, "2"),
+                Simulated("firmwareversion", new clsIDList(3, 1, 4), AttributeDataType.DATA_TYPE_BYTEARRAY, 3, "1.1.9"),
+                Simulated("serialnumber", new clsIDList(3, 1, 5), AttributeDataType.DATA_TYPE_STRING, 16, "SN1234"),
+                Simulated("modelnumber", new clsIDList(3, 1, 6), AttributeDataType.DATA_TYPE_STRING, 16, "M-100"));
             var container = new UnityContainerExtension();
             container.RegisterInstance(typeof(IResourceUtil), new ResourceUtil());
             var link = new clsCommunications(new SerialPortSimulation(service, container), 255, null, access, service, null);
@@ -245,6 +231,43 @@ namespace Diagnostic.Tests
             Assert.Equal("SN1234", serial.Stringtype);
         }
 
+        [Fact]
+        public void FactoryModeIsSwitchedThroughTheFactoryPasswordAttribute()
+        {
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.FACTORY };
+            var service = Service(access, Field("FactoryPassword", new clsIDList(3, 1, 20), ""));
+            var port = new MeterPort(request => request[1] == 0x80 ? ReadReply(request, 0, 0) : new byte[] { 0x06, 0x06 });
+            var link = Open(port, access, service);
+
+            // Off on the device, so it is read and then written as 1.
+            Assert.True(clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.DEVICE_CONNECTION, access.CurrentAccess, link, service.Database, out _));
+            Assert.Equal(new byte[] { 255, 0x81, 5, 3, 1, 20, 1, 0, 159 }, port.Requests.Last());
+
+            // TECH may only read the attribute: logging in is refused before anything is sent,
+            // logging out is not.
+            access.CurrentAccess = UserInterfaceAccessLevel.TECH;
+            Assert.False(link.SetFactoryPassword_LoggedInState(true, out _));
+            Assert.Equal(2, port.Requests.Count);
+            Assert.True(link.SetFactoryPassword_LoggedInState(false, out _));
+            Assert.Equal(new byte[] { 255, 0x81, 5, 3, 1, 20, 0, 0, 158 }, port.Requests.Last());
+        }
+
+        /// <summary>
+        /// A data service holding the given fields as its loaded database. clsCSVDatabase's
+        /// constructor loads a workbook and names MessageBox (WPF), so the database is created
+        /// without it.
+        /// </summary>
+        private static DataService Service(IAccessLevelService access, params DataField[] fields)
+        {
+            var service = new DataService(null, access, null);
+            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
+            database.dbMain = fields.ToDictionary(x => x.strNameLowercase);
+            database.dbAttributesByCIA = fields.ToDictionary(x => clsConfig.GetDescriptionForIDList(x.cIDList));
+            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
+            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            return service;
+        }
+
         private static DataField Field(string name, clsIDList ids, string writeState)
         {
             return new DataField(name)
@@ -260,9 +283,9 @@ namespace Diagnostic.Tests
             };
         }
 
-        private static clsCommunications Open(MeterPort port)
+        private static clsCommunications Open(MeterPort port, IAccessLevelService access = null, IDataService service = null)
         {
-            var link = new clsCommunications(port, 255, null, null, null, null);
+            var link = new clsCommunications(port, 255, null, access, service, null);
             Assert.True(link.OpenPort("COM7", 115200));
             return link;
         }

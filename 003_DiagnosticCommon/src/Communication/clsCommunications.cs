@@ -315,7 +315,8 @@ namespace Diagnostic.Common.Communication
 
         /// <summary>
         /// Reads the factory password attribute; a nonzero value means the device is in factory
-        /// mode (logged in).
+        /// mode (logged in). Reading the state is open to every level, so a user who has just left
+        /// FACTORY can still turn factory mode off.
         /// </summary>
         public bool ReadFactoryPassword(out bool boolFactoryIsLoggedIn)
         {
@@ -328,7 +329,7 @@ namespace Diagnostic.Common.Communication
                 return false;
             }
 
-            if (!ReadWriteAttribute(true, accessLevelService.CurrentAccess, field, true, null, out clsDataContainer value, out ProtocolMsgType mt))
+            if (!ReadWriteAttribute(false, accessLevelService.CurrentAccess, field, true, null, out clsDataContainer value, out ProtocolMsgType mt))
             {
                 LogFile.LogWarning(sFn, "Unable to read '" + field.strNameOriginal + "': " + mt);
                 return false;
@@ -339,8 +340,9 @@ namespace Diagnostic.Common.Communication
         }
 
         /// <summary>
-        /// Writes the factory password attribute: 1 logs in (factory mode on), 0 logs out. The
-        /// attribute's access levels for the current user decide whether the write is allowed.
+        /// Writes the factory password attribute: 1 logs in (factory mode on), 0 logs out. Logging
+        /// in is allowed only where the attribute's access levels let the current user write it;
+        /// logging out is always allowed.
         /// </summary>
         public bool SetFactoryPassword_LoggedInState(bool boolLoginNotLogout, out string stringError)
         {
@@ -355,7 +357,7 @@ namespace Diagnostic.Common.Communication
             byte[] bytes = BitConverter.GetBytes(boolLoginNotLogout ? 1UL : 0UL);
             int length = Math.Max(1, Math.Min(field.intDataLength, bytes.Length));
 
-            if (!ReadWriteAttribute(true, accessLevelService.CurrentAccess, field, false, bytes.Take(length).ToList(), out clsDataContainer _, out ProtocolMsgType mt))
+            if (!ReadWriteAttribute(boolLoginNotLogout, accessLevelService.CurrentAccess, field, false, bytes.Take(length).ToList(), out clsDataContainer _, out ProtocolMsgType mt))
             {
                 stringError = "Unable to turn factory mode " + (boolLoginNotLogout ? "on" : "off") + ": " + mt;
                 LogFile.LogWarning(sFn, stringError);
