@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 
 using Diagnostic.Common;
-
 using Diagnostic.Common.Communication;
 using Diagnostic.Common.Communication.Port;
 using Diagnostic.Common.Constants;
@@ -23,7 +22,8 @@ namespace Diagnostic.Tests
 {
     /// <summary>
     /// Reads and writes through clsCommunications over an in-test port whose replies are built
-    /// from the request bytes, as the meter builds them.
+    /// from the request bytes, as the meter builds them (and once over the simulated meter), and
+    /// through DataService, which gates them on the attribute's rules.
     /// </summary>
     public class CommunicationsTests
     {
