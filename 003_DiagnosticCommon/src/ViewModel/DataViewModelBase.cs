@@ -1,5 +1,6 @@
 using Diagnostic.Common.Data;
 using Diagnostic.Common.Data.Abstract;
+using Diagnostic.Common.ViewModels.Abstract;
 
 namespace Diagnostic.Common.ViewModel
 {

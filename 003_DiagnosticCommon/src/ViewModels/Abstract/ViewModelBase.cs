@@ -5,7 +5,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Diagnostic.Common.Logging;
 
-namespace Diagnostic.Common.Data.Abstract
+namespace Diagnostic.Common.ViewModels.Abstract
 {
     public abstract class ViewModelBase : BindableBase, IErrorHandler
     {

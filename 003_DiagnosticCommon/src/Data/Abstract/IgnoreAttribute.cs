@@ -1,0 +1,13 @@
+using System;
+
+namespace Diagnostic.Common.Data.Abstract
+{
+    /// <summary>
+    /// Marks a public property of an IStoreValues object that is not saved to or loaded from the
+    /// settings file.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class IgnoreAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace DiagnosticGui.Events
+{
+    /// <summary>
+    /// All firmware update step indicators return to their starting state.
+    /// </summary>
+    public class LedStateResetEvent : PubSubEvent
+    {
+    }
+}

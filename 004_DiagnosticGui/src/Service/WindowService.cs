@@ -1,0 +1,123 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows;
+using Diagnostic.Common.Services.Abstract;
+using Microsoft.Win32;
+using Prism.Services.Dialogs;
+
+namespace DiagnosticGui.Service
+{
+    /// <summary>
+    /// The dialog service of the program: named dialogs go to Prism's dialog service, and the
+    /// file, folder, message and input prompts are added. A chosen path comes back under
+    /// "Constants.FilePath" with ButtonResult.OK.
+    /// </summary>
+    public class WindowService : IWindowService
+    {
+        private readonly IDialogService dialogService;
+
+        public WindowService(DialogService dialogService)
+        {
+            this.dialogService = dialogService;
+        }
+
+        public void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback)
+        {
+            dialogService.Show(name, parameters, callback);
+        }
+
+        public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
+        {
+            dialogService.ShowDialog(name, parameters, callback);
+        }
+
+        public IDialogResult SelectFileDialog(string title, string extension, string filter, string currentFolder)
+        {
+            var dialog = new OpenFileDialog
+            {
+                Title = title,
+                DefaultExt = extension,
+                Filter = filter,
+                InitialDirectory = GetFolder(currentFolder)
+            };
+
+            return dialog.ShowDialog(Application.Current?.MainWindow) == true
+                ? new DialogResult(ButtonResult.OK, new DialogParameters { { "Constants.FilePath", dialog.FileName } })
+                : new DialogResult(ButtonResult.Cancel);
+        }
+
+        public IDialogResult SelectFolderDialog(string description, string currentFolder)
+        {
+            var dialog = new OpenFolderDialog
+            {
+                Title = description,
+                InitialDirectory = GetFolder(currentFolder)
+            };
+
+            return dialog.ShowDialog(Application.Current?.MainWindow) == true
+                ? new DialogResult(ButtonResult.OK, new DialogParameters { { "Constants.FilePath", dialog.FolderName } })
+                : new DialogResult(ButtonResult.Cancel);
+        }
+
+        /// <summary>
+        /// Opens the file's folder in the Explorer with the file selected; a folder path opens the
+        /// folder itself.
+        /// </summary>
+        public void ShowFileFolder(string filePath)
+        {
+            if (Directory.Exists(filePath))
+            {
+                Process.Start(new ProcessStartInfo("explorer.exe", "\"" + filePath + "\"") { UseShellExecute = true });
+            }
+            else
+            {
+                Process.Start(new ProcessStartInfo("explorer.exe", "/select,\"" + filePath + "\"") { UseShellExecute = true });
+            }
+        }
+
+        public void ShowMessage(string title, string message)
+        {
+            Application.Current.Dispatcher.Invoke(() => MessageBox.Show(message, title));
+        }
+
+        /// <summary>
+        /// Returns the text entered, or an empty string when the prompt is cancelled.
+        /// </summary>
+        public string PromptForInput(string prompt, string title)
+        {
+            string input = string.Empty;
+
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                ShowDialog("UserInputDataDialogViewModel", new DialogParameters
+                {
+                    { "NavParams.Message", prompt },
+                    { "NavParams.Title", title },
+                    { "NavParams.Size", SizeToContent.WidthAndHeight }
+                }, result =>
+                {
+                    if (result.Result == ButtonResult.OK && result.Parameters.ContainsKey("NavParams.Target"))
+                    {
+                        input = result.Parameters.GetValue<string>("NavParams.Target");
+                    }
+                });
+            });
+
+            return input ?? string.Empty;
+        }
+
+        /// <summary>
+        /// The dialogs open in the given folder, or in the folder of the given file.
+        /// </summary>
+        private static string GetFolder(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return string.Empty;
+            }
+
+            return Directory.Exists(path) ? path : Path.GetDirectoryName(path) ?? string.Empty;
+        }
+    }
+}
