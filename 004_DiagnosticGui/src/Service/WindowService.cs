@@ -2,34 +2,64 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
+using Diagnostic.Common.Constants;
 using Diagnostic.Common.Services.Abstract;
+using Diagnostic.Common.Views.Abstract;
 using Microsoft.Win32;
+using Prism.Ioc;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui.Service
 {
     /// <summary>
-    /// The dialog service of the program: named dialogs go to Prism's dialog service, and the
-    /// file, folder, message and input prompts are added. A chosen path comes back under
+    /// The dialog service of the program: Prism's dialog service, which places the dialog's view
+    /// inside the dialog window's frame and sizes the window by "NavParams.Size", with the file,
+    /// folder, message and input prompts added. A chosen path comes back under
     /// "Constants.FilePath" with ButtonResult.OK.
     /// </summary>
-    public class WindowService : IWindowService
+    public class WindowService : DialogService, IWindowService
     {
-        private readonly IDialogService dialogService;
-
-        public WindowService(DialogService dialogService)
+        public WindowService(IContainerProvider containerProvider) : base(containerProvider)
         {
-            this.dialogService = dialogService;
         }
 
-        public void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback)
+        /// <summary>
+        /// WidthAndHeight, Width and Height apply at once. Manual applies once the window has
+        /// sized itself to the view, so it opens at the view's size and can then be resized.
+        /// </summary>
+        protected override void ConfigureDialogWindowContent(string dialogName, IDialogWindow window, IDialogParameters parameters)
         {
-            dialogService.Show(name, parameters, callback);
+            base.ConfigureDialogWindowContent(dialogName, window, parameters);
+
+            if (window is Window dialogWindow && parameters.ContainsKey(NavParams.Size))
+            {
+                var size = parameters.GetValue<SizeToContent>(NavParams.Size);
+                if (size == SizeToContent.Manual)
+                {
+                    dialogWindow.Loaded += (sender, e) => dialogWindow.SizeToContent = SizeToContent.Manual;
+                }
+                else
+                {
+                    dialogWindow.SizeToContent = size;
+                }
+            }
         }
 
-        public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
+        /// <summary>
+        /// A window with a frame of its own (IDialogCustomContent) keeps it, and the view goes
+        /// into the frame.
+        /// </summary>
+        protected override void ConfigureDialogWindowProperties(IDialogWindow window, FrameworkElement dialogContent, IDialogAware viewModel)
         {
-            dialogService.ShowDialog(name, parameters, callback);
+            object frame = window.Content;
+
+            base.ConfigureDialogWindowProperties(window, dialogContent, viewModel);
+
+            if (window is IDialogCustomContent customContent && frame != null && !ReferenceEquals(frame, dialogContent))
+            {
+                window.Content = frame;
+                customContent.CustomContent = dialogContent;
+            }
         }
 
         public IDialogResult SelectFileDialog(string title, string extension, string filter, string currentFolder)

@@ -16,6 +16,8 @@ namespace Diagnostic.Common.ViewModels.Abstract
         protected DialogViewModelBase(IEventAggregator eventAggregator)
         {
             EventAggregator = eventAggregator;
+            // The aggregator holds the handler weakly, so a closed dialog is still collected.
+            EventAggregator.GetEvent<DialogEvent>().Subscribe(OnDialogEvent);
         }
 
         protected IEventAggregator EventAggregator { get; }
@@ -40,13 +42,12 @@ namespace Diagnostic.Common.ViewModels.Abstract
                 Title = parameters.GetValue<string>(NavParams.Title);
             }
 
-            subscription = EventAggregator.GetEvent<DialogEvent>().Subscribe(OnDialogEvent, ThreadOption.UIThread);
+            isOpen = true;
         }
 
         public virtual void OnDialogClosed()
         {
-            subscription?.Dispose();
-            subscription = null;
+            isOpen = false;
         }
 
         protected void RaiseRequestClose(IDialogResult result)
@@ -56,13 +57,13 @@ namespace Diagnostic.Common.ViewModels.Abstract
 
         private void OnDialogEvent(DialogEventArgs args)
         {
-            if (args.Action == WindowAction.Close)
+            if (isOpen && args.Action == WindowAction.Close)
             {
                 RaiseRequestClose(new DialogResult(ButtonResult.None, args.Parameters));
             }
         }
 
         private string title;
-        private SubscriptionToken subscription;
+        private bool isOpen;
     }
 }

@@ -20,6 +20,8 @@ namespace Diagnostic.Common.ViewModels.Abstract
         protected ReactiveDialogViewModelBase(IEventAggregator eventAggregator)
         {
             EventAggregator = eventAggregator;
+            // The aggregator holds the handler weakly, so a closed dialog is still collected.
+            EventAggregator.GetEvent<DialogEvent>().Subscribe(OnDialogEvent);
         }
 
         protected IEventAggregator EventAggregator { get; }
@@ -59,13 +61,12 @@ namespace Diagnostic.Common.ViewModels.Abstract
                 Title = parameters.GetValue<string>(NavParams.Title);
             }
 
-            subscription = EventAggregator.GetEvent<DialogEvent>().Subscribe(OnDialogEvent, ThreadOption.UIThread);
+            isOpen = true;
         }
 
         public virtual void OnDialogClosed()
         {
-            subscription?.Dispose();
-            subscription = null;
+            isOpen = false;
         }
 
         public void OnError(Exception exception, [CallerMemberName] string callerName = "")
@@ -80,7 +81,7 @@ namespace Diagnostic.Common.ViewModels.Abstract
 
         private void OnDialogEvent(DialogEventArgs args)
         {
-            if (args.Action == WindowAction.Close)
+            if (isOpen && args.Action == WindowAction.Close)
             {
                 RaiseRequestClose(new DialogResult(ButtonResult.None, args.Parameters));
             }
@@ -90,6 +91,6 @@ namespace Diagnostic.Common.ViewModels.Abstract
         private bool isBorderCornersEnabled;
         private bool isBorderResizeWidthEnabled;
         private bool isBorderResizeHeightEnabled;
-        private SubscriptionToken subscription;
+        private bool isOpen;
     }
 }
