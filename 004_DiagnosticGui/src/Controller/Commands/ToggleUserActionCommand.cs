@@ -1,6 +1,6 @@
 using Diagnostic.Common.Controller.Abstract;
 using Diagnostic.Common.Logging;
-using DiagnosticGui.Events.Event;
+using DiagnosticGui.Events;
 using Prism.Events;
 using System.Threading.Tasks;
 

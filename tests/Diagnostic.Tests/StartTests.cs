@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using Diagnostic.Common.Constants;
+using Diagnostic.Common.Services.Abstract;
+using DiagnosticGui;
+using DiagnosticGui.Service;
+using Prism.Ioc;
+using Prism.Unity;
+using Xunit;
+
+namespace Diagnostic.Tests
+{
+    /// <summary>
+    /// The program's start: the access-level rules and the container registration.
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void AccessLevelStartsAtUserAndChangesOnLogin()
+        {
+            var service = new AccessLevelService();
+            Assert.Equal(UserInterfaceAccessLevel.USER, service.CurrentAccess);
+
+            service.ChangeAccessLevel(UserInterfaceAccessLevel.FACTORY);
+
+            Assert.Equal(UserInterfaceAccessLevel.FACTORY, service.CurrentAccess);
+            Assert.True(service.CurrentAccess > UserInterfaceAccessLevel.ADMIN);
+        }
+
+        [Theory]
+        [InlineData("", true, new string[0])]
+        [InlineData("R;RW;", true, new[] { "R", "RW", "" })]
+        [InlineData(" r ; rw ; rw ", true, new[] { "R", "RW", "RW" })]
+        [InlineData("R;RW", false, new string[0])]
+        [InlineData("R;RW;RW;RW", false, new string[0])]
+        [InlineData("W;R;RW", false, new string[0])]
+        public void AccessLevelColumnIsBlankOrThreeEntries(string source, bool valid, string[] expected)
+        {
+            var service = new AccessLevelService();
+            string[] levels = null;
+
+            bool result = service.ProcessAccessLevel("flowrate", ref source, ref levels, nameof(StartTests), out List<string> errors);
+
+            Assert.Equal(valid, result);
+            Assert.Equal(expected, levels);
+            Assert.Equal(valid, errors.Count == 0);
+        }
+
+        [Fact]
+        public void RegisteredServicesResolveAsSingletons()
+        {
+            var container = new UnityContainerExtension();
+            AppRegistration.RegisterServices(container);
+
+            var accessLevel = container.Resolve<IAccessLevelService>();
+            Assert.Same(accessLevel, container.Resolve<IAccessLevelService>());
+            Assert.Same(container.Resolve<IDemandLoaderServices>(), container.Resolve<IDemandLoaderServices>());
+        }
+    }
+}
