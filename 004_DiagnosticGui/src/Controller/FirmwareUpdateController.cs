@@ -87,7 +87,7 @@ namespace DiagnosticGui.Controller
 
             return Task.Factory.StartNew(() =>
             {
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIRMWARE_UPLOAD_SUCCESSFUL);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.BOOTLOADER_UPDATE_VALID);
 
                 // Marking the update active before notifying lets listeners enable pause and
                 // cancel, and lets Update() cancel when the connection drops.
@@ -135,7 +135,7 @@ namespace DiagnosticGui.Controller
                         // The log start location is recorded again just before the transfer, so
                         // the exported device event covers only the log written from this point
                         // on.
-                        DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.FIRMWARE_UPLOAD_SUCCESSFUL);
+                        DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.BOOTLOADER_UPDATE_VALID);
 
                         var cFirmware = new clsSendFirmwareStateMachine(applicationService.FirmwareEncryptedFileDetails.FilePath);
 
@@ -173,15 +173,15 @@ namespace DiagnosticGui.Controller
                         // other value is exported as a failure.
                         switch (cFirmware.DeviceEventUpdateResult)
                         {
-                            case BootloaderUpdateResult.SUCCESS:
-                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_SUCCESSFUL, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                            case BootloaderUpdateResult.VALID:
+                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.BOOTLOADER_UPDATE_VALID, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
-                            case BootloaderUpdateResult.CANCELED:
-                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_CANCELLED, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                            case BootloaderUpdateResult.CANCELLED:
+                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.BOOTLOADER_UPDATE_CANCEL, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
-                            case BootloaderUpdateResult.UNK:
+                            case BootloaderUpdateResult.UNKNOWN:
                             default:
-                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.FIRMWARE_UPLOAD_FAILED, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.BOOTLOADER_UPDATE_ERROR, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
                                 break;
                         }
                     }
@@ -1112,12 +1112,12 @@ namespace DiagnosticGui.Controller
 
                     // Only this state sets SUCCESS. Begin exports the device event from this
                     // value.
-                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.SUCCESS;
+                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.VALID;
                     break;
 
                 case BootLoaderUpdateState.ERROR_STATE:
                     message = cFirmware.FirmwareErrorString;
-                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.FAILED;
+                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.ERROR;
                     break;
 
                 case BootLoaderUpdateState.CANCELING_UPDATE:
@@ -1127,7 +1127,7 @@ namespace DiagnosticGui.Controller
                     cFirmware.FirmwareErrorString = "Firmware Update Canceled by End-User";
                     message = cFirmware.FirmwareErrorString;
                     tempDisplayString = cFirmware.FirmwareErrorString;
-                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.CANCELED;
+                    cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.CANCELLED;
                     break;
 
                 case BootLoaderUpdateState.CANCEL_UPDATE_START:
@@ -1332,7 +1332,7 @@ namespace DiagnosticGui.Controller
                     LogFile.LogInfo(function, clsConfig.PadLead("Response", 30) + sendResponse.ToString(), true, false);
                     // Any response other than ACK stops the remaining parts from being sent, and
                     // the method returns false.
-                    if (sendResponse != ProtocolMsgType.ACK)
+                    if (sendResponse != ProtocolMsgType.WRITE_ACK)
                     {
                         LogFile.LogInfo(function, " - WRITE FAILED, CANNOT CONTINUE...", false, false);
                         boolSuccess = false;

@@ -102,10 +102,10 @@ namespace DiagnosticGui.Service
                 // neither is set.
                 if (DataLoggingDetails.ExportAllAttributes) return AttributeGroupSelection.ALL;
 
-                if (DataLoggingDetails.ExportSelectedAttributes) return AttributeGroupSelection.SELECTED;
+                if (DataLoggingDetails.ExportSelectedAttributes) return AttributeGroupSelection.SELECTED_BY_CONTROL;
 
                 // Default = ExportTaggedAttributes
-                return AttributeGroupSelection.TAG;
+                return AttributeGroupSelection.SELECTED_BY_TAG;
             }
             set
             {
@@ -117,7 +117,7 @@ namespace DiagnosticGui.Service
                         DataLoggingDetails.ExportAllAttributes = true;
                         break;
 
-                    case AttributeGroupSelection.SELECTED:
+                    case AttributeGroupSelection.SELECTED_BY_CONTROL:
                         DataLoggingDetails.ExportSelectedAttributes = true;
                         break;
 
@@ -134,10 +134,10 @@ namespace DiagnosticGui.Service
             {
                 if (DataLoggingDetails.RecordAllAttributes) return AttributeGroupSelection.ALL;
 
-                if (DataLoggingDetails.RecordSelectedAttributes) return AttributeGroupSelection.SELECTED;
+                if (DataLoggingDetails.RecordSelectedAttributes) return AttributeGroupSelection.SELECTED_BY_CONTROL;
 
                 // Default
-                return AttributeGroupSelection.TAG;
+                return AttributeGroupSelection.SELECTED_BY_TAG;
             }
             set
             {
@@ -147,7 +147,7 @@ namespace DiagnosticGui.Service
                         DataLoggingDetails.RecordAllAttributes = true;
                         break;
 
-                    case AttributeGroupSelection.SELECTED:
+                    case AttributeGroupSelection.SELECTED_BY_CONTROL:
                         DataLoggingDetails.RecordSelectedAttributes = true;
                         break;
 
@@ -163,14 +163,14 @@ namespace DiagnosticGui.Service
             get
             {
                 // Streaming has no ALL choice; anything but SELECTED reads back as TAG.
-                if (StreamDetails.StreamSelectedAttributes) return AttributeGroupSelection.SELECTED;
+                if (StreamDetails.StreamSelectedAttributes) return AttributeGroupSelection.SELECTED_BY_CONTROL;
 
-                return AttributeGroupSelection.TAG;
+                return AttributeGroupSelection.SELECTED_BY_TAG;
             }
             set
             {
                 // ALL and TAG both set StreamAttributeTag.
-                if (value == AttributeGroupSelection.SELECTED)
+                if (value == AttributeGroupSelection.SELECTED_BY_CONTROL)
                     StreamDetails.StreamSelectedAttributes = true;
                 else
                     StreamDetails.StreamAttributeTag = true;
@@ -411,42 +411,42 @@ namespace DiagnosticGui.Service
             var fileToShow    = "";
             var error         = "";
 
-            // LOG_FILE_15S, STREAMING and CSV show the path the caller passes; the other types
+            // RECORDING_FILE, STREAMING_FILE and EXPORT_FILE show the path the caller passes; the other types
             // show a configured path.
             switch (eFileType)
             {
-                case FileTypeEnum.LOG_FILE_15S:
-                case FileTypeEnum.STREAMING:
+                case FileTypeEnum.RECORDING_FILE:
+                case FileTypeEnum.STREAMING_FILE:
                     fileToShow = stringOptionalFileToShow;
                     error      = "CSV Recording/Streaming File does not exist";
                     break;
 
-                case FileTypeEnum.APPLICATION_LOG:
+                case FileTypeEnum.APPLICATION_LOG_FILE:
                     fileToShow = clsConfig.GetApplicationLogFilePath();
                     error      = "Application Log File does not exist";
                     break;
 
-                case FileTypeEnum.CSV:
+                case FileTypeEnum.EXPORT_FILE:
                     fileToShow = stringOptionalFileToShow;
                     error      = "CSV Log Export File does not exist";
                     break;
 
-                case FileTypeEnum.DATABASE:
+                case FileTypeEnum.EXCEL_DATABASE_FILE:
                     fileToShow = AttributesFileDetails.FilePath;
                     error      = "Attribute Database File does not exist";
                     break;
 
-                case FileTypeEnum.BOOTLOADER_DATABASE:
+                case FileTypeEnum.EXCEL_FIRMWARE_DATABASE_FILE:
                     fileToShow = FirmwareFileDetails.FilePath;
                     error      = "BootLoader Attribute Database File does not exist";
                     break;
 
-                case FileTypeEnum.FIRMWARE:
+                case FileTypeEnum.FIRMWARE_ENCRYPTED_FILE:
                     fileToShow = FirmwareEncryptedFileDetails.FilePath;
                     error      = "Encrypted Firmware File does not exist";
                     break;
 
-                case FileTypeEnum.TERMINAL_FILE:
+                case FileTypeEnum.TERMINAL_SCRIPT_FILE:
                     fileToShow = TerminalFileDetails.FilePath;
                     error      = "Terminal Script File does not exist";
                     break;
@@ -488,15 +488,15 @@ namespace DiagnosticGui.Service
 
 
 
-                case FileTypeEnum.MULTIPOINT_EXPORT_ALL:
+                case FileTypeEnum.MPC_EXPORT_BOTH_MPC_TABLES_TO_FILE:
                     // Export and stream types always write into the data logging folder and ignore
-                    // the stringFolder argument. Only LOG_FILE_15S, CSV, LOG_FILE_PRE_INIT and
-                    // LOG_FILE_INIT format the folder the caller passes.
+                    // the stringFolder argument. Only RECORDING_FILE, EXPORT_FILE, LOG_EXPORT_BEFORE_INIT_FILE and
+                    // LOG_EXPORT_BEFORE_RELOAD_FILE format the folder the caller passes.
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix   =  "Export.MPC.All";
                     break;
 
-                case FileTypeEnum.MULTIPOINT_EXPORT:
+                case FileTypeEnum.MPC_EXPORT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix   =  "Export.MPC";
 
@@ -510,7 +510,7 @@ namespace DiagnosticGui.Service
                                                                         "Enter MPC Export Filename");
                     break;
 
-                case FileTypeEnum.FIELDCHAR:
+                case FileTypeEnum.FIELDCHAR_EXPORT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix   =  "Export.FieldChar";
 
@@ -525,7 +525,7 @@ namespace DiagnosticGui.Service
                     break;
 
 
-                case FileTypeEnum.ELBOWCORR:
+                case FileTypeEnum.ELBOW_EXPORT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix = "Export.Elbow";
 
@@ -543,17 +543,17 @@ namespace DiagnosticGui.Service
                 //Streaming and Log File
 
 
-                case FileTypeEnum.STREAMING:
+                case FileTypeEnum.STREAMING_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(DataLoggingFileDetails.FilePath);
                     filePrefix   = "Stream";
 
                     switch (StreamAttributeGroup)
                     {
-                        case AttributeGroupSelection.SELECTED:
+                        case AttributeGroupSelection.SELECTED_BY_CONTROL:
                             filePrefix = "Stream.Selected";
                             break;
 
-                        case AttributeGroupSelection.TAG:
+                        case AttributeGroupSelection.SELECTED_BY_TAG:
                             filePrefix = "Stream.Tag-" + DataLoggingDetails.RecordTag;
                             break;
 
@@ -573,17 +573,17 @@ namespace DiagnosticGui.Service
                     break;
 
 
-                case FileTypeEnum.LOG_FILE_15S:
+                case FileTypeEnum.RECORDING_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(stringFolder);
                     filePrefix   = "Log";
 
                     switch (RecordAttributeGroup)
                     {
-                        case AttributeGroupSelection.SELECTED:
+                        case AttributeGroupSelection.SELECTED_BY_CONTROL:
                             filePrefix = "Log.Selected";
                             break;
 
-                        case AttributeGroupSelection.TAG:
+                        case AttributeGroupSelection.SELECTED_BY_TAG:
                             filePrefix = "Log.Tag-" + DataLoggingDetails.RecordTag;
                             break;
 
@@ -602,7 +602,7 @@ namespace DiagnosticGui.Service
                     break;
 
 
-                case FileTypeEnum.CSV:
+                case FileTypeEnum.EXPORT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(stringFolder);
                     filePrefix   = "Export";
 
@@ -632,12 +632,12 @@ namespace DiagnosticGui.Service
 
                 //Only File
 
-                case FileTypeEnum.LOG_FILE_PRE_INIT:
+                case FileTypeEnum.LOG_EXPORT_BEFORE_INIT_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(stringFolder);
                     filePrefix = "Export.BeforeInit";
                     break;
 
-                case FileTypeEnum.LOG_FILE_INIT:
+                case FileTypeEnum.LOG_EXPORT_BEFORE_RELOAD_FILE:
                     stringFolder = resourceUtil.FormatFolderPath(stringFolder);
                     filePrefix = "Export.BeforeReload";
                     break;
@@ -705,27 +705,27 @@ namespace DiagnosticGui.Service
             {
                 // Default selection for logging
                 var selection    = RecordAttributeGroup;
-                // Types other than LOG_FILE_15S, CSV and STREAMING keep these recording settings.
+                // Types other than RECORDING_FILE, EXPORT_FILE and STREAMING_FILE keep these recording settings.
                 var tagToLookup       = DataLoggingDetails.RecordTag;
                 var missingTagError   = "ERROR_NO_RECORD_TAG_SELECTED";
 
                 switch (fileType)
                 {
-                    case FileTypeEnum.LOG_FILE_15S:
+                    case FileTypeEnum.RECORDING_FILE:
                         fileTypeName  = "Recording";
                         selection     = RecordAttributeGroup;
                         tagToLookup   = DataLoggingDetails.RecordTag;
                         missingTagError  = "ERROR_NO_RECORD_TAG_SELECTED";
                         break;
 
-                    case FileTypeEnum.CSV:
+                    case FileTypeEnum.EXPORT_FILE:
                         fileTypeName = "Export";
                         selection    = ExportAttributeGroup;
                         tagToLookup  = DataLoggingDetails.ExportTag;
                         missingTagError = "ERROR_NO_EXPORT_TAG_SELECTED";
                         break;
 
-                    case FileTypeEnum.STREAMING:
+                    case FileTypeEnum.STREAMING_FILE:
                         fileTypeName = "Stream";
                         selection    = StreamAttributeGroup;
                         tagToLookup  = StreamDetails.StreamTag;
@@ -739,7 +739,7 @@ namespace DiagnosticGui.Service
                         attributesToOutput = dataService.Database.GetListOfAllAttributes();
                         break;
 
-                    case AttributeGroupSelection.TAG:
+                    case AttributeGroupSelection.SELECTED_BY_TAG:
                         // A missing tag reports the error key and leaves the list empty, which
                         // then triggers the warning below.
                         if (string.IsNullOrEmpty(tagToLookup))
@@ -752,7 +752,7 @@ namespace DiagnosticGui.Service
                     default:
                         // SELECTED takes names from the register view models. Streaming has its
                         // own register set; every other type uses the logging one.
-                        if (fileType == FileTypeEnum.STREAMING)
+                        if (fileType == FileTypeEnum.STREAMING_FILE)
                             attributesToOutput.AddRange(StreamRegisterDetails.GetPropertyValues());
                         else
                             attributesToOutput.AddRange(LogRegisterDetails.GetPropertyValues());
@@ -811,7 +811,7 @@ namespace DiagnosticGui.Service
                 // The simulated port is built only in SIMULATION mode with a database path set and
                 // a loaded database. Every other case, including any exception in this block,
                 // falls through to a real serial port.
-                if (mode == Mode.SIMULATION && !string.IsNullOrEmpty(AttributesFileDetails.FilePath))
+                if (mode == Mode.Simulation && !string.IsNullOrEmpty(AttributesFileDetails.FilePath))
                 {
                     // The user is asked for a firmware version only when none is known yet. The
                     // database load needs it, and afterwards it is replaced by the database's own
