@@ -2,7 +2,7 @@ using Diagnostic.Common.Data;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.ViewModels.Abstract;
 
-namespace Diagnostic.Common.ViewModel
+namespace Diagnostic.Common.ViewModels
 {
     public abstract class DataViewModelBase : ViewModelBase, IDataAttribute
     {
@@ -10,6 +10,6 @@ namespace Diagnostic.Common.ViewModel
 
         public string AttributeName { get; set; }
 
-        public clsDataField DataField { get; set; }
+        public DataField DataField { get; set; }
     }
 }
