@@ -2,7 +2,6 @@ using Diagnostic.Common;
 using Diagnostic.Common.Data;
 using Diagnostic.Common.Logging;
 using DiagnosticGui.ViewModels.Menu;
-using ICSharpCode.AvalonEdit.Rendering;
 using System;
 using System.Collections.Generic;
 using System.Linq;

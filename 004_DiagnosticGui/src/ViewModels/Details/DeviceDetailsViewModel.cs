@@ -1,12 +1,13 @@
 using Diagnostic.Common.Constants;
-using Prism.Mvvm;
+using Diagnostic.Common.Data.Abstract;
 
 namespace DiagnosticGui.ViewModels.Details
 {
     /// <summary>
-    /// Identity of the connected device, filled in while connecting.
+    /// Identity of the connected device, filled in while connecting (pick-list captions by
+    /// property name).
     /// </summary>
-    public class DeviceDetailsViewModel : BindableBase
+    public class DeviceDetailsViewModel : BindableKeyValue
     {
         public DeviceType DeviceType { get => deviceType; set => SetProperty(ref deviceType, value); }
 

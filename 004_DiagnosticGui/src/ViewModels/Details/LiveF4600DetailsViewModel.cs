@@ -3,7 +3,6 @@ using Prism.Mvvm;
 
 using Diagnostic.Common.ViewModels;
 
-using Diagnostic.Simulation.Abstract;
 
 using OxyPlot;
 

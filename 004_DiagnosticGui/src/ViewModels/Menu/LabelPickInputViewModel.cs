@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Diagnostic.Common.Services.Abstract;
+using DynamicData;
 
 namespace DiagnosticGui.ViewModels.Menu
 {

@@ -116,9 +116,9 @@ namespace DiagnosticGui.ViewModels.Menu
                 if (InputValue != null)
                 {
                     var returnState = DataService.WriteAttribute(new DataField(AttributeName), InputValue.ToString(), new byte[] { }, WriteOnly);
-                    // Unless the write returned SESSIONFAULT or SECURYTYFAULT, the value is read
-                    // back so the display shows what the device now holds.
-                    if (returnState != ProtocolMsgType.SESSIONFAULT && returnState != ProtocolMsgType.SECURYTYFAULT)
+                    // Unless the device refused the write (NACK), the value is read back so the
+                    // display shows what the device now holds.
+                    if (returnState != ProtocolMsgType.NACK)
                     {
                         ReadValue();
                     }
