@@ -381,7 +381,7 @@ namespace Diagnostic.Common.States
                         break;
                     case
                         BootLoaderUpdateState.LOC_APP_SEND_TOTAL_PACKETS:
-                        if (FirmwareActionResponse != ProtocolMsgType.READ)
+                        if (FirmwareActionResponse != ProtocolMsgType.WRITE_ACK)
                         { // Error...
                             this.FirmwareMachineState = BootLoaderUpdateState.ERROR_CANCELLING_UPDATE;
                             Diagnostic.Common.Logging.LogFile.LogWarning(hereIam + " =====================================");
@@ -714,6 +714,7 @@ namespace Diagnostic.Common.States
                         BootLoaderUpdateState.LOCAL_APP_SEND_CHECK_APP_CRC:
                         if (FirmwareActionResponse != ProtocolMsgType.WRITE_ACK)
                         { // Error...
+                            this.FirmwareMachineState = BootLoaderUpdateState.ERROR_CANCELLING_UPDATE;
                             Diagnostic.Common.Logging.LogFile.LogWarning(hereIam + " =====================================");
                             Diagnostic.Common.Logging.LogFile.LogWarning(" " + this.FirmwareMachineState.ToString() + " Error:");
                             Diagnostic.Common.Logging.LogFile.LogWarning("The Bootloader responded to the CHECK_APP_CRC command with FirmwareActionResponse="

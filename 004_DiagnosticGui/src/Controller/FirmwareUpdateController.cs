@@ -8,7 +8,7 @@ using Diagnostic.Common.Handler;
 using Diagnostic.Common.Logging;
 using Diagnostic.Common.Observer.Abstract;
 using Diagnostic.Common.Services.Abstract;
-using Diagnostic.Common.States.clsStateMachines;
+using static Diagnostic.Common.States.clsStateMachines;
 using DiagnosticGui.Constants;
 using DiagnosticGui.Events;
 using DiagnosticGui.Events.EventArgs;
@@ -67,7 +67,7 @@ namespace DiagnosticGui.Controller
             this.dataService = dataService;
             this.eventAggregator = eventAggregator;
             this.userMessageService = userMessageService;
-            applicationNotifier = applicationService;
+            applicationNotifier = (IObserverNotifier<ApplicationStates>)applicationService;
             // The controller subscribes to application state changes so that a disconnect can
             // cancel an active update.
             applicationNotifier.Subscribe(this);
@@ -142,9 +142,9 @@ namespace DiagnosticGui.Controller
                         cFirmware.BeginFirmwareUpdate();
 
                         // The state machine is driven one state per pass until it reaches
-                        // UNK_ACTION_STATE. While the update is paused, the loop only sleeps and
+                        // NONE. While the update is paused, the loop only sleeps and
                         // does not advance.
-                        while (cFirmware.FirmwareMachineState != BootLoaderUpdateState.UNK_ACTION_STATE)
+                        while (cFirmware.FirmwareMachineState != BootLoaderUpdateState.NONE)
                         {
                             if (applicationService.FirmwareDetails.UpdatePaused)
                             {
@@ -169,7 +169,7 @@ namespace DiagnosticGui.Controller
                         }
 
                         // The outcome is taken from DeviceEventUpdateResult, which the
-                        // FW_UPDATE_COMPLETE, ERROR_STATE and CANCELING_UPDATE states set. Any
+                        // LOCAL_APP_BURN_COMPLETE, ERROR_CANCELLING_UPDATE and OPERATOR_CANCELLING_UPDATE states set. Any
                         // other value is exported as a failure.
                         switch (cFirmware.DeviceEventUpdateResult)
                         {
@@ -323,7 +323,7 @@ namespace DiagnosticGui.Controller
         /// </summary>
         private void OutputFirmwareState(clsSendFirmwareStateMachine cFirmware)
         {
-            if ((cFirmware.FirmwareMachineState == BootLoaderUpdateState.INITIALIZE_FILE_AND_PACKETS) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.START_PACKET_DOWNLOAD) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.DOWNLOAD_APP_APP_PACKETS) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.START_PACKET_STATUS) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.CHECK_PACKET_DOWNLOAD_STATUS) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.CHECK_BOOTLOADER_PACKET_STATUS) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.CHECK_BOOTLOADER_PACKET_PROCESS_STATUS) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.NEXT_PACKET) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.RESEND_PACKET))
+            if ((cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOC_APP_PROCESS_APP_STATISTICS) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOCAL_LOOP) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOC_LOOP_SEND_PACKET) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOCAL_PAGE_BURN) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOC_PAGE_BURN_SEND_PAGE_BURN) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOC_LOOP_CHECK_PAGE_FULL) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOC_PAGE_BURN_REQUEST_PAGE_BURN_STATUS) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOCAL_LOOP_CHECK_MORE_PACKETS_FOR_PAGE) || (cFirmware.FirmwareMachineState == BootLoaderUpdateState.LOC_PAGE_BURN_PAGE_BURN_WAIT))
             {
                 // last line(s) logged by called routines if necessary
             }
@@ -361,13 +361,13 @@ namespace DiagnosticGui.Controller
 
             switch (cFirmware.FirmwareMachineState)
             {
-                case BootLoaderUpdateState.IDLE:
+                case BootLoaderUpdateState.INITIALIZATION:
                     this.ActivityHandler?.Invoke(this, new ActivityArgs(true));
 
                     this.applicationNotifier.Notify(this.communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     break;
 
-                case BootLoaderUpdateState.READ_TARGET_DEVICE_TYPE:
+                case BootLoaderUpdateState.CONNECT_WRITE_TO_CONFIRM_TARGET:
                     // The previous ForceLogFileOnly value is saved and restored around each state.
                     // Per-step device traffic then goes only to the log file, and the caller's
                     // setting survives.
@@ -402,7 +402,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.CHECK_UPDATE_STATUS:
+                case BootLoaderUpdateState.CONNECT_REQUEST_TARGET_WRITE_STATUS:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -425,7 +425,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.CHECK_EXISTING_APP_VERSION:
+                case BootLoaderUpdateState.CONNECT_REQUEST_TARGET_APPLICATION_VERSION:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -459,7 +459,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.SETUP_FIRMWARE_MODE:
+                case BootLoaderUpdateState.LOC_APP_SEND_DOWNLOAD_CMD:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -479,7 +479,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.READ_FW_PAGE_BURN_SIZE:
+                case BootLoaderUpdateState.LOC_APP_READ_PAGE_SIZE:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -494,14 +494,14 @@ namespace DiagnosticGui.Controller
                     {
                         cFirmware.FirmwareActionResponse = sendResponse;
                         // The page burn size must be a nonzero multiple of the packet size.
-                        // INITIALIZE_FILE_AND_PACKETS checks the file length against it.
+                        // LOC_APP_PROCESS_APP_STATISTICS checks the file length against it.
                         cFirmware.FirmwarePageBurnSize_bytes = fieldData.Uint16type;
                     }
 
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.LOAD_ENCRYPTED_FILE:
+                case BootLoaderUpdateState.LOC_APP_LOAD_ENCRYPTED_FILE:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -521,7 +521,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.INITIALIZE_FILE_AND_PACKETS:
+                case BootLoaderUpdateState.LOC_APP_PROCESS_APP_STATISTICS:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -529,7 +529,7 @@ namespace DiagnosticGui.Controller
                     // initialization marked as failed.
                     cFirmware.FirmwareFileInitializeSuccessful = false;
 
-                    // The payload length comes from the bytes loaded in LOAD_ENCRYPTED_FILE, not
+                    // The payload length comes from the bytes loaded in LOC_APP_LOAD_ENCRYPTED_FILE, not
                     // from the file on disk, which also holds the header, CRC, IV and key.
                     clsConfig.GetFileinfoForPath(cFirmware.FirmwareEncryptedFile);
 
@@ -608,7 +608,7 @@ namespace DiagnosticGui.Controller
                     cFirmware.FirmwareFileInitializeSuccessful = true;
                     break;
 
-                case BootLoaderUpdateState.SET_TOTAL_FIRMWARE_PACKETS:
+                case BootLoaderUpdateState.LOC_APP_SEND_TOTAL_PACKETS:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -636,7 +636,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.READ_FLASH_ERASE_DELAY:
+                case BootLoaderUpdateState.LOC_APP_READ_FLASH_ERASE_ACTION_8_DELAY:
 
                     // 2-byte read-only address, milliseconds bootloader firmware waits before calculating local crc after erasing flash
                     field = "fwuFlashEraseDelay";
@@ -653,7 +653,7 @@ namespace DiagnosticGui.Controller
                     }
                     break;
 
-                case BootLoaderUpdateState.READ_TEMP_CRC_CALC_TIMEOUT:
+                case BootLoaderUpdateState.LOC_APP_READ_CALC_TEMPAREA_CRC_ACTION_5_TIMEOUT:
 
                     // 2-byte read-only address, milliseconds bootloader waits to calc temp crc for page
                     field = "fwuTempCalcCRCTimeout";
@@ -670,7 +670,7 @@ namespace DiagnosticGui.Controller
                     }
                     break;
 
-                case BootLoaderUpdateState.READ_FW_APP_BURN_DELAY:
+                case BootLoaderUpdateState.LOC_APP_READ_APP_FULL_BURN_PROCESS_ACTION_6_DELAY:
 
                     // 2-byte read-only address, milliseconds bootloader waits for full app burn process, should be >= 1000 ms
                     field = "fwuAppBurnDelay";
@@ -687,7 +687,7 @@ namespace DiagnosticGui.Controller
                     }
                     break;
 
-                case BootLoaderUpdateState.BEGIN_FW_DOWNLOAD:
+                case BootLoaderUpdateState.LOC_APP_ERASE_SEND:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -707,7 +707,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.WAIT_FOR_ERASE_DELAY:
+                case BootLoaderUpdateState.LOC_APP_ERASE_DO_DELAY:
                     LogFile.LogInfo(function, "Waiting, FirmwareFlashEraseDelay_ms = " + cFirmware.FirmwareFlashEraseDelay_ms.ToString(), false, false);
 
                     // This blocks the loop for the delay the bootloader reported, before the erase
@@ -716,7 +716,7 @@ namespace DiagnosticGui.Controller
 
                     break;
 
-                case BootLoaderUpdateState.CHECK_BOOTLOADER_FW_ERASE_STATUS:
+                case BootLoaderUpdateState.LOC_APP_ERASE_CHECK_STATUS:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -737,7 +737,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.SEND_RSA_ENCRYPTED_AES_KEY:
+                case BootLoaderUpdateState.LOC_APP_CRYPTO_SEND_KEY:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -746,7 +746,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.SEND_DECRYPTION_IV:
+                case BootLoaderUpdateState.LOC_APP_CRYPTO_SEND_IV:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -773,7 +773,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.DOWNLOAD_APP_APP_PACKETS:
+                case BootLoaderUpdateState.LOC_LOOP_SEND_PACKET:
                     field = "fwuDataPacket";
                     df = new DataField(field);
 
@@ -816,7 +816,7 @@ namespace DiagnosticGui.Controller
 
                     break;
 
-                case BootLoaderUpdateState.CHECK_PACKET_DOWNLOAD_STATUS:
+                case BootLoaderUpdateState.LOC_PAGE_BURN_SEND_PAGE_BURN:
                     field = "fwuAction";
                     message = 4.ToString();
                     df = new DataField(field);
@@ -841,7 +841,7 @@ namespace DiagnosticGui.Controller
                     }
                     break;
 
-                case BootLoaderUpdateState.CHECK_BOOTLOADER_PACKET_STATUS:
+                case BootLoaderUpdateState.LOC_LOOP_CHECK_PAGE_FULL:
                     // Progress is floored to a whole percent. For example, packet 123 of 400 gives
                     // 123 / 400 = 0.3075, which becomes 30%.
                     decimal ourTempPercentDone = cFirmware.FirmwareLastPacketNumber / (decimal)cFirmware.FirmwarePacketsFile;
@@ -866,7 +866,7 @@ namespace DiagnosticGui.Controller
                     this.ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs("Updating firmware", (int)ourTempPercentDone, null));
                     break;
 
-                case BootLoaderUpdateState.CHECK_BOOTLOADER_PACKET_PROCESS_STATUS:
+                case BootLoaderUpdateState.LOC_PAGE_BURN_REQUEST_PAGE_BURN_STATUS:
                     // read status
                     field = "fwuStatus";
 
@@ -894,13 +894,13 @@ namespace DiagnosticGui.Controller
                     }
                     break;
 
-                case BootLoaderUpdateState.DOWNLOAD_COMPLETE:
+                case BootLoaderUpdateState.LOCAL_APPLICATION_BURN_BEGIN_BURN_PROCESS:
 
                     this.eventAggregator.GetEvent<LedStateChangedEvent>().Publish(new LedStateChangedDetails(FirmwareLed.PROCESS_FIRMWARE_PACKETS, FirmwareLedState.ON));
 
                     break;
 
-                case BootLoaderUpdateState.SEND_ENCRYPTED_FILE_CRC:
+                case BootLoaderUpdateState.LOCAL_APP_SEND_CRC:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -913,7 +913,7 @@ namespace DiagnosticGui.Controller
                     }
                     else
                     {
-                        // The debug string built here is reused by CHECK_APPLICATION_CRC, which
+                        // The debug string built here is reused by LOCAL_APP_CRC_MISMATCH_REQUEST_CRC, which
                         // appends the bootloader's CRC to it.
                         GetEncryptedFileCRCDebugInformation(cFirmware);
 
@@ -938,7 +938,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.BEGIN_FW_UPDATE:
+                case BootLoaderUpdateState.LOCAL_APP_SEND_CHECK_APP_CRC:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -959,7 +959,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.CHECK_BOOTLOADER_FW_UPDATE_START_STATUS:
+                case BootLoaderUpdateState.LOCAL_APP_REQUEST_APP_CRC_STATUS:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -981,7 +981,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.CHECK_APPLICATION_CRC:
+                case BootLoaderUpdateState.LOCAL_APP_CRC_MISMATCH_REQUEST_CRC:
                     field = "fwuApplicationCRC";
                     // The mismatch text is cleared first and is filled in only when the bootloader
                     // CRC read succeeds.
@@ -1010,7 +1010,7 @@ namespace DiagnosticGui.Controller
                     }
                     break;
 
-                case BootLoaderUpdateState.TEMPORARILY_WRITE_APP_CRC:
+                case BootLoaderUpdateState.LOCAL_APP_BURN_SEND_BURN:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -1030,7 +1030,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.WAIT_FOR_BURN_DELAY:
+                case BootLoaderUpdateState.LOCAL_APP_BURN_POST_SEND_DO_DELAY:
                     LogFile.LogInfo("Waiting, FirmwareFullAppBurnProcessDelay_ms = " + cFirmware.FirmwareFullAppBurnProcessDelay_ms.ToString(), false, false);
 
                     // This blocks for the full app burn delay the device reported before the write
@@ -1039,7 +1039,7 @@ namespace DiagnosticGui.Controller
 
                     break;
 
-                case BootLoaderUpdateState.CHECK_BOOTLOADER_WRITE_STATUS:
+                case BootLoaderUpdateState.LOCAL_APP_BURN_REQUEST_BURN_STATUS:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -1060,7 +1060,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.RESET_BOARD:
+                case BootLoaderUpdateState.LOCAL_APP_BURN_SEND_VERIFY:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
                     field = "fwuAction";
@@ -1081,7 +1081,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.CHECK_APP_RUNNING_STATUS:
+                case BootLoaderUpdateState.LOCAL_APP_BURN_REQUEST_VERIFY_STATUS:
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
 
@@ -1106,7 +1106,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.FW_UPDATE_COMPLETE:
+                case BootLoaderUpdateState.LOCAL_APP_BURN_COMPLETE:
 
                     this.eventAggregator.GetEvent<LedStateChangedEvent>().Publish(new LedStateChangedDetails(FirmwareLed.FIRMWARE_UPDATE_COMPLETE, FirmwareLedState.ON));
 
@@ -1115,14 +1115,14 @@ namespace DiagnosticGui.Controller
                     cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.VALID;
                     break;
 
-                case BootLoaderUpdateState.ERROR_STATE:
+                case BootLoaderUpdateState.ERROR_CANCELLING_UPDATE:
                     message = cFirmware.FirmwareErrorString;
                     cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.ERROR;
                     break;
 
-                case BootLoaderUpdateState.CANCELING_UPDATE:
+                case BootLoaderUpdateState.OPERATOR_CANCELLING_UPDATE:
                     LogFile.LogWarning(function, "Cancel, Step 2/4 ..", false, false);
-                    // The message set here is logged when EXIT_FW_UPDATE runs in the same pass
+                    // The message set here is logged when CLEAN_UP runs in the same pass
                     // only. Each call starts with an empty message.
                     cFirmware.FirmwareErrorString = "Firmware Update Canceled by End-User";
                     message = cFirmware.FirmwareErrorString;
@@ -1130,7 +1130,7 @@ namespace DiagnosticGui.Controller
                     cFirmware.DeviceEventUpdateResult = BootloaderUpdateResult.CANCELLED;
                     break;
 
-                case BootLoaderUpdateState.CANCEL_UPDATE_START:
+                case BootLoaderUpdateState.OP_SEND_CANCEL:
                     LogFile.LogWarning(function, "Cancel, Step 3/4 ..", false, false);
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
@@ -1149,7 +1149,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.CANCEL_UPDATE_WAIT:
+                case BootLoaderUpdateState.OP_PROCESS_CANCEL_RESPONSE:
                     LogFile.LogWarning(function, "Cancel, Step 4/4 ..", false, false);
                     boolpreviousState = LogFile.ForceLogFileOnly;
                     LogFile.ForceLogFileOnly = true;
@@ -1170,7 +1170,7 @@ namespace DiagnosticGui.Controller
                     LogFile.ForceLogFileOnly = boolpreviousState;
                     break;
 
-                case BootLoaderUpdateState.EXIT_FW_UPDATE:
+                case BootLoaderUpdateState.CLEAN_UP:
                     // message is a local that starts empty on every call, so this logs an empty
                     // line unless another state set it earlier in the same call.
                     LogFile.LogInfo(function, message, false, false);
@@ -1181,14 +1181,14 @@ namespace DiagnosticGui.Controller
 
                 // These states need no I/O from the controller. They are listed so they do not
                 // reach the unknown-state warning.
-                case BootLoaderUpdateState.UNK_ACTION_STATE:
-                case BootLoaderUpdateState.START_FW_UPDATE:
-                case BootLoaderUpdateState.CHECK_BOOTLOADER_FW_VERSION:
-                case BootLoaderUpdateState.SEND_FIRMWARE_CMD:
-                case BootLoaderUpdateState.START_PACKET_DOWNLOAD:
-                case BootLoaderUpdateState.START_PACKET_STATUS:
-                case BootLoaderUpdateState.NEXT_PACKET:
-                case BootLoaderUpdateState.RESEND_PACKET:
+                case BootLoaderUpdateState.NONE:
+                case BootLoaderUpdateState.VERIFY_FIRMWARE_FILE_VALID:
+                case BootLoaderUpdateState.CONNECTION:
+                case BootLoaderUpdateState.LOCAL_APPLICATION_UPDATE:
+                case BootLoaderUpdateState.LOCAL_LOOP:
+                case BootLoaderUpdateState.LOCAL_PAGE_BURN:
+                case BootLoaderUpdateState.LOCAL_LOOP_CHECK_MORE_PACKETS_FOR_PAGE:
+                case BootLoaderUpdateState.LOC_PAGE_BURN_PAGE_BURN_WAIT:
                     break;
 
                 default:
@@ -1270,7 +1270,7 @@ namespace DiagnosticGui.Controller
                     // values and this method returns false.
                     cFirmware.baFirmwarePaddedFileCRC = new byte[inBytes.Length];
                     inBytes.CopyTo(cFirmware.baFirmwarePaddedFileCRC, 0);
-                    // SEND_ENCRYPTED_FILE_CRC refuses to send the CRC unless this flag is set. The
+                    // LOCAL_APP_SEND_CRC refuses to send the CRC unless this flag is set. The
                     // flag saying the CRC is set for the bootloader is cleared here, so it is set
                     // again only when the debug information is rebuilt.
                     cFirmware.boolFirmwarePaddedUnencryptedCRCLoadedFromFile = true;

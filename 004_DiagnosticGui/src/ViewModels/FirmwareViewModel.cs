@@ -225,8 +225,8 @@ namespace DiagnosticGui.ViewModels
             // settings.
             if (communicationService.Communication?.SerialPort != null)
             {
-                communicationService.Communication.SerialPort.ReadTimeout = ApplicationService.ConnectionDetails.ReadTimeout;
-                communicationService.Communication.SerialPort.WriteTimeout = ApplicationService.ConnectionDetails.WriteTimeout;
+                communicationService.Communication.SerialPort.ReadTimeout = (int)TimeSpan.FromSeconds(ApplicationService.ConnectionDetails.ReadTimeout).TotalMilliseconds;
+                communicationService.Communication.SerialPort.WriteTimeout = (int)TimeSpan.FromSeconds(ApplicationService.ConnectionDetails.WriteTimeout).TotalMilliseconds;
             }
         }
 

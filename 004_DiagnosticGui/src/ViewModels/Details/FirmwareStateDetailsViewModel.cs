@@ -3,7 +3,8 @@ using Prism.Mvvm;
 namespace DiagnosticGui.ViewModels.Details
 {
     /// <summary>
-    /// Tracks firmware update progress. Active, paused and canceled are kept mutually exclusive.
+    /// Tracks firmware update progress. Active and canceled are kept mutually exclusive; paused is
+    /// a pause of an active update, so pausing leaves it active.
     /// </summary>
     public class FirmwareStateDetailsViewModel : BindableBase
     {
@@ -37,10 +38,11 @@ namespace DiagnosticGui.ViewModels.Details
             get => this.updatePaused;
             set
             {
+                // The update stays active while paused: the controller's Pause (to resume) and
+                // Cancel act only on an active update.
                 if (SetProperty(ref this.updatePaused, value) && value)
                 {
                     UpdateCanceled = false;
-                    UpdateActive = false;
                 }
             }
         }
