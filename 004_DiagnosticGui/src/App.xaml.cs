@@ -1,11 +1,97 @@
+using System;
+using System.Linq;
 using System.Windows;
+using System.Windows.Threading;
+using Diagnostic.Common.Constants;
+using Diagnostic.Common.Logging;
+using Diagnostic.Common.Services.Abstract;
+using Diagnostic.Common.Util.Abstract;
+using DiagnosticGui.Constants;
+using DiagnosticGui.Views;
+using Prism.Ioc;
+using Prism.Regions;
+using Prism.Unity;
 
 namespace DiagnosticGui
 {
     /// <summary>
-    /// The program's start.
+    /// The program's start, in the order of ProgramAction: startup (registration), main window,
+    /// user interface ready (the regions are filled), command line, user login and device
+    /// connection (started from the Connect page).
     /// </summary>
-    public partial class App : Application
+    public partial class App : PrismApplication
     {
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            LogProgramAction(ProgramAction.STARTUP);
+
+            ContainerWrapper.ContainerRegistry = containerRegistry;
+            ContainerWrapper.Container = Container;
+
+            AppRegistration.RegisterServices(containerRegistry);
+            AppRegistration.RegisterViews(containerRegistry);
+        }
+
+        protected override Window CreateShell()
+        {
+            LogProgramAction(ProgramAction.LOADING_MAIN_WINDOW);
+            return Container.Resolve<MainWindow>();
+        }
+
+        protected override void OnInitialized()
+        {
+            // Added after the window's own Loaded handler, which shows the main view.
+            MainWindow.Loaded += OnShellLoaded;
+            base.OnInitialized();
+        }
+
+        private void OnShellLoaded(object sender, RoutedEventArgs e)
+        {
+            MainWindow.Loaded -= OnShellLoaded;
+            // The main view's regions exist once it has loaded in Regions.Main.
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(OnUserInterfaceReady));
+        }
+
+        private void OnUserInterfaceReady()
+        {
+            var regionManager = Container.Resolve<IRegionManager>();
+            regionManager.RequestNavigate(Regions.MAIN_NAV, new Uri("MainNavMenuViewModel", UriKind.Relative));
+            regionManager.RequestNavigate(Regions.LOG, new Uri("LogViewModel", UriKind.Relative));
+            regionManager.RequestNavigate(Regions.STATUS_BAR, new Uri("StatusBarViewModel", UriKind.Relative));
+            Container.Resolve<IResourceUtil>().IndicateReady();
+            LogProgramAction(ProgramAction.USER_INTERFACE_READY);
+
+            LogProgramAction(ProgramAction.PARSING_FOR_COMMAND_LINE);
+            string[] arguments = Environment.GetCommandLineArgs().Skip(1).ToArray();
+            if (arguments.Length > 0)
+            {
+                LogFile.LogInfo(nameof(App), "Command line: " + string.Join(" ", arguments));
+            }
+
+            LogProgramAction(ProgramAction.USER_LOGIN);
+            Login();
+
+            LogProgramAction(ProgramAction.DEVICE_CONNECTION);
+        }
+
+        /// <summary>
+        /// The Login dialog; the access level changes only when the credentials are accepted.
+        /// </summary>
+        private void Login()
+        {
+            var accessLevelService = Container.Resolve<IAccessLevelService>();
+            UserInterfaceAccessLevel foundAccessLevel = accessLevelService.CurrentAccess;
+
+            if (Diagnostic.Common.clsConfig.PromptForUserCredentials(Container.Resolve<IWindowService>(), ProgramAction.USER_LOGIN,
+                    accessLevelService.CurrentAccess, ref foundAccessLevel))
+            {
+                accessLevelService.ChangeAccessLevel(foundAccessLevel);
+            }
+        }
+
+        private static void LogProgramAction(ProgramAction action)
+        {
+            LogFile.LogInfo(nameof(App), action.ToString());
+        }
     }
 }

@@ -1,7 +1,18 @@
 using System;
+using System.Threading.Tasks;
+using Diagnostic.Common.Communication;
+using Diagnostic.Common.Data.Abstract;
+using Diagnostic.Common.Factory;
+using Diagnostic.Common.Observer.Abstract;
+using Diagnostic.Common.Services;
 using Diagnostic.Common.Services.Abstract;
+using Diagnostic.Common.Util;
+using Diagnostic.Common.Util.Abstract;
 using Diagnostic.Common.Views;
+using DiagnosticGui.Communication;
+using DiagnosticGui.Constants;
 using DiagnosticGui.Service;
+using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
 using DiagnosticGui.Views;
 using Prism.Ioc;
@@ -10,33 +21,49 @@ using Prism.Services.Dialogs;
 namespace DiagnosticGui
 {
     /// <summary>
-    /// What the App registers in the container: the services first (they name no WPF type, so
-    /// they can be registered and resolved without a window), then the services that show windows,
-    /// the views for navigation,
-    /// under the name of their view model as RequestNavigate uses it, and the dialogs, under the
-    /// name ShowDialog and Show use.
+    /// What the App registers in the container. RegisterServices names no WPF type, so it can run
+    /// (and its services resolve) without a window; RegisterViews adds the services whose types
+    /// carry WPF types, the views for navigation, under the name of their view model as
+    /// RequestNavigate uses it, and the dialogs, under the name ShowDialog and Show use.
     /// </summary>
     public static class AppRegistration
     {
         public static void RegisterServices(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterSingleton<IAccessLevelService, AccessLevelService>();
+            containerRegistry.RegisterSingleton<IResourceUtil, ResourceUtil>();
+            containerRegistry.RegisterSingleton<ICryptoService, CryptoService>();
+            containerRegistry.RegisterSingleton<IUserMessageService, UserMessageService>();
             containerRegistry.RegisterSingleton<IDemandLoaderServices, DemandLoaderService>();
             containerRegistry.RegisterSingleton<IDataManager, DataManager>();
+
+            // The data service is also the attribute list and data field provider that callers
+            // cast it to.
+            RegisterShared<DataService>(containerRegistry, typeof(IDataService), typeof(ICSVAttributeProvider), typeof(IDataFieldProvider));
+
+            containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
+            containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)
         {
-            // The services that show windows. One window service is the program's dialog service
-            // as well.
+            // One window service is the program's dialog service as well.
             RegisterShared<WindowService>(containerRegistry, typeof(IWindowService), typeof(IDialogService));
+
+            // One application service is also the state notifier and the device communication
+            // factory that callers cast it to.
+            RegisterShared<ApplicationService>(containerRegistry, typeof(IApplicationService),
+                typeof(IObserverNotifier<ApplicationStates>), typeof(IFactory<Task<IDeviceCommunication>>));
 
             containerRegistry.RegisterDialogWindow<DialogWindow>();
 
+            containerRegistry.RegisterForNavigation<MainView, MainViewModel>(nameof(MainViewModel));
+            containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
 
             containerRegistry.RegisterDialog<LoginView, LoginViewModel>(nameof(LoginViewModel));
             containerRegistry.RegisterDialog<AboutWindowView, AboutWindowViewModel>(nameof(AboutWindowViewModel));
+            containerRegistry.RegisterDialog<LogWindowView, LogWindowViewModel>(nameof(LogWindowViewModel));
             containerRegistry.RegisterDialog<UserInputDialogView, UserInputDialogViewModel>(nameof(UserInputDialogViewModel));
             containerRegistry.RegisterDialog<UserInputDataDialogView, UserInputDataDialogViewModel>(nameof(UserInputDataDialogViewModel));
         }

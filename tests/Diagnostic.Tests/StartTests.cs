@@ -55,6 +55,7 @@ namespace Diagnostic.Tests
             var accessLevel = container.Resolve<IAccessLevelService>();
             Assert.Same(accessLevel, container.Resolve<IAccessLevelService>());
             Assert.Same(container.Resolve<IDemandLoaderServices>(), container.Resolve<IDemandLoaderServices>());
+            Assert.Same(container.Resolve<IDataManager>(), container.Resolve<IDataManager>());
         }
     }
 }

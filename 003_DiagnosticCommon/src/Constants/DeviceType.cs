@@ -46,6 +46,63 @@ namespace Diagnostic.Common.Constants
         F4600_BASE,
 
         [Display(Name = "F4600 High")]
-        F4600_HIGH
+        F4600_HIGH,
+
+        [Display(Name = "ELECTROMAGNETIC_MAGMETER")]
+        ELECTROMAGNETIC_MAGMETER,
+
+        [Display(Name = "MVP_UFM")]
+        MVP_UFM,
+
+        [Display(Name = "ULTRASONIC_ANALOG_CPL_ONLY")]
+        ULTRASONIC_ANALOG_CPL_ONLY,
+
+        [Display(Name = "ULTRASONIC_DIGITAL_CPL_ONLY")]
+        ULTRASONIC_DIGITAL_CPL_ONLY,
+
+        [Display(Name = "ULTRASONIC_ANALOG_DPL")]
+        ULTRASONIC_ANALOG_DPL,
+
+        [Display(Name = "ULTRASONIC_DIGITAL_DPL")]
+        ULTRASONIC_DIGITAL_DPL,
+
+        [Display(Name = "SONIC_IN_A_PIPE_CPL_ONLY")]
+        SONIC_IN_A_PIPE_CPL_ONLY,
+
+        [Display(Name = "SONIC_IN_A_PIPE_DPL")]
+        SONIC_IN_A_PIPE_DPL,
+
+        [Display(Name = "Sigma_8")]
+        Sigma_8,
+
+        [Display(Name = "Sigma_8_MP")]
+        Sigma_8_MP,
+
+        [Display(Name = "Sigma_8_MPE")]
+        Sigma_8_MPE,
+
+        [Display(Name = "Sigma_DSP")]
+        Sigma_DSP,
+
+        [Display(Name = "SIGMA_DSP_TEMP")]
+        SIGMA_DSP_TEMP,
+
+        [Display(Name = "Tau_8")]
+        Tau_8,
+
+        [Display(Name = "Tau_8_MP")]
+        Tau_8_MP,
+
+        [Display(Name = "Tau_10")]
+        Tau_10,
+
+        [Display(Name = "Tau_DSP")]
+        Tau_DSP,
+
+        [Display(Name = "TAU_DSP_TEMP")]
+        TAU_DSP_TEMP,
+
+        [Display(Name = "F_5500")]
+        F_5500
     }
 }

@@ -307,8 +307,8 @@ namespace DiagnosticGui.Service
                 case DeviceType.Sigma_DSP:
                     return new[] { "calvolt" ,"caloffset","calgain","calmeasuredtimesec","calmeasuredpulses","calactualflowgpm" };
 
-                // F_4600 falls through and shares the F_5500 list.
-                case DeviceType.F_4600:
+                // F4600_BASE falls through and shares the F_5500 list.
+                case DeviceType.F4600_BASE:
                 
                 case DeviceType.F_5500:
                     return new[] {"calvolt", "caloffset", "calgain", "calmeasuredtime", "caldeviceflow", "calreferenceflow" };

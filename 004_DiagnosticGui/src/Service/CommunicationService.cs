@@ -223,7 +223,7 @@ namespace DiagnosticGui.Service
                 {
                     /// Check that the detected device is a bootloader.
 
-                    if (clsGlobals.DeviceType != DeviceType.SAME_70_FSM)
+                    if (clsGlobals.DeviceType != DeviceType.BOOTLOADER_SAME70)
                     {
                         eventAggregator.GetEvent<LedStateChangedEvent>().Publish(
                             new LedStateChangedDetails(FirmwareLed.CURRENT, FirmwareLedState.ERROR));
@@ -244,7 +244,7 @@ namespace DiagnosticGui.Service
                     {
                         case DeviceType.ELECTROMAGNETIC_MAGMETER:
                         case DeviceType.MVP_UFM:
-                        case DeviceType.SAME_70_FSM:
+                        case DeviceType.BOOTLOADER_SAME70:
                         case DeviceType.ULTRASONIC_ANALOG_CPL_ONLY:
                         case DeviceType.ULTRASONIC_DIGITAL_CPL_ONLY:
                         case DeviceType.ULTRASONIC_ANALOG_DPL:
@@ -324,7 +324,7 @@ namespace DiagnosticGui.Service
                 // loaded.
                 dataService.RaiseDataReady();
 
-                if (isBootLoader && clsGlobals.DeviceType == DeviceType.SAME_70_FSM)
+                if (isBootLoader && clsGlobals.DeviceType == DeviceType.BOOTLOADER_SAME70)
                 {
                     eventAggregator.GetEvent<LedStateChangedEvent>().Publish(
                         new LedStateChangedDetails(FirmwareLed.READ_DEVICE_CONFIGURATION, FirmwareLedState.ON));
@@ -386,7 +386,7 @@ namespace DiagnosticGui.Service
                         ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("elboworientation", applicationService.ElbowCorrectionDetails.ElbowOrientation, dataService.Database);
                         break;
 
-                    case DeviceType.SAME_70_FSM:
+                    case DeviceType.BOOTLOADER_SAME70:
                         var tcString = "SAME_70 Bootloader Detected, Use 'Firmware Update' to interact with Bootloader.";
                         LogFile.LogInfo(sFunctionName, tcString);
                         LogFile.LogWarning("CONNECTED TO BOOTLOADER, READY", false);
