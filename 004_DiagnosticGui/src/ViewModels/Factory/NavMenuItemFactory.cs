@@ -69,8 +69,8 @@ namespace DiagnosticGui.ViewModels.Factory
                         deviceType == DeviceType.DeviceType132x ||
                         deviceType == DeviceType.DeviceType2601 ||
                         deviceType == DeviceType.DeviceType2611 ||
-                        deviceType == DeviceType.DeviceType2701 ||
-                        deviceType == DeviceType.DeviceType2711 ||
+                        deviceType == DeviceType.F4600_BASE ||
+                        deviceType == DeviceType.F4600_HIGH ||
                         deviceType == DeviceType.DeviceType2251)
                         navItemViewModels.Add(new NavItemViewModel
                         {
@@ -81,10 +81,10 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(AuxInputOutputViewModel)
                         });
 
-                    // 2701 and 2711 get the Live page instead of Live Raw data. 2480 gets neither
-                    // one and receives SYS1000 Analog instead.
-                    if (deviceType == DeviceType.DeviceType2701 ||
-                        deviceType == DeviceType.DeviceType2711)
+                    // F4600 devices get the Live page instead of Live Raw data. SYSTEM_1000 gets
+                    // neither one and receives SYS1000 Analog instead.
+                    if (deviceType == DeviceType.F4600_BASE ||
+                        deviceType == DeviceType.F4600_HIGH)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.TableSearch,
@@ -93,7 +93,7 @@ namespace DiagnosticGui.ViewModels.Factory
                             RegionName = "Regions.MainNav",
                             Target = typeof(LiveF4600ViewModel)
                         });
-                    else if (deviceType != DeviceType.DeviceType2480)
+                    else if (deviceType != DeviceType.SYSTEM_1000)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.About,
@@ -103,7 +103,7 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(LiveRawViewModel)
                         });
 
-                    if (deviceType == DeviceType.DeviceType2480)
+                    if (deviceType == DeviceType.SYSTEM_1000)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.NavigationOutline,
@@ -113,15 +113,15 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(Sys1000AnalogDataViewModel)
                         });
 
-                    // Network and BACNet are always added as a pair. 2711 and 2511 are not in the
-                    // same groups here as in the Totals group below, so the two lists must be
+                    // Network and BACNet are always added as a pair. F4600_HIGH and 2511 are not in
+                    // the same groups here as in the Totals group below, so the two lists must be
                     // edited separately.
                     if (deviceType == DeviceType.DeviceType2501 ||
                         deviceType == DeviceType.DeviceType132x ||
-                        deviceType == DeviceType.DeviceType2701 ||
+                        deviceType == DeviceType.F4600_BASE ||
                         deviceType == DeviceType.DeviceType2511 ||
                         deviceType == DeviceType.DeviceType2601 ||
-                        deviceType == DeviceType.DeviceType2480)
+                        deviceType == DeviceType.SYSTEM_1000)
                     {
                         navItemViewModels.Add(new NavItemViewModel
                         {
@@ -143,9 +143,9 @@ namespace DiagnosticGui.ViewModels.Factory
                     }
 
                     if (deviceType == DeviceType.DeviceType132x ||
-                        deviceType == DeviceType.DeviceType2480 ||
+                        deviceType == DeviceType.SYSTEM_1000 ||
                         deviceType == DeviceType.DeviceType2601 ||
-                        deviceType == DeviceType.DeviceType2701)
+                        deviceType == DeviceType.F4600_BASE)
                     {
                         navItemViewModels.Add(new NavItemViewModel
                         {
