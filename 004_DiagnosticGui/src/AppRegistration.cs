@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Diagnostic.Common.Communication;
+using Diagnostic.Common.Controller.Abstract;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Factory;
 using Diagnostic.Common.Observer.Abstract;
@@ -11,6 +12,7 @@ using Diagnostic.Common.Util.Abstract;
 using Diagnostic.Common.Views;
 using DiagnosticGui.Communication;
 using DiagnosticGui.Constants;
+using DiagnosticGui.Controller;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
@@ -60,6 +62,10 @@ namespace DiagnosticGui
             containerRegistry.RegisterForNavigation<MainView, MainViewModel>(nameof(MainViewModel));
             containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
+
+            // Firmware update page: the page and the controller that runs the update.
+            containerRegistry.RegisterSingleton<ITransferController<FirmwareViewModel>, FirmwareUpdateController>();
+            containerRegistry.RegisterForNavigation<FirmwarePublicView, FirmwareViewModel>(nameof(FirmwareViewModel));
 
             containerRegistry.RegisterDialog<LoginView, LoginViewModel>(nameof(LoginViewModel));
             containerRegistry.RegisterDialog<AboutWindowView, AboutWindowViewModel>(nameof(AboutWindowViewModel));
