@@ -29,7 +29,7 @@ namespace Diagnostic.Common
         {
             if (cIDList == null)
                 return "";
-            return string.Format("CIA {0}.{1}.{2}", cIDList.ClassID, cIDList.InstanceID, cIDList.AttributeID);
+            return "CIA " + cIDList;
         }
 
         /// <summary>
