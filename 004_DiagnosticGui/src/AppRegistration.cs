@@ -14,8 +14,11 @@ using DiagnosticGui.Constants;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
+using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.Views;
+using OxyPlot;
 using Prism.Ioc;
+using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -36,6 +39,7 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<IUserMessageService, UserMessageService>();
             containerRegistry.RegisterSingleton<IDemandLoaderServices, DemandLoaderService>();
             containerRegistry.RegisterSingleton<IDataManager, DataManager>();
+            containerRegistry.RegisterSingleton<ILoaderServices, LoaderService>();
 
             // The data service is also the attribute list and data field provider that callers
             // cast it to.
@@ -43,6 +47,10 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
+
+            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
+            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
+            containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)

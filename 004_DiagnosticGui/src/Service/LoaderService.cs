@@ -2,7 +2,6 @@ using Diagnostic.Common.Constants;
 using Diagnostic.Common.Events.Args;
 using Diagnostic.Common.Handler;
 using Diagnostic.Common.Loading;
-using Diagnostic.Common.Loading.Abstract;
 using Diagnostic.Common.Services.Abstract;
 using Prism.Ioc;
 using Prism.Unity;
@@ -70,7 +69,7 @@ namespace DiagnosticGui.Service
             await loader.Load();
             // The value is integer division of count by index. With three loaders, count is 4, so
             // it reports 4, 2, 1 after each load.
-            this.ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs($"Loading {loader.GetType().Name}", count / index));
+            this.ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs($"Loading {loader.GetType().Name}", count / index, null));
             index++;
          }
          this.ActivityHandler?.Invoke(this, new ActivityArgs(false));
