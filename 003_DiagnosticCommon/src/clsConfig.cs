@@ -47,9 +47,8 @@ namespace Diagnostic.Common
         /// bootloader version, every other device a firmware version.
         /// </summary>
         public static readonly string[] DeviceTypeFirmwareVersionLabels =
-            Enum.GetValues(typeof(DeviceType)).Cast<DeviceType>()
-                .OrderBy(x => (int)x)
-                .Select(x => (x == DeviceType.BOOTLOADER_SAME70 || x == DeviceType.BOOTLOADER_STM32) ? "Bootloader Version" : "Firmware Version")
+            Enumerable.Range(0, Enum.GetValues(typeof(DeviceType)).Cast<int>().Max() + 1)
+                .Select(x => ((DeviceType)x == DeviceType.BOOTLOADER_SAME70 || (DeviceType)x == DeviceType.BOOTLOADER_STM32) ? "Bootloader Version" : "Firmware Version")
                 .ToArray();
 
         #endregion
@@ -59,12 +58,12 @@ namespace Diagnostic.Common
         /// <summary>
         /// The user's roaming application data folder.
         /// </summary>
-        public static string ApplicationDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        public static string ApplicationDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
 
         /// <summary>
         /// The user's documents folder; data files go here when no folder was chosen.
         /// </summary>
-        public static string UserDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        public static string UserDataFolder => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify);
 
         /// <summary>
         /// The program's folder in the user's documents (settings, logs), ending in a separator.
