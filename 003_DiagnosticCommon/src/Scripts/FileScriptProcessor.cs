@@ -202,7 +202,7 @@ namespace Diagnostic.Common.Scripts
 						int sequenceAsPercentage = (sequenceIndex * 100) / sequenceCount;
 						
 						// Activity Progress UI Update...
-			            ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs($"Processing script {sequenceIndex}:\n\n{match.Value}", sequenceAsPercentage));
+			            ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs($"Processing script {sequenceIndex}:\n\n{match.Value}", sequenceAsPercentage, null));
 
 						// Check if it's in the Statements MAP, in which case we call the respective function associated with that statement
 						if (statementsMap.ContainsKey(match.Groups[STATEMENT_INDEX].Value))

@@ -159,12 +159,18 @@ namespace Diagnostic.Common.Scripts
                     ProtocolMsgType type;
                     clsDataContainer tempDataContiner;
 
-                    // A non-numeric operand is read from the device only to confirm it exists. The
-                    // value read is discarded, so value1 stays 0 and the comparison uses 0.
-                    if (!double.TryParse(matchIfInline.Groups[3].Value, out value1) && 
-                        !DataService.ReadAttribute(matchIfInline.Groups[3].Value.Trim(), out tempDataContiner, out type)) return false;
-                    if (!double.TryParse(matchIfInline.Groups[5].Value, out value2) &&
-                        !DataService.ReadAttribute(matchIfInline.Groups[5].Value.Trim(), out tempDataContiner, out type)) return false;
+                    // A non-numeric operand is an attribute: its value is read from the device and
+                    // used in the comparison. A failed read rejects the line.
+                    if (!double.TryParse(matchIfInline.Groups[3].Value, out value1))
+                    {
+                        if (!DataService.ReadAttribute(matchIfInline.Groups[3].Value.Trim(), out tempDataContiner, out type)) return false;
+                        value1 = tempDataContiner.GetFloat();
+                    }
+                    if (!double.TryParse(matchIfInline.Groups[5].Value, out value2))
+                    {
+                        if (!DataService.ReadAttribute(matchIfInline.Groups[5].Value.Trim(), out tempDataContiner, out type)) return false;
+                        value2 = tempDataContiner.GetFloat();
+                    }
 
                     // DoOperation returns a numeric result, and Convert.ToBoolean treats any
                     // nonzero result as true.
@@ -181,9 +187,8 @@ namespace Diagnostic.Common.Scripts
                     else
                     {
                         matchIfInline = Regex.Match(body, IF_BODY);
-                        // With no "else", the body runs whatever the condition evaluates to,
-                        // because value is not checked on this path.
-                        success = matchIfInline.Success && ProcessOperations(matchIfInline.Groups[1].Value);
+                        // With no "else", the body runs only when the condition holds.
+                        success = matchIfInline.Success && (!value || ProcessOperations(matchIfInline.Groups[1].Value));
                     }
                 }
 
@@ -484,10 +489,10 @@ namespace Diagnostic.Common.Scripts
 
                 LogFile.LogInfo(Function, "Entered text: " + input);
 
-                // An empty payload and false are passed, and only RESPONSE or MWA_MSG counts as
+                // An empty payload and false are passed, and only an acknowledged write counts as
                 // success.
                 ProtocolMsgType responseType = (ProtocolMsgType)DataService.WriteAttribute(attribute, value, new byte[0], false);
-                if (responseType== ProtocolMsgType.RESPONSE || responseType == ProtocolMsgType.MWA_MSG)
+                if (responseType == ProtocolMsgType.WRITE_ACK)
                 {
                     resultString = "WRITE  of '" + key.Trim() + "',  Value: '" + value.Trim() + "' successful.";
                     LogFile.LogInfo("", true);
@@ -502,8 +507,7 @@ namespace Diagnostic.Common.Scripts
                 }
                 else
                 {
-                    // This reports the caller's type argument, which is not updated from
-                    // responseType.
+                    type = responseType;
                     resultString = "Invalid response for '" + key + "': " + type;
                     LogFile.LogWarning(resultString);
                 }

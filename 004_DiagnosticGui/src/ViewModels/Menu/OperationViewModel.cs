@@ -5,7 +5,7 @@ namespace DiagnosticGui.ViewModels.Menu
 {
     /// <summary>
     /// The hint is fixed at construction, and the private setter keeps it read-only to bindings;
-    /// Type always reports TEXT.
+    /// Type always reports Operation.
     /// </summary>
     internal class OperationViewModel : ViewModelBase, IHintDisplay
     {
@@ -13,7 +13,7 @@ namespace DiagnosticGui.ViewModels.Menu
 
         private string info;
 
-        public HintType Type => HintType.TEXT;
+        public HintType Type => HintType.Operation;
         public string Hint
         {
             get => hint;

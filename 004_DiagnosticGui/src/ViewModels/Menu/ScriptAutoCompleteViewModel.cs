@@ -89,7 +89,7 @@ namespace DiagnosticGui.ViewModels.Menu
             this.attributeViewModelFactory = attributeViewModelFactory;
             this.scriptProcessor = scriptProcessor;
             this.updateCommandResult = updateCommandResult;
-            applicationNotifier = applicationService;
+            applicationNotifier = (IObserverNotifier<DiagnosticGui.Constants.ApplicationStates>)applicationService;
 
             applicationNotifier.Subscribe(this);
             dataService.DataReady += DataReady;
