@@ -489,16 +489,9 @@ namespace Diagnostic.Common.Scripts
 
                 LogFile.LogInfo(Function, "Entered text: " + input);
 
-<<<<<<< HEAD
-                // An empty payload and false are passed, and only an acknowledged write counts as
-                // success.
-                ProtocolMsgType responseType = (ProtocolMsgType)DataService.WriteAttribute(attribute, value, new byte[0], false);
-                if (responseType == ProtocolMsgType.WRITE_ACK)
-=======
                 // An empty payload and false are passed, and only WRITE_ACK counts as success.
                 ProtocolMsgType responseType = (ProtocolMsgType)DataService.WriteAttribute(attribute, value, new byte[0], false);
                 if (responseType== ProtocolMsgType.WRITE_ACK)
->>>>>>> h-common-data
                 {
                     resultString = "WRITE  of '" + key.Trim() + "',  Value: '" + value.Trim() + "' successful.";
                     LogFile.LogInfo("", true);
