@@ -23,7 +23,6 @@ using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Constants;
 using DiagnosticGui.Service.Abstract;
-using DiagnosticGui.ViewModels.Input.Control;
 using ReactiveUI;
 
 namespace DiagnosticGui.ViewModels.Menu
