@@ -23,6 +23,7 @@ using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Constants;
 using DiagnosticGui.Service.Abstract;
+using DiagnosticGui.ViewModels.Abstract;
 using ReactiveUI;
 
 namespace DiagnosticGui.ViewModels.Menu
