@@ -411,9 +411,9 @@ namespace Diagnostic.Common.Scripts
                 scriptLines = match.Groups[6].Value.Trim().Split('\n');
             }
 			// IF statement was false and there was an ELSE block defined in the script, get those script lines
-            else if (!string.IsNullOrEmpty(match.Groups[9].Value))
+            else if (!string.IsNullOrEmpty(match.Groups[8].Value))
             {
-                scriptLines = match.Groups[9].Value.Trim().Split('\n');
+                scriptLines = match.Groups[8].Value.Trim().Split('\n');
             }
 
 			// Sequentially process ALL lines in the script divided by newline
