@@ -6,7 +6,7 @@ namespace DiagnosticGui.ViewModels.Menu
 {
     /// <summary>
     /// Suggestion entry for one device attribute; the setters write straight into the shared
-    /// DataField and its ID list.
+    /// DataField and replace its (immutable) ID list.
     /// </summary>
     internal class AttributeViewModel : ViewModelBase, IHintDisplay
     {
@@ -28,19 +28,19 @@ namespace DiagnosticGui.ViewModels.Menu
         public byte ClassId
         {
             get => dataField.cIDList.ClassID;
-            set => SetProperty(ref dataField.cIDList.ClassID, value);
+            set => SetProperty(ref dataField.cIDList, new clsIDList(value, dataField.cIDList.InstanceID, dataField.cIDList.AttributeID));
         }
 
         public byte AttributeID
         {
             get => dataField.cIDList.AttributeID;
-            set => SetProperty(ref dataField.cIDList.AttributeID, value);
+            set => SetProperty(ref dataField.cIDList, new clsIDList(dataField.cIDList.ClassID, dataField.cIDList.InstanceID, value));
         }
 
         public byte InstanceID
         {
             get => dataField.cIDList.InstanceID;
-            set => SetProperty(ref dataField.cIDList.InstanceID, value);
+            set => SetProperty(ref dataField.cIDList, new clsIDList(dataField.cIDList.ClassID, value, dataField.cIDList.AttributeID));
         }
 
         public string Notes
