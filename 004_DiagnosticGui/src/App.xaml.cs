@@ -58,6 +58,9 @@ namespace DiagnosticGui
             regionManager.RequestNavigate(Regions.MAIN_NAV, new Uri("MainNavMenuViewModel", UriKind.Relative));
             regionManager.RequestNavigate(Regions.LOG, new Uri("LogViewModel", UriKind.Relative));
             regionManager.RequestNavigate(Regions.STATUS_BAR, new Uri("StatusBarViewModel", UriKind.Relative));
+            // Terminal: in the tool bar; scripts reach the device through the data service.
+            regionManager.RequestNavigate(Regions.TOOL_BAR, new Uri("TerminalViewModel", UriKind.Relative));
+            Diagnostic.Scripts.Device.DataService = Container.Resolve<IDataService>();
             Container.Resolve<IResourceUtil>().IndicateReady();
             LogProgramAction(ProgramAction.USER_INTERFACE_READY);
 

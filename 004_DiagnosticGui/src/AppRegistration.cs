@@ -4,6 +4,8 @@ using Diagnostic.Common.Communication;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Factory;
 using Diagnostic.Common.Observer.Abstract;
+using Diagnostic.Common.Scripts;
+using Diagnostic.Common.Scripts.Abstract;
 using Diagnostic.Common.Services;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Util;
@@ -14,6 +16,8 @@ using DiagnosticGui.Constants;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
+using DiagnosticGui.ViewModels.Factory;
+using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
 using Prism.Ioc;
 using Prism.Services.Dialogs;
@@ -43,6 +47,10 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
+
+            // Terminal: one-line commands and script files.
+            containerRegistry.RegisterSingleton<IScriptProcessor<string>, ScriptProcessor>();
+            containerRegistry.RegisterSingleton<IScriptProcessor<string[]>, FileScriptProcessor>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)
@@ -66,6 +74,11 @@ namespace DiagnosticGui
             containerRegistry.RegisterDialog<LogWindowView, LogWindowViewModel>(nameof(LogWindowViewModel));
             containerRegistry.RegisterDialog<UserInputDialogView, UserInputDialogViewModel>(nameof(UserInputDialogViewModel));
             containerRegistry.RegisterDialog<UserInputDataDialogView, UserInputDataDialogViewModel>(nameof(UserInputDataDialogViewModel));
+
+            // Terminal (in the tool bar) with its attribute suggestions, and the script editor.
+            containerRegistry.Register<IFactory<AttributeViewModel>, AttributeViewModelFactory>();
+            containerRegistry.RegisterForNavigation<TerminalView, TerminalViewModel>(nameof(TerminalViewModel));
+            containerRegistry.RegisterDialog<DiagnosticEditorView, DiagnosticEditorViewModel>(nameof(DiagnosticEditorViewModel));
         }
 
         /// <summary>
