@@ -24,7 +24,9 @@ namespace Diagnostic.Tests
     /// <summary>
     /// The terminal's one-line commands (ScriptProcessor), script files (FileScriptProcessor) and the
     /// script API's DeviceAttribute, all through the data service connected to the simulated meter.
+    /// They run alone: their exchanges would count in another test's communications log.
     /// </summary>
+    [Collection(nameof(ScriptTests))]
     public class ScriptTests
     {
         private readonly DataService dataService;
@@ -207,5 +209,10 @@ namespace Diagnostic.Tests
                 port.Write(buffer, offset, count);
             }
         }
+    }
+
+    [CollectionDefinition(nameof(ScriptTests), DisableParallelization = true)]
+    public class ScriptTestsCollection
+    {
     }
 }
