@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -121,7 +120,7 @@ namespace DiagnosticGui.ViewModels
                 return;
             }
 
-            LogFile.LogInfo(MethodBase.GetCurrentMethod().Name, "Running terminal script " + Details.FilePath);
+            LogFile.LogInfo(nameof(OnRunScript), "Running terminal script " + Details.FilePath);
             var lines = await Task.Run(() => File.ReadAllLines(Details.FilePath));
             await fileScriptProcessor.ProcessInput(lines);
         }
@@ -129,7 +128,7 @@ namespace DiagnosticGui.ViewModels
         private Task OnStopScript()
         {
             fileScriptProcessor.Stop();
-            LogFile.LogInfo(MethodBase.GetCurrentMethod().Name, "Terminal script stopped");
+            LogFile.LogInfo(nameof(OnStopScript), "Terminal script stopped");
             return Task.CompletedTask;
         }
 
