@@ -26,6 +26,7 @@ namespace DiagnosticGui.ViewModels
         private readonly IDialogService dialogService;
         private string initialCode;
         private IDialogResult dialogResult;
+        private WindowState windowState;
 
         public DocumentId DocumentId { get; set; }
 
@@ -38,6 +39,15 @@ namespace DiagnosticGui.ViewModels
         }
 
         public Func<TextSpan> GetSelection { get; set; }
+
+        /// <summary>
+        /// State of the dialog's window; the dialog window follows it.
+        /// </summary>
+        public WindowState WindowState
+        {
+            get => windowState;
+            set => SetProperty(ref windowState, value);
+        }
 
         public string Code { get; set; }
 

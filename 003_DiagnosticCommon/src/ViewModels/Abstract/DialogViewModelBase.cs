@@ -28,15 +28,6 @@ namespace Diagnostic.Common.ViewModels.Abstract
             set => SetProperty(ref title, value);
         }
 
-        /// <summary>
-        /// State of the dialog's window; the dialog window follows it.
-        /// </summary>
-        public System.Windows.WindowState WindowState
-        {
-            get => windowState;
-            set => SetProperty(ref windowState, value);
-        }
-
         public event Action<IDialogResult> RequestClose;
 
         public virtual bool CanCloseDialog() => true;
@@ -74,6 +65,5 @@ namespace Diagnostic.Common.ViewModels.Abstract
 
         private string title;
         private bool isOpen;
-        private System.Windows.WindowState windowState;
     }
 }
