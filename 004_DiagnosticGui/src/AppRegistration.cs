@@ -19,7 +19,9 @@ using DiagnosticGui.ViewModels;
 using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
+using OxyPlot;
 using Prism.Ioc;
+using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -40,6 +42,7 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<IUserMessageService, UserMessageService>();
             containerRegistry.RegisterSingleton<IDemandLoaderServices, DemandLoaderService>();
             containerRegistry.RegisterSingleton<IDataManager, DataManager>();
+            containerRegistry.RegisterSingleton<ILoaderServices, LoaderService>();
 
             // The data service is also the attribute list and data field provider that callers
             // cast it to.
@@ -47,6 +50,10 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
+
+            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
+            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
+            containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
 
             // Terminal: one-line commands and script files.
             containerRegistry.RegisterSingleton<IScriptProcessor<string>, ScriptProcessor>();
