@@ -1,7 +1,6 @@
 using Diagnostic.Common.Data;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Services.Abstract;
-using DiagnosticGui.Providers.Interface;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels.Menu;
 using DynamicData;

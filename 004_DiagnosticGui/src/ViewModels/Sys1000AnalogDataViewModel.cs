@@ -13,7 +13,6 @@ using DiagnosticGui.ViewModels.Details;
 using DiagnosticGui.ViewModels.Abstract;
 using Diagnostic.Common.ViewModels;
 using Diagnostic.Common.Data;
-using Diagnostic.Common.Dialog;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -73,7 +72,7 @@ namespace DiagnosticGui.ViewModels
             });
 
             // The bottom cards take the instance IDs of every class 205 entry.
-            var containerValues = this.dataService.Database.dbMain.Where(x => x.Value.cIDList.ClassID == 205).Select(x => x.Value.cIDList.InstanceID);
+            var containerValues = this.dataService.Database.dbMain.Where(x => x.Value.cIDList.ClassID == 205).Select(x => (int)x.Value.cIDList.InstanceID);
 
             ClassCardFilter bottomValuesFilter = new ClassCardFilter("Values", 4, new int[] { 205 }, containerValues);
             this.BottomValues = new CardNavCategoryViewModel(

@@ -413,7 +413,7 @@ namespace DiagnosticGui.ViewModels
                     SidePanel.PanelContents.Remove(mediumPercentConfig);
                 }
 
-                mediumPercentConfig = new ProfilePercentageViewModel(dataService, attributeName, defaultValue: 0, 50)
+                mediumPercentConfig = new ProfilePercentageViewModel(dataService, attributeName, min: 0, 50)
                 {
                     ProfilesLabel = "Medium Percentage",
                     IsProfileContentVisible = false

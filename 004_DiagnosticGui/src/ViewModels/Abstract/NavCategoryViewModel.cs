@@ -81,12 +81,24 @@ public abstract class NavCategoryViewModel<TCategoryViewModel> : NavigationViewM
                 Categories.Add(category);
                 var attribs = GetAttributeId(i);
                 ConfigureCategory(category, i);
+                category.Name = columnName;
+                await category.Load();
             }
         }
         else
         {
             Refresh();
         }
+    }
+
+    /// <summary>
+    /// Loads every existing column again with the ids it was configured with, so its values are
+    /// read afresh.
+    /// </summary>
+    protected virtual void Refresh()
+    {
+        foreach (var category in Categories)
+            category.Load();
     }
 
     /// <summary>

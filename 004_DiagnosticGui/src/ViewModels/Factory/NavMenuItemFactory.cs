@@ -38,9 +38,10 @@ namespace DiagnosticGui.ViewModels.Factory
                         IsSelected = true
                     });
 
-                    // RP1210 devices return early with only Connect and Firmware, so none of the
-                    // device-specific entries below apply to them.
-                    if (deviceType == DeviceType.DeviceTypeRP1210)
+                    // A device in its bootloader returns early with only Connect and Firmware, so
+                    // none of the device-specific entries below apply to it.
+                    if (deviceType == DeviceType.BOOTLOADER_SAME70 ||
+                        deviceType == DeviceType.BOOTLOADER_STM32)
                     {
                         navItemViewModels.Add(new NavItemViewModel
                         {
@@ -54,8 +55,8 @@ namespace DiagnosticGui.ViewModels.Factory
                         return navItemViewModels;
                     }
 
-                    if (deviceType == DeviceType.DeviceType102x ||
-                        deviceType == DeviceType.DeviceType132x)
+                    // Pipe configuration goes with the meter that has elbow correction.
+                    if (deviceType == DeviceType.MAGNETIC_PLATFORM)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.Ruler,
@@ -65,13 +66,9 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(PipeConfigViewModel)
                         });
 
-                    if (deviceType == DeviceType.DeviceType102x ||
-                        deviceType == DeviceType.DeviceType132x ||
-                        deviceType == DeviceType.DeviceType2601 ||
-                        deviceType == DeviceType.DeviceType2611 ||
-                        deviceType == DeviceType.DeviceType2701 ||
-                        deviceType == DeviceType.DeviceType2711 ||
-                        deviceType == DeviceType.DeviceType2251)
+                    if (deviceType == DeviceType.MAGNETIC_PLATFORM ||
+                        deviceType == DeviceType.F4600_BASE ||
+                        deviceType == DeviceType.F4600_HIGH)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.SetLeftRight,
@@ -81,10 +78,10 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(AuxInputOutputViewModel)
                         });
 
-                    // 2701 and 2711 get the Live page instead of Live Raw data. 2480 gets neither
+                    // F4600 meters get the Live page instead of Live Raw data. SYS1000 gets neither
                     // one and receives SYS1000 Analog instead.
-                    if (deviceType == DeviceType.DeviceType2701 ||
-                        deviceType == DeviceType.DeviceType2711)
+                    if (deviceType == DeviceType.F4600_BASE ||
+                        deviceType == DeviceType.F4600_HIGH)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.TableSearch,
@@ -93,7 +90,7 @@ namespace DiagnosticGui.ViewModels.Factory
                             RegionName = "Regions.MainNav",
                             Target = typeof(LiveF4600ViewModel)
                         });
-                    else if (deviceType != DeviceType.DeviceType2480)
+                    else if (deviceType != DeviceType.SYSTEM_1000)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.About,
@@ -103,7 +100,7 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(LiveRawViewModel)
                         });
 
-                    if (deviceType == DeviceType.DeviceType2480)
+                    if (deviceType == DeviceType.SYSTEM_1000)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.NavigationOutline,
@@ -113,15 +110,14 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(Sys1000AnalogDataViewModel)
                         });
 
-                    // Network and BACNet are always added as a pair. 2711 and 2511 are not in the
-                    // same groups here as in the Totals group below, so the two lists must be
-                    // edited separately.
-                    if (deviceType == DeviceType.DeviceType2501 ||
-                        deviceType == DeviceType.DeviceType132x ||
-                        deviceType == DeviceType.DeviceType2701 ||
-                        deviceType == DeviceType.DeviceType2511 ||
-                        deviceType == DeviceType.DeviceType2601 ||
-                        deviceType == DeviceType.DeviceType2480)
+                    // Network and BACNet are always added as a pair. The communication modules are
+                    // not in the same groups here as in the Totals group below, so the two lists
+                    // must be edited separately.
+                    if (deviceType == DeviceType.COMMUNICATION_1000 ||
+                        deviceType == DeviceType.F4600_BASE ||
+                        deviceType == DeviceType.COMMUNICATION_BOARD ||
+                        deviceType == DeviceType.MAGNETIC_PLATFORM ||
+                        deviceType == DeviceType.SYSTEM_1000)
                     {
                         navItemViewModels.Add(new NavItemViewModel
                         {
@@ -142,10 +138,9 @@ namespace DiagnosticGui.ViewModels.Factory
                         });
                     }
 
-                    if (deviceType == DeviceType.DeviceType132x ||
-                        deviceType == DeviceType.DeviceType2480 ||
-                        deviceType == DeviceType.DeviceType2601 ||
-                        deviceType == DeviceType.DeviceType2701)
+                    if (deviceType == DeviceType.SYSTEM_1000 ||
+                        deviceType == DeviceType.MAGNETIC_PLATFORM ||
+                        deviceType == DeviceType.F4600_BASE)
                     {
                         navItemViewModels.Add(new NavItemViewModel
                         {
@@ -166,7 +161,7 @@ namespace DiagnosticGui.ViewModels.Factory
                         });
                     }
 
-                    if (deviceType == DeviceType.DeviceType2601)
+                    if (deviceType == DeviceType.MAGNETIC_PLATFORM)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.VectorCurve,
@@ -177,7 +172,7 @@ namespace DiagnosticGui.ViewModels.Factory
                         });
 
                     // The last four entries are shared by every recognised device type, apart from
-                    // RP1210, which returned earlier.
+                    // the bootloaders, which returned earlier.
                     navItemViewModels.Add(new NavItemViewModel
                     {
                         Icon = PackIconKind.Alert,

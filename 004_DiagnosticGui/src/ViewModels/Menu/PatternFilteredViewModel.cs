@@ -12,7 +12,7 @@ namespace DiagnosticGui.ViewModels.Menu
     /// <summary>
     /// The provider must implement ILoader, otherwise Loader is null and Load throws.
     /// </summary>
-    public class PatternFilteredViewModel : ReactiveDataViewModel<LabelTextInputViewModel>, IPatternFilteredDataViewModel
+    public class PatternFilteredViewModel : ReactiveDataViewModel<LabelTextInputViewModel>, IPatternFilteredDataViewModel, ILoader
     {
         public string Name { get; set; }
 

@@ -17,7 +17,6 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using System.ComponentModel;
-using Diagnostic.Common.Dump;
 
 namespace DiagnosticGui.ViewModels.Menu
 {

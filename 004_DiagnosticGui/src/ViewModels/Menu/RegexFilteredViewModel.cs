@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using DiagnosticGui.Service;
 using DiagnosticGui.ViewModels.Abstract;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Loading;
@@ -25,7 +26,7 @@ namespace DiagnosticGui.ViewModels.Menu
 
         protected ILoader Loader => DataProvider as ILoader;
 
-        public RegexFilteredViewModel(IDataProvider<LabelTextInputViewModel> dataProvider) : base(dataProvider)
+        public RegexFilteredViewModel(RegexFilteredDataService dataProvider) : base(dataProvider)
         {
             // DataValues is an empty list fixed here and kept apart from Values.
             DataValues = new List<IInputDataDisplay>();
