@@ -1,10 +1,16 @@
 using System;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Views;
+using Diagnostic.Common.Data.Abstract;
+using Diagnostic.Common.Factory;
+using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Service;
 using DiagnosticGui.ViewModels;
+using DiagnosticGui.ViewModels.Factory;
+using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
 using Prism.Ioc;
+using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -23,6 +29,15 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<IAccessLevelService, AccessLevelService>();
             containerRegistry.RegisterSingleton<IDemandLoaderServices, DemandLoaderService>();
             containerRegistry.RegisterSingleton<IDataManager, DataManager>();
+
+            // Device pages (network, BACnet, energy, SYS1000, alarms, events, totals, help): the
+            // providers that the page view models take by interface, and the factories they use.
+            // Each view model gets its own provider (not a singleton), since a provider holds the
+            // list it fills.
+            containerRegistry.Register<IDataProvider<LabelTextInputViewModel>, PatternFilteredDataService>();
+            containerRegistry.Register<IDataProvider<ViewModelBase>, NetworkDataService>();
+            containerRegistry.Register<IFactory<IDataDisplay>, PickItemDisplayFactory>();
+            containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)
@@ -34,6 +49,18 @@ namespace DiagnosticGui
             containerRegistry.RegisterDialogWindow<DialogWindow>();
 
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
+
+            // Device pages, under the view-model names the nav menu navigates to.
+            containerRegistry.RegisterForNavigation<NetworkView, NetworkViewModel>(nameof(NetworkViewModel));
+            containerRegistry.RegisterForNavigation<BACNetObjectView, BACNetObjectViewModel>(nameof(BACNetObjectViewModel));
+            containerRegistry.RegisterForNavigation<EnergyView, EnergyViewModel>(nameof(EnergyViewModel));
+            containerRegistry.RegisterForNavigation<Sys1000EnergyView, Sys1000EnergyViewModel>(nameof(Sys1000EnergyViewModel));
+            containerRegistry.RegisterForNavigation<Sys1000AnalogDataView, Sys1000AnalogDataViewModel>(nameof(Sys1000AnalogDataViewModel));
+            containerRegistry.RegisterForNavigation<Sys1000ConfigView, Sys1000ConfigViewModel>(nameof(Sys1000ConfigViewModel));
+            containerRegistry.RegisterForNavigation<AlarmWarningView, AlarmWarningViewModel>(nameof(AlarmWarningViewModel));
+            containerRegistry.RegisterForNavigation<EventLogView, EventLogViewModel>(nameof(EventLogViewModel));
+            containerRegistry.RegisterForNavigation<TotalsView, TotalsViewModel>(nameof(TotalsViewModel));
+            containerRegistry.RegisterForNavigation<HelpView, HelpViewModel>(nameof(HelpViewModel));
 
             containerRegistry.RegisterDialog<LoginView, LoginViewModel>(nameof(LoginViewModel));
             containerRegistry.RegisterDialog<AboutWindowView, AboutWindowViewModel>(nameof(AboutWindowViewModel));
