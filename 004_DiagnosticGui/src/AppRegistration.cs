@@ -18,6 +18,7 @@ using DiagnosticGui.ViewModels;
 using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
+using OxyPlot;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Services.Dialogs;
@@ -40,6 +41,7 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<IUserMessageService, UserMessageService>();
             containerRegistry.RegisterSingleton<IDemandLoaderServices, DemandLoaderService>();
             containerRegistry.RegisterSingleton<IDataManager, DataManager>();
+            containerRegistry.RegisterSingleton<ILoaderServices, LoaderService>();
 
             // The data service is also the attribute list and data field provider that callers
             // cast it to.
@@ -48,13 +50,15 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
 
+            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
+            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
+
             // Device pages (network, BACnet, energy, SYS1000, alarms, events, totals, help): the
-            // providers that the page view models take by interface, and the factories they use.
+            // providers that the page view models take by interface, and the help screen factory.
             // Each view model gets its own provider (not a singleton), since a provider holds the
             // list it fills.
             containerRegistry.Register<IDataProvider<LabelTextInputViewModel>, PatternFilteredDataService>();
             containerRegistry.Register<IDataProvider<ViewModelBase>, NetworkDataService>();
-            containerRegistry.Register<IFactory<IDataDisplay>, PickItemDisplayFactory>();
             containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
         }
 
