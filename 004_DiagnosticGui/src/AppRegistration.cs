@@ -14,11 +14,8 @@ using DiagnosticGui.Constants;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
-using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.Views;
-using OxyPlot;
 using Prism.Ioc;
-using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -47,10 +44,6 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
-
-            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
-            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
-            containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Diagnostic.Common.Constants;
-using Diagnostic.Common.Factory;
 using Diagnostic.Common.Services.Abstract;
 using DiagnosticGui;
 using DiagnosticGui.Service;
-using OxyPlot;
 using Prism.Ioc;
 using Prism.Unity;
 using Xunit;
@@ -59,7 +57,6 @@ namespace Diagnostic.Tests
             Assert.Same(container.Resolve<IDemandLoaderServices>(), container.Resolve<IDemandLoaderServices>());
             Assert.Same(container.Resolve<IDataManager>(), container.Resolve<IDataManager>());
             Assert.NotNull(container.Resolve<ILoaderServices>());
-            Assert.NotNull(container.Resolve<IFactory<PlotModel>>());
         }
     }
 }
