@@ -48,8 +48,9 @@ namespace DiagnosticGui
         private void OnShellLoaded(object sender, RoutedEventArgs e)
         {
             MainWindow.Loaded -= OnShellLoaded;
-            // The main view's regions exist once it has loaded in Regions.Main.
-            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(OnUserInterfaceReady));
+            // The main view's regions exist once it has been shown in Regions.Main and the
+            // window has settled.
+            Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(OnUserInterfaceReady));
         }
 
         private void OnUserInterfaceReady()
