@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Diagnostic.Common.Constants;
+using Diagnostic.Common.Events;
+using Diagnostic.Common.Events.Args;
 using Diagnostic.Common.Services.Abstract;
 using DiagnosticGui;
 using DiagnosticGui.Service;
+using DiagnosticGui.ViewModels;
+using Prism.Events;
+using Prism.Services.Dialogs;
 using Prism.Ioc;
 using Prism.Unity;
 using Xunit;
@@ -44,6 +49,35 @@ namespace Diagnostic.Tests
             Assert.Equal(valid, result);
             Assert.Equal(expected, levels);
             Assert.Equal(valid, errors.Count == 0);
+        }
+
+        [Fact]
+        public void LoginDialogReturnsTheCredentialsOnOkAndClosesOnlyWhileOpen()
+        {
+            var events = new EventAggregator();
+            var login = new LoginViewModel(events);
+            IDialogResult result = null;
+            login.RequestClose += r => result = r;
+
+            login.OnDialogOpened(new DialogParameters { { NavParams.Param, false }, { NavParams.UserName, "TECH" } });
+            Assert.False(login.IsUserNameVisible);
+            Assert.False(login.OkCommand.CanExecute(null));
+
+            login.Password = "secret";
+            login.OkCommand.Execute(null);
+            Assert.Equal(ButtonResult.OK, result.Result);
+            Assert.Equal("TECH", result.Parameters.GetValue<string>(NavParams.UserName));
+            Assert.Equal("secret", result.Parameters.GetValue<string>(NavParams.Password));
+
+            // A close request reaches the dialog while it is open, and no longer once it closed.
+            result = null;
+            events.GetEvent<DialogEvent>().Publish(new DialogEventArgs(WindowAction.Close));
+            Assert.Equal(ButtonResult.None, result.Result);
+
+            result = null;
+            login.OnDialogClosed();
+            events.GetEvent<DialogEvent>().Publish(new DialogEventArgs(WindowAction.Close));
+            Assert.Null(result);
         }
 
         [Fact]
