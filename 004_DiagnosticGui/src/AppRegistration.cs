@@ -18,7 +18,6 @@ using DiagnosticGui.ViewModels;
 using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
-using OxyPlot;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Services.Dialogs;
@@ -50,15 +49,13 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
 
-            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
-            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
-
             // Device pages (network, BACnet, energy, SYS1000, alarms, events, totals, help): the
-            // providers that the page view models take by interface, and the help screen factory.
-            // Each view model gets its own provider (not a singleton), since a provider holds the
-            // list it fills.
+            // providers that the page view models take by interface, the pick item factory of the
+            // profile menus and the help screen factory. Each view model gets its own provider
+            // (not a singleton), since a provider holds the list it fills.
             containerRegistry.Register<IDataProvider<LabelTextInputViewModel>, PatternFilteredDataService>();
             containerRegistry.Register<IDataProvider<ViewModelBase>, NetworkDataService>();
+            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
             containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
         }
 
