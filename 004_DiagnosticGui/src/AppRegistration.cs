@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Diagnostic.Common.Communication;
+using Diagnostic.Common.Controller.Abstract;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Factory;
 using Diagnostic.Common.Observer.Abstract;
@@ -12,6 +13,7 @@ using Diagnostic.Common.Views;
 using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Communication;
 using DiagnosticGui.Constants;
+using DiagnosticGui.Controller;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
@@ -74,6 +76,10 @@ namespace DiagnosticGui
             containerRegistry.RegisterForNavigation<MainView, MainViewModel>(nameof(MainViewModel));
             containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
+
+            // Firmware update page: the page and the controller that runs the update.
+            containerRegistry.RegisterSingleton<ITransferController<FirmwareViewModel>, FirmwareUpdateController>();
+            containerRegistry.RegisterForNavigation<FirmwarePublicView, FirmwareViewModel>(nameof(FirmwareViewModel));
 
             // Device pages, under the view-model names the nav menu navigates to.
             containerRegistry.RegisterForNavigation<NetworkView, NetworkViewModel>(nameof(NetworkViewModel));
