@@ -49,10 +49,10 @@ namespace Diagnostic.Common.Documents.PDF
                     return;
                 }
 
-                // Page count uses integer division on the longest column, so leftover rows never
-                // get a page; for example, 25 rows at 10 per page give 2 pages and rows 20 to 24
-                // are dropped.
-                int pageNumber = tableDetails.TableContent.OrderByDescending(x => x.Elements.Count()).First().Elements.Count() / rowsPerPage;
+                // Page count is the longest column divided by rows per page, rounded up, so the
+                // leftover rows get a last, shorter page; for example, 25 rows at 10 per page give
+                // 3 pages.
+                int pageNumber = (tableDetails.TableContent.OrderByDescending(x => x.Elements.Count()).First().Elements.Count() + rowsPerPage - 1) / rowsPerPage;
                 int column = tableDetails.TableContent.Count();
 
                 // Each page is its own section, so the footer's section index doubles as the page
@@ -74,11 +74,9 @@ namespace Diagnostic.Common.Documents.PDF
                     for(int j = 0; j < column; j++)
                     {
                         ColumnDetails tableContent = tableDetails.TableContent.ElementAt(j);
-                        for(int k = i * rowsPerPage; k < i * rowsPerPage + rowsPerPage; k++)
+                        // The last page stops at the end of the column.
+                        for(int k = i * rowsPerPage; k < Math.Min(i * rowsPerPage + rowsPerPage, tableContent.Elements.Count()); k++)
                         {
-                            // ElementAt throws once a column has fewer elements than the page
-                            // needs; the catch below then logs it and the remaining pages are
-                            // never built.
                             var content = tableContent.Elements.ElementAt(k);
                             Row row;
                             if(j < 1)
