@@ -162,12 +162,12 @@ namespace DiagnosticGui.ViewModels
         {
             clsConfig.OutputFunction(System.Reflection.MethodBase.GetCurrentMethod().Name);
 
-            await communicationService.Disconnect();
+            await communicationService.Disconnect(default);
         }
 
         private Task OnConnectSelect()
         {
-            return communicationService.ConnectSelect();
+            return communicationService.ConnectSelect(default);
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace DiagnosticGui.ViewModels
             {
                 DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.Connect);
                 UiServices.SetBusyState();
-                await communicationService.ConnectDetect();
+                await communicationService.ConnectDetect(default);
                 UiServices.ClearBusyState();
                 // Not reached if the connect throws. A failed connect is logged but never exported
                 // as a device event.
@@ -521,7 +521,7 @@ namespace DiagnosticGui.ViewModels
             {
                 DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.Connect);
                 UiServices.SetBusyState();
-                await communicationService.ConnectSerial();
+                await communicationService.ConnectSerial(default);
                 UiServices.ClearBusyState();
                 DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
@@ -539,7 +539,7 @@ namespace DiagnosticGui.ViewModels
             {
                 DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.Connect);
                 UiServices.SetBusyState();
-                await communicationService.ConnectUsb();
+                await communicationService.ConnectUsb(default);
                 UiServices.ClearBusyState();
                 DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
