@@ -435,7 +435,7 @@ namespace DiagnosticGui.ViewModels
 
                 clsGlobals.SetManufacturingStepIgnoreIndexChanges(true);
                 ManufacturingStep.SetDeviceManufacturingStepComplete_FromStringInt(MethodName, ManufacturingStepCompleteFromDevice, ApplicationService.ManufacturingDetails);
-                int thisManufacturingStepIndex = ApplicationService.ManufacturingDetails.CompleteStep;
+                int thisManufacturingStepIndex = (int)ApplicationService.ManufacturingDetails.CompleteStep;
             }
             catch (Exception ex)
             {
