@@ -289,7 +289,7 @@ namespace DiagnosticGui.Service
                 applicationService.DeviceDetails.SerialNumber = Communication.msDefaultSerialNumber;
                 applicationService.DeviceDetails.ModelNumber = Communication.msDefaultModelNumber;
                 applicationService.DeviceDetails.DaugtherCardVersion = string.Empty;
-                clsGlobals.DeviceMeterType = MeterType.METER_TYPE_NOT_SET;
+                clsGlobals.DeviceMeterType = MeterType.NONE;
 
                 applicationNotifier.Notify(Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
 
@@ -365,17 +365,17 @@ namespace DiagnosticGui.Service
                             ManufacturingStep.InitializeManufacturingData(sFunctionName, applicationService.ManufacturingDetails);
                         }
 
-                        if (accessLevelService.CurrentAccess == UserInterfaceAccessLevel.AccessBasic)
+                        if (accessLevelService.CurrentAccess == UserInterfaceAccessLevel.FACTORY)
                         {
-                            // Basic access turns factory mode on and any other level turns it off;
+                            // FACTORY access turns factory mode on and any other level turns it off;
                             // failures are only logged, and only when a message came back.
-                            if (!clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.Connect, accessLevelService.CurrentAccess, Communication, dataService.Database, out string psMsg) && psMsg.Length > 0)
+                            if (!clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.DEVICE_CONNECTION, accessLevelService.CurrentAccess, Communication, dataService.Database, out string psMsg) && psMsg.Length > 0)
                             {
                                 LogFile.LogWarning(sFunctionName, "Error Setting Factory Mode ON: " + psMsg);
                             }
                         }
-                        else if (accessLevelService.CurrentAccess != UserInterfaceAccessLevel.AccessBasic
-                            && !clsConfig.DetectAndSetFactoryPassword(false, ProgramAction.Connect, accessLevelService.CurrentAccess, Communication, dataService.Database, out string miscMsg)
+                        else if (accessLevelService.CurrentAccess != UserInterfaceAccessLevel.FACTORY
+                            && !clsConfig.DetectAndSetFactoryPassword(false, ProgramAction.DEVICE_CONNECTION, accessLevelService.CurrentAccess, Communication, dataService.Database, out string miscMsg)
                             && miscMsg.Length > 0)
                         {
                             LogFile.LogWarning(sFunctionName, "Error Setting Factory Mode OFF: " + miscMsg);
@@ -445,9 +445,9 @@ namespace DiagnosticGui.Service
                                 applicationService.PipeConfigDetails.CustomPipeOD = straddedString2.PrintString(true);
                             }
 
-                            dataService.SetCaptionForPickListAttribute("sensortype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.SensorType), PickListLabelCaptionFormat.LabelID);
-                            dataService.SetCaptionForPickListAttribute("pipestdmaterial", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.Material), PickListLabelCaptionFormat.LabelID);
-                            dataService.SetCaptionForPickListAttribute("Pipestdnominalsize", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.BodySize), PickListLabelCaptionFormat.LabelID);
+                            dataService.SetCaptionForPickListAttribute("sensortype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.SensorType), PickListLabelCaptionFormat.DESCRIPTION);
+                            dataService.SetCaptionForPickListAttribute("pipestdmaterial", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.Material), PickListLabelCaptionFormat.DESCRIPTION);
+                            dataService.SetCaptionForPickListAttribute("Pipestdnominalsize", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.BodySize), PickListLabelCaptionFormat.DESCRIPTION);
 
                             dataService.ReadAttribute("velocityTableNum", out var straddedString3, out var tDb3);
                             applicationService.PipeConfigDetails.TableVelocityNum = straddedString3.PrintString(true);
@@ -594,7 +594,7 @@ namespace DiagnosticGui.Service
                     applicationService.DeviceDetails.ModelNumber = straddedString21.PrintString(true);
                 }
 
-                dataService.SetCaptionForPickListAttribute("metertype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.MeterType), PickListLabelCaptionFormat.LabelID);
+                dataService.SetCaptionForPickListAttribute("metertype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.MeterType), PickListLabelCaptionFormat.DESCRIPTION);
                 string cal_Day = "1";
                 string cal_Month = "1";
                 string cal_Year = "1";
@@ -758,7 +758,7 @@ namespace DiagnosticGui.Service
 
             try
             {
-                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.Connect);
+                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.CONNECT);
                 UiServices.SetBusyState();
                 eventAggregator.GetEvent<LedStateResetEvent>().Publish();
 
@@ -822,7 +822,7 @@ namespace DiagnosticGui.Service
                 }
 
                 UiServices.ClearBusyState();
-                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
             catch (Exception ex)
             {
@@ -961,7 +961,7 @@ namespace DiagnosticGui.Service
             string functionName = MethodBase.GetCurrentMethod().Name;
             try
             {
-                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.Connect);
+                DeviceEvents.UpdateLogStartLocation(functionName, DeviceOperation.CONNECT);
                 COMPortFunctions.DisplayAndReturnExtendedCOMPorts(out List<string> extendedPortNames);
 
                 if (applicationService.ConnectionDetails.BaudRate.Length == 0)
@@ -1008,7 +1008,7 @@ namespace DiagnosticGui.Service
                     LogFile.LogWarning("No COM Port Selected, Cannot continue..");
                 }
 
-                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.Connect, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(functionName, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
             catch (Exception ex)
             {
@@ -1206,7 +1206,7 @@ namespace DiagnosticGui.Service
             try
             {
                 clsIDList[] AttribIDsToReadAndCheck = { clsAttributeIDs.MacIDIDs };
-                AttributeDataType[] Datatype = { AttributeDataType.DataTypeRestoreLast };
+                AttributeDataType[] Datatype = { AttributeDataType.DATA_TYPE_TBD };
                 clsDataContainer[] readValue = new clsDataContainer[1];
                 ProtocolMsgType[] PrMsgs = new ProtocolMsgType[1];
 
