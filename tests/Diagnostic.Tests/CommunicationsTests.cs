@@ -1,12 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
+
+using Diagnostic.Common;
 
 using Diagnostic.Common.Communication;
 using Diagnostic.Common.Communication.Port;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
+using Diagnostic.Common.Logging;
+using Diagnostic.Common.Services;
+using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.States;
+using Diagnostic.Common.Util;
+using Diagnostic.Common.Util.Abstract;
+using Diagnostic.Simulation.Communication.Port;
+using Prism.Unity;
 using Xunit;
 
 namespace Diagnostic.Tests
@@ -116,9 +126,166 @@ namespace Diagnostic.Tests
             Assert.Empty(port.Requests);
         }
 
-        private static clsCommunications Open(MeterPort port)
+        [Fact]
+        public void ExchangesAreCountedInTheCommunicationsLog()
         {
-            var link = new clsCommunications(port, 255, null, null, null, null);
+            var log = new CommunicationsLog("1.1.9", "COM7/115200", "Test", null);
+            clsGlobals.CommsLogInUse = log;
+            try
+            {
+                int count = 0;
+                var port = new MeterPort(request => count++ switch
+                {
+                    0 => ReadReply(request, 0x2C, 0x01),
+                    1 => ReadReply(new byte[] { 255, 0x80, 3, 204, 1, 12 }, 0x2C, 0x01),
+                    2 => new byte[] { 0x06, 0x06 },
+                    _ => new byte[0]
+                });
+                var link = Open(port);
+                link.MaxCorruptedCommsOverloopAttempts = 1;
+                link.MaxCorruptedAttempts = 1;
+                link.MaxNoCommsAttempts = 1;
+
+                Assert.True(Read(link, out _, out _));
+                Assert.False(Read(link, out _, out _));
+                Assert.True(link.ReadWriteAttribute("pipesize", PipeSize, false, new List<byte> { 1, 0 }, 0, AttributeDataType.DATA_TYPE_UINT16, out _, out _));
+                Assert.False(Read(link, out _, out _));
+
+                Assert.Equal(3, log.ErrorLog_lTotalReadAttempts);
+                Assert.Equal(1, log.ErrorLog_lTotalReadSuccessful);
+                Assert.Equal(1, log.ErrorLog_lTotalWriteAttempts);
+                Assert.Equal(1, log.ErrorLog_lTotalWriteSuccessful);
+                Assert.Equal(1, log.ErrorLog_lErrorReadTimeout);
+                Assert.Equal((1, 4), (log.ErrorLog_lStartTxId, log.ErrorLog_lEndTxId));
+                Assert.Equal((1, 3), (log.ErrorLog_lStartRxId, log.ErrorLog_lEndRxId));
+                Assert.Equal(1, log.ErrorLog_lProtoclMsgTypeResults[(int) ProtocolMsgType.OUT_OF_SEQUENCE]);
+                Assert.Equal(1, log.ErrorLog_lProtoclMsgTypeResults[(int) ProtocolMsgType.NO_RESPONSE]);
+            }
+            finally
+            {
+                clsGlobals.CommsLogInUse = null;
+            }
+        }
+
+        [Fact]
+        public void DataServiceReadsAndWritesWithinTheAttributeRules()
+        {
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
+            var service = Service(access, Field("PipeSize", PipeSize, ""), Field("MeterTag", new clsIDList(204, 1, 12), ">=10"));
+            var port = new MeterPort(request => request[1] == 0x80 ? ReadReply(request, 0x2C, 0x01) : new byte[] { 0x06, 0x06 });
+            service.SetCurrentConnection(Open(port));
+
+            Assert.True(service.ReadAttribute("PipeSize", out var value, out var read));
+            Assert.Equal((ProtocolMsgType.READ, (ushort) 300), (read, value.Uint16type));
+
+            // USER may only read it; ADMIN may write it.
+            Assert.False(service.WriteAttribute(new DataField("pipesize"), "450", true, out _));
+            Assert.Single(port.Requests);
+            access.CurrentAccess = UserInterfaceAccessLevel.ADMIN;
+            Assert.True(service.WriteAttribute(new DataField("pipesize"), "450", true, out var written));
+            Assert.Equal(ProtocolMsgType.WRITE_ACK, written);
+            Assert.Equal(new byte[] { 255, 0x81, 5, 204, 1, 11, 0xC2, 0x01, 33 }, port.Requests.Last());
+
+            // Writable from manufacturing step 10 on; the device has no step yet.
+            Assert.False(service.WriteAttribute(new DataField("metertag"), "7", true, out _));
+            Assert.Equal(2, port.Requests.Count);
+        }
+
+        [Fact]
+        public void IdentityIsReadFromTheSimulatedMeter()
+        {
+            DataField Simulated(string name, clsIDList ids, AttributeDataType type, int length, string value)
+            {
+                var field = Field(name, ids, "");
+                field.eDataType = type;
+                field.intDataLength = length;
+                field.simDefault = value;
+                field.simType = SimulationType.F;
+                return field;
+            }
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
+            var service = Service(access,
+                Simulated("macid", clsAttributeIDs.MacIDIDs, AttributeDataType.DATA_TYPE_UINT8, 1, "10"),
+                Simulated("vendorid", new clsIDList(3, 1, 2), AttributeDataType.DATA_TYPE_UINT8, 1, "1"),
+                Simulated("devicetype", new clsIDList(3, 1, 3), AttributeDataType.DATA_TYPE_UINT8, 1, "2"),
+                Simulated("firmwareversion", new clsIDList(3, 1, 4), AttributeDataType.DATA_TYPE_BYTEARRAY, 3, "1.1.9"),
+                Simulated("serialnumber", new clsIDList(3, 1, 5), AttributeDataType.DATA_TYPE_STRING, 16, "SN1234"),
+                Simulated("modelnumber", new clsIDList(3, 1, 6), AttributeDataType.DATA_TYPE_STRING, 16, "M-100"));
+            var container = new UnityContainerExtension();
+            container.RegisterInstance(typeof(IResourceUtil), new ResourceUtil());
+            var link = new clsCommunications(new SerialPortSimulation(service, container), 255, null, access, service, null);
+            service.SetCurrentConnection(link);
+            DeviceType detected = DeviceType.NONE;
+            link.DeviceDetected += (sender, args) => detected = args.Type;
+
+            Assert.True(link.OpenPort("COM0", 115200));
+            Assert.True(link.ReadDefaultData());
+
+            Assert.Equal((byte) 10, link.mbDefaultMacID);
+            Assert.Equal(VendorID.DRANOVIA, link.meDefaultVendorID);
+            Assert.Equal("1.1.9", link.msDefaultFirmwareVersion);
+            Assert.Equal(("SN1234", "M-100"), (link.msDefaultSerialNumber, link.msDefaultModelNumber));
+            Assert.Equal(DeviceType.MAGNETIC_PLATFORM, detected);
+            Assert.Equal(DeviceType.MAGNETIC_PLATFORM, clsGlobals.DeviceType);
+            Assert.True(service.ReadAttribute("serialnumber", out var serial, out _));
+            Assert.Equal("SN1234", serial.Stringtype);
+        }
+
+        [Fact]
+        public void FactoryModeIsSwitchedThroughTheFactoryPasswordAttribute()
+        {
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.FACTORY };
+            var service = Service(access, Field("FactoryPassword", new clsIDList(3, 1, 20), ""));
+            var port = new MeterPort(request => request[1] == 0x80 ? ReadReply(request, 0, 0) : new byte[] { 0x06, 0x06 });
+            var link = Open(port, access, service);
+
+            // Off on the device, so it is read and then written as 1.
+            Assert.True(clsConfig.DetectAndSetFactoryPassword(true, ProgramAction.DEVICE_CONNECTION, access.CurrentAccess, link, service.Database, out _));
+            Assert.Equal(new byte[] { 255, 0x81, 5, 3, 1, 20, 1, 0, 159 }, port.Requests.Last());
+
+            // TECH may only read the attribute: logging in is refused before anything is sent,
+            // logging out is not.
+            access.CurrentAccess = UserInterfaceAccessLevel.TECH;
+            Assert.False(link.SetFactoryPassword_LoggedInState(true, out _));
+            Assert.Equal(2, port.Requests.Count);
+            Assert.True(link.SetFactoryPassword_LoggedInState(false, out _));
+            Assert.Equal(new byte[] { 255, 0x81, 5, 3, 1, 20, 0, 0, 158 }, port.Requests.Last());
+        }
+
+        /// <summary>
+        /// A data service holding the given fields as its loaded database. clsCSVDatabase's
+        /// constructor loads a workbook and names MessageBox (WPF), so the database is created
+        /// without it.
+        /// </summary>
+        private static DataService Service(IAccessLevelService access, params DataField[] fields)
+        {
+            var service = new DataService(null, access, null);
+            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
+            database.dbMain = fields.ToDictionary(x => x.strNameLowercase);
+            database.dbAttributesByCIA = fields.ToDictionary(x => clsConfig.GetDescriptionForIDList(x.cIDList));
+            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
+            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            return service;
+        }
+
+        private static DataField Field(string name, clsIDList ids, string writeState)
+        {
+            return new DataField(name)
+            {
+                cIDList = ids,
+                eDataType = AttributeDataType.DATA_TYPE_UINT16,
+                intDataLength = 2,
+                ePermission = AttributeFieldPermission.READ_WRITE,
+                strAccessLevels = "R,R,RW",
+                saAccessLevels = new[] { "R", "R", "RW" },
+                strWriteState = writeState,
+                cWriteState = new clsWriteState("Test", name, writeState)
+            };
+        }
+
+        private static clsCommunications Open(MeterPort port, IAccessLevelService access = null, IDataService service = null)
+        {
+            var link = new clsCommunications(port, 255, null, access, service, null);
             Assert.True(link.OpenPort("COM7", 115200));
             return link;
         }
@@ -199,6 +366,18 @@ namespace Diagnostic.Tests
             }
 
             public void DiscardInBuffer() => input.Clear();
+        }
+
+        private sealed class AccessLevels : IAccessLevelService
+        {
+            public UserInterfaceAccessLevel CurrentAccess { get; set; }
+
+            public bool ProcessAccessLevel(string stringAttributeNameCIA, ref string sSourceAccessLevels, ref string[] saOutputAccessLevels, string stringCallerFunction, out List<string> lsErrors)
+            {
+                throw new NotSupportedException();
+            }
+
+            public void ChangeAccessLevel(UserInterfaceAccessLevel accessLevel) => CurrentAccess = accessLevel;
         }
     }
 }
