@@ -299,8 +299,8 @@ namespace DiagnosticGui.ViewModels
         {
             if (communicationService.Communication?.SerialPort != null)
             {
-                communicationService.Communication.SerialPort.ReadTimeout = ApplicationService.ConnectionDetails.ReadTimeout;
-                communicationService.Communication.SerialPort.WriteTimeout = ApplicationService.ConnectionDetails.WriteTimeout;
+                communicationService.Communication.SerialPort.ReadTimeout = (int)TimeSpan.FromSeconds(ApplicationService.ConnectionDetails.ReadTimeout).TotalMilliseconds;
+                communicationService.Communication.SerialPort.WriteTimeout = (int)TimeSpan.FromSeconds(ApplicationService.ConnectionDetails.WriteTimeout).TotalMilliseconds;
             }
         }
         private void OnManufacturingSelectionChanged(SelectionChangedEventArgs args)
@@ -453,7 +453,7 @@ namespace DiagnosticGui.ViewModels
             }
         }
         /// <summary>
-        /// Writes mfgLastCompletedStep to the device. It only does so for SDT devices that are
+        /// Writes mfgLastCompletedStep to the device. It only does so for MVP_UFM devices that are
         /// connected, and only when the value is a valid integer. Every other case logs a warning
         /// and writes nothing.
         /// </summary>
@@ -468,7 +468,7 @@ namespace DiagnosticGui.ViewModels
             try
             {
                 //----------------------------------------------------------------
-                if (clsGlobals.DeviceType == DeviceType.SDT)
+                if (clsGlobals.DeviceType == DeviceType.MVP_UFM)
                 {
                     if (communicationService.Communication.IsConnected) //device is connected
                     {
@@ -499,7 +499,7 @@ namespace DiagnosticGui.ViewModels
                 }
                 else
                 {
-                    LogFile.LogWarning(MethodName, $"Device is not {DeviceType.SDT.ToString()}");
+                    LogFile.LogWarning(MethodName, $"Device is not {DeviceType.MVP_UFM.ToString()}");
                 }
                 //----------------------------------------------------------------
             }
