@@ -39,6 +39,9 @@ namespace DiagnosticGui
             containerRegistry.RegisterDialog<AboutWindowView, AboutWindowViewModel>(nameof(AboutWindowViewModel));
             containerRegistry.RegisterDialog<UserInputDialogView, UserInputDialogViewModel>(nameof(UserInputDialogViewModel));
             containerRegistry.RegisterDialog<UserInputDataDialogView, UserInputDataDialogViewModel>(nameof(UserInputDataDialogViewModel));
+
+            // Connect page: its attribute list dialog.
+            containerRegistry.RegisterDialog<AttributesItemsWindowView, AttributesItemsWindowViewModel>(nameof(AttributesItemsWindowViewModel));
         }
 
         /// <summary>
