@@ -109,6 +109,9 @@ namespace DiagnosticGui
             containerRegistry.Register<IFactory<AttributeViewModel>, AttributeViewModelFactory>();
             containerRegistry.RegisterForNavigation<TerminalView, TerminalViewModel>(nameof(TerminalViewModel));
             containerRegistry.RegisterDialog<DiagnosticEditorView, DiagnosticEditorViewModel>(nameof(DiagnosticEditorViewModel));
+            // Connect page, and its attribute list dialog.
+            containerRegistry.RegisterForNavigation<ConnectView, ConnectViewModel>(nameof(ConnectViewModel));
+            containerRegistry.RegisterDialog<AttributesItemsWindowView, AttributesItemsWindowViewModel>(nameof(AttributesItemsWindowViewModel));
         }
 
         /// <summary>
