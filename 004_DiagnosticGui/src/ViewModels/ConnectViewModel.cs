@@ -162,12 +162,12 @@ namespace DiagnosticGui.ViewModels
         {
             clsConfig.OutputFunction(System.Reflection.MethodBase.GetCurrentMethod().Name);
 
-            await communicationService.Disconnect();
+            await communicationService.Disconnect(default);
         }
 
         private Task OnConnectSelect()
         {
-            return communicationService.ConnectSelect();
+            return communicationService.ConnectSelect(default);
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace DiagnosticGui.ViewModels
             {
                 DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.CONNECT);
                 UiServices.SetBusyState();
-                await communicationService.ConnectDetect();
+                await communicationService.ConnectDetect(default);
                 UiServices.ClearBusyState();
                 // Not reached if the connect throws. A failed connect is logged but never exported
                 // as a device event.
@@ -299,8 +299,8 @@ namespace DiagnosticGui.ViewModels
         {
             if (communicationService.Communication?.SerialPort != null)
             {
-                communicationService.Communication.SerialPort.ReadTimeout = ApplicationService.ConnectionDetails.ReadTimeout;
-                communicationService.Communication.SerialPort.WriteTimeout = ApplicationService.ConnectionDetails.WriteTimeout;
+                communicationService.Communication.SerialPort.ReadTimeout = (int)TimeSpan.FromSeconds(ApplicationService.ConnectionDetails.ReadTimeout).TotalMilliseconds;
+                communicationService.Communication.SerialPort.WriteTimeout = (int)TimeSpan.FromSeconds(ApplicationService.ConnectionDetails.WriteTimeout).TotalMilliseconds;
             }
         }
         private void OnManufacturingSelectionChanged(SelectionChangedEventArgs args)
@@ -435,7 +435,7 @@ namespace DiagnosticGui.ViewModels
 
                 clsGlobals.SetManufacturingStepIgnoreIndexChanges(true);
                 ManufacturingStep.SetDeviceManufacturingStepComplete_FromStringInt(MethodName, ManufacturingStepCompleteFromDevice, ApplicationService.ManufacturingDetails);
-                int thisManufacturingStepIndex = ApplicationService.ManufacturingDetails.CompleteStep;
+                int thisManufacturingStepIndex = (int)ApplicationService.ManufacturingDetails.CompleteStep;
             }
             catch (Exception ex)
             {
@@ -453,7 +453,7 @@ namespace DiagnosticGui.ViewModels
             }
         }
         /// <summary>
-        /// Writes mfgLastCompletedStep to the device. It only does so for SDT devices that are
+        /// Writes mfgLastCompletedStep to the device. It only does so for MVP_UFM devices that are
         /// connected, and only when the value is a valid integer. Every other case logs a warning
         /// and writes nothing.
         /// </summary>
@@ -468,7 +468,7 @@ namespace DiagnosticGui.ViewModels
             try
             {
                 //----------------------------------------------------------------
-                if (clsGlobals.DeviceType == DeviceType.SDT)
+                if (clsGlobals.DeviceType == DeviceType.MVP_UFM)
                 {
                     if (communicationService.Communication.IsConnected) //device is connected
                     {
@@ -499,7 +499,7 @@ namespace DiagnosticGui.ViewModels
                 }
                 else
                 {
-                    LogFile.LogWarning(MethodName, $"Device is not {DeviceType.SDT.ToString()}");
+                    LogFile.LogWarning(MethodName, $"Device is not {DeviceType.MVP_UFM.ToString()}");
                 }
                 //----------------------------------------------------------------
             }
@@ -521,7 +521,7 @@ namespace DiagnosticGui.ViewModels
             {
                 DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.CONNECT);
                 UiServices.SetBusyState();
-                await communicationService.ConnectSerial();
+                await communicationService.ConnectSerial(default);
                 UiServices.ClearBusyState();
                 DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
@@ -539,7 +539,7 @@ namespace DiagnosticGui.ViewModels
             {
                 DeviceEvents.UpdateLogStartLocation(callingFunction, DeviceOperation.CONNECT);
                 UiServices.SetBusyState();
-                await communicationService.ConnectUsb();
+                await communicationService.ConnectUsb(default);
                 UiServices.ClearBusyState();
                 DeviceEvents.ExportDeviceEvent(callingFunction, DeviceOperation.CONNECT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
             }
