@@ -61,6 +61,7 @@ namespace DiagnosticGui
             containerRegistry.RegisterDialogWindow<DialogWindow>();
 
             containerRegistry.RegisterForNavigation<MainView, MainViewModel>(nameof(MainViewModel));
+            containerRegistry.RegisterForNavigation<MainNavMenuView, MainNavMenuViewModel>(nameof(MainNavMenuViewModel));
             containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
 
