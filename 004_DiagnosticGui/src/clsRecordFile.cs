@@ -535,7 +535,7 @@ namespace DiagnosticGui
                     }
                     // report progress (progress bar)
                     progress = index * 100 / (readCount);
-                    ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs(string.Empty, progress));
+                    ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs(string.Empty, progress, null));
 
                     // Execution complete.  Send 100% progress bar info.
                     CurrentRecord = MaxRecords;

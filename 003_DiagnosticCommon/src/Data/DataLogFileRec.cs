@@ -15,7 +15,7 @@ namespace Diagnostic.Common.Data
         /// ByValArray with SizeConst 20 gives a fixed inline block of 20 elements; the array must
         /// hold exactly that many.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20)] public float[,] DataValues;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20)] public float[] DataValues;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40)] public byte[] Spare;
     }
 

@@ -39,7 +39,7 @@ namespace DiagnosticGui.Service.Abstract
         /// <summary>
         /// Write all attributes from file to the device.
         /// </summary>
-        Task<bool> WriteAllAttributesFromFileToDevice(FileTypeEnum eFileType, bool isCmd);
+        Task<bool> WriteAllAttributesFromFileToDevice(FileTypeEnum eFileType, bool isCmd = false);
 
         /// <summary>
         /// Cancel the operations occurring (burning of firmware or log).
