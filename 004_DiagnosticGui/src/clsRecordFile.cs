@@ -569,7 +569,7 @@ namespace DiagnosticGui
                 clsGlobals.CommsLogInUse.ErrorLog_CloseCommunicationsLog(_boolShowCommsResults);
 
             // Note the file transfer in the event viewer
-            DeviceEvents.ExportDeviceEvent(strFunctionName, DeviceOperation.Recording,
+            DeviceEvents.ExportDeviceEvent(strFunctionName, DeviceOperation.RECORDING_STOP,
                 clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation,
                 LogFile.LogFileCurrentLength());
 
@@ -582,7 +582,7 @@ namespace DiagnosticGui
         }
 
         /// <summary>
-        /// Returns a flag indicating if the thread that do's the background work is still busy.
+        /// Returns a flag indicating if the thread that do's the background work is done.
         /// </summary>
         /// <returns></returns>
         public bool CheckIfThreadIsDone()
@@ -591,7 +591,7 @@ namespace DiagnosticGui
             // The progress counters are reset while the worker is still busy, not after it
             // finishes.
             if (flag) { CurrentRecord = -1; CurrentField = -1; }
-            return flag;
+            return !flag;
 
         }
     }

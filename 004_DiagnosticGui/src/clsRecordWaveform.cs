@@ -330,7 +330,7 @@ namespace DiagnosticGui
             // Create the log entry that this recording finished.
             DeviceEvents.ExportDeviceEvent(
                 currentMethod,
-                DeviceOperation.SaveEntireLog,
+                DeviceOperation.RECORDING_STOP,
                 clsGlobals.DeviceType,
                 clsGlobals.DeviceSerialNumber,
                 clsGlobals.DeviceEventStartLogLocation,

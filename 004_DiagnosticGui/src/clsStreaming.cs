@@ -200,9 +200,9 @@ namespace DiagnosticGui
                 this._StoppedAt = DateTime.Now;
 
                 // If the streaming will complete before StreamingStopCommandTotalSecondsRemainingThreshold, then Meter will stop on its own
-                if (this._StreamingDurationExpiresAt.Subtract(_StoppedAt).TotalSeconds > Constants.Constant.StreamingStopCommandTotalSecondsRemainingThreshold)
+                if (this._StreamingDurationExpiresAt.Subtract(_StoppedAt).TotalSeconds > Diagnostic.Common.Constants.Constant.StreamingStopCommandTotalSecondsRemainingThreshold)
                 {
-                    LogFile.LogInfo(MethodName, $"Streaming Duration Remaining {this._StreamingDurationExpiresAt.Subtract(_StoppedAt).TotalSeconds} > Streaming Stop Threshold: {Constants.Constant.StreamingStopCommandTotalSecondsRemainingThreshold}; Sending STOP STREAMING Command");
+                    LogFile.LogInfo(MethodName, $"Streaming Duration Remaining {this._StreamingDurationExpiresAt.Subtract(_StoppedAt).TotalSeconds} > Streaming Stop Threshold: {Diagnostic.Common.Constants.Constant.StreamingStopCommandTotalSecondsRemainingThreshold}; Sending STOP STREAMING Command");
                     // _DoStop is already set, so the main loop ends either way. This branch only
                     // decides whether the meter also needs the stop write.
                     SendStopCommand();
@@ -212,7 +212,7 @@ namespace DiagnosticGui
                 // Otherwise: the meter finishes on its own, wait until it is complete
                 else
                 {
-                    LogFile.LogWarning(MethodName, $"Streaming Duration Remaining {this._StreamingDurationExpiresAt.Subtract(_StoppedAt).TotalSeconds} < Streaming Stop Threshold: {Constants.Constant.StreamingStopCommandTotalSecondsRemainingThreshold}; Please wait momentarily..");
+                    LogFile.LogWarning(MethodName, $"Streaming Duration Remaining {this._StreamingDurationExpiresAt.Subtract(_StoppedAt).TotalSeconds} < Streaming Stop Threshold: {Diagnostic.Common.Constants.Constant.StreamingStopCommandTotalSecondsRemainingThreshold}; Please wait momentarily..");
                 }
 
             }
@@ -237,10 +237,10 @@ namespace DiagnosticGui
                 bool found = this.dataService.Database.GetDatafieldByName("startstreaming".ToLower(), out datafield);
                 int valueWrite = 0;
                 clsDataContainer lsbaStartStopValue;
-                Constants.ProtocolMsgType protocolMsgType;
+                Diagnostic.Common.Constants.ProtocolMsgType protocolMsgType;
                 // Writes 0 to startstreaming, which is the stop request. A field missing from the
                 // database is not logged as an error.
-                if (found && !this.communicationService.Communication.ReadWriteAttribute(false, Constants.UserInterfaceAccessLevel.Basic, datafield, false, valueWrite.IntToSingleByte_ByteArray().ToList(), out lsbaStartStopValue, out protocolMsgType))
+                if (found && !this.communicationService.Communication.ReadWriteAttribute(false, Diagnostic.Common.Constants.UserInterfaceAccessLevel.USER, datafield, false, valueWrite.IntToSingleByte_ByteArray().ToList(), out lsbaStartStopValue, out protocolMsgType))
                 {
                     LogFile.LogErrorNoException(MethodName, $"Error Stopping Stream: Writing {"startstreaming"}:{valueWrite}");
                 }
@@ -340,7 +340,7 @@ namespace DiagnosticGui
                     this._CurrentRecord = 0;
                     /// Write the log header to the file..
                     clsDataContainer DataContainer;
-                    Constants.ProtocolMsgType protocolMsgType;
+                    Diagnostic.Common.Constants.ProtocolMsgType protocolMsgType;
                     string stringWrite;
                     bool firstAttribute;
                     int attributeTicker;
@@ -351,7 +351,7 @@ namespace DiagnosticGui
                         printValue = attribute + ", Blank";
                         Location = $"B,{printValue}";
                         // A field that is not found, or not read, leaves the "name, Blank" line.
-                        if (this.dataService.Database.GetDatafieldByName(attribute, out datafield) && this.communicationService.Communication.ReadWriteAttribute(false, Constants.UserInterfaceAccessLevel.Basic, datafield, true, null, out DataContainer, out protocolMsgType))
+                        if (this.dataService.Database.GetDatafieldByName(attribute, out datafield) && this.communicationService.Communication.ReadWriteAttribute(false, Diagnostic.Common.Constants.UserInterfaceAccessLevel.USER, datafield, true, null, out DataContainer, out protocolMsgType))
                         {
                             if (attribute.ToLower().CompareTo("firmwareversion".ToLower()) == 0)
                                 printValue = attribute + ", " + DataContainer.FirmwareVersionString();
@@ -388,7 +388,7 @@ namespace DiagnosticGui
                         Location = $"B,";
                         // A setup field missing from the database is skipped. Only a failed write
                         // stops the setup.
-                        if(this.dataService.Database.GetDatafieldByName(s.ToLower(), out datafield) && !this.communicationService.Communication.ReadWriteAttribute(false, Constants.UserInterfaceAccessLevel.Basic, datafield, false, LogAttributeValues[attributeTicker], out DataContainer, out protocolMsgType))
+                        if(this.dataService.Database.GetDatafieldByName(s.ToLower(), out datafield) && !this.communicationService.Communication.ReadWriteAttribute(false, Diagnostic.Common.Constants.UserInterfaceAccessLevel.USER, datafield, false, LogAttributeValues[attributeTicker], out DataContainer, out protocolMsgType))
                         {
                             LogFile.LogErrorNoException(MethodName, $"Error writing {s}");
                             SoftwareErrorOccurred = true;
@@ -433,8 +433,8 @@ namespace DiagnosticGui
                             this._AttributeTotalDataLengths += datafieldAttributeToStream.intDataLength;
                             lsbaClassIdToStream = new List<byte> { datafieldAttributeToStream.cIDList.ClassID, datafieldAttributeToStream.cIDList.InstanceID, datafieldAttributeToStream.cIDList.AttributeID };
 
-                            LogFile.LogInfo(MethodName, "Requesting Streaming for Attribute: '" + attributetostream + "' CIA: " + lsbaClassIdToStream.ToArray().ByteArrayToHexForDisplay() + ", Streaming as: " + streamingvariablex);
-                            if (!this.communicationService.Communication.ReadWriteAttribute(false, Constants.UserInterfaceAccessLevel.Basic, datafieldAttributeXToStream, false, lsbaClassIdToStream, out DataContainer, out protocolMsgType))
+                            LogFile.LogInfo(MethodName, "Requesting Streaming for Attribute: '" + attributetostream + "' CIA: " + clsConfig.ByteArrayToHexForDisplay(lsbaClassIdToStream.ToArray()) + ", Streaming as: " + streamingvariablex);
+                            if (!this.communicationService.Communication.ReadWriteAttribute(false, Diagnostic.Common.Constants.UserInterfaceAccessLevel.USER, datafieldAttributeXToStream, false, lsbaClassIdToStream, out DataContainer, out protocolMsgType))
                             {
                                 LogFile.LogErrorNoException(MethodName, "Error writing " + streamingvariablex);
                                 SoftwareErrorOccurred = true;
@@ -461,7 +461,7 @@ namespace DiagnosticGui
                         BytesPerSingleMessage = this._AttributeTotalDataLengths + this.MessageFramingLength + this.ExtraBytesPerMessage * this._Attributes.Count();
                         // A startstreaming field missing from the database is not treated as an
                         // error. The timing below is still set.
-                        if (this.dataService.Database.GetDatafieldByName(streamingstartstopattributename, out datafield) && !this.communicationService.Communication.ReadWriteAttribute(false, Constants.UserInterfaceAccessLevel.Basic, datafield, false, ((int)Constants.StreamingState.ActiveOnCoreLogging).IntToSingleByte_ByteArray().ToList(), out DataContainer, out protocolMsgType))
+                        if (this.dataService.Database.GetDatafieldByName(streamingstartstopattributename, out datafield) && !this.communicationService.Communication.ReadWriteAttribute(false, Diagnostic.Common.Constants.UserInterfaceAccessLevel.USER, datafield, false, ((int)Diagnostic.Common.Constants.StreamingState.ActiveOnCoreLogging).IntToSingleByte_ByteArray().ToList(), out DataContainer, out protocolMsgType))
                         {
                             LogFile.LogErrorNoException(MethodName, "Error writing " + streamingstartstopattributename);
                             StartStreamingIssue = true;
@@ -478,19 +478,20 @@ namespace DiagnosticGui
                             this._ActualExpectedStreamingDuration = this._StreamingDurationExpiresAt.Subtract(this._StreamStartCommandSentAt);
                             // Progress scale in whole seconds of the expected window. Example:
                             // 13.0 seconds gives 13.
-                            this._MaxRecords = (this._ActualExpectedStreamingDuration.TotalSeconds.ToString("0")).ReturnValidInt();
+                            this._MaxRecords = clsConfig.ReturnValidInt(this._ActualExpectedStreamingDuration.TotalSeconds.ToString("0"));
                             this._CurrentRecord = 0;
                         }
                     }
 
-                    /// Start Reading and Writing to file using a dispatcher timer
+                    /// Start Reading and Writing to file using a timer (this thread runs no dispatcher, so a
+                    /// dispatcher timer would never tick); it does not repeat, the tick restarts it
                     if (!SoftwareErrorOccurred && !StartStreamingIssue)
                     {
                         // The timer does the reading and parsing. This thread only tracks time
                         // and, at the end, writes the rows.
-                        tmrStreamingLoop = new System.Windows.Threading.DispatcherTimer();
-                        tmrStreamingLoop.Tick += tmrStreamingLoop_Tick;
-                        tmrStreamingLoop.Interval = TimeSpan.FromMilliseconds(10); // Check every 10ms
+                        tmrStreamingLoop = new System.Timers.Timer { AutoReset = false };
+                        tmrStreamingLoop.Elapsed += tmrStreamingLoop_Tick;
+                        tmrStreamingLoop.Interval = 10; // Check every 10ms
                         tmrStreamingLoop.Start();
                     }
 
@@ -561,11 +562,11 @@ namespace DiagnosticGui
             // Runs whether streaming succeeded or threw, so the UI always gets the false
             // notification and the summary is always logged.
             FinalizeAllThreadData();
-            Diagnostic.Common.Events.DeviceEvents.ExportDeviceEvent(MethodName, Constants.DeviceOperation.StreamData, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+            Diagnostic.Common.Events.DeviceEvents.ExportDeviceEvent(MethodName, Diagnostic.Common.Constants.DeviceOperation.STREAMING_STOP, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, (long)clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
         }
         private Thread _Thread = null;
 
-        private System.Windows.Threading.DispatcherTimer tmrStreamingLoop = null;
+        private System.Timers.Timer tmrStreamingLoop = null;
 
         DateTime _ThreadStartCommandAt = new DateTime();
         DateTime _StreamStartCommandSentAt = new DateTime();
@@ -819,18 +820,18 @@ namespace DiagnosticGui
 
                         return;
                     }
-                    else if (StreamingStateMachine.CurrentState == Constants.StreamingMsgState.Idle ||
-                             StreamingStateMachine.CurrentState == Constants.StreamingMsgState.SyncByte ||
-                             StreamingStateMachine.CurrentState == Constants.StreamingMsgState.Ack)
+                    else if (StreamingStateMachine.CurrentState == Diagnostic.Common.Constants.StreamingMsgState.IDLE ||
+                             StreamingStateMachine.CurrentState == Diagnostic.Common.Constants.StreamingMsgState.UNINITIALIZED ||
+                             StreamingStateMachine.CurrentState == Diagnostic.Common.Constants.StreamingMsgState.BAD_BYTE_RECEIVED)
                     {
                         LogFile.LogErrorNoException(MethodName, $"Ignoring Byte Buffer[{ProcessIndex}]: '{Buffer[ProcessIndex]}'=x{clsConfig.ByteToHexForDisplay(Buffer[ProcessIndex])}");
                         ProcessIndex++;
                         this.IgnoredBytes++;
                         continue;
                     }
-                    else if (StreamingStateMachine.CurrentState == Constants.StreamingMsgState.Complete)
+                    else if (StreamingStateMachine.CurrentState == Diagnostic.Common.Constants.StreamingMsgState.COMPLETE)
                     {
-                        LogFile.LogInfo(MethodName, $"Complete Message: {StreamingStateMachine.lsFullResponse.ToArray().ByteArrayToHexForDisplay()}", true);
+                        LogFile.LogInfo(MethodName, $"Complete Message: {clsConfig.ByteArrayToHexForDisplay(StreamingStateMachine.lsFullResponse.ToArray())}", true);
 
                         Payload = StreamingStateMachine.lsDataOnly.ToArray();
                         ProcessPayload = true;
@@ -875,7 +876,7 @@ namespace DiagnosticGui
                 }
                 else
                 {
-                    LogFile.LogInfo(MethodName, "Payload: " + ((byte[])Payload).ByteArrayToHexForDisplay(), true);
+                    LogFile.LogInfo(MethodName, "Payload: " + clsConfig.ByteArrayToHexForDisplay((byte[])Payload), true);
                     List<string> lsA0Value = new List<string>();
                     int CurrentByte = 0;
                     // Every row read in the same serial burst shares this time. It is the time of
@@ -894,7 +895,7 @@ namespace DiagnosticGui
                             // fails to decode is counted in both arrays.
                             this.ParsedAttributesValid[i]++;
                             clsDataContainer dataContainer = new clsDataContainer(((byte[])Payload).SubArray(CurrentByte, this._AttributeLengths[i]).ToList(), this._AttributeDataFields[i].eDataType);
-                            string lsLog = $"Message # {MessageCount}: Attribute {i} of {this._Attributes.Count()}: {this._Attributes.ElementAt(i)} = {dataContainer.PrintString(true)}; Bytes: {((byte[])Payload).SubArray(CurrentByte, this._AttributeLengths[i]).ByteArrayToHexForDisplay()}";
+                            string lsLog = $"Message # {MessageCount}: Attribute {i} of {this._Attributes.Count()}: {this._Attributes.ElementAt(i)} = {dataContainer.PrintString(true)}; Bytes: {clsConfig.ByteArrayToHexForDisplay(((byte[])Payload).SubArray(CurrentByte, this._AttributeLengths[i]))}";
                             lsA0Value.Add(dataContainer.PrintString(true));
                             LogFile.LogInfo(MethodName, lsLog, true);
                         }
@@ -919,7 +920,7 @@ namespace DiagnosticGui
             }
             catch (Exception ex)
             {
-                string ErrorMessage = $"Processing Streaming Data Payload: {Payload.Length} bytes: {((byte[])Payload).ByteArrayToHexForDisplay()}";
+                string ErrorMessage = $"Processing Streaming Data Payload: {Payload.Length} bytes: {clsConfig.ByteArrayToHexForDisplay((byte[])Payload)}";
                 LogFile.LogError(MethodName, ErrorMessage, ex);
             }
         }

@@ -72,7 +72,7 @@ namespace DiagnosticGui.Controller
                     // Publishes the current connection state before the checks, so the UI is
                     // refreshed at the start as well as at the end.
                     this.applicationNotifier.Notify(this.communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.Streaming);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.STREAMING_STOP);
 
                     // A second Begin while streaming would replace streamFile without stopping the
                     // running stream, so it is refused here.
@@ -149,19 +149,19 @@ namespace DiagnosticGui.Controller
                     if (!this.dataService.Database.ConfirmAllAttributesAreReadableWritableForAccessLevel(
                         this.accessLevelService.CurrentAccess,
                         AllowElevatedLevelsForReadOnlyAttributes,
-                        this.applicationService.GetListOfAttributesToOutput(FileTypeEnum.StreamFile),
+                        this.applicationService.GetListOfAttributesToOutput(FileTypeEnum.STREAMING_FILE),
                         false,
                         out wrongReadWriteLevelAlsoErrorMessage))
                     {
                         LogFile.LogWarning(function, wrongReadWriteLevelAlsoErrorMessage, false, false);
-                        this.userMessageService.ShowAccessLevelError(AccessLevelOperation.CSV, wrongReadWriteLevelAlsoErrorMessage, errorType, this.accessLevelService.CurrentAccess);
+                        this.userMessageService.ShowAccessLevelError(AccessLevelOperation.STREAM, wrongReadWriteLevelAlsoErrorMessage, errorType, this.accessLevelService.CurrentAccess);
                         return;
                     }
 
                     string unstreamableAttrbList;
                     // Even with the right access, each attribute must be marked streamable. The
                     // out string lists the ones that fail and is shown to the user.
-                    if (!this.dataService.Database.ConfirmAllAttributesAreStreamable(this.applicationService.GetListOfAttributesToOutput(FileTypeEnum.StreamFile), out unstreamableAttrbList))
+                    if (!this.dataService.Database.ConfirmAllAttributesAreStreamable(this.applicationService.GetListOfAttributesToOutput(FileTypeEnum.STREAMING_FILE), out unstreamableAttrbList))
                     {
                         LogFile.LogWarning(function, unstreamableAttrbList, false, false);
                         this.userMessageService.ShowUnstreamableError(unstreamableAttrbList);
@@ -173,7 +173,7 @@ namespace DiagnosticGui.Controller
                     this.applicationService.VerifyLogFolder();
                     this.applicationService.SaveDetails();
 
-                    string logFilename = this.applicationService.GetOutputFilename(FileTypeEnum.StreamFile, "");
+                    string logFilename = this.applicationService.GetOutputFilename(FileTypeEnum.STREAMING_FILE, "");
 
                     LogFile.LogWarning(function, "Creating Streaming File: " + logFilename, false, false);
 
@@ -199,7 +199,7 @@ namespace DiagnosticGui.Controller
                     streamFile = new clsStreaming(
                         (int)applicationService.StreamDetails.StreamRateCycles,
                         (int)applicationService.StreamDetails.StreamDuration,
-                        this.applicationService.GetListOfAttributesToOutput(FileTypeEnum.StreamFile),
+                        this.applicationService.GetListOfAttributesToOutput(FileTypeEnum.STREAMING_FILE),
                         logFilename,
                         this.applicationService.StreamDetails.OpenAfterStreaming,
                         communicationService,
@@ -253,7 +253,7 @@ namespace DiagnosticGui.Controller
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.StreamingStop);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.STREAMING_STOP);
                     // Cleared first, so the flag reads false even if the stop below throws.
                     this.applicationService.StreamDetails.StreamingIsActive = false;
 

@@ -311,7 +311,7 @@ namespace DiagnosticGui.ViewModels
         private Task OnViewLogFile()
         {
             clsConfig.OutputFunction(MethodBase.GetCurrentMethod().Name);
-            ApplicationService.ViewFile(FileTypeEnum.Log, string.Empty);
+            ApplicationService.ViewFile(FileTypeEnum.APPLICATION_LOG_FILE, string.Empty);
             return Task.CompletedTask;
         }
 
@@ -387,7 +387,7 @@ namespace DiagnosticGui.ViewModels
         {
             clsConfig.OutputFunction(MethodBase.GetCurrentMethod().Name);
             // open existing log file
-            recordOperationsService.SelectExistingFile(FileTypeEnum.Logging);
+            recordOperationsService.SelectExistingFile(FileTypeEnum.RECORDING_FILE);
         }
 
         private async Task OnReload()
@@ -396,12 +396,12 @@ namespace DiagnosticGui.ViewModels
             try
             {
                 // refesh device events saved / viewed
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ReloadAttributes);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.RELOAD);
 
-                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
 
                 // read all attributes from file
-                if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.Setup))
+                if (await recordOperationsService.WriteAllAttributesFromFileToDevice(FileTypeEnum.EXPORT_FILE_RELOAD))
                 {
                     clsConfig.OutputFunction("RELOAD_SUCCESS");
                 }
@@ -410,9 +410,9 @@ namespace DiagnosticGui.ViewModels
                     clsConfig.OutputFunction("RELOAD_FAILED");
                 }
 
-                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ReloadAttributes, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                DeviceEvents.ExportDeviceEvent(function, DeviceOperation.RELOAD, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
-                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
             }
             catch (Exception ex)
             {
@@ -431,9 +431,9 @@ namespace DiagnosticGui.ViewModels
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.InitAttributes);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.INITIALIZE);
 
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     // The busy state is set after the first notify and cleared before the device
                     // event is exported.
                     UiServices.SetBusyState();
@@ -448,9 +448,9 @@ namespace DiagnosticGui.ViewModels
                     }
 
                     UiServices.ClearBusyState();
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.InitAttributes, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.INITIALIZE, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
 
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 }
                 catch (Exception ex)
                 {
@@ -467,7 +467,7 @@ namespace DiagnosticGui.ViewModels
 
             try
             {
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.DataLogStart);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.RECORDING_STOP);
 
                 if (ApplicationService.DataLoggingDetails.IsActive)
                 {
@@ -493,7 +493,7 @@ namespace DiagnosticGui.ViewModels
                 // save the data logging details to file
                 await ApplicationService.SaveDetailsAsync(CancellationToken.None);
 
-                var outputFilename = ApplicationService.GetOutputFilename(FileTypeEnum.Logging, ApplicationService.DataLoggingFileDetails.FilePath);
+                var outputFilename = ApplicationService.GetOutputFilename(FileTypeEnum.RECORDING_FILE, ApplicationService.DataLoggingFileDetails.FilePath);
                 var recordingActive = false;
                 // Precedence is RecordAllAttributes, then ExportSelectedAttributes, then the tag.
                 // With both flags false and RecordTag "X", the text is "Record Tag 'X'
@@ -523,7 +523,7 @@ namespace DiagnosticGui.ViewModels
                 recordFile.RecordingAttributesSelectedGroup = ApplicationService.RecordAttributeGroup;
                 // This slot takes 1 here, while the waveform capture passes
                 // WaveformSequenceReadCount.
-                recordFile.SetListOfAttributes(ApplicationService.GetListOfAttributesToOutput(FileTypeEnum.Logging), 1);
+                recordFile.SetListOfAttributes(ApplicationService.GetListOfAttributesToOutput(FileTypeEnum.RECORDING_FILE), 1);
 
                 // The file is published before the permission check, so subscribers receive it
                 // even when the start is then refused.
@@ -536,7 +536,7 @@ namespace DiagnosticGui.ViewModels
                 if (!dataService.Database.ConfirmAllAttributesAreReadableWritableForAccessLevel(accessLevelService.CurrentAccess, readAccessPermission, recordFile.Registers, false, out var missingPermissionAttribute))
                 {
                     LogFile.LogWarning(function, missingPermissionAttribute);
-                    UserMessageService.ShowAccessLevelError(AccessLevelOperation.LoadAttributes, missingPermissionAttribute, groupOfParameters, accessLevelService.CurrentAccess);
+                    UserMessageService.ShowAccessLevelError(AccessLevelOperation.RECORD, missingPermissionAttribute, groupOfParameters, accessLevelService.CurrentAccess);
                     // On refusal only Start is enabled again; Stop stays disabled because no
                     // thread was started.
                     IsStartEnabled = true;
@@ -556,7 +556,7 @@ namespace DiagnosticGui.ViewModels
             // refuses or an exception is caught, IsActive ends false and Stop stays disabled.
             ApplicationService.DataLoggingDetails.IsActive = threadStartSuccessful;
             IsStopEnabled = ApplicationService.DataLoggingDetails.IsActive;
-            applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+            applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
         }
 
         private Task OnStopRecording()
@@ -567,7 +567,7 @@ namespace DiagnosticGui.ViewModels
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.DataLogStart);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.RECORDING_STOP);
                     IsStopEnabled = false;
 
                     // attempt to stop recording thread
@@ -595,8 +595,8 @@ namespace DiagnosticGui.ViewModels
                 // application state is still notified even when stopping fails in Phase I.
                 try
                 {
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.DataLogStart, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.RECORDING_STOP, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 }
                 catch (Exception ex)
                 {
@@ -614,11 +614,11 @@ namespace DiagnosticGui.ViewModels
             {
                 try
                 {
-                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.ExportAttributes);
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.EXPORT);
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                     ExportAttributesWrapper();
-                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.ExportAttributes, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
-                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+                    DeviceEvents.ExportDeviceEvent(function, DeviceOperation.EXPORT, clsGlobals.DeviceType, clsGlobals.DeviceSerialNumber, clsGlobals.DeviceEventStartLogLocation, LogFile.LogFileCurrentLength());
+                    applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 }
                 catch (Exception ex)
                 {
@@ -639,8 +639,8 @@ namespace DiagnosticGui.ViewModels
                     // The flag also serves as a guard. While it is true, OnStartRecording and
                     // OnDownloadWaveform return early, and a second export skips the block above.
                     ApplicationService.DataLoggingDetails.IsActive = true;
-                    var fileName = ApplicationService.GetOutputFilename(FileTypeEnum.Other, string.Empty);
-                    recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(fileName, true, false, FileTypeEnum.Other, false);
+                    var fileName = ApplicationService.GetOutputFilename(FileTypeEnum.EXPORT_FILE, string.Empty);
+                    recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(fileName, true, false, FileTypeEnum.EXPORT_FILE, false);
                 }
             }
             catch (Exception ex)
@@ -675,10 +675,10 @@ namespace DiagnosticGui.ViewModels
                         returnFileName = "";
                         var Report = new List<string>();
                         // The order of this array sets the order of the sections in the report.
-                        var parseAttributeList = new[] { AttributeItem.CalcFunc, AttributeItem.InputFunc, AttributeItem.OutputFunc, AttributeItem.DisplayFunc, AttributeItem.Def, AttributeItem.INIT, AttributeItem.FieldWidth };
+                        var parseAttributeList = new[] { AttributeItem.ACCESS_LEVEL, AttributeItem.PICK_LIST, AttributeItem.TAG_SET, AttributeItem.MFG_WRITE_STATE, AttributeItem.SIM_DEFAULT, AttributeItem.SIM_TYPE, AttributeItem.SIM_RANGE };
                         foreach (var parseAttribute in parseAttributeList)
                         {
-                            if (!dataService.Database.GenerateAttributeColumnReport(parseAttribute, dataService.Database, false, out var cntNonDefault, out var attributeReportStrings))
+                            if (!dataService.Database.GenerateAttributeColumnReport(parseAttribute, dataService.Database, false, out var attributeReportStrings, out var reportErrors))
                             {
                                 logMessage = "Error: Unable to process Attribute Database, Column: " + parseAttribute;
                                 LogFile.LogWarning(function, logMessage);
@@ -741,7 +741,7 @@ namespace DiagnosticGui.ViewModels
 
             try
             {
-                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.DataLogStart);
+                DeviceEvents.UpdateLogStartLocation(function, DeviceOperation.RECORDING_STOP);
 
                 if (ApplicationService.DataLoggingDetails.IsActive)
                 {
@@ -762,7 +762,7 @@ namespace DiagnosticGui.ViewModels
                 // save the data logging details to file
                 await ApplicationService.SaveDetailsAsync(CancellationToken.None);
 
-                var outputFilename = ApplicationService.GetOutputFilename(FileTypeEnum.Logging, ApplicationService.DataLoggingFileDetails.FilePath);
+                var outputFilename = ApplicationService.GetOutputFilename(FileTypeEnum.RECORDING_FILE, ApplicationService.DataLoggingFileDetails.FilePath);
                 var recordingActive = false;
                 var groupOfParameters = ApplicationService.DataLoggingDetails.RecordAllAttributes ? "Record All Attributes" : ApplicationService.DataLoggingDetails.ExportSelectedAttributes ? "Record Selected Attributes" : $"Record Tag '{ApplicationService.DataLoggingDetails.RecordTag}' Attributes";
 
@@ -801,7 +801,7 @@ namespace DiagnosticGui.ViewModels
                 if (!dataService.Database.ConfirmAllAttributesAreReadableWritableForAccessLevel(accessLevelService.CurrentAccess, readAccessPermission, recordFile.Registers, false, out var missingPermissionAttribute))
                 {
                     LogFile.LogWarning(function, missingPermissionAttribute);
-                    UserMessageService.ShowAccessLevelError(AccessLevelOperation.LoadAttributes, missingPermissionAttribute, groupOfParameters, accessLevelService.CurrentAccess);
+                    UserMessageService.ShowAccessLevelError(AccessLevelOperation.RECORD, missingPermissionAttribute, groupOfParameters, accessLevelService.CurrentAccess);
                     IsStartEnabled = true;
                 }
                 else
@@ -817,7 +817,7 @@ namespace DiagnosticGui.ViewModels
 
             ApplicationService.DataLoggingDetails.IsActive = threadStartSuccessful;
             IsStopEnabled = ApplicationService.DataLoggingDetails.IsActive;
-            applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.Connected : ApplicationStates.Disconnected);
+            applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
         }
 
         private async Task OnDownloadDataLog()

@@ -5,7 +5,6 @@ namespace DiagnosticGui.ViewModels
     using Diagnostic.Common.Command;
     using Diagnostic.Common.Constants;
     using Diagnostic.Common.Controller.Abstract;
-    using Diagnostic.Common.Dialog;
     using Diagnostic.Common.Services.Abstract;
     using Diagnostic.Common.ViewModels.Abstract;
     using DiagnosticGui.Service.Abstract;
