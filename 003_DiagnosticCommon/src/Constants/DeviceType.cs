@@ -46,6 +46,9 @@ namespace Diagnostic.Common.Constants
         F4600_BASE,
 
         [Display(Name = "F4600 High")]
-        F4600_HIGH
+        F4600_HIGH,
+
+        [Display(Name = "Talaria")]
+        Talaria
     }
 }

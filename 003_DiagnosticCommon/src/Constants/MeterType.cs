@@ -11,6 +11,11 @@ namespace Diagnostic.Common.Constants
         METER_TYPE_IS_FLOWPLUS = 1,
         METER_TYPE_IS_FLOWCALC = 2,
         METER_TYPE_IS_BTUBASE = 3,
-        METER_TYPE_IS_BTUCALC = 4
+        METER_TYPE_IS_BTUCALC = 4,
+        GAS_G4 = 5,
+        ELECTRIC_E4 = 6,
+        EXTERNAL_SENSOR = 7,
+        WATER_E4 = 8,
+        WATER_GSM = 9
     }
 }

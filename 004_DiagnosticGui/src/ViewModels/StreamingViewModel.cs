@@ -94,7 +94,7 @@ namespace DiagnosticGui.ViewModels
             {
                 ///output on function
                 clsConfig.OutputFunction(function, false);
-                this.ApplicationService.ViewFile(FileTypeEnum.Log, "");
+                this.ApplicationService.ViewFile(FileTypeEnum.APPLICATION_LOG_FILE, "");
             });
         }
 
