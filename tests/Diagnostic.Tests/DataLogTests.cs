@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+
+using Diagnostic.Common.Communication;
+using Diagnostic.Common.Constants;
+using Diagnostic.Common.Data;
+using Diagnostic.Common.Services;
+using Diagnostic.Common.Services.Abstract;
+using Diagnostic.Common.Util;
+using Diagnostic.Common.Util.Abstract;
+using Diagnostic.Simulation.Communication.Port;
+using DiagnosticGui;
+using DiagnosticGui.Controller;
+using DiagnosticGui.Service;
+using Prism.Events;
+using Prism.Unity;
+using Xunit;
+
+namespace Diagnostic.Tests
+{
+    /// <summary>
+    /// The program's data service and communications over the simulated meter (Simulation mode),
+    /// with an attribute database built in memory the way its loader fills it.
+    /// </summary>
+    internal sealed class SimulatedLink : ICommunicationService
+    {
+        public const string Serial = "SN-42";
+
+        public readonly clsCSVDatabase Database;
+        public readonly DataService DataService;
+
+        public SimulatedLink()
+        {
+            // clsCSVDatabase's constructor loads a workbook and names MessageBox (WPF).
+            Database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
+            Database.dbMain = new Dictionary<string, DataField>();
+            Database.dbAttributesByCIA = new Dictionary<string, DataField>();
+            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(Database, true);
+            Add("SerialNumber", 1, 1, AttributeDataType.DATA_TYPE_STRING, 16, Serial, "csvFileHeader");
+            Add("FlowRate", 204, 10, AttributeDataType.DATA_TYPE_F32, 4, "12.5");
+            Add("PipeSize", 204, 11, AttributeDataType.DATA_TYPE_UINT16, 2, "300");
+            Add("StreamingFrequency", 100, 1, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
+            Add("StreamingDuration", 100, 2, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
+            Add("StreamingVariableCount", 100, 3, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
+            Add("StreamingVariable1", 100, 4, AttributeDataType.DATA_TYPE_BYTEARRAY, 3, "");
+            Add("StartStreaming", 100, 10, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
+
+            var accessLevelService = new AccessLevelService();
+            DataService = new DataService(null, accessLevelService, null);
+            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(DataService, Database);
+
+            var container = new UnityContainerExtension();
+            container.RegisterSingleton(typeof(IResourceUtil), typeof(ResourceUtil));
+            var communication = new clsCommunications(new SerialPortSimulation(DataService, container), 10, null, accessLevelService, DataService, new EventAggregator());
+            communication.OpenPort("SIM", 115200);
+            DataService.SetCurrentConnection(communication);
+            Communication = communication;
+        }
+
+        public DataField Add(string name, byte classId, byte attributeId, AttributeDataType dataType, int length, string simDefault, params string[] tags)
+        {
+            var dataField = new DataField(name)
+            {
+                cIDList = new clsIDList(classId, 1, attributeId),
+                eDataType = dataType,
+                intDataLength = length,
+                ePermission = AttributeFieldPermission.READ_WRITE,
+                strAccessLevels = "",
+                saTagSets = tags,
+                strTagSets = string.Join(",", tags),
+                boolIsStreamable = true,
+                simDefault = simDefault,
+                simType = SimulationType.F
+            };
+            Database.dbMain.Add(dataField.strNameLowercase, dataField);
+            Database.dbAttributesByCIA.Add(Diagnostic.Common.clsConfig.GetDescriptionForIDList(dataField.cIDList), dataField);
+            return dataField;
+        }
+
+        public static string TempFile(string name)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "datalog-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name);
+        }
+
+        public static void WaitFor(Func<bool> done, int seconds)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed.TotalSeconds < seconds)
+                Thread.Sleep(50);
+            Assert.True(done(), "timed out");
+        }
+
+        public bool IsBootLoaderActive => false;
+        public string CommunicationInfo => "";
+        public IDeviceCommunication Communication { get; set; }
+        public Task<bool> Connect(CancellationToken token, bool isBootLoader = false) => throw new NotSupportedException();
+        public Task<bool> Disconnect(CancellationToken token) => throw new NotSupportedException();
+        public Task ConnectUsb(CancellationToken token, params object[] parameters) => throw new NotSupportedException();
+        public Task ConnectSerial(CancellationToken token, params object[] parameters) => throw new NotSupportedException();
+        public Task ConnectDetect(CancellationToken token, params object[] parameters) => throw new NotSupportedException();
+        public Task ConnectSelect(CancellationToken token, params object[] parameters) => throw new NotSupportedException();
+        public Task ConnectFirmware(CancellationToken token, params object[] parameters) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// Recording (clsRecordFile), export and reload (RecordOperationsService) and streaming
+    /// (clsStreaming) against the simulated meter.
+    /// </summary>
+    public class RecordingTests
+    {
+        private const string TimeStamp = @"\d\d/\d\d/\d\d \d\d:\d\d:\d\d [AP]M";
+
+        private readonly SimulatedLink link = new SimulatedLink();
+
+        [Fact]
+        public void RecordingWritesHeaderColumnRowAndTimeStampedRows()
+        {
+            var path = SimulatedLink.TempFile("log.csv");
+            var active = false;
+            var record = new clsRecordFile(path, 0.5f, 1, false, link.Communication, false, false, ref active, UserInterfaceAccessLevel.USER, link.DataService);
+            record.SetListOfAttributes(new[] { "FlowRate", "PipeSize" });
+
+            Assert.True(record.Start());
+            SimulatedLink.WaitFor(record.CheckIfThreadIsDone, 20);
+
+            var lines = File.ReadAllLines(path.Replace(".csv", "1.csv"));
+            Assert.Equal(new[] { "SerialNumber, " + SimulatedLink.Serial, "GUI Record Interval,0.5", "GUI Record Duration,1", "Time,FlowRate,PipeSize" }, lines.Take(4));
+            Assert.Equal(2, lines.Length - 4);
+            Assert.All(lines.Skip(4), row => Assert.Matches("^" + TimeStamp + ",12.5,300$", row));
+        }
+
+        [Fact]
+        public void AveragesModeWritesOnlyTheTwoMinuteAverage()
+        {
+            // One sample per two-minute window: every sample closes a window (about two minutes).
+            var path = SimulatedLink.TempFile("avg.csv");
+            var active = false;
+            var record = new clsRecordFile(path, 120f, 120, true, link.Communication, false, false, ref active, UserInterfaceAccessLevel.USER, link.DataService);
+            record.SetListOfAttributes(new[] { "FlowRate", "PipeSize" });
+
+            Assert.True(record.Start());
+            SimulatedLink.WaitFor(record.CheckIfThreadIsDone, 150);
+
+            var rows = File.ReadAllLines(path.Replace(".csv", "1.csv")).SkipWhile(x => x != "Time,FlowRate,PipeSize").Skip(1).ToList();
+            Assert.Single(rows);
+            Assert.Matches("^" + TimeStamp + ",12.5,300,2 min average,$", rows[0]);
+        }
+
+        [Fact]
+        public void ExportedValuesAreWrittenBackByReload()
+        {
+            var service = new RecordOperationsService(null, link.DataService, null);
+            var file = SimulatedLink.TempFile("export.csv");
+
+            Assert.True(service.ReadAttributesFromDeviceAndWriteToExportFile(file, false, true, FileTypeEnum.LOG_EXPORT_BEFORE_INIT_FILE, true));
+            var lines = File.ReadAllLines(file).ToList();
+            Assert.Equal("SerialNumber, " + SimulatedLink.Serial, lines[0]);
+            Assert.Equal(RecordOperationsService.ColumnRow, lines[1]);
+            Assert.Contains("pipesize,300", lines);
+
+            lines[lines.IndexOf("pipesize,300")] = "pipesize,450";
+            lines.Add("nosuchattribute,1");
+            File.WriteAllLines(file, lines);
+
+            Assert.False(service.WriteAttributesFromFile(file));
+            Assert.True(link.DataService.ReadAttribute("pipesize", out var value, out _));
+            Assert.Equal("450", value.PrintString());
+        }
+
+        [Fact]
+        public void StreamedFramesBecomeCsvRows()
+        {
+            var file = SimulatedLink.TempFile("stream.csv");
+            var streaming = new clsStreaming(10, 1, new[] { "FlowRate" }, file, false, link, link.DataService);
+
+            Assert.True(streaming.StartStreaming());
+            SimulatedLink.WaitFor(streaming.IsThreadComplete, 20);
+
+            var lines = File.ReadAllLines(file);
+            Assert.Contains("serialnumber, " + SimulatedLink.Serial, lines);
+            Assert.Contains("fmoffset, Blank", lines);
+            var rows = lines.SkipWhile(x => x != "Time,FlowRate").Skip(1).ToList();
+            Assert.Equal(10, rows.Count);
+            Assert.All(rows, row => Assert.Matches("^" + TimeStamp + ",12.5$", row));
+        }
+    }
+
+    /// <summary>
+    /// The device data log record (LogEntryData holding a DataLogFileRec) decoded into CSV rows.
+    /// </summary>
+    public class DataLogRecordTests
+    {
+        private static byte[] Entry(uint sequence, DataLogRecType type, float firstValue)
+        {
+            var bytes = new List<byte>(BitConverter.GetBytes(sequence));
+            bytes.AddRange(new byte[] { 26, 12, 13, 16, 30, 5, (byte) type, 0 });
+            for (var i = 0; i < 20; i++)
+                bytes.AddRange(BitConverter.GetBytes(firstValue + i));
+            bytes.AddRange(new byte[40]);
+            return bytes.ToArray();
+        }
+
+        private static IEnumerable<string> Rows(byte[] bytes)
+        {
+            var resourceUtil = new ResourceUtil();
+            var entry = resourceUtil.ConvertFromArray<LogEntryData>(bytes);
+            return DataLogTransferController.EntryRows(entry, resourceUtil.ConvertFromArray<DataLogFileRec>(entry.LogData));
+        }
+
+        [Fact]
+        public void DataRecordGivesOneRowPerSample()
+        {
+            var rows = Rows(Entry(1000, DataLogRecType.DATA_LOG_REC_DATA, 1f)).ToList();
+
+            Assert.Equal("Sequence,Date,Type,Sample,DATA_LOG_FLOW,DATA_LOG_TEMP_SUPPLY,DATA_LOG_TEMP_RETURN,DATA_LOG_ENERGY,DATA_LOG_AUX_IN", DataLogTransferController.ColumnRow());
+            Assert.Equal(4, rows.Count);
+            Assert.Equal("1000,2026-12-13 16:30:05,DATA_LOG_REC_DATA,1,1,2,3,4,5", rows[0]);
+            Assert.Equal("1000,2026-12-13 16:30:05,DATA_LOG_REC_DATA,4,16,17,18,19,20", rows[3]);
+        }
+
+        [Fact]
+        public void DateChangeAndEmptyRecords()
+        {
+            Assert.Equal(new[] { "7,2026-12-13 16:30:05,DATA_LOG_REC_DATE_TIME_CHG," }, Rows(Entry(7, DataLogRecType.DATA_LOG_REC_DATE_TIME_CHG, 0f)));
+            Assert.Empty(Rows(Entry(8, DataLogRecType.DATA_LOG_REC_NONE, 0f)));
+            Assert.Equal("FF 01 01 00 00 00", DataLogTransferController.DateText(new byte[] { 255, 1, 1, 0, 0, 0 }));
+        }
+    }
+}
