@@ -1,12 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
+
+using Diagnostic.Common;
 
 using Diagnostic.Common.Communication;
 using Diagnostic.Common.Communication.Port;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
+using Diagnostic.Common.Logging;
+using Diagnostic.Common.Services;
+using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.States;
+using Diagnostic.Common.Util;
+using Diagnostic.Common.Util.Abstract;
+using Diagnostic.Simulation.Communication.Port;
+using Prism.Unity;
 using Xunit;
 
 namespace Diagnostic.Tests
@@ -116,6 +126,140 @@ namespace Diagnostic.Tests
             Assert.Empty(port.Requests);
         }
 
+        [Fact]
+        public void ExchangesAreCountedInTheCommunicationsLog()
+        {
+            var log = new CommunicationsLog("1.1.9", "COM7/115200", "Test", null);
+            clsGlobals.CommsLogInUse = log;
+            try
+            {
+                int count = 0;
+                var port = new MeterPort(request => count++ switch
+                {
+                    0 => ReadReply(request, 0x2C, 0x01),
+                    1 => ReadReply(new byte[] { 255, 0x80, 3, 204, 1, 12 }, 0x2C, 0x01),
+                    2 => new byte[] { 0x06, 0x06 },
+                    _ => new byte[0]
+                });
+                var link = Open(port);
+                link.MaxCorruptedCommsOverloopAttempts = 1;
+                link.MaxCorruptedAttempts = 1;
+                link.MaxNoCommsAttempts = 1;
+
+                Assert.True(Read(link, out _, out _));
+                Assert.False(Read(link, out _, out _));
+                Assert.True(link.ReadWriteAttribute("pipesize", PipeSize, false, new List<byte> { 1, 0 }, 0, AttributeDataType.DATA_TYPE_UINT16, out _, out _));
+                Assert.False(Read(link, out _, out _));
+
+                Assert.Equal(3, log.ErrorLog_lTotalReadAttempts);
+                Assert.Equal(1, log.ErrorLog_lTotalReadSuccessful);
+                Assert.Equal(1, log.ErrorLog_lTotalWriteAttempts);
+                Assert.Equal(1, log.ErrorLog_lTotalWriteSuccessful);
+                Assert.Equal(1, log.ErrorLog_lErrorReadTimeout);
+                Assert.Equal((1, 4), (log.ErrorLog_lStartTxId, log.ErrorLog_lEndTxId));
+                Assert.Equal((1, 3), (log.ErrorLog_lStartRxId, log.ErrorLog_lEndRxId));
+                Assert.Equal(1, log.ErrorLog_lProtoclMsgTypeResults[(int) ProtocolMsgType.OUT_OF_SEQUENCE]);
+                Assert.Equal(1, log.ErrorLog_lProtoclMsgTypeResults[(int) ProtocolMsgType.NO_RESPONSE]);
+            }
+            finally
+            {
+                clsGlobals.CommsLogInUse = null;
+            }
+        }
+
+        [Fact]
+        public void DataServiceReadsAndWritesWithinTheAttributeRules()
+        {
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
+            var service = new DataService(null, access, null);
+            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
+            database.dbMain = new Dictionary<string, DataField>
+            {
+                ["pipesize"] = Field("PipeSize", PipeSize, ""),
+                ["metertag"] = Field("MeterTag", new clsIDList(204, 1, 12), ">=10")
+            };
+            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
+            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            var port = new MeterPort(request => request[1] == 0x80 ? ReadReply(request, 0x2C, 0x01) : new byte[] { 0x06, 0x06 });
+            service.SetCurrentConnection(Open(port));
+
+            Assert.True(service.ReadAttribute("PipeSize", out var value, out var read));
+            Assert.Equal((ProtocolMsgType.READ, (ushort) 300), (read, value.Uint16type));
+
+            // USER may only read it; ADMIN may write it.
+            Assert.False(service.WriteAttribute(new DataField("pipesize"), "450", true, out _));
+            Assert.Single(port.Requests);
+            access.CurrentAccess = UserInterfaceAccessLevel.ADMIN;
+            Assert.True(service.WriteAttribute(new DataField("pipesize"), "450", true, out var written));
+            Assert.Equal(ProtocolMsgType.WRITE_ACK, written);
+            Assert.Equal(new byte[] { 255, 0x81, 5, 204, 1, 11, 0xC2, 0x01, 33 }, port.Requests.Last());
+
+            // Writable from manufacturing step 10 on; the device has no step yet.
+            Assert.False(service.WriteAttribute(new DataField("metertag"), "7", true, out _));
+            Assert.Equal(2, port.Requests.Count);
+        }
+
+        [Fact]
+        public void IdentityIsReadFromTheSimulatedMeter()
+        {
+            var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.USER };
+            var service = new DataService(null, access, null);
+            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
+            database.dbMain = new Dictionary<string, DataField>();
+            database.dbAttributesByCIA = new Dictionary<string, DataField>();
+            void Add(string name, clsIDList ids, AttributeDataType type, int length, string value)
+            {
+                var field = Field(name, ids, "");
+                field.eDataType = type;
+                field.intDataLength = length;
+                field.simDefault = value;
+                field.simType = SimulationType.F;
+                database.dbMain.Add(field.strNameLowercase, field);
+                database.dbAttributesByCIA.Add(clsConfig.GetDescriptionForIDList(ids), field);
+            }
+            Add("macid", clsAttributeIDs.MacIDIDs, AttributeDataType.DATA_TYPE_UINT8, 1, "10");
+            Add("vendorid", new clsIDList(3, 1, 2), AttributeDataType.DATA_TYPE_UINT8, 1, "1");
+            Add("devicetype", new clsIDList(3, 1, 3), AttributeDataType.DATA_TYPE_UINT8, 1, "2");
+            Add("firmwareversion", new clsIDList(3, 1, 4), AttributeDataType.DATA_TYPE_BYTEARRAY, 3, "1.1.9");
+            Add("serialnumber", new clsIDList(3, 1, 5), AttributeDataType.DATA_TYPE_STRING, 16, "SN1234");
+            Add("modelnumber", new clsIDList(3, 1, 6), AttributeDataType.DATA_TYPE_STRING, 16, "M-100");
+            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
+            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            var container = new UnityContainerExtension();
+            container.RegisterInstance(typeof(IResourceUtil), new ResourceUtil());
+            var link = new clsCommunications(new SerialPortSimulation(service, container), 255, null, access, service, null);
+            service.SetCurrentConnection(link);
+            DeviceType detected = DeviceType.NONE;
+            link.DeviceDetected += (sender, args) => detected = args.Type;
+
+            Assert.True(link.OpenPort("COM0", 115200));
+            Assert.True(link.ReadDefaultData());
+
+            Assert.Equal((byte) 10, link.mbDefaultMacID);
+            Assert.Equal(VendorID.DRANOVIA, link.meDefaultVendorID);
+            Assert.Equal("1.1.9", link.msDefaultFirmwareVersion);
+            Assert.Equal(("SN1234", "M-100"), (link.msDefaultSerialNumber, link.msDefaultModelNumber));
+            Assert.Equal(DeviceType.MAGNETIC_PLATFORM, detected);
+            Assert.Equal(DeviceType.MAGNETIC_PLATFORM, clsGlobals.DeviceType);
+            Assert.True(service.ReadAttribute("serialnumber", out var serial, out _));
+            Assert.Equal("SN1234", serial.Stringtype);
+        }
+
+        private static DataField Field(string name, clsIDList ids, string writeState)
+        {
+            return new DataField(name)
+            {
+                cIDList = ids,
+                eDataType = AttributeDataType.DATA_TYPE_UINT16,
+                intDataLength = 2,
+                ePermission = AttributeFieldPermission.READ_WRITE,
+                strAccessLevels = "R,R,RW",
+                saAccessLevels = new[] { "R", "R", "RW" },
+                strWriteState = writeState,
+                cWriteState = new clsWriteState("Test", name, writeState)
+            };
+        }
+
         private static clsCommunications Open(MeterPort port)
         {
             var link = new clsCommunications(port, 255, null, null, null, null);
@@ -199,6 +343,18 @@ namespace Diagnostic.Tests
             }
 
             public void DiscardInBuffer() => input.Clear();
+        }
+
+        private sealed class AccessLevels : IAccessLevelService
+        {
+            public UserInterfaceAccessLevel CurrentAccess { get; set; }
+
+            public bool ProcessAccessLevel(string stringAttributeNameCIA, ref string sSourceAccessLevels, ref string[] saOutputAccessLevels, string stringCallerFunction, out List<string> lsErrors)
+            {
+                throw new NotSupportedException();
+            }
+
+            public void ChangeAccessLevel(UserInterfaceAccessLevel accessLevel) => CurrentAccess = accessLevel;
         }
     }
 }
