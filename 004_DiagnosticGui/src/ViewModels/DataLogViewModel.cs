@@ -9,6 +9,7 @@ using Diagnostic.Common.Logging;
 using Diagnostic.Common.Observer.Abstract;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Util.Abstract;
+using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Constants;
 using DiagnosticGui.Events;
 using DiagnosticGui.Service;
