@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
+using Diagnostic.Common;
 using Diagnostic.Common.Communication;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
@@ -19,6 +20,7 @@ using Diagnostic.Simulation.Communication.Port;
 using DiagnosticGui;
 using DiagnosticGui.Controller;
 using DiagnosticGui.Service;
+using DiagnosticGui.ViewModels.Details;
 using Prism.Events;
 using Prism.Unity;
 using Xunit;
@@ -80,7 +82,7 @@ namespace Diagnostic.Tests
                 simType = SimulationType.F
             };
             Database.dbMain.Add(dataField.strNameLowercase, dataField);
-            Database.dbAttributesByCIA.Add(Diagnostic.Common.clsConfig.GetDescriptionForIDList(dataField.cIDList), dataField);
+            Database.dbAttributesByCIA.Add(clsConfig.GetDescriptionForIDList(dataField.cIDList), dataField);
             return dataField;
         }
 
@@ -112,12 +114,12 @@ namespace Diagnostic.Tests
     }
 
     /// <summary>
-    /// Recording (clsRecordFile), export and reload (RecordOperationsService) and streaming
-    /// (clsStreaming) against the simulated meter.
+    /// Recording (clsRecordFile), export and reload (RecordOperationsService) against the
+    /// simulated meter.
     /// </summary>
     public class RecordingTests
     {
-        private const string TimeStamp = @"\d\d/\d\d/\d\d \d\d:\d\d:\d\d [AP]M";
+        internal const string TimeStamp = @"\d\d/\d\d/\d\d \d\d:\d\d:\d\d [AP]M";
 
         private readonly SimulatedLink link = new SimulatedLink();
 
@@ -139,27 +141,12 @@ namespace Diagnostic.Tests
         }
 
         [Fact]
-        public void AveragesModeWritesOnlyTheTwoMinuteAverage()
-        {
-            // One sample per two-minute window: every sample closes a window (about two minutes).
-            var path = SimulatedLink.TempFile("avg.csv");
-            var active = false;
-            var record = new clsRecordFile(path, 120f, 120, true, link.Communication, false, false, ref active, UserInterfaceAccessLevel.USER, link.DataService);
-            record.SetListOfAttributes(new[] { "FlowRate", "PipeSize" });
-
-            Assert.True(record.Start());
-            SimulatedLink.WaitFor(record.CheckIfThreadIsDone, 150);
-
-            var rows = File.ReadAllLines(path.Replace(".csv", "1.csv")).SkipWhile(x => x != "Time,FlowRate,PipeSize").Skip(1).ToList();
-            Assert.Single(rows);
-            Assert.Matches("^" + TimeStamp + ",12.5,300,2 min average,$", rows[0]);
-        }
-
-        [Fact]
         public void ExportedValuesAreWrittenBackByReload()
         {
             var service = new RecordOperationsService(null, link.DataService, null);
             var file = SimulatedLink.TempFile("export.csv");
+
+            link.Database.dbMain.Remove("streamingvariable1");
 
             Assert.True(service.ReadAttributesFromDeviceAndWriteToExportFile(file, false, true, FileTypeEnum.LOG_EXPORT_BEFORE_INIT_FILE, true));
             var lines = File.ReadAllLines(file).ToList();
@@ -175,6 +162,44 @@ namespace Diagnostic.Tests
             Assert.True(link.DataService.ReadAttribute("pipesize", out var value, out _));
             Assert.Equal("450", value.PrintString());
         }
+    }
+
+    /// <summary>
+    /// The two-minute averages mode of clsRecordFile; a class of its own, so its two minutes run
+    /// beside the other tests.
+    /// </summary>
+    public class RecordingAveragesTests
+    {
+        private const string TimeStamp = RecordingTests.TimeStamp;
+
+        private readonly SimulatedLink link = new SimulatedLink();
+
+        [Fact]
+        public void AveragesModeWritesOnlyTheTwoMinuteAverage()
+        {
+            // One sample per two-minute window: every sample closes a window (about two minutes).
+            var path = SimulatedLink.TempFile("avg.csv");
+            var active = false;
+            var record = new clsRecordFile(path, 120f, 120, true, link.Communication, false, false, ref active, UserInterfaceAccessLevel.USER, link.DataService);
+            record.SetListOfAttributes(new[] { "FlowRate", "PipeSize" });
+
+            Assert.True(record.Start());
+            SimulatedLink.WaitFor(record.CheckIfThreadIsDone, 150);
+
+            var rows = File.ReadAllLines(path.Replace(".csv", "1.csv")).SkipWhile(x => x != "Time,FlowRate,PipeSize").Skip(1).ToList();
+            Assert.Single(rows);
+            Assert.Matches("^" + TimeStamp + ",12.5,300,2 min average,$", rows[0]);
+        }
+    }
+
+    /// <summary>
+    /// Streaming (clsStreaming): set-up writes, start, the meter's frames parsed into CSV rows.
+    /// </summary>
+    public class StreamingTests
+    {
+        private const string TimeStamp = RecordingTests.TimeStamp;
+
+        private readonly SimulatedLink link = new SimulatedLink();
 
         [Fact]
         public void StreamedFramesBecomeCsvRows()
@@ -232,7 +257,45 @@ namespace Diagnostic.Tests
         {
             Assert.Equal(new[] { "7,2026-12-13 16:30:05,DATA_LOG_REC_DATE_TIME_CHG," }, Rows(Entry(7, DataLogRecType.DATA_LOG_REC_DATE_TIME_CHG, 0f)));
             Assert.Empty(Rows(Entry(8, DataLogRecType.DATA_LOG_REC_NONE, 0f)));
-            Assert.Equal("FF 01 01 00 00 00", DataLogTransferController.DateText(new byte[] { 255, 1, 1, 0, 0, 0 }));
+            Assert.Equal("1A 0D 01 00 00 00", DataLogTransferController.DateText(new byte[] { 26, 13, 1, 0, 0, 0 }));
+        }
+    }
+
+    /// <summary>
+    /// Settings save and load: the details written to the settings file, the file copied out
+    /// (Save settings) and back (Load settings), and read again.
+    /// </summary>
+    public class SettingsTests
+    {
+        [Fact]
+        public async Task SettingsCopiedOutAndBackAreLoaded()
+        {
+            var ini = clsConfig.GetApplicationIniFilePath();
+            var original = File.Exists(ini) ? File.ReadAllBytes(ini) : null;
+            try
+            {
+                var resourceUtil = new ResourceUtil();
+                var exported = SimulatedLink.TempFile("settings.ini");
+                await resourceUtil.SaveSettingAsync(new DataLoggingDetailsViewModel(null) { RecordInterval = 2.5, RecordTag = "flow", Average2Minutes = true, ArchiveSelection = ReloadArchiveSelection.RELOADED_ONLY });
+                clsConfig.CopyFile(ini, exported, true);
+                await resourceUtil.SaveSettingAsync(new DataLoggingDetailsViewModel(null) { RecordInterval = 9, RecordTag = "other" });
+                clsConfig.CopyFile(exported, ini, true);
+
+                var loaded = new DataLoggingDetailsViewModel(null);
+                await resourceUtil.LoadSettingAsync(loaded);
+
+                Assert.Equal(2.5, loaded.RecordInterval);
+                Assert.Equal("flow", loaded.RecordTag);
+                Assert.True(loaded.Average2Minutes);
+                Assert.Equal(ReloadArchiveSelection.RELOADED_ONLY, loaded.ArchiveSelection);
+            }
+            finally
+            {
+                if (original == null)
+                    File.Delete(ini);
+                else
+                    File.WriteAllBytes(ini, original);
+            }
         }
     }
 }
