@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Diagnostic.Common.Communication;
+using Diagnostic.Common.Controller.Abstract;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Factory;
 using Diagnostic.Common.Observer.Abstract;
@@ -11,6 +12,7 @@ using Diagnostic.Common.Util.Abstract;
 using Diagnostic.Common.Views;
 using DiagnosticGui.Communication;
 using DiagnosticGui.Constants;
+using DiagnosticGui.Controller;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
@@ -56,6 +58,14 @@ namespace DiagnosticGui
                 typeof(IObserverNotifier<ApplicationStates>), typeof(IFactory<Task<IDeviceCommunication>>));
 
             containerRegistry.RegisterDialogWindow<DialogWindow>();
+
+            // Data logging (DataLogViewModel) and streaming (StreamingViewModel): the record
+            // operations and the two transfer controllers use the application service.
+            containerRegistry.RegisterSingleton<IRecordOperationsService, RecordOperationsService>();
+            containerRegistry.RegisterSingleton<ITransferController<DataLogViewModel>, DataLogTransferController>();
+            containerRegistry.RegisterSingleton<ITransferController<StreamingViewModel>, StreamController>();
+            containerRegistry.RegisterForNavigation<DataLogView, DataLogViewModel>(nameof(DataLogViewModel));
+            containerRegistry.RegisterForNavigation<StreamingView, StreamingViewModel>(nameof(StreamingViewModel));
 
             containerRegistry.RegisterForNavigation<MainView, MainViewModel>(nameof(MainViewModel));
             containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
