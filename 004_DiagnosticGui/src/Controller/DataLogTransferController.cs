@@ -15,6 +15,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
 namespace DiagnosticGui.Controller
@@ -83,6 +84,12 @@ namespace DiagnosticGui.Controller
                             if (!dataService.ReadAttribute(DataLogAttribute, out var dataContainer, out _) || dataContainer == null)
                             {
                                 LogFile.LogWarning(function, "Unable to Read " + DataLogAttribute);
+                                break;
+                            }
+
+                            if (dataContainer.Bytearray.Length < Marshal.SizeOf<LogEntryData>())
+                            {
+                                LogFile.LogWarning(function, $"{DataLogAttribute} holds {dataContainer.Bytearray.Length} bytes, a log entry needs {Marshal.SizeOf<LogEntryData>()}");
                                 break;
                             }
 
