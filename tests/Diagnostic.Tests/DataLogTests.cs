@@ -158,7 +158,11 @@ namespace Diagnostic.Tests
             lines.Add("nosuchattribute,1");
             File.WriteAllLines(file, lines);
 
+            var noColumnRow = SimulatedLink.TempFile("nocolumnrow.csv");
+            File.WriteAllLines(noColumnRow, new[] { "pipesize,1" });
+
             Assert.False(service.WriteAttributesFromFile(file));
+            Assert.False(service.WriteAttributesFromFile(noColumnRow));
             Assert.True(link.DataService.ReadAttribute("pipesize", out var value, out _));
             Assert.Equal("450", value.PrintString());
         }
