@@ -38,6 +38,7 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<IUserMessageService, UserMessageService>();
             containerRegistry.RegisterSingleton<IDemandLoaderServices, DemandLoaderService>();
             containerRegistry.RegisterSingleton<IDataManager, DataManager>();
+            containerRegistry.RegisterSingleton<ILoaderServices, LoaderService>();
 
             // The data service is also the attribute list and data field provider that callers
             // cast it to.

@@ -56,6 +56,7 @@ namespace Diagnostic.Tests
             Assert.Same(accessLevel, container.Resolve<IAccessLevelService>());
             Assert.Same(container.Resolve<IDemandLoaderServices>(), container.Resolve<IDemandLoaderServices>());
             Assert.Same(container.Resolve<IDataManager>(), container.Resolve<IDataManager>());
+            Assert.NotNull(container.Resolve<ILoaderServices>());
         }
     }
 }
