@@ -72,11 +72,19 @@ namespace DiagnosticGui
             containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
 
+            // Firmware update page: the page and the controller that runs the update.
+            containerRegistry.RegisterSingleton<ITransferController<FirmwareViewModel>, FirmwareUpdateController>();
+            containerRegistry.RegisterForNavigation<FirmwarePublicView, FirmwareViewModel>(nameof(FirmwareViewModel));
+
             containerRegistry.RegisterDialog<LoginView, LoginViewModel>(nameof(LoginViewModel));
             containerRegistry.RegisterDialog<AboutWindowView, AboutWindowViewModel>(nameof(AboutWindowViewModel));
             containerRegistry.RegisterDialog<LogWindowView, LogWindowViewModel>(nameof(LogWindowViewModel));
             containerRegistry.RegisterDialog<UserInputDialogView, UserInputDialogViewModel>(nameof(UserInputDialogViewModel));
             containerRegistry.RegisterDialog<UserInputDataDialogView, UserInputDataDialogViewModel>(nameof(UserInputDataDialogViewModel));
+
+            // Connect page, and its attribute list dialog.
+            containerRegistry.RegisterForNavigation<ConnectView, ConnectViewModel>(nameof(ConnectViewModel));
+            containerRegistry.RegisterDialog<AttributesItemsWindowView, AttributesItemsWindowViewModel>(nameof(AttributesItemsWindowViewModel));
         }
 
         /// <summary>
