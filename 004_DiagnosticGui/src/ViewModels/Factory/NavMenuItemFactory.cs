@@ -38,9 +38,10 @@ namespace DiagnosticGui.ViewModels.Factory
                         IsSelected = true
                     });
 
-                    // RP1210 devices return early with only Connect and Firmware, so none of the
-                    // device-specific entries below apply to them.
-                    if (deviceType == DeviceType.DeviceTypeRP1210)
+                    // A device in its bootloader returns early with only Connect and Firmware, so
+                    // none of the device-specific entries below apply to it.
+                    if (deviceType == DeviceType.BOOTLOADER_SAME70 ||
+                        deviceType == DeviceType.BOOTLOADER_STM32)
                     {
                         navItemViewModels.Add(new NavItemViewModel
                         {
@@ -54,8 +55,8 @@ namespace DiagnosticGui.ViewModels.Factory
                         return navItemViewModels;
                     }
 
-                    if (deviceType == DeviceType.DeviceType102x ||
-                        deviceType == DeviceType.DeviceType132x)
+                    // Pipe configuration goes with the meter that has elbow correction.
+                    if (deviceType == DeviceType.MAGNETIC_PLATFORM)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.Ruler,
@@ -65,13 +66,9 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(PipeConfigViewModel)
                         });
 
-                    if (deviceType == DeviceType.DeviceType102x ||
-                        deviceType == DeviceType.DeviceType132x ||
-                        deviceType == DeviceType.DeviceType2601 ||
-                        deviceType == DeviceType.DeviceType2611 ||
+                    if (deviceType == DeviceType.MAGNETIC_PLATFORM ||
                         deviceType == DeviceType.F4600_BASE ||
-                        deviceType == DeviceType.F4600_HIGH ||
-                        deviceType == DeviceType.DeviceType2251)
+                        deviceType == DeviceType.F4600_HIGH)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.SetLeftRight,
@@ -81,8 +78,8 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(AuxInputOutputViewModel)
                         });
 
-                    // F4600 devices get the Live page instead of Live Raw data. SYSTEM_1000 gets
-                    // neither one and receives SYS1000 Analog instead.
+                    // F4600 meters get the Live page instead of Live Raw data. SYS1000 gets neither
+                    // one and receives SYS1000 Analog instead.
                     if (deviceType == DeviceType.F4600_BASE ||
                         deviceType == DeviceType.F4600_HIGH)
                         navItemViewModels.Add(new NavItemViewModel
@@ -113,14 +110,13 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(Sys1000AnalogDataViewModel)
                         });
 
-                    // Network and BACNet are always added as a pair. F4600_HIGH and 2511 are not in
-                    // the same groups here as in the Totals group below, so the two lists must be
-                    // edited separately.
-                    if (deviceType == DeviceType.DeviceType2501 ||
-                        deviceType == DeviceType.DeviceType132x ||
+                    // Network and BACNet are always added as a pair. The communication modules are
+                    // not in the same groups here as in the Totals group below, so the two lists
+                    // must be edited separately.
+                    if (deviceType == DeviceType.COMMUNICATION_1000 ||
                         deviceType == DeviceType.F4600_BASE ||
-                        deviceType == DeviceType.DeviceType2511 ||
-                        deviceType == DeviceType.DeviceType2601 ||
+                        deviceType == DeviceType.COMMUNICATION_BOARD ||
+                        deviceType == DeviceType.MAGNETIC_PLATFORM ||
                         deviceType == DeviceType.SYSTEM_1000)
                     {
                         navItemViewModels.Add(new NavItemViewModel
@@ -142,9 +138,8 @@ namespace DiagnosticGui.ViewModels.Factory
                         });
                     }
 
-                    if (deviceType == DeviceType.DeviceType132x ||
-                        deviceType == DeviceType.SYSTEM_1000 ||
-                        deviceType == DeviceType.DeviceType2601 ||
+                    if (deviceType == DeviceType.SYSTEM_1000 ||
+                        deviceType == DeviceType.MAGNETIC_PLATFORM ||
                         deviceType == DeviceType.F4600_BASE)
                     {
                         navItemViewModels.Add(new NavItemViewModel
@@ -166,7 +161,7 @@ namespace DiagnosticGui.ViewModels.Factory
                         });
                     }
 
-                    if (deviceType == DeviceType.DeviceType2601)
+                    if (deviceType == DeviceType.MAGNETIC_PLATFORM)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.VectorCurve,
@@ -177,7 +172,7 @@ namespace DiagnosticGui.ViewModels.Factory
                         });
 
                     // The last four entries are shared by every recognised device type, apart from
-                    // RP1210, which returned earlier.
+                    // the bootloaders, which returned earlier.
                     navItemViewModels.Add(new NavItemViewModel
                     {
                         Icon = PackIconKind.Alert,
