@@ -5,6 +5,8 @@ using Diagnostic.Common.Controller.Abstract;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Factory;
 using Diagnostic.Common.Observer.Abstract;
+using Diagnostic.Common.Scripts;
+using Diagnostic.Common.Scripts.Abstract;
 using Diagnostic.Common.Services;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Util;
@@ -59,6 +61,10 @@ namespace DiagnosticGui
             containerRegistry.Register<IDataProvider<ViewModelBase>, NetworkDataService>();
             containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
             containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
+
+            // Terminal: one-line commands and script files.
+            containerRegistry.RegisterSingleton<IScriptProcessor<string>, ScriptProcessor>();
+            containerRegistry.RegisterSingleton<IScriptProcessor<string[]>, FileScriptProcessor>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)
@@ -111,6 +117,11 @@ namespace DiagnosticGui
             // Connect page, and its attribute list dialog.
             containerRegistry.RegisterForNavigation<ConnectView, ConnectViewModel>(nameof(ConnectViewModel));
             containerRegistry.RegisterDialog<AttributesItemsWindowView, AttributesItemsWindowViewModel>(nameof(AttributesItemsWindowViewModel));
+
+            // Terminal (in the tool bar) with its attribute suggestions, and the script editor.
+            containerRegistry.Register<IFactory<AttributeViewModel>, AttributeViewModelFactory>();
+            containerRegistry.RegisterForNavigation<TerminalView, TerminalViewModel>(nameof(TerminalViewModel));
+            containerRegistry.RegisterDialog<DiagnosticEditorView, DiagnosticEditorViewModel>(nameof(DiagnosticEditorViewModel));
         }
 
         /// <summary>

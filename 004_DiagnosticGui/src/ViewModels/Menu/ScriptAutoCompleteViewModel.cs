@@ -23,7 +23,7 @@ using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Constants;
 using DiagnosticGui.Service.Abstract;
-using DiagnosticGui.ViewModels.Input.Control;
+using DiagnosticGui.ViewModels.Abstract;
 using ReactiveUI;
 
 namespace DiagnosticGui.ViewModels.Menu
@@ -89,7 +89,7 @@ namespace DiagnosticGui.ViewModels.Menu
             this.attributeViewModelFactory = attributeViewModelFactory;
             this.scriptProcessor = scriptProcessor;
             this.updateCommandResult = updateCommandResult;
-            applicationNotifier = applicationService;
+            applicationNotifier = (IObserverNotifier<DiagnosticGui.Constants.ApplicationStates>)applicationService;
 
             applicationNotifier.Subscribe(this);
             dataService.DataReady += DataReady;
