@@ -535,7 +535,7 @@ namespace DiagnosticGui
                     }
                     // report progress (progress bar)
                     progress = index * 100 / (readCount);
-                    ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs(string.Empty, progress));
+                    ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs(string.Empty, progress, null));
 
                     // Execution complete.  Send 100% progress bar info.
                     CurrentRecord = MaxRecords;
@@ -582,7 +582,7 @@ namespace DiagnosticGui
         }
 
         /// <summary>
-        /// Returns a flag indicating if the thread that do's the background work is still busy.
+        /// Returns a flag indicating if the thread that do's the background work is done.
         /// </summary>
         /// <returns></returns>
         public bool CheckIfThreadIsDone()
@@ -591,7 +591,7 @@ namespace DiagnosticGui
             // The progress counters are reset while the worker is still busy, not after it
             // finishes.
             if (flag) { CurrentRecord = -1; CurrentField = -1; }
-            return flag;
+            return !flag;
 
         }
     }

@@ -127,6 +127,9 @@ namespace Diagnostic.Common.Constants
         DeviceType2601,
 
         [Display(Name = "2611")]
-        DeviceType2611
+        DeviceType2611,
+
+        [Display(Name = "Talaria")]
+        Talaria
     }
 }
