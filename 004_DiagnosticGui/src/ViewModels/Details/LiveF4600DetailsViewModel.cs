@@ -1,8 +1,9 @@
 using System.Collections.ObjectModel;
 using Prism.Mvvm;
 
-using Diagnostic.Common.ViewModels;
+using Diagnostic.Common.Data.Abstract;
 
+using DiagnosticGui.ViewModels.Menu;
 
 using OxyPlot;
 
@@ -71,9 +72,19 @@ namespace DiagnosticGui.ViewModels.Details
 
         /// <summary>
         /// This is a get-only collection that is created once, so views bind to one fixed instance
-        /// and callers change its contents rather than replacing it.
+        /// and callers change its contents rather than replacing it. It holds the zeroing
+        /// attributes that LiveF4600Controller polls; their labels are the ones the controller
+        /// gives them on each read.
         /// </summary>
-        public ObservableCollection<DataViewModelBase> Attributes { get; } = new ObservableCollection<DataViewModelBase>();
+        public ObservableCollection<IDataDisplay> Attributes { get; } = new ObservableCollection<IDataDisplay>
+        {
+            new LabelValueViewModel { Name = "fmzerostatus", AttributeName = "fmzerostatus", ItemLabel = "Status:" },
+            new LabelValueViewModel { Name = "fmcyclestogo", AttributeName = "fmcyclestogo", ItemLabel = "Cycles To Go:" },
+            new LabelValueViewModel { Name = "fmzeroaverages", AttributeName = "fmzeroaverages", ItemLabel = "Running Zero:" },
+            new LabelValueViewModel { Name = "fmoffset", AttributeName = "fmoffset", ItemLabel = "Zero Offset:" },
+            new LabelValueViewModel { Name = "fmzeroretrycount", AttributeName = "fmzeroretrycount", ItemLabel = "Retries:" },
+            new LabelValueViewModel { Name = "tofdeltazeroed", AttributeName = "tofdeltazeroed", ItemLabel = "tofDeltaZeroed:" }
+        };
 
     }
 }
