@@ -9,6 +9,7 @@ using Diagnostic.Common.Logging;
 using Diagnostic.Common.Observer.Abstract;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Util.Abstract;
+using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Constants;
 using DiagnosticGui.Events;
 using DiagnosticGui.Service;
@@ -678,7 +679,7 @@ namespace DiagnosticGui.ViewModels
                         var parseAttributeList = new[] { AttributeItem.ACCESS_LEVEL, AttributeItem.PICK_LIST, AttributeItem.TAG_SET, AttributeItem.MFG_WRITE_STATE, AttributeItem.SIM_DEFAULT, AttributeItem.SIM_TYPE, AttributeItem.SIM_RANGE };
                         foreach (var parseAttribute in parseAttributeList)
                         {
-                            if (!dataService.Database.GenerateAttributeColumnReport(parseAttribute, dataService.Database, false, out var cntNonDefault, out var attributeReportStrings))
+                            if (!dataService.Database.GenerateAttributeColumnReport(parseAttribute, dataService.Database, false, out var attributeReportStrings, out var reportErrors))
                             {
                                 logMessage = "Error: Unable to process Attribute Database, Column: " + parseAttribute;
                                 LogFile.LogWarning(function, logMessage);
