@@ -49,6 +49,20 @@ namespace Diagnostic.Common.Constants
         F4600_HIGH,
 
         [Display(Name = "Talaria")]
-        Talaria
+        Talaria,
+
+        // The live pages read filtered electrode voltages (fmFilteredFlowVElec0/1, fmZeroAdjFlowV,
+        // fmemptypipevms) on these meters in place of the signed electrode voltages.
+        [Display(Name = "DD_ADMAG_SCAN")]
+        DD_ADMAG_SCAN,
+
+        [Display(Name = "DD_ADMAG_8CH")]
+        DD_ADMAG_8CH,
+
+        [Display(Name = "ASYMMETRIX21")]
+        ASYMMETRIX21,
+
+        [Display(Name = "ASYMMETRIX11")]
+        ASYMMETRIX11
     }
 }
