@@ -118,9 +118,8 @@ namespace DiagnosticGui.Controller
         {   
             var functionName = MethodBase.GetCurrentMethod().Name;
 
-            // The start check uses LiveDetails, while the stop check and the rest of the
-            // controller use LiveRawDetails.
-            if (value && !applicationService.LiveDetails.PollingActive)
+            // Starts only when raw polling is not already running.
+            if (value && !applicationService.LiveRawDetails.PollingActive)
             {
                 await this.Begin();
             }
