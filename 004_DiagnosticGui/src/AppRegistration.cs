@@ -1,10 +1,16 @@
 using System;
+using Diagnostic.Common.Controller.Abstract;
+using Diagnostic.Common.Factory;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Views;
+using DiagnosticGui.Controller;
 using DiagnosticGui.Service;
 using DiagnosticGui.ViewModels;
+using DiagnosticGui.ViewModels.Details;
+using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.Views;
 using Prism.Ioc;
+using OxyPlot;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -39,6 +45,19 @@ namespace DiagnosticGui
             containerRegistry.RegisterDialog<AboutWindowView, AboutWindowViewModel>(nameof(AboutWindowViewModel));
             containerRegistry.RegisterDialog<UserInputDialogView, UserInputDialogViewModel>(nameof(UserInputDialogViewModel));
             containerRegistry.RegisterDialog<UserInputDataDialogView, UserInputDataDialogViewModel>(nameof(UserInputDataDialogViewModel));
+
+            // Live pages: live zero (shown in the Live Raw data page), Live F4600 with its waveform,
+            // Live raw, and the live plot window. One controller each: they poll from the
+            // application's update tick or their own task.
+            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
+            containerRegistry.RegisterSingleton<ITransferController<LiveViewModel>, LiveController>();
+            containerRegistry.RegisterSingleton<ITransferController<LiveF4600ViewModel>, LiveF4600Controller>();
+            containerRegistry.RegisterSingleton<ITransferController<LiveF4600DetailsViewModel>, LiveF4600WaveformController>();
+            containerRegistry.RegisterSingleton<ITransferController<LiveRawViewModel>, LiveRawController>();
+            containerRegistry.RegisterForNavigation<LiveView, LiveViewModel>(nameof(LiveViewModel));
+            containerRegistry.RegisterForNavigation<LiveF4600View, LiveF4600ViewModel>(nameof(LiveF4600ViewModel));
+            containerRegistry.RegisterForNavigation<LiveRawView, LiveRawViewModel>(nameof(LiveRawViewModel));
+            containerRegistry.RegisterDialog<LivePlotView, LivePlotViewModel>(nameof(LivePlotViewModel));
         }
 
         /// <summary>
