@@ -21,7 +21,6 @@ using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.Views;
 using OxyPlot;
 using Prism.Ioc;
-using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -50,10 +49,6 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
-
-            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
-            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
-            containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)
