@@ -63,6 +63,14 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterDialogWindow<DialogWindow>();
 
+            // Data logging (DataLogViewModel) and streaming (StreamingViewModel): the record
+            // operations and the two transfer controllers use the application service.
+            containerRegistry.RegisterSingleton<IRecordOperationsService, RecordOperationsService>();
+            containerRegistry.RegisterSingleton<ITransferController<DataLogViewModel>, DataLogTransferController>();
+            containerRegistry.RegisterSingleton<ITransferController<StreamingViewModel>, StreamController>();
+            containerRegistry.RegisterForNavigation<DataLogView, DataLogViewModel>(nameof(DataLogViewModel));
+            containerRegistry.RegisterForNavigation<StreamingView, StreamingViewModel>(nameof(StreamingViewModel));
+
             containerRegistry.RegisterForNavigation<MainView, MainViewModel>(nameof(MainViewModel));
             containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
