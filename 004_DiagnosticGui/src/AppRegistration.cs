@@ -19,9 +19,11 @@ using DiagnosticGui.Controller;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
+using DiagnosticGui.ViewModels.Details;
 using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
+using OxyPlot;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Services.Dialogs;
@@ -121,6 +123,18 @@ namespace DiagnosticGui
             // Connect page, and its attribute list dialog.
             containerRegistry.RegisterForNavigation<ConnectView, ConnectViewModel>(nameof(ConnectViewModel));
             containerRegistry.RegisterDialog<AttributesItemsWindowView, AttributesItemsWindowViewModel>(nameof(AttributesItemsWindowViewModel));
+            // Live pages: live zero (shown in the Live Raw data page), Live F4600 with its waveform,
+            // Live raw, and the live plot window. One controller each: they poll from the
+            // application's update tick or their own task.
+            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
+            containerRegistry.RegisterSingleton<ITransferController<LiveViewModel>, LiveController>();
+            containerRegistry.RegisterSingleton<ITransferController<LiveF4600ViewModel>, LiveF4600Controller>();
+            containerRegistry.RegisterSingleton<ITransferController<LiveF4600DetailsViewModel>, LiveF4600WaveformController>();
+            containerRegistry.RegisterSingleton<ITransferController<LiveRawViewModel>, LiveRawController>();
+            containerRegistry.RegisterForNavigation<LiveView, LiveViewModel>(nameof(LiveViewModel));
+            containerRegistry.RegisterForNavigation<LiveF4600View, LiveF4600ViewModel>(nameof(LiveF4600ViewModel));
+            containerRegistry.RegisterForNavigation<LiveRawView, LiveRawViewModel>(nameof(LiveRawViewModel));
+            containerRegistry.RegisterDialog<LivePlotView, LivePlotViewModel>(nameof(LivePlotViewModel));
         }
 
         /// <summary>
