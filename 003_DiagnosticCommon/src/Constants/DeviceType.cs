@@ -144,6 +144,11 @@ namespace Diagnostic.Common.Constants
         ASYMMETRIX21,
 
         [Display(Name = "ASYMMETRIX11")]
-        ASYMMETRIX11
+        ASYMMETRIX11,
+        // Insertion meters: the aux input/output page lists their auxiliary channel groups.
+        [Display(Name = "Insertion")]
+        Insertion,
+        [Display(Name = "Insertion MidLine")]
+        InsertionMidLine
     }
 }
