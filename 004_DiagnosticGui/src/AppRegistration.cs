@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Diagnostic.Common.Communication;
 using Diagnostic.Common.Controller.Abstract;
@@ -12,6 +13,7 @@ using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Util;
 using Diagnostic.Common.Util.Abstract;
 using Diagnostic.Common.Views;
+using Diagnostic.Common.ViewModels;
 using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Communication;
 using DiagnosticGui.Constants;
@@ -135,6 +137,20 @@ namespace DiagnosticGui
             containerRegistry.RegisterForNavigation<LiveF4600View, LiveF4600ViewModel>(nameof(LiveF4600ViewModel));
             containerRegistry.RegisterForNavigation<LiveRawView, LiveRawViewModel>(nameof(LiveRawViewModel));
             containerRegistry.RegisterDialog<LivePlotView, LivePlotViewModel>(nameof(LivePlotViewModel));
+            // Nav menu: the entries for the connected device type.
+            containerRegistry.Register<IFactory<IEnumerable<NavItemViewModel>>, NavMenuItemFactory>();
+            // Calibration and meter set-up pages: pipe configuration, aux input/output and elbow
+            // correction (nav menu entries), field characterization and multipoint calibration
+            // (both multipoint view models share MultipointView), each page with its controller.
+            containerRegistry.RegisterSingleton<ITransferController<PipeConfigViewModel>, PipeConfigController>();
+            containerRegistry.RegisterSingleton<ITransferController<ElbowCorrectionViewModel>, ElbowCorrectionController>();
+            containerRegistry.RegisterSingleton<ITransferController<FieldCharacterizationViewModel>, FieldCharacterizationController>();
+            containerRegistry.RegisterForNavigation<PipeConfigView, PipeConfigViewModel>(nameof(PipeConfigViewModel));
+            containerRegistry.RegisterForNavigation<AuxInputOutputView, AuxInputOutputViewModel>(nameof(AuxInputOutputViewModel));
+            containerRegistry.RegisterForNavigation<ElbowCorrectionView, ElbowCorrectionViewModel>(nameof(ElbowCorrectionViewModel));
+            containerRegistry.RegisterForNavigation<FieldCharacterizationView, FieldCharacterizationViewModel>(nameof(FieldCharacterizationViewModel));
+            containerRegistry.RegisterForNavigation<MultipointView, MultipointViewModel>(nameof(MultipointViewModel));
+            containerRegistry.RegisterForNavigation<MultipointView, MultipointMPEViewModel>(nameof(MultipointMPEViewModel));
         }
 
         /// <summary>
