@@ -38,7 +38,7 @@ namespace Diagnostic.Tests
         }
 
         [Fact]
-        public void FieldCharacterizationFileIsSavedLoadedAndReadOnActivation()
+        public async Task FieldCharacterizationFileIsSavedLoadedAndReadOnActivation()
         {
             Register(link.Database.dbFieldChar, link.Add("calFieldCharactX", 176, 114, AttributeDataType.DATA_TYPE_F32, 4, "1.5"));
             Register(link.Database.dbFieldChar, link.Add("calFieldCharact", 176, 115, AttributeDataType.DATA_TYPE_F32, 4, "2.25"));
@@ -54,17 +54,17 @@ namespace Diagnostic.Tests
 
             var details = Uninitialized<FieldCharacterizationDetailsViewModel>();
             var controller = Make<FieldCharacterizationController>(("dataService", link.DataService), ("details", details));
-            controller.Begin().Wait();
+            await controller.Begin();
             Assert.True(details.IsActive);
             Assert.Equal(new[] { ("calfieldcharact", 3.5), ("calfieldcharactx", 0.75) },
                 link.DataService.DeviceFiledCharSource.Items.Select(x => (x.Name, double.Parse(x.Value, System.Globalization.CultureInfo.InvariantCulture))));
 
-            controller.Cancel().Wait();
+            await controller.Cancel();
             Assert.False(details.IsActive);
         }
 
         [Fact]
-        public void ElbowCorrectionIsReadWithTheDeviceChoicesAndSavedApartFromOtherAttributes()
+        public async Task ElbowCorrectionIsReadWithTheDeviceChoicesAndSavedApartFromOtherAttributes()
         {
             Register(link.Database.dbElbow, link.Add("calElbowCorrection", 176, 106, AttributeDataType.DATA_TYPE_F32, 4, "0.5"));
             var type = link.Add("ElbowObstructionType", 48, 112, AttributeDataType.DATA_TYPE_UINT8, 1, "2");
@@ -75,7 +75,9 @@ namespace Diagnostic.Tests
             var file = SimulatedLink.TempFile("elbow.csv");
 
             Assert.True(service.ReadAttributesFromDeviceAndWriteToExportFile(file, false, true, FileTypeEnum.ELBOW_EXPORT_FILE, true));
-            Assert.Equal(new[] { "calelbowcorrection", "elbowobstructiontype,2" }, File.ReadAllLines(file).Skip(2).Select(x => x.StartsWith("calelbow") ? "calelbowcorrection" : x));
+            var rows = File.ReadAllLines(file).Skip(2).ToList();
+            Assert.Equal(new[] { "calelbowcorrection", "elbowobstructiontype" }, rows.Select(x => x.Split(',')[0]));
+            Assert.Equal("elbowobstructiontype,2", rows[1]);
 
             var details = Uninitialized<ElbowCorrectionDetailsViewModel>();
             details.ElbowObstructionType = new LabelPickInputViewModel(link.DataService) { AttributeName = "elbowobstructiontype" };
@@ -83,20 +85,20 @@ namespace Diagnostic.Tests
             details.ElbowOrientation = new LabelPickInputViewModel(link.DataService) { AttributeName = "elboworientation" };
             var controller = Make<ElbowCorrectionController>(("dataService", link.DataService), ("details", details));
 
-            controller.Begin().Wait();
+            await controller.Begin();
             Assert.Equal(new[] { "calelbowcorrection", "elbowobstructiontype" }, link.DataService.DeviceElbowItemsSource.Items.Select(x => x.Name));
             Assert.Equal(new[] { "None", "Single Elbow", "Double Elbow" }, details.ElbowObstructionType.Values.Select(x => x.ItemLabel));
             Assert.Equal(2, details.ElbowObstructionType.SelectedIndex);
 
             // A value changed on the meter (a file load) is selected on the next reading.
             link.DataService.WriteAttribute(new DataField("ElbowObstructionType"), "1", false, out _);
-            controller.Begin().Wait();
+            await controller.Begin();
             Assert.Equal(1, details.ElbowObstructionType.SelectedIndex);
             Assert.False(details.ElbowReadingPending);
         }
 
         [Fact]
-        public void PipeConfigReadCascadesMaterialScheduleAndSizeAndDatesTheTwoDigitYear()
+        public async Task PipeConfigReadCascadesMaterialScheduleAndSizeAndDatesTheTwoDigitYear()
         {
             AddPick("pipeconfigtype", 1, "0", "PipeConfigTypeList", "0:Standard", "1:Custom");
             AddPick("pipestdmaterial", 2, "1", "PipeMaterialList", "0:Steel", "1:PVC");
@@ -112,7 +114,7 @@ namespace Diagnostic.Tests
             var details = new PipeConfigDetailsViewModel(link.DataService);
             var device = Uninitialized<DeviceDetailsViewModel>();
             var controller = Make<PipeConfigController>(("dataService", link.DataService), ("details", details), ("deviceDetails", device));
-            controller.Begin().Wait();
+            await controller.Begin();
 
             Assert.True(details.IsStandardPipe);
             Assert.Equal(1, details.PipeMaterial.SelectedIndex);
@@ -125,13 +127,13 @@ namespace Diagnostic.Tests
         }
 
         [Fact]
-        public void PipeConfigReloadIsRefusedBelowTechAccess()
+        public async Task PipeConfigReloadIsRefusedBelowTechAccess()
         {
             var messages = DispatchProxy.Create<IUserMessageService, CallRecorder>();
             var records = DispatchProxy.Create<IRecordOperationsService, CallRecorder>();
             var page = Make<PipeConfigViewModel>(("accessLevelService", new AccessLevelService()), ("userMessageService", messages), ("recordOperationsService", records));
 
-            ((Task) typeof(PipeConfigViewModel).GetMethod("OnReload", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null)).Wait();
+            await (Task) typeof(PipeConfigViewModel).GetMethod("OnReload", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
 
             Assert.Equal(new[] { "ShowAccessLevelError" }, ((CallRecorder) (object) messages).Calls);
             Assert.Empty(((CallRecorder) (object) records).Calls);
