@@ -105,30 +105,6 @@ namespace Diagnostic.Common.Constants
         [Display(Name = "F_5500")]
         F_5500,
 
-        [Display(Name = "RP1210")]
-        DeviceTypeRP1210,
-
-        [Display(Name = "102x")]
-        DeviceType102x,
-
-        [Display(Name = "132x")]
-        DeviceType132x,
-
-        [Display(Name = "2251")]
-        DeviceType2251,
-
-        [Display(Name = "2501")]
-        DeviceType2501,
-
-        [Display(Name = "2511")]
-        DeviceType2511,
-
-        [Display(Name = "2601")]
-        DeviceType2601,
-
-        [Display(Name = "2611")]
-        DeviceType2611,
-
         [Display(Name = "Talaria")]
         Talaria,
 
