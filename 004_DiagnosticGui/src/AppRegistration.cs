@@ -5,11 +5,14 @@ using Diagnostic.Common.Controller.Abstract;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Factory;
 using Diagnostic.Common.Observer.Abstract;
+using Diagnostic.Common.Scripts;
+using Diagnostic.Common.Scripts.Abstract;
 using Diagnostic.Common.Services;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Util;
 using Diagnostic.Common.Util.Abstract;
 using Diagnostic.Common.Views;
+using Diagnostic.Common.ViewModels.Abstract;
 using DiagnosticGui.Communication;
 using DiagnosticGui.Constants;
 using DiagnosticGui.Controller;
@@ -18,9 +21,11 @@ using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
 using DiagnosticGui.ViewModels.Details;
 using DiagnosticGui.ViewModels.Factory;
+using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
 using OxyPlot;
 using Prism.Ioc;
+using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -49,6 +54,19 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
+
+            // Device pages (network, BACnet, energy, SYS1000, alarms, events, totals, help): the
+            // providers that the page view models take by interface, the pick item factory of the
+            // profile menus and the help screen factory. Each view model gets its own provider
+            // (not a singleton), since a provider holds the list it fills.
+            containerRegistry.Register<IDataProvider<LabelTextInputViewModel>, PatternFilteredDataService>();
+            containerRegistry.Register<IDataProvider<ViewModelBase>, NetworkDataService>();
+            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
+            containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
+
+            // Terminal: one-line commands and script files.
+            containerRegistry.RegisterSingleton<IScriptProcessor<string>, ScriptProcessor>();
+            containerRegistry.RegisterSingleton<IScriptProcessor<string[]>, FileScriptProcessor>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)
@@ -79,11 +97,31 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<ITransferController<FirmwareViewModel>, FirmwareUpdateController>();
             containerRegistry.RegisterForNavigation<FirmwarePublicView, FirmwareViewModel>(nameof(FirmwareViewModel));
 
+            // Device pages, under the view-model names the nav menu navigates to.
+            containerRegistry.RegisterForNavigation<NetworkView, NetworkViewModel>(nameof(NetworkViewModel));
+            containerRegistry.RegisterForNavigation<BACNetObjectView, BACNetObjectViewModel>(nameof(BACNetObjectViewModel));
+            containerRegistry.RegisterForNavigation<EnergyView, EnergyViewModel>(nameof(EnergyViewModel));
+            containerRegistry.RegisterForNavigation<Sys1000EnergyView, Sys1000EnergyViewModel>(nameof(Sys1000EnergyViewModel));
+            containerRegistry.RegisterForNavigation<Sys1000AnalogDataView, Sys1000AnalogDataViewModel>(nameof(Sys1000AnalogDataViewModel));
+            containerRegistry.RegisterForNavigation<Sys1000ConfigView, Sys1000ConfigViewModel>(nameof(Sys1000ConfigViewModel));
+            containerRegistry.RegisterForNavigation<AlarmWarningView, AlarmWarningViewModel>(nameof(AlarmWarningViewModel));
+            containerRegistry.RegisterForNavigation<EventLogView, EventLogViewModel>(nameof(EventLogViewModel));
+            containerRegistry.RegisterForNavigation<TotalsView, TotalsViewModel>(nameof(TotalsViewModel));
+            containerRegistry.RegisterForNavigation<HelpView, HelpViewModel>(nameof(HelpViewModel));
+
             containerRegistry.RegisterDialog<LoginView, LoginViewModel>(nameof(LoginViewModel));
             containerRegistry.RegisterDialog<AboutWindowView, AboutWindowViewModel>(nameof(AboutWindowViewModel));
             containerRegistry.RegisterDialog<LogWindowView, LogWindowViewModel>(nameof(LogWindowViewModel));
             containerRegistry.RegisterDialog<UserInputDialogView, UserInputDialogViewModel>(nameof(UserInputDialogViewModel));
             containerRegistry.RegisterDialog<UserInputDataDialogView, UserInputDataDialogViewModel>(nameof(UserInputDataDialogViewModel));
+
+            // Terminal (in the tool bar) with its attribute suggestions, and the script editor.
+            containerRegistry.Register<IFactory<AttributeViewModel>, AttributeViewModelFactory>();
+            containerRegistry.RegisterForNavigation<TerminalView, TerminalViewModel>(nameof(TerminalViewModel));
+            containerRegistry.RegisterDialog<DiagnosticEditorView, DiagnosticEditorViewModel>(nameof(DiagnosticEditorViewModel));
+            // Connect page, and its attribute list dialog.
+            containerRegistry.RegisterForNavigation<ConnectView, ConnectViewModel>(nameof(ConnectViewModel));
+            containerRegistry.RegisterDialog<AttributesItemsWindowView, AttributesItemsWindowViewModel>(nameof(AttributesItemsWindowViewModel));
 
             // Live pages: live zero (shown in the Live Raw data page), Live F4600 with its waveform,
             // Live raw, and the live plot window. One controller each: they poll from the
