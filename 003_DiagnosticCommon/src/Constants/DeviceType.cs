@@ -103,6 +103,9 @@ namespace Diagnostic.Common.Constants
         TAU_DSP_TEMP,
 
         [Display(Name = "F_5500")]
-        F_5500
+        F_5500,
+
+        [Display(Name = "Talaria")]
+        Talaria
     }
 }
