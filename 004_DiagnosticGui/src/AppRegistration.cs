@@ -66,6 +66,11 @@ namespace DiagnosticGui
             containerRegistry.RegisterDialog<LogWindowView, LogWindowViewModel>(nameof(LogWindowViewModel));
             containerRegistry.RegisterDialog<UserInputDialogView, UserInputDialogViewModel>(nameof(UserInputDialogViewModel));
             containerRegistry.RegisterDialog<UserInputDataDialogView, UserInputDataDialogViewModel>(nameof(UserInputDataDialogViewModel));
+
+            // Update window (status bar): the firmware update service and its dialog, under the
+            // name the status bar shows it by.
+            containerRegistry.RegisterSingleton<IUpdateService, UpdateService>();
+            containerRegistry.RegisterDialog<UpdateWindowView, UpdateWindowViewModel>("UpdateModeWindowViewModel");
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace DiagnosticGui.Service
         public ExtractorUpdater()
 
         {
-            _workingDirectory = clsConfig.ApplicationDataFolder + @"\Diagnostic_GUI\";
+            _workingDirectory = Path.Combine(clsConfig.ApplicationDataFolder, "Diagnostic_GUI") + Path.DirectorySeparatorChar;
         }
 
         /// <summary>

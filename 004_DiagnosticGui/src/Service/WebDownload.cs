@@ -20,6 +20,11 @@ namespace DiagnosticGui.Service
         }
 
         /// <summary>
+        /// Address of the manifest: [Update] ManifestUrl in the settings file, or the placeholder.
+        /// </summary>
+        public static string ManifestUrl => clsConfig.ReadINIValue("Update", "ManifestUrl", clsConfig.GetApplicationIniFilePath(), "https://firmware.example/latest.txt");
+
+        /// <summary>
         /// Downloads the manifest and the firmware images it lists.
         /// </summary>
         /// <returns>OK, ERROR, or MULTI_THREAD_ERROR when more than one download runs at once.</returns>
@@ -45,7 +50,7 @@ namespace DiagnosticGui.Service
             // Now get the manifest.
             try
             {
-                webClient.DownloadFile(new Uri("https://firmware.example/latest.txt"), manifest_file);
+                webClient.DownloadFile(new Uri(ManifestUrl), manifest_file);
             }
             catch (System.Net.WebException ex)
             {
@@ -67,16 +72,15 @@ namespace DiagnosticGui.Service
             // Using the newly downloaded manificeast, determine what we need to have as an available image
             // And download it.
             //------------------------------------------------------------------------------------------------
-            for (DeviceType deviceType = DeviceType.DISCOVERY;
-                deviceType < DeviceType.UNKNOWN;
+            for (DeviceType deviceType = DeviceType.SYSTEM_1000;
+                deviceType <= DeviceType.Talaria;
                 deviceType++)
             {
                 var downloadItem = clsConfig.ReadINIValue(deviceType.ToString(),
                     "FIRMWARE", manifest_file);
 
                 // File path for the file that is stored in appdata for that download item.
-                var localPath = clsConfig.ApplicationDataFolder + "\\Diagnostic_GUI\\" +
-                                System.IO.Path.GetFileName(downloadItem);
+                var localPath = Path.Combine(folder, System.IO.Path.GetFileName(downloadItem));
 
 
                 if (downloadItem != "" && !File.Exists(localPath))
