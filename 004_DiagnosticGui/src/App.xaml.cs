@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using Diagnostic.Common.Constants;
@@ -7,6 +8,8 @@ using Diagnostic.Common.Logging;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Util.Abstract;
 using DiagnosticGui.Constants;
+using DiagnosticGui.Service;
+using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.Views;
 using Prism.Ioc;
 using Prism.Regions;
@@ -68,10 +71,71 @@ namespace DiagnosticGui
                 LogFile.LogInfo(nameof(App), "Command line: " + string.Join(" ", arguments));
             }
 
+            // Command-line automation: the arguments are read here; unknown ones end the program,
+            // and a loaded command runs once the user has logged in, from the device connection on.
+            var commandLine = (CommandLineService)Container.Resolve<ICommandLineService>();
+            commandLine.ParseArguments(arguments);
+            if (commandLine.ExportState == CommandLineState.COMPLETE_ERROR_EXIT_NOW)
+            {
+                Shutdown((int)commandLine.ExitCode);
+                return;
+            }
+
             LogProgramAction(ProgramAction.USER_LOGIN);
             Login();
 
             LogProgramAction(ProgramAction.DEVICE_CONNECTION);
+
+            // Command-line automation
+            if (commandLine.IsLoaded)
+            {
+                RunCommandLine(commandLine, arguments);
+            }
+        }
+
+        // Command-line automation: the run shows its states in the automation status window and
+        // ends the program with its exit code.
+        private async void RunCommandLine(CommandLineService commandLine, string[] arguments)
+        {
+            var window = new winAutomatedStatus();
+            commandLine.OnStateStatus = (state, status) => Dispatcher.Invoke(() => ShowStateStatus(window, state, status));
+            commandLine.OnStatus = (function, status) => Dispatcher.Invoke(() => window.SetStatus(function, status));
+            commandLine.OnError = (function, error) => Dispatcher.Invoke(() => window.SetError(function, error));
+            commandLine.IsErrorAcknowledged = () => Dispatcher.Invoke(() => window.ErrorAcknowledged);
+            window.ConfigureProperties(string.Join(" ", arguments), commandLine.Source, commandLine.Results, commandLine.Command);
+            window.Show();
+            window.ResetSequenceAndAllIndicators();
+
+            var exitCode = await commandLine.Run(Container.Resolve<ICommunicationService>(), Container.Resolve<IDataService>(),
+                Container.Resolve<IRecordOperationsService>(), CancellationToken.None);
+            if (commandLine.ExportState == CommandLineState.END_PROGRAM)
+            {
+                Shutdown((int)exitCode);
+            }
+            else
+            {
+                window.DoReset();
+            }
+        }
+
+        // Command-line automation: a state's status as the automation status window shows it.
+        private static void ShowStateStatus(winAutomatedStatus window, CommandLineState state, CommandLineStateStatus status)
+        {
+            switch (status)
+            {
+                case CommandLineStateStatus.PROCESSING:
+                    window.SetThisStateInProcess(state);
+                    break;
+                case CommandLineStateStatus.VALID:
+                    window.FinishThisStateValid(state);
+                    break;
+                case CommandLineStateStatus.SKIPPED:
+                    window.FinishThisStateSkipped(state);
+                    break;
+                case CommandLineStateStatus.ERROR:
+                    window.FinishThisStateInvalid(state);
+                    break;
+            }
         }
 
         /// <summary>

@@ -43,6 +43,10 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
+
+            // Command-line automation: the communication service reports its errors to it, and
+            // the App reads the program's arguments through it.
+            containerRegistry.RegisterSingleton<ICommandLineService, CommandLineService>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)

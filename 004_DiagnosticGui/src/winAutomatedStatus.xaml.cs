@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using static Diagnostic.Common.Constants;
+using Diagnostic.Common.Constants;
 
 namespace DiagnosticGui
 {
@@ -74,7 +74,7 @@ namespace DiagnosticGui
             Command = "";
             Source = "";
             Results = "";
-            CommandMode = CommandLineCommand.invalid;
+            CommandMode = CommandLineCommand.UNKNOWN;
 
             if (ElapsedTimer != null)
             {
@@ -148,7 +148,7 @@ namespace DiagnosticGui
 
             try
             {
-                UpdateStateStatus(StateToUpdate, CommandLineStateStatus.Valid);
+                UpdateStateStatus(StateToUpdate, CommandLineStateStatus.VALID);
             }
             catch (Exception Ex)
             {
@@ -162,7 +162,7 @@ namespace DiagnosticGui
 
             try
             {
-                UpdateStateStatus(StateToUpdate, CommandLineStateStatus.InProcess);
+                UpdateStateStatus(StateToUpdate, CommandLineStateStatus.PROCESSING);
                 textBlockStep.Text = StateToUpdate.ToString();
                 // The step name is updated before this wait.
                 Diagnostic.Common.clsConfig.Wait(1);
@@ -179,7 +179,7 @@ namespace DiagnosticGui
 
             try
             {
-                UpdateStateStatus(StateToUpdate, CommandLineStateStatus.Skipped);
+                UpdateStateStatus(StateToUpdate, CommandLineStateStatus.SKIPPED);
             }
             catch (Exception Ex)
             {
@@ -195,7 +195,7 @@ namespace DiagnosticGui
             {
                 // A failed step marks the whole run failed and shows the acknowledge button. The
                 // message goes to Errors only; textBlockError is not changed here.
-                UpdateStateStatus(StateToUpdate, CommandLineStateStatus.Invalid);
+                UpdateStateStatus(StateToUpdate, CommandLineStateStatus.ERROR);
                 buttonACKError.Visibility = Visibility.Visible;
                 System.Windows.Media.SolidColorBrush br = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.LightPink);
                 // DoReset restores this background by copying label_Error's brush.
@@ -236,7 +236,7 @@ namespace DiagnosticGui
                 foreach (int st in Enum.GetValues(typeof(CommandLineState)))
                 {
                     Enum.TryParse(st.ToString(), out CommandLineState state);
-                    SetControlColor(state, CommandLineStateStatus.Skipped);
+                    SetControlColor(state, CommandLineStateStatus.SKIPPED);
                 }
 
                 StateFailed = false;
@@ -244,7 +244,7 @@ namespace DiagnosticGui
                 textBlockError.Text = "";
                 label_Error.Content = "";
                 Errors = new List<string>();
-                SetThisStateInProcess(CommandLineState.cmd_validate);
+                SetThisStateInProcess(CommandLineState.DISPLAY_VERIFY_INIT_PROCESS_PROMPT);
                 // The start time is taken after the first step is marked in process, so elapsed
                 // time counts from that point.
                 StartedAt = DateTime.Now;
@@ -268,19 +268,19 @@ namespace DiagnosticGui
 
                 switch (eStatus)
                 {
-                    case CommandLineStateStatus.InProcess:
+                    case CommandLineStateStatus.PROCESSING:
                         brush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Yellow);
                         break;
-                    case CommandLineStateStatus.Invalid:
+                    case CommandLineStateStatus.ERROR:
                         brush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
                         break;
-                    case CommandLineStateStatus.Pending:
+                    case CommandLineStateStatus.PENDING:
                         brush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White);
                         break;
-                    case CommandLineStateStatus.Skipped:
+                    case CommandLineStateStatus.SKIPPED:
                         brush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Gray);
                         break;
-                    case CommandLineStateStatus.Valid:
+                    case CommandLineStateStatus.VALID:
                         brush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.LimeGreen);
                         break;
                 }
