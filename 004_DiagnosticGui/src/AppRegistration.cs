@@ -1,9 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using Diagnostic.Common.Communication;
+using Diagnostic.Common.Controller.Abstract;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Factory;
 using Diagnostic.Common.Observer.Abstract;
+using Diagnostic.Common.Scripts;
+using Diagnostic.Common.Scripts.Abstract;
 using Diagnostic.Common.Services;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Util;
@@ -11,11 +14,16 @@ using Diagnostic.Common.Util.Abstract;
 using Diagnostic.Common.Views;
 using DiagnosticGui.Communication;
 using DiagnosticGui.Constants;
+using DiagnosticGui.Controller;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
 using DiagnosticGui.ViewModels;
+using DiagnosticGui.ViewModels.Factory;
+using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
+using OxyPlot;
 using Prism.Ioc;
+using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -36,6 +44,7 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<IUserMessageService, UserMessageService>();
             containerRegistry.RegisterSingleton<IDemandLoaderServices, DemandLoaderService>();
             containerRegistry.RegisterSingleton<IDataManager, DataManager>();
+            containerRegistry.RegisterSingleton<ILoaderServices, LoaderService>();
 
             // The data service is also the attribute list and data field provider that callers
             // cast it to.
@@ -43,6 +52,14 @@ namespace DiagnosticGui
 
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
+
+            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
+            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
+            containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
+
+            // Terminal: one-line commands and script files.
+            containerRegistry.RegisterSingleton<IScriptProcessor<string>, ScriptProcessor>();
+            containerRegistry.RegisterSingleton<IScriptProcessor<string[]>, FileScriptProcessor>();
 
             // Command-line automation: the communication service reports its errors to it, and
             // the App reads the program's arguments through it.
@@ -65,11 +82,20 @@ namespace DiagnosticGui
             containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
 
+            // Firmware update page: the page and the controller that runs the update.
+            containerRegistry.RegisterSingleton<ITransferController<FirmwareViewModel>, FirmwareUpdateController>();
+            containerRegistry.RegisterForNavigation<FirmwarePublicView, FirmwareViewModel>(nameof(FirmwareViewModel));
+
             containerRegistry.RegisterDialog<LoginView, LoginViewModel>(nameof(LoginViewModel));
             containerRegistry.RegisterDialog<AboutWindowView, AboutWindowViewModel>(nameof(AboutWindowViewModel));
             containerRegistry.RegisterDialog<LogWindowView, LogWindowViewModel>(nameof(LogWindowViewModel));
             containerRegistry.RegisterDialog<UserInputDialogView, UserInputDialogViewModel>(nameof(UserInputDialogViewModel));
             containerRegistry.RegisterDialog<UserInputDataDialogView, UserInputDataDialogViewModel>(nameof(UserInputDataDialogViewModel));
+
+            // Terminal (in the tool bar) with its attribute suggestions, and the script editor.
+            containerRegistry.Register<IFactory<AttributeViewModel>, AttributeViewModelFactory>();
+            containerRegistry.RegisterForNavigation<TerminalView, TerminalViewModel>(nameof(TerminalViewModel));
+            containerRegistry.RegisterDialog<DiagnosticEditorView, DiagnosticEditorViewModel>(nameof(DiagnosticEditorViewModel));
 
             // Update window (status bar): the firmware update service and its dialog, under the
             // name the status bar shows it by.

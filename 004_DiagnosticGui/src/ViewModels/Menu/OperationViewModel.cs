@@ -5,7 +5,7 @@ namespace DiagnosticGui.ViewModels.Menu
 {
     /// <summary>
     /// The hint is fixed at construction, and the private setter keeps it read-only to bindings;
-    /// Type always reports TEXT.
+    /// Type always reports Operation.
     /// </summary>
     internal class OperationViewModel : ViewModelBase, IHintDisplay
     {
