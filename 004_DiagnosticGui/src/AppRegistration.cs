@@ -21,9 +21,7 @@ using DiagnosticGui.ViewModels;
 using DiagnosticGui.ViewModels.Factory;
 using DiagnosticGui.ViewModels.Menu;
 using DiagnosticGui.Views;
-using OxyPlot;
 using Prism.Ioc;
-using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace DiagnosticGui
@@ -53,10 +51,6 @@ namespace DiagnosticGui
             containerRegistry.RegisterSingleton<ICommunicationService, CommunicationService>();
             containerRegistry.RegisterSingleton<ICommunicationMonitor, USBDeviceMonitor>();
 
-            containerRegistry.RegisterSingleton<IFactory<PlotModel>, PlotModelFactory>();
-            containerRegistry.RegisterSingleton<IFactory<IDataDisplay>, PickItemDisplayFactory>();
-            containerRegistry.Register<IFactory<BindableBase>, HelpScreenDisplayFactory>();
-
             // Terminal: one-line commands and script files.
             containerRegistry.RegisterSingleton<IScriptProcessor<string>, ScriptProcessor>();
             containerRegistry.RegisterSingleton<IScriptProcessor<string[]>, FileScriptProcessor>();
@@ -79,6 +73,7 @@ namespace DiagnosticGui
             containerRegistry.RegisterDialogWindow<DialogWindow>();
 
             containerRegistry.RegisterForNavigation<MainView, MainViewModel>(nameof(MainViewModel));
+            containerRegistry.RegisterForNavigation<MainNavMenuView, MainNavMenuViewModel>(nameof(MainNavMenuViewModel));
             containerRegistry.RegisterForNavigation<LogView, LogViewModel>(nameof(LogViewModel));
             containerRegistry.RegisterForNavigation<StatusBarView, StatusBarViewModel>(nameof(StatusBarViewModel));
 
@@ -101,6 +96,10 @@ namespace DiagnosticGui
             // name the status bar shows it by.
             containerRegistry.RegisterSingleton<IUpdateService, UpdateService>();
             containerRegistry.RegisterDialog<UpdateWindowView, UpdateWindowViewModel>("UpdateModeWindowViewModel");
+
+            // Connect page, and its attribute list dialog.
+            containerRegistry.RegisterForNavigation<ConnectView, ConnectViewModel>(nameof(ConnectViewModel));
+            containerRegistry.RegisterDialog<AttributesItemsWindowView, AttributesItemsWindowViewModel>(nameof(AttributesItemsWindowViewModel));
         }
 
         /// <summary>
