@@ -73,7 +73,7 @@ namespace DiagnosticGui.Service
             // And download it.
             //------------------------------------------------------------------------------------------------
             for (DeviceType deviceType = DeviceType.SYSTEM_1000;
-                deviceType <= DeviceType.Talaria;
+                deviceType < (DeviceType)Enum.GetValues(typeof(DeviceType)).Length;
                 deviceType++)
             {
                 var downloadItem = clsConfig.ReadINIValue(deviceType.ToString(),
