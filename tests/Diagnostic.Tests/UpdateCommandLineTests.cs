@@ -154,8 +154,9 @@ namespace Diagnostic.Tests
                 }
             });
 
+            // The manifest address is the program's setting; the settings file is put back afterwards.
             var ini = clsConfig.GetApplicationIniFilePath();
-            var previousUrl = File.Exists(ini) ? clsConfig.ReadINIValue("Update", "ManifestUrl", ini, null) : null;
+            var previousSettings = File.Exists(ini) ? File.ReadAllBytes(ini) : null;
             clsConfig.WriteINIValue("Update", "ManifestUrl", root + "latest.txt", ini);
             try
             {
@@ -187,7 +188,10 @@ namespace Diagnostic.Tests
             }
             finally
             {
-                clsConfig.WriteINIValue("Update", "ManifestUrl", previousUrl, ini);
+                if (previousSettings != null)
+                    File.WriteAllBytes(ini, previousSettings);
+                else
+                    File.Delete(ini);
                 listener.Close();
                 await server;
             }
