@@ -69,6 +69,10 @@ namespace DiagnosticGui
             // Terminal: one-line commands and script files.
             containerRegistry.RegisterSingleton<IScriptProcessor<string>, ScriptProcessor>();
             containerRegistry.RegisterSingleton<IScriptProcessor<string[]>, FileScriptProcessor>();
+
+            // Command-line automation: the communication service reports its errors to it, and
+            // the App reads the program's arguments through it.
+            containerRegistry.RegisterSingleton<ICommandLineService, CommandLineService>();
         }
 
         public static void RegisterViews(IContainerRegistry containerRegistry)
@@ -122,9 +126,16 @@ namespace DiagnosticGui
             containerRegistry.Register<IFactory<AttributeViewModel>, AttributeViewModelFactory>();
             containerRegistry.RegisterForNavigation<TerminalView, TerminalViewModel>(nameof(TerminalViewModel));
             containerRegistry.RegisterDialog<DiagnosticEditorView, DiagnosticEditorViewModel>(nameof(DiagnosticEditorViewModel));
+
+            // Update window (status bar): the firmware update service and its dialog, under the
+            // name the status bar shows it by.
+            containerRegistry.RegisterSingleton<IUpdateService, UpdateService>();
+            containerRegistry.RegisterDialog<UpdateWindowView, UpdateWindowViewModel>("UpdateModeWindowViewModel");
+
             // Connect page, and its attribute list dialog.
             containerRegistry.RegisterForNavigation<ConnectView, ConnectViewModel>(nameof(ConnectViewModel));
             containerRegistry.RegisterDialog<AttributesItemsWindowView, AttributesItemsWindowViewModel>(nameof(AttributesItemsWindowViewModel));
+
             // Live pages: live zero (shown in the Live Raw data page), Live F4600 with its waveform,
             // Live raw, and the live plot window. One controller each: they poll from the
             // application's update tick or their own task.
