@@ -48,9 +48,6 @@ namespace Diagnostic.Common.Constants
         [Display(Name = "F4600 High")]
         F4600_HIGH,
 
-        [Display(Name = "ELECTROMAGNETIC_MAGMETER")]
-        ELECTROMAGNETIC_MAGMETER,
-
         [Display(Name = "MVP_UFM")]
         MVP_UFM,
 

@@ -242,7 +242,7 @@ namespace DiagnosticGui.Service
                     /// Check that the detected device type is supported.
                     switch (clsGlobals.DeviceType)
                     {
-                        case DeviceType.ELECTROMAGNETIC_MAGMETER:
+                        case DeviceType.MAGNETIC_PLATFORM:
                         case DeviceType.MVP_UFM:
                         case DeviceType.BOOTLOADER_SAME70:
                         case DeviceType.ULTRASONIC_ANALOG_CPL_ONLY:
@@ -595,6 +595,8 @@ namespace DiagnosticGui.Service
                 }
 
                 dataService.SetCaptionForPickListAttribute("metertype", applicationService.DeviceDetails, nameof(applicationService.DeviceDetails.MeterType), PickListLabelCaptionFormat.DESCRIPTION);
+                if (dataService.ReadAttribute("metertype", out var meterType, out _))
+                    clsGlobals.DeviceMeterType = (MeterType)Convert.ToInt32(meterType.GetValue());
                 string cal_Day = "1";
                 string cal_Month = "1";
                 string cal_Year = "1";
