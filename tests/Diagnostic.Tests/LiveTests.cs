@@ -42,6 +42,10 @@ namespace Diagnostic.Tests
             Assert.Equal(("0.375000", "4.500000"), (rows[3].Voltage, rows[3].Velocity));
             Assert.Equal(("0.625000", null), (rows[5].Voltage, rows[5].Velocity));
             Assert.Equal(("2.375000", "28.500000"), (rows[19].Voltage, rows[19].Velocity));
+            // The live zero page's table shows these rows as read (its constructor binds through
+            // RxApp, which names WPF types, so the item type it shows is checked instead).
+            var shown = typeof(LiveDetailsViewModel).GetProperty(nameof(LiveDetailsViewModel.InterpolationItems)).PropertyType.GetGenericArguments()[0];
+            Assert.All(rows, row => Assert.IsAssignableFrom(shown, row));
         }
 
         [Fact]

@@ -25,8 +25,8 @@ namespace DiagnosticGui.ViewModels.Details
         /// <summary>
         /// Stays null unless the data service is an ICSVAttributeProvider.
         /// </summary>
-        private readonly ReadOnlyObservableCollection<CalibrationOutputItemViewModel> interpolationItems;
-        public ReadOnlyObservableCollection<CalibrationOutputItemViewModel> InterpolationItems => this.interpolationItems;
+        private readonly ReadOnlyObservableCollection<CalibrationInterpolatedItem> interpolationItems;
+        public ReadOnlyObservableCollection<CalibrationInterpolatedItem> InterpolationItems => this.interpolationItems;
 
         private string liveValue1;
         public string LiveValue1
@@ -346,11 +346,11 @@ namespace DiagnosticGui.ViewModels.Details
             {
 
 
-                // Each interpolation value is wrapped in a CalibrationOutputItemViewModel and then
+                // Each interpolation value is shown as its CalibrationInterpolatedItem and
                 // bound on the UI thread. The subscription is not disposed.
                 provider.InterpolationValues
                    .Connect()
-                   .Transform(x => new CalibrationOutputItemViewModel(x))
+                   .Transform(x => (CalibrationInterpolatedItem)x)
                    .ObserveOn(RxApp.MainThreadScheduler)
                    .Bind(out this.interpolationItems)
                    .Subscribe();
