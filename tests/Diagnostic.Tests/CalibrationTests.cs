@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
 using Diagnostic.Common.Services.Abstract;
+using DynamicData;
 using DiagnosticGui.Controller;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
@@ -42,7 +43,7 @@ namespace Diagnostic.Tests
         {
             Register(link.Database.dbFieldChar, link.Add("calFieldCharactX", 176, 114, AttributeDataType.DATA_TYPE_F32, 4, "1.5"));
             Register(link.Database.dbFieldChar, link.Add("calFieldCharact", 176, 115, AttributeDataType.DATA_TYPE_F32, 4, "2.25"));
-            var service = new RecordOperationsService(null, link.DataService, null);
+            var service = new RecordOperationsService(null, link.DataService, null, null);
             var file = SimulatedLink.TempFile("fieldchar.csv");
 
             Assert.True(service.ReadAttributesFromDeviceAndWriteToExportFile(file, false, true, FileTypeEnum.FIELDCHAR_EXPORT_FILE, true));
@@ -71,7 +72,7 @@ namespace Diagnostic.Tests
             Register(link.Database.dbElbow, type);
             type.strPickList = "ElbowObstructionTypeList";
             link.Database.dbPickLists.Add("elbowobstructiontypelist", Pick("0:None", "1:Single Elbow", "2:Double Elbow"));
-            var service = new RecordOperationsService(null, link.DataService, null);
+            var service = new RecordOperationsService(null, link.DataService, null, null);
             var file = SimulatedLink.TempFile("elbow.csv");
 
             Assert.True(service.ReadAttributesFromDeviceAndWriteToExportFile(file, false, true, FileTypeEnum.ELBOW_EXPORT_FILE, true));
@@ -95,6 +96,33 @@ namespace Diagnostic.Tests
             await controller.Begin();
             Assert.Equal(1, details.ElbowObstructionType.SelectedIndex);
             Assert.False(details.ElbowReadingPending);
+        }
+
+        [Fact]
+        public void MultipointReadFillsOneInputAndOneOutputRowPerTableIndex()
+        {
+            // The attribute list of a Sigma_8 (GetMultipointCalibrationAttributes); the meter holds
+            // two table rows, the second without its gain.
+            var attributes = new List<string> { "calvolt", "caloffset", "calgain", "calmeasuredtimesec", "calmeasuredpulses", "calactualflowgpm" };
+            for (var index = 0; index < 2; index++)
+            {
+                for (var column = 0; column < attributes.Count; column++)
+                {
+                    if (index == 0 || column != 2)
+                    {
+                        link.Add(attributes[column] + index, 177, (byte) (10 * index + column + 1), AttributeDataType.DATA_TYPE_UINT16, 2, (10 * index + column).ToString());
+                    }
+                }
+            }
+            link.DataService.MultipointInputs.Add(new CalibrationItemInput { CalPoint = "old" });
+            var service = new RecordOperationsService(null, link.DataService, null, null);
+
+            Assert.Equal(2, typeof(RecordOperationsService).GetMethod("ReadMultipointTable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { attributes }));
+
+            var inputs = link.DataService.MultipointInputs.Items.Select(x => new CalibrationInputItemViewModel(x)).ToList();
+            Assert.Equal(new (string, string, string, string)[] { ("0", "0", "1", "2"), ("1", "10", "11", null) }, inputs.Select(x => (x.CalPoint, x.CalVolt, x.CalOffset, x.CalGain)));
+            var outputs = link.DataService.MultipointOutputs.Items.Select(x => new CalibrationOutputItemViewModelMPE(x)).ToList();
+            Assert.Equal(new (string, string, string, string, string)[] { ("0", "3", "4", "5", null), ("1", "13", "14", "15", null) }, outputs.Select(x => (x.CalPoint, x.CalMeasuredTimeSec, x.CalMeasuredPulses, x.CalActualFlowGPM, x.CalActualTemp)));
         }
 
         [Fact]

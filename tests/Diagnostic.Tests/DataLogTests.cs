@@ -143,7 +143,7 @@ namespace Diagnostic.Tests
         [Fact]
         public void ExportedValuesAreWrittenBackByReload()
         {
-            var service = new RecordOperationsService(null, link.DataService, null);
+            var service = new RecordOperationsService(null, link.DataService, null, null);
             var file = SimulatedLink.TempFile("export.csv");
 
             link.Database.dbMain.Remove("streamingvariable1");

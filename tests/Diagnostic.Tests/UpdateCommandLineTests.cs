@@ -14,6 +14,7 @@ using Diagnostic.Common;
 using Diagnostic.Common.Communication;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
+using Diagnostic.Common.Logging;
 using Diagnostic.Common.Services.Abstract;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
@@ -283,7 +284,7 @@ namespace Diagnostic.Tests
         /// </summary>
         private static IRecordOperationsService Operations(SimulatedLink link, out Fake<IRecordOperationsService> fake)
         {
-            var real = new RecordOperationsService(null, link.DataService, null);
+            var real = new RecordOperationsService(null, link.DataService, null, null);
             return Fake<IRecordOperationsService>.Create((method, args) => method.Name switch
             {
                 nameof(IRecordOperationsService.MPCLoadValuesWrapper) => Task.FromResult(true),
@@ -327,6 +328,25 @@ namespace Diagnostic.Tests
             Assert.Equal(File.ReadAllLines(Path.Combine(folder, "results_Initial.csv")), File.ReadAllLines(Path.Combine(folder, "results_Final.csv")));
             var row = Assert.Single(File.ReadAllLines(Path.Combine(folder, "results.csv"))).Split(',');
             Assert.Equal(new[] { "import_cal_recalc_table_export_cal", Path.Combine(folder, "cal.csv"), Path.Combine(folder, "results_Initial.csv"), Path.Combine(folder, "results_Final.csv"), "VALID", "" }, row.Skip(1));
+        }
+
+        [Fact]
+        public async Task CommandLineImportTakesTheSourceFile()
+        {
+            var link = new SimulatedLink();
+            var folder = Path.GetDirectoryName(SimulatedLink.TempFile("x"));
+            File.WriteAllText(Path.Combine(folder, "cal.csv"), "Attribute,Value\nFlowRate,3\n");
+            var service = NewService();
+            Assert.True(service.ParseArguments(new[] { "import_cal_export_cal", Path.Combine(folder, "cal.csv"), Path.Combine(folder, "results.csv") }));
+            LogFile.ReturnAndClearConsoleList();
+
+            // No file dialog is shown. The copy of the device values kept before an import needs the
+            // application service, which names WPF types and is not made here, so the import stops
+            // there; the log names the file it was writing from.
+            Assert.False(await new RecordOperationsService(null, link.DataService, null, service).MPCLoadValuesWrapper(FileTypeEnum.MPC_EXPORT_FILE, true));
+            var log = string.Join("\n", LogFile.ReturnAndClearConsoleList());
+            Assert.DoesNotContain("No File Selected", log);
+            Assert.Contains("Error Writing Attributes from " + Path.Combine(folder, "cal.csv"), log);
         }
 
         [Fact]

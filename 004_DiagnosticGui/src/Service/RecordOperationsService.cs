@@ -1,6 +1,7 @@
 using Diagnostic.Common;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
+using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Events.Args;
 using Diagnostic.Common.Handler;
 using Diagnostic.Common.Logging;
@@ -35,6 +36,7 @@ namespace DiagnosticGui.Service
         private readonly IApplicationService applicationService;
         private readonly IDataService dataService;
         private readonly IWindowService windowService;
+        private readonly ICommandLineService commandLineService;
         /// <summary>
         /// The last file chosen through SelectExistingFile, by file type.
         /// </summary>
@@ -66,11 +68,12 @@ namespace DiagnosticGui.Service
             }
         }
 
-        public RecordOperationsService(IApplicationService applicationService, IDataService dataService, IWindowService windowService)
+        public RecordOperationsService(IApplicationService applicationService, IDataService dataService, IWindowService windowService, ICommandLineService commandLineService)
         {
             this.applicationService = applicationService;
             this.dataService = dataService;
             this.windowService = windowService;
+            this.commandLineService = commandLineService;
         }
 
         public bool ReadAttributesFromDeviceAndWriteToExportFile(string stringFile, bool boolOpenFileAfterExport, bool isAutomation, FileTypeEnum eFileType, bool boolSkipLogOutputInitClose = false)
@@ -145,7 +148,9 @@ namespace DiagnosticGui.Service
                 return false;
             }
 
-            if (!selectedFiles.TryGetValue(eFileType, out var file) || !clsConfig.IsFileValid(file))
+            // A command-line run imports its source file; otherwise the file chosen above.
+            var file = isCmd ? commandLineService.Source : selectedFiles.GetValueOrDefault(eFileType);
+            if (!clsConfig.IsFileValid(file))
             {
                 LogFile.LogWarning(function, "No File Selected to Write to the Device..");
                 return false;
@@ -384,10 +389,7 @@ namespace DiagnosticGui.Service
             MPCState = MPCState.TIMER_IN_HANDLER;
             try
             {
-                foreach (var attribute in applicationService.GetMultipointCalibrationAttributes())
-                {
-                    LogFile.LogInfo(function, attribute + " = " + (ReadValue(attribute, out var value) ? value : "<Unknown>"));
-                }
+                LogFile.LogInfo(function, ReadMultipointTable(applicationService.GetMultipointCalibrationAttributes().ToList()) + " Multipoint Calibration Points Read");
             }
             catch (Exception ex)
             {
@@ -396,6 +398,34 @@ namespace DiagnosticGui.Service
 
             mpcReadingPending = false;
             MPCState = MPCState.TIMER_COMPLETE;
+        }
+
+        /// <summary>
+        /// Fills the data service's multipoint input and output rows, one per table index. Each
+        /// attribute is read as its name followed by the index (calvolt0, calvolt1, ...), like the
+        /// interpolation table's tablevolt0, until the first attribute of a row cannot be read. The
+        /// first three attributes are the input columns (volt, offset, gain), the others the output
+        /// columns in their order (time, pulses or device flow, actual or reference flow, temperature).
+        /// </summary>
+        /// <returns>The number of rows read.</returns>
+        private int ReadMultipointTable(List<string> attributes)
+        {
+            var inputs = new List<ICalibrationItem>();
+            var outputs = new List<ICalibrationItem>();
+            for (var index = 0; attributes.Count > 0 && ReadValue(attributes[0] + index, out var first); index++)
+            {
+                var values = attributes.Skip(1).Select(x => ReadValue(x + index, out var value) ? value : null).Prepend(first).ToList();
+                inputs.Add(new CalibrationItemInput { CalPoint = index.ToString(), CalVolt = values[0], CalOffset = values.ElementAtOrDefault(1), CalGain = values.ElementAtOrDefault(2) });
+                outputs.Add(new CalibrationItemOutput { CalPoint = index.ToString(), CalMeasuredTimeSec = values.ElementAtOrDefault(3), CalMeasuredPulses = values.ElementAtOrDefault(4), CalActualFlowGPM = values.ElementAtOrDefault(5), CalTemperature = values.ElementAtOrDefault(6) });
+            }
+
+            if (dataService is ICSVAttributeProvider provider)
+            {
+                provider.MultipointInputs.Edit(list => { list.Clear(); list.AddRange(inputs); });
+                provider.MultipointOutputs.Edit(list => { list.Clear(); list.AddRange(outputs); });
+            }
+
+            return inputs.Count;
         }
     }
 }
