@@ -9,10 +9,15 @@ using Diagnostic.Common.Communication;
 using Diagnostic.Common.Communication.Port;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
+using Diagnostic.Common.Events.Args;
 using Diagnostic.Common.Services;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.States;
+using DiagnosticGui.Events;
+using DiagnosticGui.Service;
+using DiagnosticGui.ViewModels;
 using DiagnosticGui.ViewModels.Details;
+using Prism.Events;
 using Xunit;
 using static Diagnostic.Common.States.clsStateMachines;
 
@@ -20,8 +25,9 @@ namespace Diagnostic.Tests
 {
     /// <summary>
     /// The firmware update: an .enc file built here, sent through clsSendFirmwareStateMachine,
-    /// DataService and clsCommunications to an in-test bootloader port; and the pause rule of the
-    /// update's details. FirmwareUpdateController performs each state's request; it does not load
+    /// DataService and clsCommunications to an in-test bootloader port; the pause rule of the
+    /// update's details; and the status bar following an announced notifier's progress (the
+    /// controller is announced so). FirmwareUpdateController performs each state's request; it does not load
     /// here (its type names FirmwareViewModel, whose fields are WPF colours), so Step below makes
     /// the request the controller makes in that state, and the file is read in the controller's
     /// order.
@@ -107,6 +113,28 @@ namespace Diagnostic.Tests
 
             details.UpdateActive = true;
             Assert.False(details.UpdateCanceled);
+        }
+
+        [Fact]
+        public void StatusBarShowsAnAnnouncedNotifiersProgressUntilItIsDisposed()
+        {
+            var events = new EventAggregator();
+            var statusBar = new StatusBarViewModel(null, events);
+            var notifier = new RecordOperationsService(null, null, null);
+
+            // Announced twice, as each update announces the controller: the handlers are added once.
+            events.GetEvent<ActivityNotifierEvent>().Publish(notifier);
+            events.GetEvent<ActivityNotifierEvent>().Publish(notifier);
+            notifier.ActivityHandler(notifier, new ActivityArgs(true));
+            notifier.ActivityProgressHandler(notifier, new ActivityProgressEventArgs("Updating firmware", 40, null));
+            Assert.Equal((true, 40, "Updating firmware"), (statusBar.IsBusy, statusBar.Progress, statusBar.ActivityMessage));
+
+            notifier.ActivityHandler(notifier, new ActivityArgs(false));
+            Assert.Equal((false, 0), (statusBar.IsBusy, statusBar.Progress));
+
+            notifier.OnDisposeAction(notifier);
+            Assert.Null(notifier.ActivityHandler);
+            Assert.Null(notifier.ActivityProgressHandler);
         }
 
         /// <summary>

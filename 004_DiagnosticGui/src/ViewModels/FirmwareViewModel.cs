@@ -40,6 +40,7 @@ namespace DiagnosticGui.ViewModels
         private readonly ITransferController<FirmwareViewModel> firmwareUpdateController;
         private readonly ICommunicationService communicationService;
         private readonly IDataService dataService;
+        private readonly IEventAggregator eventAggregator;
 
         // LEDs
         public ObservableCollection<LedDetails> Leds { get; }
@@ -91,6 +92,7 @@ namespace DiagnosticGui.ViewModels
             this.firmwareUpdateController = firmwareUpdateController;
             this.communicationService = communicationService;
             this.dataService = dataService;
+            this.eventAggregator = eventAggregator;
 
             // The off colour comes from the current theme brush, so unlit LEDs blend into the
             // field background instead of using a fixed colour.
@@ -163,6 +165,8 @@ namespace DiagnosticGui.ViewModels
 
         private Task OnBeginUpdate()
         {
+            // The status bar follows the update's activity and progress.
+            eventAggregator.GetEvent<ActivityNotifierEvent>().Publish(firmwareUpdateController);
             return firmwareUpdateController.Begin();
         }
 
