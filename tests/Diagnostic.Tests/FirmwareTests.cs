@@ -120,7 +120,7 @@ namespace Diagnostic.Tests
         {
             var events = new EventAggregator();
             var statusBar = new StatusBarViewModel(null, events);
-            var notifier = new RecordOperationsService(null, null, null);
+            var notifier = new RecordOperationsService(null, null, null, null);
 
             // Announced twice, as each update announces the controller: the handlers are added once.
             events.GetEvent<ActivityNotifierEvent>().Publish(notifier);
