@@ -59,7 +59,6 @@ namespace DiagnosticGui
         private void OnUserInterfaceReady()
         {
             var regionManager = Container.Resolve<IRegionManager>();
-            regionManager.RequestNavigate(Regions.MAIN_NAV, new Uri("MainNavMenuViewModel", UriKind.Relative));
             regionManager.RequestNavigate(Regions.LOG, new Uri("LogViewModel", UriKind.Relative));
             regionManager.RequestNavigate(Regions.STATUS_BAR, new Uri("StatusBarViewModel", UriKind.Relative));
             // Terminal: in the tool bar; scripts reach the device through the data service.
@@ -89,6 +88,8 @@ namespace DiagnosticGui
             Login();
 
             LogProgramAction(ProgramAction.DEVICE_CONNECTION);
+            // The nav menu (Connect page first) comes after the login, so it shows the level logged in.
+            regionManager.RequestNavigate(Regions.MAIN_NAV, new Uri("MainNavMenuViewModel", UriKind.Relative));
 
             // Command-line automation
             if (commandLine.IsLoaded)
