@@ -15,6 +15,8 @@ using Diagnostic.Common.States;
 using Diagnostic.Common.Util;
 using Diagnostic.Common.Util.Abstract;
 using Diagnostic.Simulation.Communication.Port;
+using DiagnosticGui;
+using DiagnosticGui.ViewModels.Details;
 using Prism.Unity;
 using Xunit;
 
@@ -229,6 +231,27 @@ namespace Diagnostic.Tests
             Assert.Equal(DeviceType.MAGNETIC_PLATFORM, clsGlobals.DeviceType);
             Assert.True(service.ReadAttribute("serialnumber", out var serial, out _));
             Assert.Equal("SN1234", serial.Stringtype);
+        }
+
+        [Fact]
+        public void SimulationModeMakesThePortSearchOfferTheSimulatedPort()
+        {
+            // The Connect page's mode is set before any port is built; the USB search and the port
+            // list then look for the simulated port instead of asking Windows.
+            var details = new ConnectionDetailsViewModel();
+            try
+            {
+                details.Mode = Mode.Simulation;
+                Assert.True(clsConfig.ExtractCompareCommunicationPort("COM0", COMPortFunctions.GetList_String_OfExtendedCOMPortNames(), out string port, out _));
+                Assert.Equal("COM0", port);
+
+                details.Mode = Mode.Device;
+                Assert.False(clsGlobals.IsSimulationActive);
+            }
+            finally
+            {
+                clsGlobals.IsSimulationActive = false;
+            }
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using Diagnostic.Common;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Observer.Abstract;
@@ -31,7 +32,11 @@ namespace DiagnosticGui.ViewModels.Details
         /// </summary>
         public double WriteTimeout { get => writeTimeout; set => SetProperty(ref writeTimeout, value); }
 
-        public Mode Mode { get => mode; set => SetProperty(ref mode, value); }
+        /// <summary>
+        /// The port search (port list, USB detection) reads clsGlobals.IsSimulationActive before a
+        /// port is built, so the chosen mode sets it; a connect then sets it from the port it builds.
+        /// </summary>
+        public Mode Mode { get => mode; set { if (SetProperty(ref mode, value)) clsGlobals.IsSimulationActive = value == Mode.Simulation; } }
 
         [Ignore]
         public bool IsConnected
