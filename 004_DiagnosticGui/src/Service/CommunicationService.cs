@@ -164,6 +164,10 @@ namespace DiagnosticGui.Service
                 }
                 /// Load the basic database and read the default data from the device:
                 ///      MacID, Vendor ID, Firmware version, communications Info.
+                /// The basic database comes from the chosen attribute database, loaded here when none is
+                /// loaded yet (Simulation mode loads it when it builds its port).
+                if (dataService.Database == null)
+                    await demandLoaderServices.Load((ILoader)dataService, isBootLoader ? applicationService.FirmwareFileDetails.FilePath : applicationService.AttributesFileDetails.FilePath, applicationService.DeviceDetails.FirmwareVersion);
                 await dataService.LoadBasicDatabase(applicationService.DeviceDetails.FirmwareVersion);
                 // ReadDefaultData sets the default MAC ID, vendor ID, firmware version and device
                 // type that the checks below rely on.
