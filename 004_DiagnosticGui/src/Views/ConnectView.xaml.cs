@@ -17,7 +17,15 @@ namespace DiagnosticGui.Views
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e) => (DataContext as ConnectViewModel)?.SelectionChangedCommand.Execute(null);
 
-        private void OnTimeoutChanged(object sender, RoutedEventArgs e) => (DataContext as ConnectViewModel)?.TimeoutChangedCommand.Execute(null);
+        /// <summary>
+        /// The box's binding also writes its text to the timeout on LostFocus, and this handler
+        /// may run first; the text is written here so the command applies the new timeout.
+        /// </summary>
+        private void OnTimeoutChanged(object sender, RoutedEventArgs e)
+        {
+            (sender as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+            (DataContext as ConnectViewModel)?.TimeoutChangedCommand.Execute(null);
+        }
 
         private void OnMeterTagKeyDown(object sender, KeyEventArgs e) => (DataContext as ConnectViewModel)?.WriteMeterTagCommand.Execute(e);
 
