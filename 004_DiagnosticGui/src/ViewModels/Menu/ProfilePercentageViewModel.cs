@@ -28,7 +28,17 @@ namespace DiagnosticGui.ViewModels.Menu
 
         private bool isProfileContentVisible = true;
 
-        public IDataDisplay SelectedProfile { get; set; }
+        private IDataDisplay selectedProfile;
+
+        /// <summary>
+        /// Load sets it off the UI thread after the side panel shows this entry, so the slider
+        /// learns of it through the change notification.
+        /// </summary>
+        public IDataDisplay SelectedProfile
+        {
+            get => selectedProfile;
+            set => SetProperty(ref selectedProfile, value);
+        }
 
         public ValuesViewModel ProfileContent { get; set; }
 
