@@ -19,6 +19,13 @@ namespace DiagnosticGui.Views
 
         private void OnInputKeyDown(object sender, KeyEventArgs e)
         {
+            // The box's binding writes its text to the view model only on LostFocus, so on Return
+            // the text is written first; the command then writes the value just typed.
+            if (e.Key == Key.Return)
+            {
+                (sender as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+            }
+
             if ((sender as FrameworkElement)?.DataContext is LabelTextInputViewModel viewModel &&
                 viewModel.UpdateValueCommand.CanExecute(e))
             {
