@@ -78,6 +78,15 @@ namespace Diagnostic.Tests
             login.OnDialogClosed();
             events.GetEvent<DialogEvent>().Publish(new DialogEventArgs(WindowAction.Close));
             Assert.Null(result);
+
+            // OK is re-queried whichever field is typed last.
+            var relogin = new LoginViewModel(events);
+            int requeried = 0;
+            relogin.OkCommand.CanExecuteChanged += (s, e) => requeried++;
+            relogin.Password = "secret";
+            relogin.UserName = "TECH";
+            Assert.Equal(2, requeried);
+            Assert.True(relogin.OkCommand.CanExecute(null));
         }
 
         [Fact]

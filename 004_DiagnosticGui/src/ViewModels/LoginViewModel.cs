@@ -16,15 +16,14 @@ namespace DiagnosticGui.ViewModels
         public LoginViewModel(IEventAggregator eventAggregator)
             : base(eventAggregator)
         {
-            // OK is enabled only when both fields are non-empty; only Password is observed, so a
-            // UserName change alone does not re-query CanExecute.
+            // OK is enabled only when both fields are non-empty.
             OkCommand = new DelegateCommand(() =>
             {
                 RaiseRequestClose(new DialogResult(ButtonResult.OK, new DialogParameters { { "NavParam.UserName", UserName },
                                                                                             { "NavParam.Password", password }
                 }));
             }, () => !string.IsNullOrEmpty(UserName) && !string.IsNullOrEmpty(Password))
-                .ObservesProperty(() => Password);
+                .ObservesProperty(() => UserName).ObservesProperty(() => Password);
 
             // Cancel closes with ButtonResult.Cancel and no parameters, so callers must not read
             // credentials from it.
