@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 using Diagnostic.Common;
 using Diagnostic.Common.Communication;
@@ -276,18 +275,12 @@ namespace Diagnostic.Tests
         }
 
         /// <summary>
-        /// A data service holding the given fields as its loaded database. clsCSVDatabase's
-        /// constructor loads a workbook and names MessageBox (WPF), so the database is created
-        /// without it.
+        /// A data service holding the given fields as its loaded database.
         /// </summary>
         private static DataService Service(IAccessLevelService access, params DataField[] fields)
         {
             var service = new DataService(null, access, null);
-            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
-            database.dbMain = fields.ToDictionary(x => x.strNameLowercase);
-            database.dbAttributesByCIA = fields.ToDictionary(x => clsConfig.GetDescriptionForIDList(x.cIDList));
-            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
-            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+            typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, TestDatabase.Create(fields));
             return service;
         }
 

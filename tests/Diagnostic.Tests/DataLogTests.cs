@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -40,11 +39,7 @@ namespace Diagnostic.Tests
 
         public SimulatedLink()
         {
-            // clsCSVDatabase's constructor loads a workbook and names MessageBox (WPF).
-            Database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
-            Database.dbMain = new Dictionary<string, DataField>();
-            Database.dbAttributesByCIA = new Dictionary<string, DataField>();
-            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(Database, true);
+            Database = TestDatabase.Create();
             Add("SerialNumber", 1, 1, AttributeDataType.DATA_TYPE_STRING, 16, Serial, "csvFileHeader");
             Add("FlowRate", 204, 10, AttributeDataType.DATA_TYPE_F32, 4, "12.5");
             Add("PipeSize", 204, 11, AttributeDataType.DATA_TYPE_UINT16, 2, "300");
@@ -68,22 +63,7 @@ namespace Diagnostic.Tests
 
         public DataField Add(string name, byte classId, byte attributeId, AttributeDataType dataType, int length, string simDefault, params string[] tags)
         {
-            var dataField = new DataField(name)
-            {
-                cIDList = new clsIDList(classId, 1, attributeId),
-                eDataType = dataType,
-                intDataLength = length,
-                ePermission = AttributeFieldPermission.READ_WRITE,
-                strAccessLevels = "",
-                saTagSets = tags,
-                strTagSets = string.Join(",", tags),
-                boolIsStreamable = true,
-                simDefault = simDefault,
-                simType = SimulationType.F
-            };
-            Database.dbMain.Add(dataField.strNameLowercase, dataField);
-            Database.dbAttributesByCIA.Add(clsConfig.GetDescriptionForIDList(dataField.cIDList), dataField);
-            return dataField;
+            return TestDatabase.Add(Database, name, classId, attributeId, dataType, length, simDefault, tags);
         }
 
         public static string TempFile(string name)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -77,15 +76,10 @@ namespace Diagnostic.Tests
         [Fact]
         public void CardColumnsTakeEntriesPerColumnAndTheRemainderGoesToALastColumn()
         {
-            var database = (clsCSVDatabase)RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
-            database.dbMain = new Dictionary<string, DataField>();
+            var database = TestDatabase.Create();
             for (byte attribute = 1; attribute <= 9; attribute++)
-            {
-                var field = Field("value" + attribute, 205, (byte)(attribute % 3 + 1), attribute);
-                database.dbMain.Add(field.strNameLowercase, field);
-            }
-            var foreign = Field("flow", 100, 1, 50);
-            database.dbMain.Add(foreign.strNameLowercase, foreign);
+                TestDatabase.Add(database, Field("value" + attribute, 205, (byte)(attribute % 3 + 1), attribute));
+            TestDatabase.Add(database, Field("flow", 100, 1, 50));
 
             var cards = new Cards(new ClassCardFilter("Values", 4, new[] { 205 }, new[] { 1, 2, 3, 4, 5, 6, 7 }),
                 new DatabaseOnly(database));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 using Diagnostic.Common;
 using Diagnostic.Common.Communication;
@@ -317,11 +316,7 @@ namespace Diagnostic.Tests
                 }).ToArray();
                 var access = new Access();
                 var service = new DataService(null, access, null);
-                var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
-                database.dbMain = fields.ToDictionary(x => x.strNameLowercase);
-                database.dbAttributesByCIA = fields.ToDictionary(x => clsConfig.GetDescriptionForIDList(x.cIDList));
-                typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
-                typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, database);
+                typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, TestDatabase.Create(fields));
                 var link = new clsCommunications(this, 255, null, access, service, null);
                 Assert.True(link.OpenPort("COM9", 115200));
                 service.SetCurrentConnection(link);

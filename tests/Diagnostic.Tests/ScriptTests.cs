@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 using Diagnostic.Common;
@@ -34,16 +33,11 @@ namespace Diagnostic.Tests
 
         public ScriptTests()
         {
-            // clsCSVDatabase's constructor loads a workbook and names MessageBox (WPF), so the
-            // database is created without it and filled the way its loader fills it; the data
-            // service's loader is given it the same way.
-            var database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
-            typeof(clsCSVDatabase).GetProperty(nameof(clsCSVDatabase.IsLoaded)).SetValue(database, true);
-            database.dbMain = new Dictionary<string, DataField>();
-            database.dbAttributesByCIA = new Dictionary<string, DataField>();
-            Add(database, "PipeSize", 204, 11, AttributeDataType.DATA_TYPE_UINT16, 2, "300");
-            Add(database, "MacId", 204, 12, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
-            Add(database, "Counter", 204, 13, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
+            // The data service is given the database by reflection, where its loader would set it.
+            var database = TestDatabase.Create();
+            TestDatabase.Add(database, "PipeSize", 204, 11, AttributeDataType.DATA_TYPE_UINT16, 2, "300");
+            TestDatabase.Add(database, "MacId", 204, 12, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
+            TestDatabase.Add(database, "Counter", 204, 13, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
 
             var access = new AccessLevel();
             dataService = new DataService(null, access, null);
@@ -146,22 +140,6 @@ namespace Diagnostic.Tests
         {
             Assert.True(dataService.ReadAttribute(name, out var value, out _));
             return value;
-        }
-
-        private static void Add(clsCSVDatabase database, string name, byte classId, byte attributeId, AttributeDataType dataType, int length, string simDefault)
-        {
-            var dataField = new DataField(name)
-            {
-                cIDList = new clsIDList(classId, 1, attributeId),
-                eDataType = dataType,
-                intDataLength = length,
-                simDefault = simDefault,
-                simType = SimulationType.F,
-                strAccessLevels = "",
-                ePermission = AttributeFieldPermission.READ_WRITE
-            };
-            database.dbMain.Add(dataField.strNameLowercase, dataField);
-            database.dbAttributesByCIA.Add(clsConfig.GetDescriptionForIDList(dataField.cIDList), dataField);
         }
 
         private sealed class AccessLevel : IAccessLevelService

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 
 using Diagnostic.Common;
@@ -32,18 +31,14 @@ namespace Diagnostic.Tests
 
         public SimulatorTests()
         {
-            // clsCSVDatabase's constructor loads a workbook and names MessageBox (WPF), so the
-            // database is created without it and filled the way its loader fills it.
-            database = (clsCSVDatabase) RuntimeHelpers.GetUninitializedObject(typeof(clsCSVDatabase));
-            database.dbMain = new Dictionary<string, DataField>();
-            database.dbAttributesByCIA = new Dictionary<string, DataField>();
-            Add("FlowRate", 204, 10, AttributeDataType.DATA_TYPE_F32, 4, "12.5");
-            Add("PipeSize", 204, 11, AttributeDataType.DATA_TYPE_UINT16, 2, "300");
-            Add("StreamingFrequency", 100, 1, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
-            Add("StreamingDuration", 100, 2, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
-            Add("StreamingVariableCount", 100, 3, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
-            Add("StreamingVariable1", 100, 4, AttributeDataType.DATA_TYPE_BYTEARRAY, 3, "");
-            Add("StartStreaming", 100, 10, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
+            database = TestDatabase.Create();
+            TestDatabase.Add(database, "FlowRate", 204, 10, AttributeDataType.DATA_TYPE_F32, 4, "12.5");
+            TestDatabase.Add(database, "PipeSize", 204, 11, AttributeDataType.DATA_TYPE_UINT16, 2, "300");
+            TestDatabase.Add(database, "StreamingFrequency", 100, 1, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
+            TestDatabase.Add(database, "StreamingDuration", 100, 2, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
+            TestDatabase.Add(database, "StreamingVariableCount", 100, 3, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
+            TestDatabase.Add(database, "StreamingVariable1", 100, 4, AttributeDataType.DATA_TYPE_BYTEARRAY, 3, "");
+            TestDatabase.Add(database, "StartStreaming", 100, 10, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
 
             meter = new MeterSimulator(() => database, new ResponseController(new ResourceUtil()));
             meter.Execute(DeviceCommands.CONNECT);
@@ -115,20 +110,6 @@ namespace Diagnostic.Tests
             Assert.Equal(StreamingMsgState.COMPLETE, message.CurrentState);
             Assert.Equal(12.5f, BitConverter.ToSingle(message.lsDataOnly.ToArray(), 0));
             Assert.Empty(meter.Buffer);
-        }
-
-        private void Add(string name, byte classId, byte attributeId, AttributeDataType dataType, int length, string simDefault)
-        {
-            var dataField = new DataField(name)
-            {
-                cIDList = new clsIDList(classId, 1, attributeId),
-                eDataType = dataType,
-                intDataLength = length,
-                simDefault = simDefault,
-                simType = SimulationType.F
-            };
-            database.dbMain.Add(dataField.strNameLowercase, dataField);
-            database.dbAttributesByCIA.Add(clsConfig.GetDescriptionForIDList(dataField.cIDList), dataField);
         }
 
         private clsStateMachines.clsReceiveStateMachine Request(byte flag, string name, byte[] payload = null)
