@@ -268,7 +268,7 @@ namespace Diagnostic.Tests
         /// below (fwuStatus from Status), writes are acknowledged unless Refuse says otherwise.
         /// Sent lists each request by attribute name, with the value for fwuAction.
         /// </summary>
-        private sealed class Bootloader : ISerialPort
+        private sealed class Bootloader
         {
             private static readonly (string Name, AttributeDataType Type, int Length, byte[] Value)[] Attributes =
             {
@@ -289,7 +289,6 @@ namespace Diagnostic.Tests
                 ("fwuApplicationCRC", AttributeDataType.DATA_TYPE_UINT16, 2, null),
             };
 
-            private readonly Queue<byte> input = new Queue<byte>();
             private readonly List<(string Name, byte[] Value)> writes = new List<(string, byte[])>();
 
             public Func<List<string>, BootLoaderStatus> Status { get; set; } = sent => BootLoaderStatus.SUCCESS;
@@ -314,44 +313,20 @@ namespace Diagnostic.Tests
                     strWriteState = "",
                     cWriteState = new clsWriteState("Test", x.Name, "")
                 }).ToArray();
-                var access = new Access();
+                var access = new AccessLevels { CurrentAccess = UserInterfaceAccessLevel.ADMIN };
                 var service = new DataService(null, access, null);
                 typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(service, TestDatabase.Create(fields));
-                var link = new clsCommunications(this, 255, null, access, service, null);
+                var link = new clsCommunications(new MeterPort(Answer), 255, null, access, service, null);
                 Assert.True(link.OpenPort("COM9", 115200));
                 service.SetCurrentConnection(link);
                 return service;
             }
 
-            public bool IsOpen { get; private set; }
-            public int BytesToRead => input.Count;
-            public string PortName { get; set; }
-            public int BaudRate { get; set; }
-            public int WriteTimeout { get; set; }
-            public int ReadTimeout { get; set; }
-
-            public void Open() => IsOpen = true;
-
-            public void Close() => IsOpen = false;
-
-            public void DiscardInBuffer() => input.Clear();
-
-            public int ReadByte() => input.Count > 0 ? input.Dequeue() : throw new TimeoutException();
-
-            public int Read(byte[] buffer, int offset, int count)
-            {
-                int read = 0;
-                while (read < count && input.Count > 0)
-                    buffer[offset + read++] = input.Dequeue();
-                return read;
-            }
-
             /// <summary>
             /// Request: MAC, 0x80 read / 0x81 write, size, class, instance, attribute, payload, checksum.
             /// </summary>
-            public void Write(byte[] buffer, int offset, int count)
+            private IEnumerable<byte> Answer(IList<byte> request)
             {
-                byte[] request = buffer.Skip(offset).Take(count).ToArray();
                 var attribute = Attributes[request[5] - 1];
                 bool read = request[1] == 0x80;
                 byte[] payload = request.Skip(6).Take(request[2] - 3).ToArray();
@@ -361,32 +336,13 @@ namespace Diagnostic.Tests
                     byte[] value = attribute.Name == "fwuStatus" ? new[] { (byte) Status(Sent) } : attribute.Value;
                     var message = new List<byte> { 0x80, (byte) (3 + value.Length), request[3], request[4], request[5] };
                     message.AddRange(value);
-                    new byte[] { 0x06, 0x00 }.Concat(message).Append(CalculateChecksum(message.ToArray())).ToList().ForEach(input.Enqueue);
+                    return new byte[] { 0x06, 0x00 }.Concat(message).Append(CalculateChecksum(message.ToArray()));
                 }
-                else if (Refuse(Sent))
-                {
-                    input.Enqueue(0x06);
-                    input.Enqueue(0x16);
-                }
-                else
-                {
-                    writes.Add((attribute.Name, payload));
-                    input.Enqueue(0x06);
-                    input.Enqueue(0x06);
-                }
+                if (Refuse(Sent))
+                    return new byte[] { 0x06, 0x16 };
+                writes.Add((attribute.Name, payload));
+                return new byte[] { 0x06, 0x06 };
             }
-        }
-
-        private sealed class Access : IAccessLevelService
-        {
-            public UserInterfaceAccessLevel CurrentAccess { get; set; } = UserInterfaceAccessLevel.ADMIN;
-
-            public bool ProcessAccessLevel(string stringAttributeNameCIA, ref string sSourceAccessLevels, ref string[] saOutputAccessLevels, string stringCallerFunction, out List<string> lsErrors)
-            {
-                throw new NotSupportedException();
-            }
-
-            public void ChangeAccessLevel(UserInterfaceAccessLevel accessLevel) => CurrentAccess = accessLevel;
         }
     }
 }

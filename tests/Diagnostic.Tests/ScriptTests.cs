@@ -39,7 +39,7 @@ namespace Diagnostic.Tests
             TestDatabase.Add(database, "MacId", 204, 12, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
             TestDatabase.Add(database, "Counter", 204, 13, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
 
-            var access = new AccessLevel();
+            var access = new AccessLevels();
             dataService = new DataService(null, access, null);
             typeof(DataService).GetProperty(nameof(DataService.Database)).SetValue(dataService, database);
 
@@ -54,7 +54,7 @@ namespace Diagnostic.Tests
         [Fact]
         public async Task OneLineCommandsReadWriteRepeatAndCompute()
         {
-            var processor = new ScriptProcessor(dataService, null, new AccessLevel(), null, false);
+            var processor = new ScriptProcessor(dataService, null, new AccessLevels(), null, false);
 
             Assert.True(await processor.ProcessInput("PipeSize = 450"));
             Assert.Contains("WRITE  of 'PipeSize',  Value: '450' successful.", processor.LastOperationResult);
@@ -72,7 +72,7 @@ namespace Diagnostic.Tests
         [Fact]
         public async Task InlineIfComparesTheAttributeAndBadLinesAreRejected()
         {
-            var processor = new ScriptProcessor(dataService, null, new AccessLevel(), null, false);
+            var processor = new ScriptProcessor(dataService, null, new AccessLevels(), null, false);
 
             Assert.True(await processor.ProcessInput("if (PipeSize == 300)MacId=4elseMacId=5"));
             Assert.Equal(4, Read("MacId").Uint8type);
@@ -91,7 +91,7 @@ namespace Diagnostic.Tests
         [InlineData(6, 200)]
         public async Task ScriptFileRunsIfElseLoopDelayAndStopsAtExit(int macId, int pipeSize)
         {
-            var processor = new FileScriptProcessor(dataService, null, new AccessLevel(), null);
+            var processor = new FileScriptProcessor(dataService, null, new AccessLevels(), null);
             var script = new[]
             {
                 "; comment lines are skipped: PipeSize=1",
@@ -140,21 +140,6 @@ namespace Diagnostic.Tests
         {
             Assert.True(dataService.ReadAttribute(name, out var value, out _));
             return value;
-        }
-
-        private sealed class AccessLevel : IAccessLevelService
-        {
-            public UserInterfaceAccessLevel CurrentAccess => UserInterfaceAccessLevel.USER;
-
-            public bool ProcessAccessLevel(string stringAttributeNameCIA, ref string sSourceAccessLevels, ref string[] saOutputAccessLevels, string stringCallerFunction, out List<string> lsErrors)
-            {
-                lsErrors = new List<string>();
-                return true;
-            }
-
-            public void ChangeAccessLevel(UserInterfaceAccessLevel accessLevel)
-            {
-            }
         }
 
         /// <summary>
