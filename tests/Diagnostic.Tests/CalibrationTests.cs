@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 
 using Diagnostic.Common.Constants;
@@ -30,6 +31,13 @@ namespace Diagnostic.Tests
     public class CalibrationTests
     {
         private readonly SimulatedLink link = new SimulatedLink();
+
+        /// <summary>
+        /// The hand-off to the UI thread that the page controllers change their bound lists
+        /// through (the dispatcher in the program); it counts the changes.
+        /// </summary>
+        private int listChanges;
+        private Action<Action> OnUiThread => change => { listChanges++; change(); };
 
         public CalibrationTests()
         {
@@ -84,15 +92,21 @@ namespace Diagnostic.Tests
             details.ElbowObstructionType = new LabelPickInputViewModel(link.DataService) { AttributeName = "elbowobstructiontype" };
             details.ElbowObstructionDistance = new LabelPickInputViewModel(link.DataService) { AttributeName = "elbowobstructiondistance" };
             details.ElbowOrientation = new LabelPickInputViewModel(link.DataService) { AttributeName = "elboworientation" };
-            var controller = Make<ElbowCorrectionController>(("dataService", link.DataService), ("details", details));
+            var controller = Make<ElbowCorrectionController>(("dataService", link.DataService), ("details", details), ("onUiThread", OnUiThread));
 
             await controller.Begin();
+            Assert.Equal(3, listChanges);
             Assert.Equal(new[] { "calelbowcorrection", "elbowobstructiontype" }, link.DataService.DeviceElbowItemsSource.Items.Select(x => x.Name));
             Assert.Equal(new[] { "None", "Single Elbow", "Double Elbow" }, details.ElbowObstructionType.Values.Select(x => x.ItemLabel));
             Assert.Equal(2, details.ElbowObstructionType.SelectedIndex);
 
-            // A value changed on the meter (a file load) is selected on the next reading.
-            link.DataService.WriteAttribute(new DataField("ElbowObstructionType"), "1", false, out _);
+            // A choice in the page's box is written at once (the box sets InputValue and hands the
+            // selection to UpdateValueCommand, which reads the value back), and the next reading
+            // selects what the meter then holds.
+            var choice = details.ElbowObstructionType;
+            choice.InputValue = choice.Values[1].ItemValue;
+            choice.UpdateValueCommand.Execute(EventArgs.Empty);
+            Assert.True(SpinWait.SpinUntil(() => choice.InputValue is float, 5000));
             await controller.Begin();
             Assert.Equal(1, details.ElbowObstructionType.SelectedIndex);
             Assert.False(details.ElbowReadingPending);
@@ -141,9 +155,10 @@ namespace Diagnostic.Tests
 
             var details = new PipeConfigDetailsViewModel(link.DataService);
             var device = Uninitialized<DeviceDetailsViewModel>();
-            var controller = Make<PipeConfigController>(("dataService", link.DataService), ("details", details), ("deviceDetails", device));
+            var controller = Make<PipeConfigController>(("dataService", link.DataService), ("details", details), ("deviceDetails", device), ("onUiThread", OnUiThread));
             await controller.Begin();
 
+            Assert.Equal(4, listChanges);
             Assert.True(details.IsStandardPipe);
             Assert.Equal(1, details.PipeMaterial.SelectedIndex);
             Assert.Equal(new[] { "2 in", "3 in" }, details.PipeSize.Values.Select(x => x.ItemLabel));

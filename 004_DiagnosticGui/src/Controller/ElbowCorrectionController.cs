@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Windows;
 using Diagnostic.Common;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Controller.Abstract;
@@ -34,6 +35,12 @@ namespace DiagnosticGui.Controller
         /// Set by Cancel; the reading running stops before its next attribute.
         /// </summary>
         private bool cancelRequested;
+
+        /// <summary>
+        /// Changes a list that the page's combo boxes are bound to on the UI thread, as the pipe
+        /// page's own handlers do: the reading runs on a worker thread.
+        /// </summary>
+        private readonly Action<Action> onUiThread = change => Application.Current.Dispatcher.Invoke(change);
 
         public ElbowCorrectionController(IApplicationService applicationService, IDataService dataService)
         {
@@ -133,7 +140,7 @@ namespace DiagnosticGui.Controller
         {
             if (pick.Values.Count == 0)
             {
-                ComboBoxFunctions.PopulateAvailableAttributeComboBoxList(pick.AttributeName, pick, dataService.Database);
+                onUiThread(() => ComboBoxFunctions.PopulateAvailableAttributeComboBoxList(pick.AttributeName, pick, dataService.Database));
                 return;
             }
 

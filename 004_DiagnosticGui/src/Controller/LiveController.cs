@@ -302,7 +302,7 @@ namespace DiagnosticGui.Controller
                 applicationService.LiveDetails.ZeroStatusLabel = "Status: ";
                 applicationService.LiveDetails.CyclesToGoLabel = "Cycles To Go: ";
                 applicationService.LiveDetails.AveragesLabel = "Averages: ";
-                applicationService.LiveDetails.PreviousStatusLabel = "Previous Status: ";
+                applicationService.LiveDetails.PreviousStatusLabel = "";
                 applicationService.LiveDetails.PreviousOffsetLabel = "Previous Offset: ";
                 applicationService.LiveDetails.RetriesLabel = "Retries: ";
                 applicationService.LiveDetails.ZeroStatus = "";
@@ -312,7 +312,7 @@ namespace DiagnosticGui.Controller
                 applicationService.LiveDetails.PreviousOffset = "";
                 applicationService.LiveDetails.Retries = "";
                 applicationService.LiveDetails.OffsetLabel = "After Zero Offset and Gain: ";
-                applicationService.LiveDetails.LiveLabel9 = "Offset: ";
+                applicationService.LiveDetails.LiveLabel9 = "";
                 applicationService.LiveDetails.ZeroLabel = "Zero:";
 
                 applicationService.LiveDetails.LiveValue9 = "";
@@ -877,14 +877,14 @@ namespace DiagnosticGui.Controller
         #region INotified Implementation
 
         /// <summary>
-        /// A disconnect while polling requests a stop and sends "0" to fmZeroStart; the write is
+        /// A disconnect while polling toggles off, which requests a stop (the DISCONNECTED that
+        /// Toggle sends back finds it requested) and sends "0" to fmZeroStart; the write is
         /// skipped in Toggle because the link is no longer connected.
         /// </summary>
         public void Update(ApplicationStates state)
         {
-            if (state == ApplicationStates.DISCONNECTED && this.applicationService.LiveDetails.PollingActive)
+            if (state == ApplicationStates.DISCONNECTED && this.applicationService.LiveDetails.PollingActive && !this.m_bPollingDoStop)
             {
-                this.Cancel();
                 this.Toggle(false);
             }
         }

@@ -129,7 +129,7 @@ namespace DiagnosticGui.Controller
             }
 
             // Sends the current connection state on every toggle. If disconnected, this reaches
-            // Update, which cancels again if polling is still active.
+            // Update, which cancels only when no stop is requested yet.
             this.applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
         }
 
@@ -524,17 +524,15 @@ namespace DiagnosticGui.Controller
         }
 
         /// <summary>
-        /// A disconnect while polling requests a stop and then toggles off. The stop itself
-        /// completes on the next OnUpdate tick.
+        /// A disconnect while polling toggles off, which requests the stop; the DISCONNECTED that
+        /// Toggle sends back finds it requested. The stop itself completes on the next OnUpdate tick.
         /// </summary>
         public void Update(ApplicationStates state)
         {   
             if(state == ApplicationStates.DISCONNECTED)
             {
-                if(applicationService.LiveRawDetails.PollingActive)
+                if(applicationService.LiveRawDetails.PollingActive && !m_bPollingDoStop)
                 {
-                    Cancel();
-
                     Toggle(false);
                 }
             }

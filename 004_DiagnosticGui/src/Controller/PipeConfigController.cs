@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Windows;
 using Diagnostic.Common;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Controller.Abstract;
@@ -31,6 +32,12 @@ namespace DiagnosticGui.Controller
         /// Set by Cancel; the reading running stops before its next step.
         /// </summary>
         private bool cancelRequested;
+
+        /// <summary>
+        /// Changes a list that the page's combo boxes are bound to on the UI thread, as the page's
+        /// own handlers do: the reading runs on a worker thread.
+        /// </summary>
+        private readonly Action<Action> onUiThread = change => Application.Current.Dispatcher.Invoke(change);
 
         public PipeConfigController(IApplicationService applicationService, IDataService dataService)
         {
@@ -85,7 +92,7 @@ namespace DiagnosticGui.Controller
                 details.PipeSchedule.InputValue = null;
                 details.PipeSize.InputValue = null;
 
-                ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("pipeconfigtype", details.PipeConfigurationType, dataService.Database);
+                onUiThread(() => ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("pipeconfigtype", details.PipeConfigurationType, dataService.Database));
                 if (cancelRequested)
                 {
                     return;
@@ -96,20 +103,20 @@ namespace DiagnosticGui.Controller
                 {
                     details.IsStandardPipe = true;
                     details.IsCustomPipe = false;
-                    ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("pipestdmaterial", details.PipeMaterial, dataService.Database);
-                    ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("PipestdSchedule", details.PipeSchedule, dataService.Database);
+                    onUiThread(() => ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("pipestdmaterial", details.PipeMaterial, dataService.Database));
+                    onUiThread(() => ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("PipestdSchedule", details.PipeSchedule, dataService.Database));
                     var schedule = "";
                     if (details.PipeSchedule.SelectedIndex >= 0 && details.PipeSchedule.Values.Count > 0)
                     {
                         schedule = details.PipeSchedule.Values[details.PipeSchedule.SelectedIndex].ItemLabel;
                     }
-                    ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("Pipestdnominalsize", details.PipeSize, dataService.Database, schedule);
+                    onUiThread(() => ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("Pipestdnominalsize", details.PipeSize, dataService.Database, schedule));
                 }
                 else
                 {
                     details.IsStandardPipe = false;
                     details.IsCustomPipe = true;
-                    ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("PipeCustomMaterialGroup", details.PipeMaterial, dataService.Database);
+                    onUiThread(() => ComboBoxFunctions.PopulateAvailableAttributeComboBoxList("PipeCustomMaterialGroup", details.PipeMaterial, dataService.Database));
                     details.CustomPipeID = Read("PipeCustomID", details.CustomPipeID);
                     details.CustomPipeOD = Read("PipeCustomOD", details.CustomPipeOD);
                 }

@@ -23,7 +23,5 @@ namespace DiagnosticGui.Views
         private void OnScheduleChanged(object sender, SelectionChangedEventArgs e) => ViewModel?.ScheduleUpdatedCommand.Execute(null);
 
         private void OnTechNameChanged(object sender, TextChangedEventArgs e) => ViewModel?.CheckTechNameCommand.Execute(null);
-
-        private void OnMaxStackChanged(object sender, TextChangedEventArgs e) => ViewModel?.MaxStackChangedCommand.Execute(null);
     }
 }
