@@ -312,14 +312,15 @@ namespace Diagnostic.Common
 
         /// <summary>
         /// Value of Key in [Section] of the INI file (names compared ignoring case), or Default
-        /// when the file, the section or the key is missing.
+        /// when the file, the section or the key is missing ("" for a null Default, as the
+        /// Windows INI API gives).
         /// </summary>
         public static string ReadINIValue(string Section, string Key, string IniFile, string Default = "")
         {
             lock (IniLock)
             {
                 if (!IsFileValid(IniFile))
-                    return Default;
+                    return Default ?? "";
 
                 string current = null;
                 foreach (string raw in File.ReadAllLines(IniFile))
@@ -341,7 +342,7 @@ namespace Diagnostic.Common
                         return line.Substring(equals + 1).Trim();
                     }
                 }
-                return Default;
+                return Default ?? "";
             }
         }
 

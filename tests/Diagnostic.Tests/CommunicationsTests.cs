@@ -7,6 +7,8 @@ using Diagnostic.Common.Communication;
 using Diagnostic.Common.Communication.Port;
 using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
+using Diagnostic.Common.Events;
+using Diagnostic.Common.Events.Args;
 using Diagnostic.Common.Logging;
 using Diagnostic.Common.Services;
 using Diagnostic.Common.Services.Abstract;
@@ -16,6 +18,7 @@ using Diagnostic.Common.Util.Abstract;
 using Diagnostic.Simulation.Communication.Port;
 using DiagnosticGui;
 using DiagnosticGui.ViewModels.Details;
+using Prism.Events;
 using Prism.Unity;
 using Xunit;
 
@@ -161,6 +164,10 @@ namespace Diagnostic.Tests
                 Assert.Equal((1, 3), (log.ErrorLog_lStartRxId, log.ErrorLog_lEndRxId));
                 Assert.Equal(1, log.ErrorLog_lProtoclMsgTypeResults[(int) ProtocolMsgType.OUT_OF_SEQUENCE]);
                 Assert.Equal(1, log.ErrorLog_lProtoclMsgTypeResults[(int) ProtocolMsgType.NO_RESPONSE]);
+
+                // Closing (on Disconnect) counts the messages of the ID span.
+                log.ErrorLog_CloseCommunicationsLog(false);
+                Assert.Equal((4, 3), (log.ErrorLog_lTotalMessagesByTxID, log.ErrorLog_lTotalMessagesByRxID));
             }
             finally
             {
@@ -186,6 +193,12 @@ namespace Diagnostic.Tests
             Assert.True(service.WriteAttribute(new DataField("pipesize"), "450", true, out var written));
             Assert.Equal(ProtocolMsgType.WRITE_ACK, written);
             Assert.Equal(new byte[] { 255, 0x81, 5, 204, 1, 11, 0xC2, 0x01, 33 }, port.Requests.Last());
+
+            // Out of its range, or not in its pick list: refused before anything is sent.
+            var pipeSize = service.Database.dbMain["pipesize"];
+            (pipeSize.decValMin, pipeSize.decValMax, pipeSize.strPickList, pipeSize.cPickList) = (-100, 100, "sizes", new PickList("sizes,10:Small,20:Large"));
+            Assert.False(service.WriteAttribute(new DataField("pipesize"), "500", true, out _));
+            Assert.False(service.WriteAttribute(new DataField("pipesize"), "50", true, out _));
 
             // Writable from manufacturing step 10 on; the device has no step yet.
             Assert.False(service.WriteAttribute(new DataField("metertag"), "7", true, out _));
@@ -214,7 +227,10 @@ namespace Diagnostic.Tests
                 Simulated("modelnumber", new clsIDList(3, 1, 6), AttributeDataType.DATA_TYPE_STRING, 16, "M-100"));
             var container = new UnityContainerExtension();
             container.RegisterInstance(typeof(IResourceUtil), new ResourceUtil());
-            var link = new clsCommunications(new SerialPortSimulation(service, container), 255, null, access, service, null);
+            var aggregator = new EventAggregator();
+            var menuEvents = new List<DeviceTypeDetectedArgs>();
+            aggregator.GetEvent<DeviceDetectedEvent>().Subscribe(menuEvents.Add);
+            var link = new clsCommunications(new SerialPortSimulation(service, container), 255, null, access, service, aggregator);
             service.SetCurrentConnection(link);
             DeviceType detected = DeviceType.NONE;
             link.DeviceDetected += (sender, args) => detected = args.Type;
@@ -228,6 +244,8 @@ namespace Diagnostic.Tests
             Assert.Equal(("SN1234", "M-100"), (link.msDefaultSerialNumber, link.msDefaultModelNumber));
             Assert.Equal(DeviceType.MAGNETIC_PLATFORM, detected);
             Assert.Equal(DeviceType.MAGNETIC_PLATFORM, clsGlobals.DeviceType);
+            // The menu is rebuilt only once the connect has accepted the device type.
+            Assert.Empty(menuEvents);
             Assert.True(service.ReadAttribute("serialnumber", out var serial, out _));
             Assert.Equal("SN1234", serial.Stringtype);
         }

@@ -264,10 +264,13 @@ namespace Diagnostic.Tests
                 clsConfig.CopyFile(ini, exported, true);
                 await resourceUtil.SaveSettingAsync(new DataLoggingDetailsViewModel(null) { RecordInterval = 9, RecordTag = "other" });
                 clsConfig.CopyFile(exported, ini, true);
+                // A key missing from the file leaves the in-code value.
+                clsConfig.WriteINIValue("DataLogging", nameof(DataLoggingDetailsViewModel.ExportAllAttributes), null, ini);
 
                 var loaded = new DataLoggingDetailsViewModel(null);
                 await resourceUtil.LoadSettingAsync(loaded);
 
+                Assert.True(loaded.ExportAllAttributes);
                 Assert.Equal(2.5, loaded.RecordInterval);
                 Assert.Equal("flow", loaded.RecordTag);
                 Assert.True(loaded.Average2Minutes);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Text;
 using System.Threading;
 
 using Diagnostic.Common;
@@ -62,6 +63,18 @@ namespace Diagnostic.Tests
 
             Assert.Equal(ProtocolMsgType.WRITE_ACK, write.messageType);
             Assert.Equal(450, BitConverter.ToUInt16(Payload(read), 0));
+        }
+
+        [Fact]
+        public void StringWriteIsAcknowledged()
+        {
+            TestDatabase.Add(database, "UserTag", 204, 12, AttributeDataType.DATA_TYPE_STRING, 8, "tag");
+
+            // The text and its terminating 0, as the data service sends a string.
+            var write = Request(WriteFlag, "usertag", Encoding.ASCII.GetBytes("FT-101\0"));
+
+            Assert.Equal(ProtocolMsgType.WRITE_ACK, write.messageType);
+            Assert.Equal("FT-101", Payload(Request(ReadFlag, "usertag")).ToStringEx());
         }
 
         [Fact]

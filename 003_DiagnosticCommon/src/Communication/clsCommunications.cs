@@ -271,7 +271,6 @@ namespace Diagnostic.Common.Communication
 
             var args = new DeviceTypeDetectedArgs(clsGlobals.DeviceType);
             DeviceDetected?.Invoke(this, args);
-            eventAggregator?.GetEvent<DeviceDetectedEvent>().Publish(args);
             return true;
         }
 

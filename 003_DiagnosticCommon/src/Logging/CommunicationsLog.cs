@@ -152,9 +152,9 @@ namespace Diagnostic.Common.Logging
                     this.ErrorLog_dtEnd = DateTime.Now;
 
                 // Message totals come from the ID span, not from counting. For example, Rx IDs 100
-                // to 150 give 50.
-                this.ErrorLog_lTotalMessagesByRxID = this.ErrorLog_lEndRxId - this.ErrorLog_lStartRxId;
-                this.ErrorLog_lTotalMessagesByTxID = this.ErrorLog_lEndTxId - this.ErrorLog_lStartTxId;
+                // to 150 give 51; with no ID set (IDs start at 1) the total is 0.
+                this.ErrorLog_lTotalMessagesByRxID = this.ErrorLog_lEndRxId - this.ErrorLog_lStartRxId + Math.Sign(this.ErrorLog_lStartRxId);
+                this.ErrorLog_lTotalMessagesByTxID = this.ErrorLog_lEndTxId - this.ErrorLog_lStartTxId + Math.Sign(this.ErrorLog_lStartTxId);
                 // No responses equals Tx messages minus Rx messages. For example, 60 Tx and 50 Rx
                 // give 10. This replaces any earlier value of the field.
                 this.ErrorLog_lTotalNoResponses = this.ErrorLog_lTotalMessagesByTxID - this.ErrorLog_lTotalMessagesByRxID;

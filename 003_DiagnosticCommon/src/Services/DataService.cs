@@ -134,6 +134,12 @@ namespace Diagnostic.Common.Services
                 return false;
             }
 
+            if (!field.IsValueBetweenMinAndMax(value, out string check) || !field.IsAttributePickListValueValid(value, out check))
+            {
+                LogFile.LogWarning(MethodBase.GetCurrentMethod().Name, check);
+                return false;
+            }
+
             if (!ValueToBytes(field, value, out byte[] bytes))
             {
                 return false;

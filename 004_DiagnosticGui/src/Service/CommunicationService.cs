@@ -201,10 +201,8 @@ namespace DiagnosticGui.Service
                         eventAggregator.GetEvent<LedStateChangedEvent>().Publish(
                             new LedStateChangedDetails(FirmwareLed.CURRENT, FirmwareLedState.ERROR));
                     }
-                    // This return and the one below do not go through FinishConnect, so the opened
-                    // port is left as it is.
                     userMessageService.ShowAndLogMessage("Error: Select Excel Database", "Diagnostic GUI: " + sFunctionName);
-                    return false;
+                    return await FinishConnect(false, token);
                 }
                 if (isBootLoader && !clsConfig.IsFileValid(applicationService.FirmwareFileDetails.FilePath))
                 {
@@ -213,7 +211,7 @@ namespace DiagnosticGui.Service
                     // The message names the attributes file even though the check was on the
                     // firmware file.
                     userMessageService.ShowAndLogMessage("Error: Excel Database is not a valid file: " + applicationService.AttributesFileDetails.FilePath, "Diagnostic GUI: " + sFunctionName);
-                    return false;
+                    return await FinishConnect(false, token);
                 }
 
                 // Reset first so a value from an earlier connection never carries over.
@@ -264,6 +262,8 @@ namespace DiagnosticGui.Service
                             return await FinishConnect(false, token);
                     }
                 }
+                // Only an accepted device rebuilds the menu.
+                eventAggregator.GetEvent<DeviceDetectedEvent>().Publish(new Diagnostic.Common.Events.Args.DeviceTypeDetectedArgs(clsGlobals.DeviceType));
                 var mpeVendorID = Communication.meDefaultVendorID;
                 var msFirmwareVersion = Communication.msDefaultFirmwareVersion;
                 CommunicationInfo = Communication.msDefaultCommunicationsInfo;
@@ -708,9 +708,9 @@ namespace DiagnosticGui.Service
         }
 
         /// <summary>
-        /// Runs on a worker task. Settings are saved without being awaited, the link is closed, the
-        /// port fields are cleared and DISCONNECTED is published. Returns false only if one of
-        /// these throws.
+        /// Runs on a worker task. Settings are saved without being awaited, the link and the
+        /// statistics log are closed, the port fields are cleared and DISCONNECTED is published.
+        /// Returns false only if one of these throws.
         /// </summary>
         public Task<bool> Disconnect(CancellationToken token)
         {
@@ -732,6 +732,7 @@ namespace DiagnosticGui.Service
                     }
                     LogFile.LogInfo(functionName, portString.ToString(), true);
                     Communication.Disconnect();
+                    clsGlobals.CommsLogInUse?.ErrorLog_CloseCommunicationsLog(applicationService.DataLoggingDetails.ShowCommunicationInfo);
                     m_bUSBMeterConnectionAttemptError = false;
                     applicationService.ConnectionDetails.LongPort = string.Empty;
                     applicationService.ConnectionDetails.Port = string.Empty;
@@ -1534,6 +1535,9 @@ namespace DiagnosticGui.Service
                     // The spreadsheet path is looked up in the [Spreadsheets] section under the
                     // device type name, so clsGlobals.DeviceType must be set before this runs.
                     var spreadsheetPath = clsConfig.ReadINIValue("Spreadsheets", clsGlobals.DeviceType.ToString(), databaseInitFile);
+                    // Without an entry for the device type the chosen database stays.
+                    if (spreadsheetPath.Length == 0)
+                        return true;
                     if (isBootLoader)
                     {
                         applicationService.FirmwareFileDetails.FilePath = spreadsheetPath;
@@ -1549,8 +1553,8 @@ namespace DiagnosticGui.Service
                     LogFile.LogError(functionName, ex.Message, ex);
                 }
 
-                // Reached only after an exception; a missing INI key returns whatever ReadINIValue
-                // gives without reaching this line.
+                // Reached only after an exception; a missing INI key returns true without reaching
+                // this line.
                 LogFile.LogError(functionName, $"The file '{databaseInitFile}' is invalid!", null);
                 return false;
             }, token);

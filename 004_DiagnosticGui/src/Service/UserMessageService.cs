@@ -12,8 +12,9 @@ namespace DiagnosticGui.Service
 {
     /// <summary>
     /// The operator messages: each is written to the log and shown in a message box on the UI
-    /// thread; the _YesNo ones return Yes or No, the others OK. The two selections open the
-    /// "UserInputDataDialogViewModel" dialog with a list of items.
+    /// thread; the _YesNo ones (and ShowAndLogMessage asked with yesNo) return Yes or No, the
+    /// others OK. The two selections open the "UserInputDataDialogViewModel" dialog with a list
+    /// of items.
     /// </summary>
     public class UserMessageService : IUserMessageService
     {
@@ -207,9 +208,9 @@ namespace DiagnosticGui.Service
             return Ask(head, "Folder does not exist:" + Environment.NewLine + file, MessageBoxButton.OK);
         }
 
-        public IDialogResult ShowAndLogMessage(string message, string title)
+        public IDialogResult ShowAndLogMessage(string message, string title, bool yesNo = false)
         {
-            return Ask(title, message, MessageBoxButton.OK);
+            return Ask(title, message, yesNo ? MessageBoxButton.YesNo : MessageBoxButton.OK);
         }
 
         public IDialogResult ShowBootloaderRequiresUpdateFSMToUpdate(string sBootLoaderVersion, string sSupportedString)

@@ -116,7 +116,7 @@ namespace DiagnosticGui.ViewModels
                 if (string.IsNullOrEmpty(term))
                     items = attributesProvider.AllSource.Items;
                 else
-                    items = attributesProvider.AllSource.Items.Where(x => x.Contains(term));
+                    items = attributesProvider.AllSource.Items.Where(x => x.Contains(term, StringComparison.OrdinalIgnoreCase));
 
                 return items.Select(x => new LabelValueViewModel {AttributeName = x, Name = x});
             }, token);

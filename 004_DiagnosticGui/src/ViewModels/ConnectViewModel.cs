@@ -60,7 +60,7 @@ namespace DiagnosticGui.ViewModels
         public ICommand WriteMeterTagCommand { get; }
 
         protected override IFilePathViewModel Details => ApplicationService.AttributesFileDetails;
-        protected override string Filter => "Encrypted Attribute Database files (*.enc)|*.enc";
+        protected override string Filter => "Attribute Database files (*.enc;*.xlsx)|*.enc;*.xlsx";
         protected override string Extension => "*.enc";
         protected override string Message => "Select the Attribute Database to Load";
 
@@ -222,9 +222,9 @@ namespace DiagnosticGui.ViewModels
                             WindowsIdentity.GetCurrent().Name
                         );
 
-                        // A negative pipe size index means no pipe configuration was loaded. The
-                        // export then stops with a message and writes no file.
-                        if (ApplicationService.PipeConfigDetails.PipeSize.SelectedIndex >= 0)
+                        // An index outside the pipe size list (none loaded, or a meter without pipe
+                        // sizes) stops the export with a message and writes no file.
+                        if (ApplicationService.PipeConfigDetails.PipeSize.SelectedIndex >= 0 && ApplicationService.PipeConfigDetails.PipeSize.SelectedIndex < ApplicationService.PipeConfigDetails.PipeSize.Values.Count)
                         { localsize = ApplicationService.PipeConfigDetails.PipeSize.Values[ApplicationService.PipeConfigDetails.PipeSize.SelectedIndex].ItemLabel.ToDisplayValue(); }
                         else
                         {
@@ -681,7 +681,7 @@ namespace DiagnosticGui.ViewModels
                     $"Are you sure you want to change the Meter Tag to:\n\n{ApplicationService.DeviceDetails.MeterTag}";
 
                 IDialogResult result =
-                    userMessageService.ShowAndLogMessage(message, "Update Meter Tag");
+                    userMessageService.ShowAndLogMessage(message, "Update Meter Tag", true);
 
                 if (result.Result == ButtonResult.Yes)
                 {

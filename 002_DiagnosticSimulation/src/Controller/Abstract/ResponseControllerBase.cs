@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text;
 
 using Diagnostic.Common.Controller.Abstract;
 using Diagnostic.Common.Util;
@@ -150,8 +151,11 @@ namespace Diagnostic.Simulation.Controller.Abstract
 					payload = BitConverter.GetBytes(double.Parse(value, NumberStyles.Any));
 					break;
 				case AttributeDataType.DATA_TYPE_BYTEARRAY:
-				case AttributeDataType.DATA_TYPE_STRING:
 					payload = value.ToSequenceBytes();
+					break;
+				case AttributeDataType.DATA_TYPE_STRING:
+					// The characters and the terminating 0, as GetParsedValue sends them.
+					payload = Encoding.Latin1.GetBytes(value + "\0");
 					break;
 				case AttributeDataType.DATA_TYPE_TBD:
 					payload = new byte[1];

@@ -73,7 +73,7 @@ namespace Diagnostic.Common.Services.Abstract
 
         IDialogResult ShowFolderDoesNotExist(string file, string head);
 
-        IDialogResult ShowAndLogMessage(string message, string title);
+        IDialogResult ShowAndLogMessage(string message, string title, bool yesNo = false);
 
         IDialogResult ShowBootloaderRequiresUpdateFSMToUpdate(string sBootLoaderVersion, string sSupportedString);
 
