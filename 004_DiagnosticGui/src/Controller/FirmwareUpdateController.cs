@@ -283,7 +283,7 @@ namespace DiagnosticGui.Controller
                         + Environment.NewLine + Environment.NewLine
                         + "Are you sure you want to Cancel?"
                         + Environment.NewLine + Environment.NewLine
-                        + "Select YES to Cancel, NO to Continue the download.", "Cancel Firmware Download?");
+                        + "Select YES to Cancel, NO to Continue the download.", "Cancel Firmware Download?", true);
 
                     // Only a Yes answer sets UpdateCanceled. The Begin loop picks this up and
                     // moves the state machine to its cancel states.
