@@ -111,6 +111,8 @@ namespace DiagnosticGui
             window.Show();
             window.ResetSequenceAndAllIndicators();
 
+            // The saved connection details, as the Connect page loads them; the run connects with them.
+            await Container.Resolve<IApplicationService>().LoadDetailsAsync();
             var exitCode = await commandLine.Run(Container.Resolve<ICommunicationService>(), Container.Resolve<IDataService>(),
                 Container.Resolve<IRecordOperationsService>(), CancellationToken.None);
             if (commandLine.ExportState == CommandLineState.END_PROGRAM)

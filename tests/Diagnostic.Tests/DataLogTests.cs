@@ -126,7 +126,7 @@ namespace Diagnostic.Tests
             var service = new RecordOperationsService(null, link.DataService, null, null);
             var file = SimulatedLink.TempFile("export.csv");
 
-            link.Database.dbMain.Remove("streamingvariable1");
+            link.Database.dbMain["streamingvariable1"].simDefault = "100,1,3";
 
             Assert.True(service.ReadAttributesFromDeviceAndWriteToExportFile(file, false, true, FileTypeEnum.LOG_EXPORT_BEFORE_INIT_FILE, true));
             var lines = File.ReadAllLines(file).ToList();
@@ -145,6 +145,8 @@ namespace Diagnostic.Tests
             Assert.False(service.WriteAttributesFromFile(noColumnRow));
             Assert.True(link.DataService.ReadAttribute("pipesize", out var value, out _));
             Assert.Equal("450", value.PrintString());
+            Assert.True(link.DataService.ReadAttribute("streamingvariable1", out var bytes, out _));
+            Assert.Equal(new byte[] { 100, 1, 3 }, bytes.Bytearray);
         }
     }
 

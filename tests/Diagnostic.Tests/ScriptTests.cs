@@ -38,6 +38,7 @@ namespace Diagnostic.Tests
             TestDatabase.Add(database, "PipeSize", 204, 11, AttributeDataType.DATA_TYPE_UINT16, 2, "300");
             TestDatabase.Add(database, "MacId", 204, 12, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
             TestDatabase.Add(database, "Counter", 204, 13, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
+            TestDatabase.Add(database, "Rate", 204, 14, AttributeDataType.DATA_TYPE_F32, 4, "0");
 
             var access = new AccessLevels();
             dataService = new DataService(null, access, null);
@@ -62,6 +63,8 @@ namespace Diagnostic.Tests
             Assert.True(await processor.ProcessInput("PipeSize=PipeSize+50"));
             Assert.True(await processor.ProcessInput("PipeSize?"));
             Assert.Contains("READ of 'PipeSize', Value: '500' successful.", processor.LastOperationResult);
+            Assert.True(await processor.ProcessInput("PipeSize=PipeSize-100"));
+            Assert.Equal(400, Read("PipeSize").Uint16type);
 
             // "!3" reads three times.
             var before = port.Writes;
@@ -87,23 +90,26 @@ namespace Diagnostic.Tests
         }
 
         [Theory]
-        [InlineData(5, 100)]
-        [InlineData(6, 200)]
-        public async Task ScriptFileRunsIfElseLoopDelayAndStopsAtExit(int macId, int pipeSize)
+        [InlineData(5, 100, 1.5f)]
+        [InlineData(6, 200, 2.75f)]
+        public async Task ScriptFileRunsIfElseLoopDelayAndStopsAtExit(int macId, int pipeSize, float rate)
         {
             var processor = new FileScriptProcessor(dataService, null, new AccessLevels(), null);
             var script = new[]
             {
                 "; comment lines are skipped: PipeSize=1",
                 $"MacId={macId}",
+                "Rate=2.75",
                 "if (MacId == 5)",
                 "{",
                 "PipeSize=100",
+                "Rate=1.5",
                 "}",
                 "else",
                 "{",
                 "PipeSize=200",
                 "}",
+                "//PipeSize=1",
                 "for (i=0:3)",
                 "{",
                 "Counter=Counter+1",
@@ -116,6 +122,7 @@ namespace Diagnostic.Tests
             Assert.True(await processor.ProcessInput(script));
 
             Assert.Equal(pipeSize, Read("PipeSize").Uint16type);
+            Assert.Equal(rate, Read("Rate").F32type);
             Assert.Equal(3, Read("Counter").Uint16type);
             Assert.False(processor.IsActive);
         }

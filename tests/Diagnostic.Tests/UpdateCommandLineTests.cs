@@ -16,8 +16,10 @@ using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
 using Diagnostic.Common.Logging;
 using Diagnostic.Common.Services.Abstract;
+using Diagnostic.Common.Util;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
+using DiagnosticGui.ViewModels.Details;
 using Prism.Services.Dialogs;
 using Xunit;
 
@@ -180,11 +182,12 @@ namespace Diagnostic.Tests
                 // The "../" entry is not written outside the cache.
                 Assert.False(File.Exists(Path.Combine(appData, "escape.txt")));
 
-                // Once cached, the image is not downloaded again; an unreachable server leaves the cache in use.
+                // Once cached, the image is not downloaded again; an unreachable server leaves the cache in use,
+                // and its failure stays in the message the window shows last.
                 listener.Stop();
                 await service.CheckForUpdates(CancellationToken.None);
                 Assert.Equal(2, requests.Count);
-                Assert.Contains(messages, x => x.StartsWith("Unable to download the firmware (ERROR)"));
+                Assert.StartsWith("Unable to download the firmware (ERROR)", messages[^1]);
                 Assert.Equal(new Version(2, 1, 0), service.UpdateVersion);
             }
             finally
@@ -347,6 +350,30 @@ namespace Diagnostic.Tests
             var log = string.Join("\n", LogFile.ReturnAndClearConsoleList());
             Assert.DoesNotContain("No File Selected", log);
             Assert.Contains("Error Writing Attributes from " + Path.Combine(folder, "cal.csv"), log);
+        }
+
+        [Fact]
+        public async Task CommandLineRunGetsTheSavedPort()
+        {
+            // Before the run the program loads the saved details as the Connect page does
+            // (ApplicationService.LoadDetailsAsync, which names WPF types, over this ResourceUtil load).
+            var ini = clsConfig.GetApplicationIniFilePath();
+            var original = File.Exists(ini) ? File.ReadAllBytes(ini) : null;
+            try
+            {
+                new ResourceUtil().SaveSetting(new ConnectionDetailsViewModel { Port = "COM7", Mode = Mode.Simulation });
+                var details = new ConnectionDetailsViewModel();
+                await new ResourceUtil().LoadSettingAsync(details);
+                Assert.Equal(("COM7", Mode.Simulation), (details.Port, details.Mode));
+            }
+            finally
+            {
+                clsGlobals.IsSimulationActive = false;
+                if (original == null)
+                    File.Delete(ini);
+                else
+                    File.WriteAllBytes(ini, original);
+            }
         }
 
         [Fact]

@@ -19,7 +19,7 @@ using Prism.Events;
 namespace Diagnostic.Common.Scripts
 {
     /// <summary>
-    /// Runs a script given as lines. Empty lines and lines starting with ";" are dropped; the rest
+    /// Runs a script given as lines. Empty lines and lines starting with ";" or "//" are dropped; the rest
     /// is joined, stripped of spaces and carriage returns, and matched against the statement
     /// patterns. Matches run in source order. Names found in statementsMap have their own handlers;
     /// everything else goes to ScriptProcessor.ProcessInput.
@@ -43,7 +43,7 @@ namespace Diagnostic.Common.Scripts
         /// }
         /// </example>
         /// ------------------------------------------------------------------------------------
-        private const string IF = @"([aA-zZ]+)([ ]+)?\(([aA-zZ0-9 ]+)([=]+)([0-9 ]+)\)\n?{\n?([aA-zZ0-9 \n()?!+\-\/*=:]+)\n?}\n?(else\n?{\n?([aA-zZ0-9 \n()?!+\-\/*=:]+)\n?})?";
+        private const string IF = @"([aA-zZ]+)([ ]+)?\(([aA-zZ0-9 ]+)([=]+)([0-9\. ]+)\)\n?{\n?([aA-zZ0-9\. \n()?!+\-\/*=:]+)\n?}\n?(else\n?{\n?([aA-zZ0-9\. \n()?!+\-\/*=:]+)\n?})?";
 
         /// <summary>
         /// Script regex for FOR LOOP Statements
@@ -91,7 +91,7 @@ namespace Diagnostic.Common.Scripts
         /// i=0;
         /// </example>
         /// --------------------------------------------------------------------------------
-        private const string OPERATIONS = @"((?<![{}()])[aA-zZ0-9 ]+)([=!?:])([0-9 ]+)?([aA-zZ0-9 ]+)?([+\-\/* ]+)?([0-9 ]+)?";
+        private const string OPERATIONS = @"((?<![{}()])[aA-zZ0-9 ]+)([=!?:])([0-9\. ]+)?([aA-zZ0-9 ]+)?([+\-\/* ]+)?([0-9\. ]+)?";
 
         /// <summary>
 		/// Statement Map for running statements. Currently supports methods, if/else statements, and loops
@@ -149,7 +149,7 @@ namespace Diagnostic.Common.Scripts
                 try
 				{
 					// extra data validation
-		            var script = input.Where(x => !x.StartsWith(";") && !string.IsNullOrEmpty(x));
+		            var script = input.Where(x => !x.StartsWith(";") && !x.StartsWith("//") && !string.IsNullOrEmpty(x));
 
 					// simplify literal string statements (get rid of unneeded whitespaces)
 		            var rawInput = CompressLines(script).Replace("\r", string.Empty).Replace(" ", string.Empty);

@@ -29,9 +29,10 @@ namespace Diagnostic.Common.Scripts
         /// <summary>
         /// Groups: 1 attribute, 2 optional "(n)" instance, 3 operator symbol, 4 first term, 5
         /// second term, 6 math operator, 7 numeric value. The "aA-zZ" ranges span 'A' through 'z',
-        /// so they also admit '[', '\\', ']', '^', '_' and '`'.
+        /// so they also admit '[', '\\', ']', '^', '_' and '`'. The first term takes a '-' unless a
+        /// number alone follows it, so "X=X-2" is the math form and "X=-2" or "X=\"A-1\"" a value.
         /// </summary>
-        private const string OPERATIONS = @"([aA-zZ0-9 ]+)(\([0-9]+\))?([=!:?])([aA-zZ0-9\. \-_"",]+)?([aA-zZ0-9 ]+)?([+\-\/* ]+)?([0-9\. ]+)?";
+        private const string OPERATIONS = @"([aA-zZ0-9 ]+)(\([0-9]+\))?([=!:?])(-?(?:[aA-zZ0-9\. _"",]|-(?![0-9\. ]+$))+)?([aA-zZ0-9 ]+)?([+\-\/* ]+)?([0-9\. ]+)?";
         /// <summary>
         /// Groups: 1 keyword, 3 left operand, 4 comparison operator, 5 right operand, 6 body. Input
         /// has spaces stripped before matching, so "if (a == 0)X=4elseX=5" arrives as

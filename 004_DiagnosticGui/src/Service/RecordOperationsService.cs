@@ -379,7 +379,7 @@ namespace DiagnosticGui.Service
                 return false;
             }
 
-            value = attribute.Equals(Constant.FirmwareId, StringComparison.OrdinalIgnoreCase) ? dataContainer.FirmwareVersionString() : dataContainer.PrintString(true);
+            value = attribute.Equals(Constant.FirmwareId, StringComparison.OrdinalIgnoreCase) ? dataContainer.FirmwareVersionString() : dataContainer.PrintString();
             return true;
         }
 

@@ -65,6 +65,8 @@ namespace DiagnosticGui.Service
                 UpdateVersion = null;
                 upgradeFilename = string.Empty;
                 ActivityHandler?.Invoke(this, new ActivityArgs(true, true));
+                // A failed download stays at the front of the later messages.
+                var failure = string.Empty;
                 try
                 {
                     if (updateMode == UpdateMode.Online)
@@ -73,7 +75,7 @@ namespace DiagnosticGui.Service
                         var result = new WebDownload().Download();
                         if (result != WebDownload.WebDownloadResult.OK)
                         {
-                            Report("Unable to download the firmware (" + result + "), the cached firmware is used.");
+                            Report(failure = "Unable to download the firmware (" + result + "), the cached firmware is used. ");
                         }
                     }
 
@@ -84,7 +86,7 @@ namespace DiagnosticGui.Service
                     if (communication == null || !communication.IsConnected || deviceType == DeviceType.NONE ||
                         string.IsNullOrEmpty(communication.msDefaultFirmwareVersion))
                     {
-                        Report("No device connected, connect the device to check its firmware.");
+                        Report(failure + "No device connected, connect the device to check its firmware.");
                         return;
                     }
 
@@ -93,12 +95,12 @@ namespace DiagnosticGui.Service
                     CurrentVersion = extractor.CurrentVersion;
                     if (string.IsNullOrEmpty(upgradeFilename))
                     {
-                        Report($"{deviceType} firmware {communication.msDefaultFirmwareVersion} is up to date (newest available: {extractor.AvailableVersion}).");
+                        Report(failure + $"{deviceType} firmware {communication.msDefaultFirmwareVersion} is up to date (newest available: {extractor.AvailableVersion}).");
                         return;
                     }
 
                     UpdateVersion = extractor.AvailableVersion;
-                    Report($"{deviceType} firmware {UpdateVersion} is available (device: {communication.msDefaultFirmwareVersion}). OK selects it for the firmware update.");
+                    Report(failure + $"{deviceType} firmware {UpdateVersion} is available (device: {communication.msDefaultFirmwareVersion}). OK selects it for the firmware update.");
                     UpdateDetected?.Invoke(this, EventArgs.Empty);
                 }
                 catch (OperationCanceledException)
