@@ -90,8 +90,8 @@ namespace Diagnostic.Tests
         }
 
         [Theory]
-        [InlineData(5, 100, 1.5f)]
-        [InlineData(6, 200, 2.75f)]
+        [InlineData(5, 100, 3f)]
+        [InlineData(6, 200, 4.25f)]
         public async Task ScriptFileRunsIfElseLoopDelayAndStopsAtExit(int macId, int pipeSize, float rate)
         {
             var processor = new FileScriptProcessor(dataService, null, new AccessLevels(), null);
@@ -113,6 +113,7 @@ namespace Diagnostic.Tests
                 "for (i=0:3)",
                 "{",
                 "Counter=Counter+1",
+                "Rate=Rate+0.5",
                 "}",
                 "delay(0)",
                 "exit()",

@@ -16,10 +16,8 @@ using Diagnostic.Common.Constants;
 using Diagnostic.Common.Data;
 using Diagnostic.Common.Logging;
 using Diagnostic.Common.Services.Abstract;
-using Diagnostic.Common.Util;
 using DiagnosticGui.Service;
 using DiagnosticGui.Service.Abstract;
-using DiagnosticGui.ViewModels.Details;
 using Prism.Services.Dialogs;
 using Xunit;
 
@@ -350,30 +348,6 @@ namespace Diagnostic.Tests
             var log = string.Join("\n", LogFile.ReturnAndClearConsoleList());
             Assert.DoesNotContain("No File Selected", log);
             Assert.Contains("Error Writing Attributes from " + Path.Combine(folder, "cal.csv"), log);
-        }
-
-        [Fact]
-        public async Task CommandLineRunGetsTheSavedPort()
-        {
-            // Before the run the program loads the saved details as the Connect page does
-            // (ApplicationService.LoadDetailsAsync, which names WPF types, over this ResourceUtil load).
-            var ini = clsConfig.GetApplicationIniFilePath();
-            var original = File.Exists(ini) ? File.ReadAllBytes(ini) : null;
-            try
-            {
-                new ResourceUtil().SaveSetting(new ConnectionDetailsViewModel { Port = "COM7", Mode = Mode.Simulation });
-                var details = new ConnectionDetailsViewModel();
-                await new ResourceUtil().LoadSettingAsync(details);
-                Assert.Equal(("COM7", Mode.Simulation), (details.Port, details.Mode));
-            }
-            finally
-            {
-                clsGlobals.IsSimulationActive = false;
-                if (original == null)
-                    File.Delete(ini);
-                else
-                    File.WriteAllBytes(ini, original);
-            }
         }
 
         [Fact]

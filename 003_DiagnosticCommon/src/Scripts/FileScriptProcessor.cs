@@ -56,7 +56,7 @@ namespace Diagnostic.Common.Scripts
         /// }
         /// </example>
         /// --------------------------------------------------------------------------------------
-        private const string FOR = @"([aA-zZ]+)([ ]+)?\(([aA-zZ]+)=([0-9]+):([0-9]+)\)\n{\n([aA-zZ0-9 \n()?!+\-\/*,=:]+)\n?}";
+        private const string FOR = @"([aA-zZ]+)([ ]+)?\(([aA-zZ]+)=([0-9]+):([0-9]+)\)\n{\n([aA-zZ0-9\. \n()?!+\-\/*,=:]+)\n?}";
 
         /// <summary>
         /// Script regex for generic methods 
