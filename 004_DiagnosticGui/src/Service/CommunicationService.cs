@@ -246,6 +246,11 @@ namespace DiagnosticGui.Service
                     /// Check that the detected device type is supported.
                     switch (clsGlobals.DeviceType)
                     {
+                        case DeviceType.SYSTEM_1000:
+                        case DeviceType.COMMUNICATION_1000:
+                        case DeviceType.COMMUNICATION_BOARD:
+                        case DeviceType.F4600_BASE:
+                        case DeviceType.F4600_HIGH:
                         case DeviceType.MAGNETIC_PLATFORM:
                         case DeviceType.MVP_UFM:
                         case DeviceType.BOOTLOADER_SAME70:

@@ -55,8 +55,11 @@ namespace DiagnosticGui.ViewModels.Factory
                         return navItemViewModels;
                     }
 
-                    // Pipe configuration goes with the meter that has elbow correction.
-                    if (deviceType == DeviceType.MAGNETIC_PLATFORM)
+                    // Pipe goes with the meter that has elbow correction and with the devices whose
+                    // pipe and aux lists the connect fills; Input/Output only with the latter.
+                    if (deviceType == DeviceType.MAGNETIC_PLATFORM ||
+                        deviceType == DeviceType.ULTRASONIC_ANALOG_CPL_ONLY ||
+                        deviceType == DeviceType.ULTRASONIC_DIGITAL_CPL_ONLY)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.Ruler,
@@ -66,9 +69,8 @@ namespace DiagnosticGui.ViewModels.Factory
                             Target = typeof(PipeConfigViewModel)
                         });
 
-                    if (deviceType == DeviceType.MAGNETIC_PLATFORM ||
-                        deviceType == DeviceType.F4600_BASE ||
-                        deviceType == DeviceType.F4600_HIGH)
+                    if (deviceType == DeviceType.ULTRASONIC_ANALOG_CPL_ONLY ||
+                        deviceType == DeviceType.ULTRASONIC_DIGITAL_CPL_ONLY)
                         navItemViewModels.Add(new NavItemViewModel
                         {
                             Icon = PackIconKind.SetLeftRight,
