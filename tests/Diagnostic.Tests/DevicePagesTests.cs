@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Diagnostic.Common;
 using Diagnostic.Common.Communication;
@@ -9,10 +12,19 @@ using Diagnostic.Common.Data;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Events;
 using Diagnostic.Common.Logging;
+using Diagnostic.Common.Observer.Abstract;
 using Diagnostic.Common.Services.Abstract;
+using Diagnostic.Common.ViewModels.Abstract;
+using DiagnosticGui.Constants;
+using DiagnosticGui.Service;
 using DiagnosticGui.ViewModels;
+using DiagnosticGui.ViewModels.Abstract;
 using DiagnosticGui.ViewModels.Details;
 using DiagnosticGui.ViewModels.Menu;
+using DynamicData;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Unity;
 using Xunit;
 
 namespace Diagnostic.Tests
@@ -89,7 +101,6 @@ namespace Diagnostic.Tests
             Assert.Equal(new[] { 1, 2, 3, 4 }, cards.Attributes(0));
             Assert.Equal(new[] { 5, 6, 7, 8 }, cards.Attributes(1));
             Assert.Equal(new[] { 9 }, cards.Attributes(2));
-            Assert.Equal(new[] { 0 }, cards.Attributes(3));
 
             // One column: every instance id; more columns: even slices, the rest left out.
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, cards.Instances(new[] { 1, 2, 3, 4, 5, 6, 7 }, 0));
@@ -113,6 +124,82 @@ namespace Diagnostic.Tests
             Assert.Equal(isObject, page.IsObject(new DataField(name)));
         }
 
+        [Fact]
+        public async Task AttributeCardListsOnlyItsOwnAttributes()
+        {
+            // The card's attributes sit at different attribute ids in two instances, so class x
+            // instance x attribute also takes in the two gains.
+            var slope = Field("ai1slope", 205, 1, 10);
+            var offset = Field("ai2offset", 205, 2, 11);
+            var data = new DatabaseOnly(TestDatabase.Create(slope, offset, Field("ai1gain", 205, 1, 11), Field("ai2gain", 205, 2, 10)));
+            var columns = new Columns(data);
+            var cards = new Cards(new AttributeCardFilter("Slope & offset", 4, new[] { slope, offset }), data, columns.Container);
+
+            await cards.Visit();
+
+            Assert.Equal(new[] { "ai1slope", "ai2offset" }, columns.Listed(0));
+            Assert.Empty(columns.Listed(1));
+        }
+
+        [Fact]
+        public async Task EnergyColumnWithoutEntriesListsNothingOfTheClass()
+        {
+            // 40 energy attributes at 20 per column fill two columns; the third, which the page
+            // builds too, has none and lists nothing, not the attributes its filter leaves out.
+            var database = TestDatabase.Create(Field("energyTotal", 163, 1, 50));
+            for (byte attribute = 100; attribute < 140; attribute++)
+                TestDatabase.Add(database, Field("energy" + attribute, 163, 1, attribute));
+            var data = new DatabaseOnly(database);
+            var columns = new Columns(data);
+            var page = new Energy(columns.Container, data);
+
+            await page.Visit();
+
+            Assert.Equal(3, page.Categories.Count);
+            Assert.Equal(20, columns.Listed(1).Length);
+            Assert.Empty(columns.Listed(2));
+        }
+
+        [Fact]
+        public async Task BacnetPageBuildsOneColumnPerObject()
+        {
+            // Two objects with two entries each.
+            var database = TestDatabase.Create();
+            byte id = 1;
+            foreach (var name in new[] { "objAHUName1", "objAHUName2", "objChillerName1", "objChillerName2" })
+            {
+                TestDatabase.Add(database, Field(name, 50, 1, id++));
+                TestDatabase.Add(database, Field(name.Replace("Name", "Value"), 50, 1, id++));
+            }
+            var data = new DatabaseOnly(database);
+            var columns = new Columns(data);
+            var page = new BacnetObjects(columns.Container, data);
+
+            await page.Visit();
+
+            Assert.Equal(new[] { "AHU", "Chiller" }, page.Categories.Select(x => x.ObjectMarker));
+            Assert.Equal(new[] { "objAHUValue1", "objAHUValue2" }, columns.Listed(0));
+        }
+
+        [Fact]
+        public async Task NetworkPageListsTheDateRowByItsFirstAttribute()
+        {
+            var link = new SimulatedLink();
+            link.Add("curDateYear", 60, 1, AttributeDataType.DATA_TYPE_UINT8, 1, "24");
+            link.Add("curDateMonth", 60, 2, AttributeDataType.DATA_TYPE_UINT8, 1, "3");
+            link.Add("curDateDay", 60, 3, AttributeDataType.DATA_TYPE_UINT8, 1, "9");
+            link.Add("NetworkTypeMask", 60, 4, AttributeDataType.DATA_TYPE_UINT8, 1, "1");
+            var provider = Provider<NetworkDataService, ViewModelBase>(link.DataService);
+
+            // The service reads its rows on a task that it does not wait for.
+            await ((Task<Task>) provider.Load(
+                new LabelDate { Label = "Set Date", Value = Tuple.Create("curDateYear", "curDateMonth", "curDateDay") },
+                new LabelValue { Label = "Protocol", Value = "NetworkTypeMask" })).Unwrap();
+
+            Assert.Equal(new[] { "Set Date", "Protocol" }, provider.Source().Items.Cast<LabelTextInputViewModel>().Select(x => x.Name));
+            Assert.IsType<LabelDateTimeViewModel>(provider.Source().Items.First());
+        }
+
         private static DataField Field(string name, byte classId, byte instanceId, byte attributeId)
         {
             return new DataField(name) { cIDList = new clsIDList(classId, instanceId, attributeId) };
@@ -120,10 +207,12 @@ namespace Diagnostic.Tests
 
         private class Cards : CardNavCategoryViewModel
         {
-            public Cards(DiagnosticGui.ViewModels.Abstract.ICardFilter filter, IDataService dataService)
-                : base(filter, null, dataService)
+            public Cards(DiagnosticGui.ViewModels.Abstract.ICardFilter filter, IDataService dataService, IContainerProvider container = null)
+                : base(filter, container, dataService)
             {
             }
+
+            public Task Visit() => OnNavigated(null, CancellationToken.None);
 
             public int Columns() => GetColumnCount();
 
@@ -136,16 +225,87 @@ namespace Diagnostic.Tests
 
         private class BacnetObjects : BACNetObjectViewModel
         {
-            private BacnetObjects() : base(null, null, null, null)
+            public BacnetObjects(IContainerProvider container, IDataService dataService)
+                : base(container, dataService, new EventAggregator(), new FakeLink { Communication = FakeLink.Device("1.0.0") })
             {
             }
 
             public bool IsObject(DataField field) => FilterData(field);
+
+            public Task Visit() => Visited(this, () => OnNavigated(null, CancellationToken.None));
+        }
+
+        private class Energy : EnergyViewModel
+        {
+            public Energy(IContainerProvider container, IDataService dataService) : base(container, dataService, new EventAggregator())
+            {
+            }
+
+            public Task Visit() => Visited(this, () => OnNavigated(null, CancellationToken.None));
+        }
+
+        /// <summary>
+        /// A polling page's visit: the application service it subscribes to names WPF types, so a
+        /// stand-in takes its place; the polling stops when the visit is over.
+        /// </summary>
+        private static async Task Visited<T>(PoolingFilteredViewModel<T> page, Func<Task> visit) where T : Diagnostic.Common.Loading.ILoader, IDataViewModel
+        {
+            typeof(PoolingFilteredViewModel<T>).GetField("applicationObserver", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(page, Fake<IObserverNotifier<ApplicationStates>>.Create((method, args) => null, out _));
+            page.ActivityHandler = (sender, args) => { };
+            await visit();
+            page.OnNavigatedFrom(null);
+        }
+
+        /// <summary>
+        /// The container as the pages use it: each column view model it makes loads through a data
+        /// service of its own (FilteredDataService or PatternFilteredDataService) over the given
+        /// one. The application service, which names WPF types, resolves to nothing.
+        /// </summary>
+        private sealed class Columns
+        {
+            private readonly List<DataProviderBase<LabelTextInputViewModel>> loaded = new List<DataProviderBase<LabelTextInputViewModel>>();
+
+            public readonly IContainerProvider Container;
+
+            public Columns(IDataService dataService)
+            {
+                Container = Fake<IContainerProvider>.Create((method, args) => args[0] is Type type && type.IsSubclassOf(typeof(ReactiveDataViewModel<LabelTextInputViewModel>)) ? Column(type, dataService) : null, out _);
+            }
+
+            public string[] Listed(int column) => loaded[column].Source().Items.Select(x => x.AttributeName).ToArray();
+
+            private object Column(Type type, IDataService dataService)
+            {
+                // The view model's constructor binds through RxApp, which names WPF types.
+                var column = RuntimeHelpers.GetUninitializedObject(type);
+                var provider = type == typeof(FilteredViewModel)
+                    ? (DataProviderBase<LabelTextInputViewModel>) Provider<FilteredDataService, LabelTextInputViewModel>(dataService)
+                    : Provider<PatternFilteredDataService, LabelTextInputViewModel>(dataService);
+                typeof(ReactiveDataViewModel<LabelTextInputViewModel>).GetField("DataProvider", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(column, provider);
+                loaded.Add(provider);
+                return column;
+            }
+        }
+
+        /// <summary>
+        /// A page's data service over the given one. Its constructor subscribes to the application
+        /// service, which names WPF types, so it is made without it.
+        /// </summary>
+        private static T Provider<T, TData>(IDataService dataService) where T : DataProviderBase<TData>
+        {
+            var provider = (T) RuntimeHelpers.GetUninitializedObject(typeof(T));
+            GC.SuppressFinalize(provider);
+            var container = new UnityContainerExtension();
+            container.RegisterInstance(typeof(IDataService), dataService);
+            foreach (var (name, value) in new (string, object)[] { ("DataService", dataService), ("Container", container), ("items", new SourceList<TData>()) })
+                typeof(DataProviderBase<TData>).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(provider, value);
+            return provider;
         }
 
         /// <summary>
         /// The data service as the card pages use it: the attribute database and the data-ready
-        /// event; the device is not asked.
+        /// event; the device is not asked, so reads get no answer.
         /// </summary>
         private class DatabaseOnly : IDataService
         {
@@ -159,8 +319,14 @@ namespace Diagnostic.Tests
             public Action RedirectAction { get; set; }
             public Task LoadBasicDatabase(string firmwareVersion) => throw new NotSupportedException();
             public void SetCurrentConnection(IDeviceCommunication communication) => throw new NotSupportedException();
-            public bool ReadAttribute(string attribute, out clsDataContainer cDataContainer, out ProtocolMsgType mtResult) => throw new NotSupportedException();
-            public bool ReadAttribute(DataField cLocalDataField, out clsDataContainer cDataContainer, out ProtocolMsgType mtResult) => throw new NotSupportedException();
+            public bool ReadAttribute(string attribute, out clsDataContainer cDataContainer, out ProtocolMsgType mtResult) => NoAnswer(out cDataContainer, out mtResult);
+            public bool ReadAttribute(DataField cLocalDataField, out clsDataContainer cDataContainer, out ProtocolMsgType mtResult) => NoAnswer(out cDataContainer, out mtResult);
+            private static bool NoAnswer(out clsDataContainer cDataContainer, out ProtocolMsgType mtResult)
+            {
+                cDataContainer = null;
+                mtResult = ProtocolMsgType.NO_RESPONSE;
+                return false;
+            }
             public bool WriteAttribute(DataField dataField, string value, bool writeOnly, out ProtocolMsgType mtLocal) => throw new NotSupportedException();
             public bool WriteAttribute(DataField dataField, byte[] baValue, bool boolWriteOnly, out ProtocolMsgType mtLocal) => throw new NotSupportedException();
             public void ReadFieldCharacterizationAttributes() => throw new NotSupportedException();

@@ -31,16 +31,18 @@ namespace DiagnosticGui.Service
 
       protected override Task OnLoadData(object[] parameters, CancellationToken token) => Task.Run(async () =>
       {
-         // The parameters must be class, instance and attribute id arrays, in that order. Any
-         // other shape leaves the items unchanged.
+         // The parameters must be class, instance and attribute id arrays, in that order, and
+         // may add a field test (FilteredViewModel.Filter). Any other shape leaves the items
+         // unchanged.
          if (parameters.Length > 2)
          {
             if (parameters[0] is int[] classIds && parameters[1] is int[] instanceIds && parameters[2] is int[] attributeIds)
             {
                this.items.Clear();
+               var filter = parameters.Length > 3 ? parameters[3] as Func<DataField, bool> : null;
                // The filter is lazy and runs while the loop enumerates, so it can stop partway
                // when cancelled.
-               var items = this.DataService.Database.dbMain.Select(x => x.Value).Where(x => this.OnFilterData(x, classIds, instanceIds, attributeIds));
+               var items = this.DataService.Database.dbMain.Select(x => x.Value).Where(x => this.OnFilterData(x, classIds, instanceIds, attributeIds) && (filter == null || filter(x)));
 
                using (var enumerator = items.GetEnumerator())
                {

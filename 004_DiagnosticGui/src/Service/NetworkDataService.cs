@@ -54,9 +54,9 @@ namespace DiagnosticGui.Service
                   if (i is ILabelValue labelValue)
                   {
 
-                     // A label matches the first field whose original name equals its Value. A
-                     // label with no match adds nothing.
-                     var dataField = this.DataService.Database.dbMain.FirstOrDefault(x => x.Value.strNameOriginal.Equals(labelValue.Value)).Value;
+                     // A label matches the first field whose original name equals its Value (for a
+                     // date or time, its first name). A label with no match adds nothing.
+                     var dataField = this.DataService.Database.dbMain.FirstOrDefault(x => x.Value.strNameOriginal.Equals((labelValue.Value as Tuple<string, string, string>)?.Item1 ?? labelValue.Value)).Value;
                      if (dataField != null)
                      {
 

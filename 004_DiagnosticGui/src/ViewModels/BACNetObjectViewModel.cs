@@ -97,8 +97,8 @@ namespace DiagnosticGui.ViewModels
                 // its Value attribute.
                 objects = collectedByRegexMatch.Distinct().ToArray();
 
-                // One entry per object is set before the base navigation runs. The base presumably
-                // calls GetColumnCount, which divides by this value.
+                // One entry per object is set before the base navigation runs; GetColumnCount lays
+                // out the Value attributes this many to a column.
                 EntriesPerColumns = objects.Length;
 
                 await base.OnNavigated(context, token);
@@ -110,9 +110,8 @@ namespace DiagnosticGui.ViewModels
             var filteredAttributes = DataService.Database.dbMain
                 .Where(x => FilterData(x.Value));
 
-            // For example, 12 Name attributes with 4 objects give 3 columns. With zero objects,
-            // the division gives infinity or NaN before the clamp.
-            var columnCount = (int)(filteredAttributes.Count() / (float)EntriesPerColumns).Clamp(1, float.MaxValue);
+            // The base builds the columns 0 to this count, one per object.
+            var columnCount = objects.Length - 1;
 
             if (filteredAttributes.Any())
             {

@@ -190,6 +190,12 @@ namespace DiagnosticGui.ViewModels
         /// <inheritdoc/>
         protected override async Task OnNavigated(NavigationContext context, CancellationToken token)
         {
+            // The page is created on its first visit, after the connect raised DataReady.
+            if (this.profiles == null)
+            {
+                this.OnDataReady(this, EventArgs.Empty);
+            }
+
             if (this.networkModeLayoutStrategy != null)
             {
                 // Subscribed on each navigation and removed in OnNavigatedFrom; each navigation
@@ -277,9 +283,8 @@ namespace DiagnosticGui.ViewModels
                     this.dataService.ReadAttribute(AttributeName, out clsDataContainer value, out ProtocolMsgType response) == true &&
                     response != default(ProtocolMsgType))
                 {
-                    // The strategy only exists after device data arrives, so a navigation that
-                    // happens earlier subscribes nothing and the mode fields never appear until
-                    // the next navigation.
+                    // The strategy only exists after device data arrives; OnNavigated builds it
+                    // before it subscribes.
                     this.networkModeLayoutStrategy = new MeterConfigurationLayoutStrategy() { Name = "Network Mode" };
                     // The field's cIDList is passed for both list arguments, so the choices
                     // offered are exactly the ones the database defines for this field.

@@ -125,12 +125,12 @@ public abstract class NavCategoryViewModel<TCategoryViewModel> : NavigationViewM
     protected abstract void ConfigureCategory(TCategoryViewModel categoryViewModel, int columnIndex);
 
     /// <summary>
-    /// Columns with no map entry, such as an empty remainder column, get a one-element array
-    /// holding zero.
+    /// Columns with no map entry, such as an empty remainder column, get an id that no attribute
+    /// has, so they list nothing (an empty array or a leading zero would lift the filter).
     /// </summary>
     protected virtual int[] GetAttributeId(int columnIndex)
     {
-        return dataMap.ContainsKey(columnIndex) ? dataMap[columnIndex] : new int[1];
+        return dataMap.ContainsKey(columnIndex) ? dataMap[columnIndex] : new[] { -1 };
     }
 
     protected virtual int GetColumnCount()

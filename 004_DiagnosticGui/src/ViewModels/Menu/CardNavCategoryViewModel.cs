@@ -29,6 +29,7 @@ namespace DiagnosticGui.ViewModels.Menu
             categoryViewModel.ClassIds = filter.ClassIds;
             categoryViewModel.InstanceIds = GetInstanceIds(filter.InstanceIds, columnIndex);
             categoryViewModel.AttributeIds = GetAttributeId(columnIndex);
+            categoryViewModel.Filter = filter.FilterData;
         }
 
         protected override bool FilterData(DataField dataField) => filter.FilterData(dataField);

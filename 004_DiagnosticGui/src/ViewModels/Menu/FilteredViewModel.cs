@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DiagnosticGui.Service;
 using DiagnosticGui.ViewModels.Abstract;
+using Diagnostic.Common.Data;
 using Diagnostic.Common.Data.Abstract;
 using Diagnostic.Common.Loading;
 using Diagnostic.Common.Services.Abstract;
@@ -24,6 +26,12 @@ namespace DiagnosticGui.ViewModels.Menu
 
         public int[] AttributeIds { get; set; }
 
+        /// <summary>
+        /// When set, a field within the three ids is listed only if it passes this test too (a
+        /// card's own set, which the ids cross into class x instance x attribute).
+        /// </summary>
+        public Func<DataField, bool> Filter { get; set; }
+
         public LoadPriority Priority => LoadPriority.Low;
 
         /// <summary>
@@ -39,7 +47,7 @@ namespace DiagnosticGui.ViewModels.Menu
 
         public Task Load(params object[] parameters)
         {
-            return Loader.Load(ClassIds, InstanceIds, AttributeIds);
+            return Loader.Load(ClassIds, InstanceIds, AttributeIds, Filter);
         }
     }
 }
