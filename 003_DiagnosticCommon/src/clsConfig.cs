@@ -454,7 +454,7 @@ namespace Diagnostic.Common
         /// </summary>
         public static decimal ReturnValidDecimal(string Text)
         {
-            return decimal.TryParse((Text ?? "").Trim(), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.CurrentCulture, out decimal value) ? value : 0m;
+            return decimal.TryParse((Text ?? "").Trim(), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out decimal value) ? value : 0m;
         }
 
         /// <summary>

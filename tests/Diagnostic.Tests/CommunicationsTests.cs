@@ -194,15 +194,30 @@ namespace Diagnostic.Tests
             Assert.Equal(ProtocolMsgType.WRITE_ACK, written);
             Assert.Equal(new byte[] { 255, 0x81, 5, 204, 1, 11, 0xC2, 0x01, 33 }, port.Requests.Last());
 
-            // Out of its range, or not in its pick list: refused before anything is sent.
+            // Out of its range: refused before anything is sent. In range it is written, in its
+            // pick list or not (a page may offer values beside the list).
             var pipeSize = service.Database.dbMain["pipesize"];
-            (pipeSize.decValMin, pipeSize.decValMax, pipeSize.strPickList, pipeSize.cPickList) = (-100, 100, "sizes", new PickList("sizes,10:Small,20:Large"));
+            (pipeSize.decValMin, pipeSize.decValMax, pipeSize.strPickList, pipeSize.cPickList) = (-100, 60, "sizes", new PickList("sizes,10:Small,20:Large"));
             Assert.False(service.WriteAttribute(new DataField("pipesize"), "500", true, out _));
-            Assert.False(service.WriteAttribute(new DataField("pipesize"), "50", true, out _));
+            Assert.True(service.WriteAttribute(new DataField("pipesize"), "20", true, out _));
+            Assert.True(service.WriteAttribute(new DataField("pipesize"), "50", true, out _));
+            Assert.Equal(new byte[] { 50, 0 }, port.Requests.Last()[6..8]);
+            // The range is tested on the number that is written, whatever the computer's decimal
+            // mark: "7,5" is written as 75.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.False(service.WriteAttribute(new DataField("pipesize"), "7,5", true, out _));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
 
             // Writable from manufacturing step 10 on; the device has no step yet.
             Assert.False(service.WriteAttribute(new DataField("metertag"), "7", true, out _));
-            Assert.Equal(2, port.Requests.Count);
+            Assert.Equal(4, port.Requests.Count);
         }
 
         [Fact]

@@ -137,6 +137,8 @@ namespace Diagnostic.Tests
             lines[lines.IndexOf("pipesize,300")] = "pipesize,450";
             lines.Add("nosuchattribute,1");
             File.WriteAllLines(file, lines);
+            // The meter changes after the export, so the reload must write the value back.
+            link.Database.dbMain["streamingvariable1"].simDefault = "0,0,0";
 
             var noColumnRow = SimulatedLink.TempFile("nocolumnrow.csv");
             File.WriteAllLines(noColumnRow, new[] { "pipesize,1" });

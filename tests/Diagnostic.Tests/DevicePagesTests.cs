@@ -127,18 +127,19 @@ namespace Diagnostic.Tests
         [Fact]
         public async Task AttributeCardListsOnlyItsOwnAttributes()
         {
-            // The card's attributes sit at different attribute ids in two instances, so class x
-            // instance x attribute also takes in the two gains.
-            var slope = Field("ai1slope", 205, 1, 10);
-            var offset = Field("ai2offset", 205, 2, 11);
-            var data = new DatabaseOnly(TestDatabase.Create(slope, offset, Field("ai1gain", 205, 1, 11), Field("ai2gain", 205, 2, 10)));
+            // Six attributes at 4 a card, at different attribute ids in their instances, so class
+            // x instance x attribute also takes in the gains; each card lists its own share.
+            var set = Enumerable.Range(1, 6).Select(i => i % 2 == 1 ? Field("slope" + i, 205, (byte) i, 10) : Field("offset" + i, 205, (byte) i, 11)).ToArray();
+            var database = TestDatabase.Create(set);
+            TestDatabase.Add(database, Field("gain1", 205, 1, 11));
+            var data = new DatabaseOnly(database);
             var columns = new Columns(data);
-            var cards = new Cards(new AttributeCardFilter("Slope & offset", 4, new[] { slope, offset }), data, columns.Container);
+            var cards = new Cards(new AttributeCardFilter("Slope & offset", 4, set), data, columns.Container);
 
             await cards.Visit();
 
-            Assert.Equal(new[] { "ai1slope", "ai2offset" }, columns.Listed(0));
-            Assert.Empty(columns.Listed(1));
+            Assert.Equal(new[] { "slope1", "offset2", "slope3", "offset4" }, columns.Listed(0));
+            Assert.Equal(new[] { "slope5", "offset6" }, columns.Listed(1));
         }
 
         [Fact]

@@ -113,6 +113,7 @@ namespace Diagnostic.Tests
                 "for (i=0:3)",
                 "{",
                 "Counter=Counter+1",
+                "    //    Counter = Counter + 1",
                 "Rate=Rate+0.5",
                 "}",
                 "delay(0)",

@@ -19,7 +19,7 @@ using Prism.Events;
 namespace Diagnostic.Common.Scripts
 {
     /// <summary>
-    /// Runs a script given as lines. Empty lines and lines starting with ";" or "//" are dropped; the rest
+    /// Runs a script given as lines. Empty lines and lines starting (after any indent) with ";" or "//" are dropped; the rest
     /// is joined, stripped of spaces and carriage returns, and matched against the statement
     /// patterns. Matches run in source order. Names found in statementsMap have their own handlers;
     /// everything else goes to ScriptProcessor.ProcessInput.
@@ -149,7 +149,7 @@ namespace Diagnostic.Common.Scripts
                 try
 				{
 					// extra data validation
-		            var script = input.Where(x => !x.StartsWith(";") && !x.StartsWith("//") && !string.IsNullOrEmpty(x));
+		            var script = input.Where(x => !x.TrimStart().StartsWith(";") && !x.TrimStart().StartsWith("//") && !string.IsNullOrEmpty(x));
 
 					// simplify literal string statements (get rid of unneeded whitespaces)
 		            var rawInput = CompressLines(script).Replace("\r", string.Empty).Replace(" ", string.Empty);

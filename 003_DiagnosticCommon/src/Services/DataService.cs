@@ -134,7 +134,7 @@ namespace Diagnostic.Common.Services
                 return false;
             }
 
-            if (!field.IsValueBetweenMinAndMax(value, out string check) || !field.IsAttributePickListValueValid(value, out check))
+            if (!field.IsValueBetweenMinAndMax(value, out string check))
             {
                 LogFile.LogWarning(MethodBase.GetCurrentMethod().Name, check);
                 return false;

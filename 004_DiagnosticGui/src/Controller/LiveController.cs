@@ -410,6 +410,7 @@ namespace DiagnosticGui.Controller
                     {
                         "fmprocessmode",
                         "fmoffset",
+                        "fmgain",
                         "fmzeropreviousstatus",
                         "fmoffsetprev",
                         "tableindex",

@@ -29,7 +29,10 @@ namespace DiagnosticGui.ViewModels.Menu
             categoryViewModel.ClassIds = filter.ClassIds;
             categoryViewModel.InstanceIds = GetInstanceIds(filter.InstanceIds, columnIndex);
             categoryViewModel.AttributeIds = GetAttributeId(columnIndex);
-            categoryViewModel.Filter = filter.FilterData;
+            // The column lists only its own share of the card's fields, in the order
+            // GetColumnCount laid them out.
+            categoryViewModel.Filter = DataService.Database.dbMain.Values.Where(filter.FilterData)
+                .Skip(columnIndex * EntriesPerColumns).Take(EntriesPerColumns).ToArray().Contains;
         }
 
         protected override bool FilterData(DataField dataField) => filter.FilterData(dataField);
