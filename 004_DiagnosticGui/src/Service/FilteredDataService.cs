@@ -54,41 +54,50 @@ namespace DiagnosticGui.Service
                         break;
                      }
 
-                     DiagnosticGui.ViewModels.Menu.LabelTextInputViewModel viewModel;
-                     if (item.cPickList != null)
-                     {
-                        viewModel = this.Container.Resolve<DiagnosticGui.ViewModels.Menu.LabelPickInputViewModel>();
-                        var values = new List<DiagnosticGui.ViewModels.Menu.LabelValueViewModel>();
-                        // Descriptions must cover every index of Values.
-                        for (var j = 0; j < item.cPickList.Values.Count; j++)
-                        {
-                           values.Add(new DiagnosticGui.ViewModels.Menu.LabelValueViewModel
-                           {
-                              ItemLabel = item.cPickList.Descriptions[j],
-                              ItemValue = item.cPickList.Values[j]
-                           });
-                        }
-                        (viewModel as DiagnosticGui.ViewModels.Menu.LabelPickInputViewModel)?.InitValues(values);
-                     }
-                     else
-                     {
-                        viewModel = this.Container.Resolve<DiagnosticGui.ViewModels.Menu.LabelTextInputViewModel>();
-                     }
-
-                     viewModel.Name = item.strNameOriginal;
-                     viewModel.AttributeName = item.strNameOriginal;
-                     viewModel.DataField = item;
-                     // Only READ permission is read-only here. Other permissions are editable,
-                     // unlike NetworkDataService, which allows editing only for WRITE.
-                     viewModel.IsReadOnly = item.ePermission == AttributeFieldPermission.READ_ONLY ? true : false;
-                     await viewModel.ReadValue();
-                     (viewModel as DiagnosticGui.ViewModels.Menu.LabelPickInputViewModel)?.InitSelectedValue();
-                     this.items.Add(viewModel);
+                     this.items.Add(await CreateViewModel(item));
                   }
                }
             }
          }
       }, token);
+
+      /// <summary>
+      /// The row for one field: a pick row when it has a pick list, a text row otherwise, with its
+      /// value read.
+      /// </summary>
+      protected async Task<DiagnosticGui.ViewModels.Menu.LabelTextInputViewModel> CreateViewModel(DataField item)
+      {
+         DiagnosticGui.ViewModels.Menu.LabelTextInputViewModel viewModel;
+         if (item.cPickList != null)
+         {
+            viewModel = this.Container.Resolve<DiagnosticGui.ViewModels.Menu.LabelPickInputViewModel>();
+            var values = new List<DiagnosticGui.ViewModels.Menu.LabelValueViewModel>();
+            // Descriptions must cover every index of Values.
+            for (var j = 0; j < item.cPickList.Values.Count; j++)
+            {
+               values.Add(new DiagnosticGui.ViewModels.Menu.LabelValueViewModel
+               {
+                  ItemLabel = item.cPickList.Descriptions[j],
+                  ItemValue = item.cPickList.Values[j]
+               });
+            }
+            (viewModel as DiagnosticGui.ViewModels.Menu.LabelPickInputViewModel)?.InitValues(values);
+         }
+         else
+         {
+            viewModel = this.Container.Resolve<DiagnosticGui.ViewModels.Menu.LabelTextInputViewModel>();
+         }
+
+         viewModel.Name = item.strNameOriginal;
+         viewModel.AttributeName = item.strNameOriginal;
+         viewModel.DataField = item;
+         // Only READ permission is read-only here. Other permissions are editable,
+         // unlike NetworkDataService, which allows editing only for WRITE.
+         viewModel.IsReadOnly = item.ePermission == AttributeFieldPermission.READ_ONLY ? true : false;
+         await viewModel.ReadValue();
+         (viewModel as DiagnosticGui.ViewModels.Menu.LabelPickInputViewModel)?.InitSelectedValue();
+         return viewModel;
+      }
 
       /// <summary>
       /// An empty array or a leading 0 disables that filter. Each active filter must match. With

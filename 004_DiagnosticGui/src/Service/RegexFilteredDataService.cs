@@ -1,10 +1,6 @@
-using Diagnostic.Common.Constants;
 using Diagnostic.Common.Services.Abstract;
-using DiagnosticGui.Service.Abstract;
-using DiagnosticGui.ViewModels.Menu;
 using DynamicData;
 using Prism.Ioc;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -14,9 +10,9 @@ namespace DiagnosticGui.Service
 {
    /// <summary>
    /// Provider of RegexFilteredViewModel: lists the attributes whose original names match the
-   /// pattern given to Load, each read once.
+   /// pattern given to Load, each read once, with FilteredDataService's rows.
    /// </summary>
-   public class RegexFilteredDataService : ConnectionAwareDataProvider<LabelTextInputViewModel>
+   public class RegexFilteredDataService : FilteredDataService
    {
       public RegexFilteredDataService(IDataService dataService, IContainerProvider container)
          : base(dataService, container)
@@ -42,33 +38,7 @@ namespace DiagnosticGui.Service
                   break;
                }
 
-               LabelTextInputViewModel viewModel;
-               if (item.cPickList != null)
-               {
-                  viewModel = this.Container.Resolve<LabelPickInputViewModel>();
-                  var values = new List<LabelValueViewModel>();
-                  for (var j = 0; j < item.cPickList.Values.Count; j++)
-                  {
-                     values.Add(new LabelValueViewModel
-                     {
-                        ItemLabel = item.cPickList.Descriptions[j],
-                        ItemValue = item.cPickList.Values[j]
-                     });
-                  }
-                  (viewModel as LabelPickInputViewModel)?.InitValues(values);
-               }
-               else
-               {
-                  viewModel = this.Container.Resolve<LabelTextInputViewModel>();
-               }
-
-               viewModel.Name = item.strNameOriginal;
-               viewModel.AttributeName = item.strNameOriginal;
-               viewModel.DataField = item;
-               viewModel.IsReadOnly = item.ePermission == AttributeFieldPermission.READ_ONLY;
-               await viewModel.ReadValue();
-               (viewModel as LabelPickInputViewModel)?.InitSelectedValue();
-               this.items.Add(viewModel);
+               this.items.Add(await CreateViewModel(item));
             }
          }
       }, token);
