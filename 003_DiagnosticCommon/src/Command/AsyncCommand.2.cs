@@ -36,6 +36,11 @@ namespace Diagnostic.Common.Command
 
         protected override bool CanExecute(object parameter)
         {
+            if (parameter == null && default(T) != null)
+            {
+                return false;
+            }
+
             return CanExecute((T)parameter);
         }
 
