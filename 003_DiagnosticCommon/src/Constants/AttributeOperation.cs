@@ -7,10 +7,10 @@ namespace Diagnostic.Common.Constants
     /// </summary>
     public enum AttributeOperation
     {
-        [Display(Name = "Read", ResourceType = typeof(AttributeOperation))]
+        [Display(Name = "Read")]
         READ = 1,
 
-        [Display(Name = "Write", ResourceType = typeof(AttributeOperation))]
+        [Display(Name = "Write")]
         WRITE = 2
     }
 }
