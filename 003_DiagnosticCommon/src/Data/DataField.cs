@@ -269,8 +269,8 @@ namespace Diagnostic.Common.Data
         }
 
         /// <summary>
-        /// Reads are never restricted by write state. Writes are tested only against
-        /// DeviceManufacturingStepComplete, not against CurrentWriteState.
+        /// Reads are never restricted by write state. Writes are tested against
+        /// CurrentWriteState.
         /// </summary>
         public bool IsAttributeWritableForManufacturingState(bool ReadingNotWriting,
             ManufacturingSteps CurrentWriteState,
@@ -311,13 +311,13 @@ namespace Diagnostic.Common.Data
                         if(IsAttributeWriteState_Valid(out string sValidResult))
                         {
                             if(cWriteState.IsStateWriteable(functionhdr,
-                                   ManufacturingStep.DeviceManufacturingStepComplete))
+                                   CurrentWriteState))
                             {
                                 return true;
                             }
 
                             WriteStateResult =
-                                $"{Constant.WriteaStateColumnHeadingTextRequired} '{strWriteState}' is not allowed for  does not allow Writing in State '{ManufacturingStep.DeviceManufacturingStepComplete}' for {strNameOriginal}";
+                                $"{Constant.WriteaStateColumnHeadingTextRequired} '{strWriteState}' is not allowed for  does not allow Writing in State '{CurrentWriteState}' for {strNameOriginal}";
 
                             return false;
                         }
