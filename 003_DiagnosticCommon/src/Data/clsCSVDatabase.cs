@@ -507,9 +507,9 @@ namespace Diagnostic.Common.Data
 
           clsIDList cID = new clsIDList(intclsID, intInstanceID, intAttribID);
 
-          // The data type text must already be a key in dbType. A missing key throws here, which
+          // The upper-cased data type text must be a key in dbType. A missing key throws here, which
           // ends the whole load through the outer catch.
-          AttributeDataType eDT = dbType[thisline[(int)E_AttributeCSVData.REGISTER_DATA_TYPE]];
+          AttributeDataType eDT = dbType[thisline[(int)E_AttributeCSVData.REGISTER_DATA_TYPE].ToUpper()];
 
           int intLn;
           // Thousands separators are stripped before parsing, so "1,024" becomes 1024. If parsing
