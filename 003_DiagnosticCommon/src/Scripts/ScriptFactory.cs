@@ -30,7 +30,7 @@ namespace Diagnostic.Common.Scripts
                                 {
                                     if (op == '=')
                                     {
-                                        return $"{value}={value}";
+                                        return $"{method}={value}";
                                     }
 
                                     return string.Empty;
