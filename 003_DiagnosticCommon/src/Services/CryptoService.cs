@@ -47,7 +47,7 @@ namespace Diagnostic.Common.Services
             if (!string.IsNullOrEmpty(name) && size > 0)
             {
                 cspp.KeyContainerName = name;
-                rsa = new RSACryptoServiceProvider(cspp) {PersistKeyInCsp = true, KeySize = size};
+                rsa = new RSACryptoServiceProvider(size, cspp) {PersistKeyInCsp = true};
                 HasKey = true;
             }
             else
@@ -212,6 +212,7 @@ namespace Diagnostic.Common.Services
                                                      {
                                                          string msg = "Error reading the file to encrypt.";
                                                          LogFile.LogError("In EncryptFile", msg, ex, true);
+                                                         throw;
                                                      }
 
                                                      cs.FlushFinalBlock();
