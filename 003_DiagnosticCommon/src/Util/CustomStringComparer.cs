@@ -17,7 +17,7 @@ namespace Diagnostic.Common.Util
 
         public int GetHashCode(string obj)
         {
-            return obj.GetHashCode();
+            return System.StringComparer.InvariantCultureIgnoreCase.GetHashCode(obj);
         }
 
         #endregion
