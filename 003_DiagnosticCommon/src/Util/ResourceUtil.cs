@@ -425,10 +425,10 @@ namespace Diagnostic.Common.Util
                     return long.Parse(value, NumberStyles.HexNumber) == (long) data;
 
                 case AttributeDataType.DATA_TYPE_F32:
-                    return Math.Abs(float.Parse(value, NumberStyles.HexNumber) - (float) data) < 0.05;
+                    return Math.Abs(BitConverter.ToSingle(BitConverter.GetBytes(uint.Parse(value, NumberStyles.HexNumber)), 0) - (float) data) < 0.05;
 
                 case AttributeDataType.DATA_TYPE_F64:
-                    return Math.Abs(double.Parse(value, NumberStyles.HexNumber) - (double) data) < 0.05;
+                    return Math.Abs(BitConverter.Int64BitsToDouble(long.Parse(value, NumberStyles.HexNumber)) - (double) data) < 0.05;
 
                 case AttributeDataType.DATA_TYPE_BYTEARRAY:
                     byte[] dataBytes = clsConfig.ByteArrayFrom0xString(value);
@@ -501,7 +501,7 @@ namespace Diagnostic.Common.Util
                     break;
 
                 case AttributeDataType.DATA_TYPE_STRING:
-                    buffer = ConvertToArray((string) data);
+                    buffer = Encoding.UTF8.GetBytes((string) data);
                     break;
 
                 default:
