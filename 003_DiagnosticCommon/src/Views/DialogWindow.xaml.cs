@@ -80,9 +80,9 @@ namespace Diagnostic.Common.Views
             }
             // The top edge moves Top and changes Height by the opposite amount, so the bottom edge
             // stays put. For example, Top 100 and Height 400 dragged by -20 give Top 80 and Height
-            // 420, and the bottom stays at 500. The check is on Top, not on Height, so the top
-            // edge is kept more than 10 from the screen origin.
-            if (Top + e.VerticalChange > 10)
+            // 420, and the bottom stays at 500. The check is on Top and on Height, so the top
+            // edge is kept more than 10 from the screen origin and the height stays above 10.
+            if (Top + e.VerticalChange > 10 && Height - e.VerticalChange > 10)
             {
                 Top += e.VerticalChange;
                 Height -= e.VerticalChange;
@@ -94,12 +94,12 @@ namespace Diagnostic.Common.Views
             if (SizeToContent != SizeToContent.Manual) return;
             // The left edge moves Left and changes Width by the opposite amount, so the right edge
             // stays put. Left must stay above 10.
-            if (Left + e.HorizontalChange > 10)
+            if (Left + e.HorizontalChange > 10 && Width - e.HorizontalChange > 10)
             {
                 Left += e.HorizontalChange;
                 Width -= e.HorizontalChange;
             }
-            if (Top + e.VerticalChange > 10)
+            if (Top + e.VerticalChange > 10 && Height - e.VerticalChange > 10)
             {
                 Top += e.VerticalChange;
                 Height -= e.VerticalChange;
@@ -109,7 +109,7 @@ namespace Diagnostic.Common.Views
         private void ThumbBottomLeftCorner_DragDelta(object sender, DragDeltaEventArgs e)
         {
             if (SizeToContent != SizeToContent.Manual) return;
-            if (Left + e.HorizontalChange > 10)
+            if (Left + e.HorizontalChange > 10 && Width - e.HorizontalChange > 10)
             {
                 Left += e.HorizontalChange;
                 Width -= e.HorizontalChange;
@@ -132,7 +132,7 @@ namespace Diagnostic.Common.Views
         private void ThumbLeft_DragDelta(object sender, DragDeltaEventArgs e)
         {
             if (SizeToContent != SizeToContent.Manual) return;
-            if (Left + e.HorizontalChange > 10)
+            if (Left + e.HorizontalChange > 10 && Width - e.HorizontalChange > 10)
             {
                 Left += e.HorizontalChange;
                 Width -= e.HorizontalChange;
@@ -151,7 +151,7 @@ namespace Diagnostic.Common.Views
         private void ThumbTop_DragDelta(object sender, DragDeltaEventArgs e)
         {
             if (SizeToContent != SizeToContent.Manual) return;
-            if (Top + e.VerticalChange > 10)
+            if (Top + e.VerticalChange > 10 && Height - e.VerticalChange > 10)
             {
                 Top += e.VerticalChange;
                 Height -= e.VerticalChange;
