@@ -207,7 +207,9 @@ namespace DiagnosticGui.Controller
         /// </summary>
         private void Pooling()
         {
-            while(!cancellationTokenSource.IsCancellationRequested)
+            CancellationToken token = cancellationTokenSource.Token;
+
+            while(!token.IsCancellationRequested)
             {
                 if(!isPaused)
                 { 
