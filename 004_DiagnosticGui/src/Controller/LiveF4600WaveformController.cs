@@ -132,7 +132,7 @@ namespace DiagnosticGui.Controller
                             // sequence is the byte stride between samples, and each sample uses
                             // bytes i and i+1. For example, bytes 0x01 and 0x2C give 1*256+44 =
                             // 300. A stride of 0 or less would never advance the loop.
-                            for ( int i = 0; i < values.Length; i += sequence)
+                            for ( int i = 0; i + 1 < values.Length; i += sequence)
                             {
                                 int pt = ( values[i] * 256 ) + values[i + 1]; 
 
