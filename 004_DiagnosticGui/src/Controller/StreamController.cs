@@ -55,7 +55,7 @@ namespace DiagnosticGui.Controller
 
         /// <summary>
         /// Runs every check on a background task. Any failed check logs a message and returns
-        /// without starting, and StreamingIsActive then ends up false.
+        /// without starting, and StreamingIsActive then ends up false unless a stream was already active.
         /// </summary>
         public Task Begin()
         {
@@ -63,8 +63,8 @@ namespace DiagnosticGui.Controller
 
             return Task.Factory.StartNew(() =>
             {
-                // Holds the StartStreaming result. It stays false on every early return or
-                // exception, so the finally block always writes a definite state.
+                // Holds the StartStreaming result. It stays false on every early return, except the
+                // already-active one, and on exception, so the finally block always writes a definite state.
                 bool temp = false;
 
                 try
@@ -79,6 +79,7 @@ namespace DiagnosticGui.Controller
                     if (this.applicationService.StreamDetails.StreamingIsActive)
                     {
                         LogFile.LogErrorNoException(function, "Cannot Start Streaming, Streaming is already active.", false, false);
+                        temp = true;
                         return;
                     }
 
