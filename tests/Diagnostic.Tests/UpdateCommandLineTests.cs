@@ -223,6 +223,10 @@ namespace Diagnostic.Tests
             // No archive for the device.
             Assert.Equal("", extractor.Extract("MAGNETIC_PLATFORM", "1.0.0"));
             Assert.Equal(new Version(0, 0, 0), extractor.AvailableVersion);
+
+            // Versions compare by number (1.10 is newer than 1.6), and folder entries are skipped.
+            File.WriteAllBytes(Path.Combine(cache, "SYSTEM_1000__v1.10.0.zip"), Zip("docs/", "sys10.bin.encrypted.hex"));
+            Assert.Equal(Path.Combine(cache, "sys10.bin.encrypted.hex"), extractor.Extract("SYSTEM_1000", "1.5.0"));
         }
     }
 

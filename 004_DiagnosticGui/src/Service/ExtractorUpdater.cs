@@ -63,9 +63,9 @@ namespace DiagnosticGui.Service
                 var fileDeviceFound = "";
                 if (result.Count > 0)
                 {
-                    fileDeviceFound = result.OrderBy(name => name).Last();
-                    
                     var split = new string[] { "__v", ".zip" };
+                    fileDeviceFound = result.OrderBy(name => ExtractVersionFromString(name.Split(split, StringSplitOptions.None)[1])).Last();
+                    
                     var version = fileDeviceFound.Split(split, StringSplitOptions.None);
                     AvailableVersion = ExtractVersionFromString(version[1]);
                 }
@@ -100,6 +100,8 @@ namespace DiagnosticGui.Service
                                 continue;
                             }
                             Directory.CreateDirectory(Path.GetDirectoryName(dirname));
+                            if (string.IsNullOrEmpty(entry.Name))
+                                continue;
                             entry.ExtractToFile(dirname, true);
 
                             if (entry.FullName.Contains("bin.encrypted.hex"))
