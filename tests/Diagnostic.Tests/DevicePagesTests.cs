@@ -192,10 +192,9 @@ namespace Diagnostic.Tests
             link.Add("NetworkTypeMask", 60, 4, AttributeDataType.DATA_TYPE_UINT8, 1, "1");
             var provider = Provider<NetworkDataService, ViewModelBase>(link.DataService);
 
-            // The service reads its rows on a task that it does not wait for.
-            await ((Task<Task>) provider.Load(
+            await provider.Load(
                 new LabelDate { Label = "Set Date", Value = Tuple.Create("curDateYear", "curDateMonth", "curDateDay") },
-                new LabelValue { Label = "Protocol", Value = "NetworkTypeMask" })).Unwrap();
+                new LabelValue { Label = "Protocol", Value = "NetworkTypeMask" });
 
             Assert.Equal(new[] { "Set Date", "Protocol" }, provider.Source().Items.Cast<LabelTextInputViewModel>().Select(x => x.Name));
             Assert.IsType<LabelDateTimeViewModel>(provider.Source().Items.First());

@@ -29,7 +29,7 @@ namespace DiagnosticGui.Service
       #endregion Constructor
 
       /// <summary>
-      /// StartNew with an async lambda returns the outer task, so callers may see completion before
+      /// StartNew with an async lambda is unwrapped, so callers see completion only after
       /// the values are read.
       /// </summary>
       protected override Task OnLoadData(object[] parameters, CancellationToken token) => Task.Factory.StartNew(async () =>
@@ -133,6 +133,6 @@ namespace DiagnosticGui.Service
                }
             }
          }
-      }, token);
+      }, token).Unwrap();
    }
 }
