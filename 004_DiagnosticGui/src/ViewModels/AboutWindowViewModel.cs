@@ -109,7 +109,7 @@ namespace DiagnosticGui.ViewModels
          {
             // Process.Start opens the configured text with the shell. A null or empty Website
             // throws inside the task.
-            System.Diagnostics.Process.Start(this.Website);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this.Website) { UseShellExecute = true });
          });
       }
 
