@@ -178,14 +178,6 @@ public abstract class Sys1000FlowMeterViewModelBase : BindableBase, IInitializeV
                             OnProfileChanged(Td, null);
                         }
                         
-                        if (viewModel.ProfilesLabel.Contains("FM2_T1"))
-                        {
-                            Tc = viewModel;
-                            Tc.PropertyChanged += OnProfileChanged;
-                            TcAttributes = containerProvider.Resolve<FilteredViewModel>();
-                            OnProfileChanged(Tc, null);
-                        }
-                        
                         if (viewModel.ProfilesLabel.Contains("M2_T1"))
                         {
                             Tg = viewModel;
@@ -246,13 +238,17 @@ public abstract class Sys1000FlowMeterViewModelBase : BindableBase, IInitializeV
                     inputTag = "InpTempConfig";
                     dataFields = dataService.Database.GetDataFieldsByTag(inputTag);
                     // T1 temperature attributes always use instance 1, and T2 uses instance 2.
-                    UpdateAttributes(dataFields, TcAttributes, 1);
+                    UpdateAttributes(dataFields,
+                        profile.ProfilesLabel.Contains("M2_T1") ? TgAttributes : TcAttributes, 1);
                 }
                 else
                 {
                     // For None a new, empty attribute view replaces the old one, so no stale
                     // values remain shown.
-                    TcAttributes = containerProvider.Resolve<FilteredViewModel>();
+                    if (profile.ProfilesLabel.Contains("M2_T1"))
+                        TgAttributes = containerProvider.Resolve<FilteredViewModel>();
+                    else
+                        TcAttributes = containerProvider.Resolve<FilteredViewModel>();
                 }
             }
             else if (profile.ProfilesLabel.Contains("T2"))
