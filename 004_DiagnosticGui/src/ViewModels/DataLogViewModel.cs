@@ -557,6 +557,7 @@ namespace DiagnosticGui.ViewModels
             // refuses or an exception is caught, IsActive ends false and Stop stays disabled.
             ApplicationService.DataLoggingDetails.IsActive = threadStartSuccessful;
             IsStopEnabled = ApplicationService.DataLoggingDetails.IsActive;
+            IsStartEnabled = !ApplicationService.DataLoggingDetails.IsActive;
             applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
         }
 
@@ -818,6 +819,7 @@ namespace DiagnosticGui.ViewModels
 
             ApplicationService.DataLoggingDetails.IsActive = threadStartSuccessful;
             IsStopEnabled = ApplicationService.DataLoggingDetails.IsActive;
+            IsStartEnabled = !ApplicationService.DataLoggingDetails.IsActive;
             applicationNotifier.Notify(communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
         }
 
@@ -828,7 +830,10 @@ namespace DiagnosticGui.ViewModels
             // warning is logged and no transfer begins.
             if (!string.IsNullOrEmpty(Details.ExportPath) && Directory.Exists(Details.ExportPath))
             {
-                await dataLogTransferController.Begin();
+                if (dataLogTransferController != null)
+                {
+                    await dataLogTransferController.Begin();
+                }
             }
             else
             {
@@ -839,7 +844,10 @@ namespace DiagnosticGui.ViewModels
         private async Task OnStopDownloadDataLog()
         {
             // This cancels through the same controller that Begin started.
-            await dataLogTransferController.Cancel();
+            if (dataLogTransferController != null)
+            {
+                await dataLogTransferController.Cancel();
+            }
         }
     }
 }
