@@ -11,7 +11,7 @@ namespace DiagnosticGui.ViewModels.Details
         private bool forceNoLogging = true;
         public bool ForceNoLogging
         {
-            get => forceNoLogging = true;
+            get => forceNoLogging;
             set => SetProperty(ref forceNoLogging, value);
         }
 
