@@ -212,15 +212,15 @@ namespace DiagnosticGui.ViewModels
             {
                 return;
             }
-            // ConfigureAwait(false) means the rest of this method may run off the UI thread,
-            // including the UpdateDocument call.
-            var text = await document.GetTextAsync().ConfigureAwait(false);
+            // The rest of this method resumes on the calling (UI) thread, including the
+            // UpdateDocument call.
+            var text = await document.GetTextAsync();
 
             var changes = new List<TextChange>();
 
             // This keeps the contiguous run of lines that intersect the selection. For a selection
             // from the middle of line 3 to the middle of line 5, that is lines 3, 4 and 5.
-            var lines = text.Lines.SkipWhile(x => !x.Span.IntersectsWith(selection)).TakeWhile(x => x.Span.IntersectsWith(selection)).ToArray();
+            var lines = text.Lines.SkipWhile(x => !x.SpanIncludingLineBreak.OverlapsWith(selection)).TakeWhile(x => x.SpanIncludingLineBreak.OverlapsWith(selection)).ToArray();
 
             if (action == CommentAction.Comment)
             {
