@@ -63,7 +63,7 @@ namespace DiagnosticGui.ViewModels
             // LogFile.MaxLength would be exceeded.
             if (Logs.Length + builder.Length > LogFile.MaxLength)
             {
-                logs = logs.Substring(logs.Length - 5000, 5000);
+                logs = logs.Substring(Math.Max(0, logs.Length - 5000));
             }
 
             Logs += builder;
