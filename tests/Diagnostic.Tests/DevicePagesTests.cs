@@ -102,10 +102,10 @@ namespace Diagnostic.Tests
             Assert.Equal(new[] { 5, 6, 7, 8 }, cards.Attributes(1));
             Assert.Equal(new[] { 9 }, cards.Attributes(2));
 
-            // One column: every instance id; more columns: even slices, the rest left out.
+            // One column: every instance id; more columns: slices rounded up, so none is left out.
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, cards.Instances(new[] { 1, 2, 3, 4, 5, 6, 7 }, 0));
             cards.SetColumns(2);
-            Assert.Equal(new[] { 4, 5, 6 }, cards.Instances(new[] { 1, 2, 3, 4, 5, 6, 7 }, 1));
+            Assert.Equal(new[] { 5, 6, 7 }, cards.Instances(new[] { 1, 2, 3, 4, 5, 6, 7 }, 1));
         }
 
         [Theory]

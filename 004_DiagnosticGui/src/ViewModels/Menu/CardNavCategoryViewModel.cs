@@ -38,12 +38,12 @@ namespace DiagnosticGui.ViewModels.Menu
         protected override bool FilterData(DataField dataField) => filter.FilterData(dataField);
 
         /// <summary>
-        /// Splits instanceIds into even chunks of at least one; with 7 IDs and 2 columns, take is
-        /// 3, giving column 0 IDs 1–3, column 1 IDs 4–6, and the seventh is never shown.
+        /// Splits instanceIds into chunks of at least one, rounded up; with 7 IDs and 2 columns, take is
+        /// 4, giving column 0 IDs 1–4 and column 1 IDs 5–7.
         /// </summary>
         protected int[] GetInstanceIds(int[] instanceIds, int columnIndex)
         {
-            int take = (int)((float)instanceIds.Length / ColumnsCount).Clamp(1, float.MaxValue);
+            int take = (int)System.Math.Ceiling(((float)instanceIds.Length / ColumnsCount).Clamp(1, float.MaxValue));
             return instanceIds.Skip(columnIndex * take).Take(take).ToArray(); 
         }
     }
