@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Diagnostic.Common.Services.Abstract;
 using Diagnostic.Common.Data;
@@ -15,6 +16,8 @@ namespace DiagnosticGui.ViewModels.Menu
         private DateTime dateTimeValue = DateTime.Now;
 
         private IDictionary<string, bool> valueChangedMap;
+
+        private readonly SemaphoreSlim updateWriteLock = new SemaphoreSlim(1, 1);
 
         private bool isTime;
         public DateTime DateTimeValue
@@ -98,7 +101,7 @@ namespace DiagnosticGui.ViewModels.Menu
         public override Task WriteValue()
         {
             // Run async operation off the GUI thread to avoid freezing the GUI
-            return Task.Factory.StartNew(async () =>
+            return Task.Run(async () =>
             {
                 if (IsTime)
                 {
@@ -177,9 +180,10 @@ namespace DiagnosticGui.ViewModels.Menu
                     int.TryParse(InputValue.ToString(), out values[2]);
 
                     // Keeps the stored date and replaces only the time. The field is assigned
-                    // directly, so the change map is untouched and no PropertyChanged is raised
-                    // for DateTimeValue.
+                    // directly, so the change map is untouched; PropertyChanged is raised
+                    // for DateTimeValue afterwards.
                     dateTimeValue = new DateTime(dateTimeValue.Year, dateTimeValue.Month, dateTimeValue.Day, values[0], values[1], values[2]);
+                    RaisePropertyChanged(nameof(DateTimeValue));
                 }
                 else
                 {
@@ -198,6 +202,7 @@ namespace DiagnosticGui.ViewModels.Menu
                     // Keeps the stored time and replaces only the date. It bypasses the setter in
                     // the same way.
                     dateTimeValue = new DateTime(values[0], values[1], values[2], dateTimeValue.Hour, dateTimeValue.Minute, dateTimeValue.Second);
+                    RaisePropertyChanged(nameof(DateTimeValue));
                 }
             });
         }
@@ -207,7 +212,15 @@ namespace DiagnosticGui.ViewModels.Menu
         /// </summary>
         protected override async void OnUpdateValue(EventArgs args)
         {
-            await WriteValue();
+            await updateWriteLock.WaitAsync();
+            try
+            {
+                await WriteValue();
+            }
+            finally
+            {
+                updateWriteLock.Release();
+            }
         }
     }
 }
