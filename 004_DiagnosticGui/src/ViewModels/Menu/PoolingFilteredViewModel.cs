@@ -125,7 +125,7 @@ namespace DiagnosticGui.ViewModels.Menu
             PoolingWorker.CancelAsync();
         }
 
-        protected virtual async void PoolingWorkerOnDoWork(object sender, DoWorkEventArgs e)
+        protected virtual void PoolingWorkerOnDoWork(object sender, DoWorkEventArgs e)
         {
             int count = 0;
             bool isFirstRead = true;
@@ -148,12 +148,12 @@ namespace DiagnosticGui.ViewModels.Menu
                             // Always read on the first iteration to assert correct display of all values
                             if (isFirstRead)
                             {
-                                await value.ReadValue();
+                                value.ReadValue().GetAwaiter().GetResult();
                             }
                             // After the first iteration, only read values that have an InputValue, i.e. all first check, all 0 values will be ignored since we don't know if either the value is 0 or if it was default
                             else if(value.InputValue != null && value.InputValue.ToString() != "0")
                             {
-                                await value.ReadValue();
+                                value.ReadValue().GetAwaiter().GetResult();
                             }
                         }
 
