@@ -154,14 +154,17 @@ namespace DiagnosticGui.ViewModels.Menu
 
                 // Reads the filter field rather than term, so the value searched is the one
                 // current when the task runs.
-                if (IsAttribute(filter))
+                lock (data)
                 {
-                    result = data.Where(x => x.Type == HintType.Operation);
-                }
-                else if (!string.IsNullOrEmpty(filter))
-                {
-                    // Default suggestions based on input
-                    result = data.Where(x => x.Hint.ToLower().Contains(filter.ToLower()));
+                    if (IsAttribute(filter))
+                    {
+                        result = data.Where(x => x.Type == HintType.Operation).ToList();
+                    }
+                    else if (!string.IsNullOrEmpty(filter))
+                    {
+                        // Default suggestions based on input
+                        result = data.Where(x => x.Hint.ToLower().Contains(filter.ToLower())).ToList();
+                    }
                 }
                 return result;
             }, token);
@@ -175,20 +178,23 @@ namespace DiagnosticGui.ViewModels.Menu
         private void DataReady(object sender, EventArgs e)
         {
             // Only the first DataReady after a connect rebuilds the list; later ones keep it.
-            if (!initialized)
+            lock (data)
             {
-                data.Clear();
-
-                if (dataService is IDataFieldProvider provider)
+                if (!initialized)
                 {
-                    foreach (DataField dataField in provider.AvailableDataFields)
-                    {
-                        data.Add(attributeViewModelFactory.GetInstance(dataField));
-                    }
-                }
+                    data.Clear();
 
-                AddDefault();
-                initialized = true;
+                    if (dataService is IDataFieldProvider provider)
+                    {
+                        foreach (DataField dataField in provider.AvailableDataFields)
+                        {
+                            data.Add(attributeViewModelFactory.GetInstance(dataField));
+                        }
+                    }
+
+                    AddDefault();
+                    initialized = true;
+                }
             }
         }
 
