@@ -69,6 +69,7 @@ namespace DiagnosticGui.ViewModels
             IUserMessageService userMessageService,
             IObserverNotifier<ApplicationStates> applicationNotifier) : base()
         {
+            ApplicationService = applicationService;
             SaveValuesCommand = new AsyncCommand(OnSaveValues);
             // Load stays disabled while PipeReadingPending is true; ObservesProperty re-queries
             // the condition whenever that flag changes.
@@ -84,7 +85,6 @@ namespace DiagnosticGui.ViewModels
             ReloadCommand = new AsyncCommand(OnReload);
             CheckTechNameCommand = new AsyncCommand(OnTechNameCheck);
 
-            ApplicationService = applicationService;
             this.resourceUtil = resourceUtil;
             this.communicationService = communicationService;
             this.transferController = transferController;
@@ -248,7 +248,7 @@ namespace DiagnosticGui.ViewModels
                     dataField = new DataField("pipeconfigtype");
                     indexVal = ApplicationService.PipeConfigDetails.PipeConfigurationType.SelectedIndex;
                     // With no configuration type selected, this throws before any write; the catch
-                    // below only logs the error.
+                    // below logs and reports the error.
                     if (indexVal < 0) { throw new ArgumentOutOfRangeException(); }
                     selValue = ApplicationService.PipeConfigDetails.PipeConfigurationType.Values[indexVal].ItemValue.ToString();
                     dataService.WriteAttribute(dataField, selValue, false, out msgType);
@@ -335,7 +335,7 @@ namespace DiagnosticGui.ViewModels
 
                     // A velocity table number of 0 means the device found no configuration
                     // matching the chosen values. A value that cannot be parsed as a number
-                    // throws, and the catch only logs it.
+                    // throws, and the catch logs and reports it.
                     if (Int32.Parse(ApplicationService.PipeConfigDetails.TableVelocityNum) == 0)
                     {
                         // warn bad config by user
@@ -350,6 +350,7 @@ namespace DiagnosticGui.ViewModels
                 {
                     var error = "Problem writing Pipe Config Attributes";
                     LogFile.LogError(function, error, e);
+                    userMessageService.ShowAndLogMessage(e.Message, error);
                 }
             });
         }
