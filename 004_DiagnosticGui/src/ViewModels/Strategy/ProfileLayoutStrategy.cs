@@ -122,9 +122,10 @@ namespace DiagnosticGui.ViewModels.Strategy
                     if (int.TryParse(listValue, out _) && pickListDisplay != null)
                     {
                         var content = new ValuesViewModel();
-                        // Values outside 11 to 27 and not 97 or 98 get an empty array, and
-                        // clsIDList[0] then throws IndexOutOfRangeException.
+                        // Values outside 11 to 27 and not 97 or 98 get an empty array and are
+                        // skipped.
                         var clsIDList = GetDataIds(int.Parse(listValue));
+                        if (clsIDList.Length < names.Length) continue;
 
                         // Position i pairs names[i] with the i-th identifier, so reordering either
                         // array moves labels onto other attributes.
