@@ -114,7 +114,7 @@ namespace DiagnosticGui.ViewModels
         /// <summary>
         /// Each pass sleeps Interval (1 s), then reads the top cards and then the bottom cards.
         /// </summary>
-        protected virtual async void PoolingWorkerOnDoWork(object sender, DoWorkEventArgs e)
+        protected virtual void PoolingWorkerOnDoWork(object sender, DoWorkEventArgs e)
         {
             int count = 0;
             bool isFirstRead = true;
@@ -135,13 +135,13 @@ namespace DiagnosticGui.ViewModels
                             // whose InputValue is non-null and does not print as "0" are re-read.
                             if (isFirstRead)
                             {
-                                await value.ReadValue();
+                                value.ReadValue().GetAwaiter().GetResult();
                             }
                             else
                             {
                                 if ((object)value.InputValue != null && !string.Equals(((object)value.InputValue).ToString(), "0"))
                                 {
-                                    await value.ReadValue();
+                                    value.ReadValue().GetAwaiter().GetResult();
                                 }
                             }
                         }
@@ -158,13 +158,13 @@ namespace DiagnosticGui.ViewModels
                                 break;
                             if (isFirstRead)
                             {
-                                await value.ReadValue();
+                                value.ReadValue().GetAwaiter().GetResult();
                             }
                             else
                             {
                                 if ((object)value.InputValue != null && !string.Equals(((object)value.InputValue).ToString(), "0"))
                                 {
-                                    await value.ReadValue();
+                                    value.ReadValue().GetAwaiter().GetResult();
                                 }
                             }
                         }
