@@ -226,10 +226,11 @@ namespace DiagnosticGui.ViewModels
             ActivityHandler(this, new ActivityArgs(true) { IsIndeterminate = true });
             UiServices.SetBusyState();
 
-            // If loading is not finished, this returns early, before ClearBusyState and the
-            // closing ActivityHandler call.
+            // If loading is not finished, this clears the busy state and returns early.
             if (!isLoading.WaitOne(0))
             {
+                UiServices.ClearBusyState();
+                ActivityHandler(this, new ActivityArgs(false));
                 return;
             }
 
