@@ -137,6 +137,7 @@ namespace DiagnosticGui
         }
         public void Stop()
         {
+            stopRequested = true;
             backgroundWorker.CancelAsync();
         }
 
@@ -189,9 +190,9 @@ namespace DiagnosticGui
                     strLocation = "B";
                     int progress = 0;
                     // e.Cancel is only read in this loop and is never set from
-                    // CancellationPending, so Stop() by itself does not make these checks true.
-                    // Only stopRequested ends the record loops early.
-                    if (true == e.Cancel) break;
+                    // CancellationPending, so only stopRequested, which Stop() sets, ends the
+                    // record loops early.
+                    if (true == stopRequested || true == e.Cancel) break;
                     // Write to new file report by calling the flush and close method.
                     using (StreamWriter outfile = new StreamWriter(@filePath))
                     {

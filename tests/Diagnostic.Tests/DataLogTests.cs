@@ -118,6 +118,13 @@ namespace Diagnostic.Tests
             Assert.Equal(new[] { "SerialNumber, " + SimulatedLink.Serial, "GUI Record Interval,0.5", "GUI Record Duration,1", "Time,FlowRate,PipeSize" }, lines.Take(4));
             Assert.Equal(2, lines.Length - 4);
             Assert.All(lines.Skip(4), row => Assert.Matches("^" + TimeStamp + ",12.5,300$", row));
+
+            // Stop ends a recording long before its duration.
+            var stopped = new clsRecordFile(SimulatedLink.TempFile("stop.csv"), 0.5f, 60, false, link.Communication, false, false, ref active, UserInterfaceAccessLevel.USER, link.DataService);
+            stopped.SetListOfAttributes(new[] { "FlowRate" });
+            Assert.True(stopped.Start());
+            stopped.Stop();
+            SimulatedLink.WaitFor(stopped.CheckIfThreadIsDone, 10);
         }
 
         [Fact]
