@@ -238,8 +238,11 @@ namespace DiagnosticGui
                                     for (var i = 0; i < 9; i++)
                                     {
                                         strRecord = "";
-                                        if (e.Cancel)
+                                        if (backgroundWorker.CancellationPending)
                                         {
+                                            e.Cancel = true;
+                                            stopRequested = true;
+                                            j = MaxRecords - 1;
                                             break;
                                         }
 
