@@ -251,6 +251,7 @@ namespace DiagnosticGui
             {
                 String ErrorMessage = "Setting flag to tell Streaming Thread to Stop Streaming";
                 LogFile.LogError(MethodName, ErrorMessage, ex);
+                this._SendingStopIgnoreBytes = false;
             }
         }
 
