@@ -112,14 +112,12 @@ namespace DiagnosticGui.ViewModels
                 }
 
                 // When the combined length would exceed LogFile.MaxLength, only the last 5000
-                // characters are kept before appending. This assumes the current text is at least
-                // 5000 long; a shorter text makes Substring throw, and the catch then drops this
-                // batch.
+                // characters (or fewer, if the text is shorter) are kept before appending.
                 if (Logs.Length + builder.Length > LogFile.MaxLength)
                 {
                     // Written to the field so no change notification fires before the append below
                     // raises one.
-                    logs = logs.Substring(logs.Length - 5000, 5000);
+                    logs = logs.Substring(Math.Max(0, logs.Length - 5000));
                 }
 
                 Logs += builder;
