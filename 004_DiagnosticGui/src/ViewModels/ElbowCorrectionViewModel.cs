@@ -35,16 +35,16 @@ namespace DiagnosticGui.ViewModels
         public ICommand LoadValuesCommand { get; }
 
         /// <summary>
-        /// The commands are created before ApplicationService is assigned. This works because the
-        /// CanExecute lambda reads the property only when it is evaluated.
+        /// ApplicationService is assigned before the commands, so ObservesProperty can follow
+        /// its ElbowCorrectionDetails.
         /// </summary>
         public ElbowCorrectionViewModel(IResourceUtil resourceUtil, IApplicationService applicationService, ICommunicationService communicationService, ITransferController<ElbowCorrectionViewModel> transferController, IRecordOperationsService recordOperationsService)
         {
+            ApplicationService = applicationService;
             SaveValuesCommand = new AsyncCommand(OnSaveValues);
             // Loading is blocked while an elbow reading is pending. ObservesProperty re-queries
             // that state when the nested property changes.
             LoadValuesCommand = new AsyncCommand(OnLoadValues, () => !ApplicationService.ElbowCorrectionDetails.ElbowReadingPending).ObservesProperty(() => ApplicationService.ElbowCorrectionDetails.ElbowReadingPending);
-            ApplicationService = applicationService;
             this.resourceUtil = resourceUtil;
             this.communicationService = communicationService;
             this.transferController = transferController;
