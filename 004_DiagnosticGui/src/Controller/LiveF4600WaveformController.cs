@@ -114,6 +114,7 @@ namespace DiagnosticGui.Controller
             try
             {
                 int readCounter = 0;
+                CancellationToken token = cancellationTokenSource.Token;
 
                 List<DataPoint> waveformPoints = new List<DataPoint>();
 
@@ -121,7 +122,7 @@ namespace DiagnosticGui.Controller
 
                 // Reads that fail still count toward readCount. Paused passes do not count, so a
                 // pause extends the download.
-                while(!cancellationTokenSource.IsCancellationRequested && (readCounter < readCount))
+                while(!token.IsCancellationRequested && (readCounter < readCount))
                 {
                     if(!isPaused)
                     {
