@@ -102,10 +102,10 @@ namespace Diagnostic.Tests
             Assert.Equal(new[] { 5, 6, 7, 8 }, cards.Attributes(1));
             Assert.Equal(new[] { 9 }, cards.Attributes(2));
 
-            // One column: every instance id; more columns: even slices, the rest left out.
+            // One column: every instance id; more columns: slices rounded up, so none is left out.
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, cards.Instances(new[] { 1, 2, 3, 4, 5, 6, 7 }, 0));
             cards.SetColumns(2);
-            Assert.Equal(new[] { 4, 5, 6 }, cards.Instances(new[] { 1, 2, 3, 4, 5, 6, 7 }, 1));
+            Assert.Equal(new[] { 5, 6, 7 }, cards.Instances(new[] { 1, 2, 3, 4, 5, 6, 7 }, 1));
         }
 
         [Theory]
@@ -192,10 +192,9 @@ namespace Diagnostic.Tests
             link.Add("NetworkTypeMask", 60, 4, AttributeDataType.DATA_TYPE_UINT8, 1, "1");
             var provider = Provider<NetworkDataService, ViewModelBase>(link.DataService);
 
-            // The service reads its rows on a task that it does not wait for.
-            await ((Task<Task>) provider.Load(
+            await provider.Load(
                 new LabelDate { Label = "Set Date", Value = Tuple.Create("curDateYear", "curDateMonth", "curDateDay") },
-                new LabelValue { Label = "Protocol", Value = "NetworkTypeMask" })).Unwrap();
+                new LabelValue { Label = "Protocol", Value = "NetworkTypeMask" });
 
             Assert.Equal(new[] { "Set Date", "Protocol" }, provider.Source().Items.Cast<LabelTextInputViewModel>().Select(x => x.Name));
             Assert.IsType<LabelDateTimeViewModel>(provider.Source().Items.First());
