@@ -139,7 +139,7 @@ namespace DiagnosticGui.ViewModels
                             }
                             else
                             {
-                                if ((object)value.InputValue != null && !string.Equals(((object)value.InputValue).ToString(), "0"))
+                                if (value.InputValue != null && !string.Equals(value.InputValue.ToString(), "0"))
                                 {
                                     value.ReadValue().GetAwaiter().GetResult();
                                 }
@@ -162,7 +162,7 @@ namespace DiagnosticGui.ViewModels
                             }
                             else
                             {
-                                if ((object)value.InputValue != null && !string.Equals(((object)value.InputValue).ToString(), "0"))
+                                if (value.InputValue != null && !string.Equals(value.InputValue.ToString(), "0"))
                                 {
                                     value.ReadValue().GetAwaiter().GetResult();
                                 }
