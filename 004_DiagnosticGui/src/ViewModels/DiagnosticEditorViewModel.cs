@@ -277,25 +277,25 @@ namespace DiagnosticGui.ViewModels
                 return;
             }
 
-            var paramss = await RenameHelper.GetRenameSymbol(document, GetSelection().Start);
-            if (paramss == null)
+            var symbol = await RenameHelper.GetRenameSymbol(document, GetSelection().Start);
+            if (symbol == null)
             {
                 return;
             }
 
             dialogService.ShowDialog("UserInputDataDialogViewModel", new DialogParameters
             {
-                {"NavParams.Target", paramss.Name},
+                {"NavParams.Target", symbol.Name},
                 {"NavParams.Size", SizeToContent.WidthAndHeight},
                 {"NavParams.Label", "Name:"},
-                {"NavParams.Title", "Rename symbol " + paramss.Name}
+                {"NavParams.Title", "Rename symbol " + symbol.Name}
             }, result =>
             {
                 if (result.Result == ButtonResult.OK)
                 {
                     if (result.Parameters.ContainsKey("NavParams.Target"))
                     {
-                        OnRenameSymbolResult(result, document, paramss);
+                        OnRenameSymbolResult(result, document, symbol);
                     }
                 }
             });
