@@ -65,7 +65,7 @@ namespace DiagnosticGui.Controller
             {
                 // Holds the StartStreaming result. It stays false on every early return, except the
                 // already-active one, and on exception, so the finally block always writes a definite state.
-                bool temp = false;
+                bool isActive = false;
 
                 try
                 {
@@ -79,7 +79,7 @@ namespace DiagnosticGui.Controller
                     if (this.applicationService.StreamDetails.StreamingIsActive)
                     {
                         LogFile.LogErrorNoException(function, "Cannot Start Streaming, Streaming is already active.", false, false);
-                        temp = true;
+                        isActive = true;
                         return;
                     }
 
@@ -210,7 +210,7 @@ namespace DiagnosticGui.Controller
                     // start-up are not missed.
                     this.streamFile.IsActiveHandler += IsActiveHandler;
 
-                    temp = this.streamFile.StartStreaming();
+                    isActive = this.streamFile.StartStreaming();
                 }
                 catch (Exception ex)
                 {
@@ -221,7 +221,7 @@ namespace DiagnosticGui.Controller
                 {
                     // Runs on success, failure and early return alike. This keeps
                     // StreamingIsActive in line with the actual outcome of this attempt.
-                    this.applicationService.StreamDetails.StreamingIsActive = temp;
+                    this.applicationService.StreamDetails.StreamingIsActive = isActive;
                     this.applicationNotifier.Notify(this.communicationService.Communication.IsConnected ? ApplicationStates.CONNECTED : ApplicationStates.DISCONNECTED);
                 }
             });
