@@ -64,10 +64,9 @@ namespace Diagnostic.Scripts
 
         public static bool operator ==(DeviceAttribute left, DeviceAttribute right)
         {
-            // Comparing with null throws instead of returning false, so test for null with "is
-            // null".
+            // A null side is equal only to another null and is not read.
             if (left is null || right is null)
-                throw new NullReferenceException();
+                return ReferenceEquals(left, right);
             // Both sides are read again first, so the current controller values are compared and
             // an I/O error can throw here.
             left.Update();
@@ -78,7 +77,7 @@ namespace Diagnostic.Scripts
         public static bool operator !=(DeviceAttribute right, DeviceAttribute left)
         {
             if (left is null || right is null)
-                throw new NullReferenceException();
+                return !ReferenceEquals(left, right);
 
             // Both sides are read again, as in ==.
             left.Update();

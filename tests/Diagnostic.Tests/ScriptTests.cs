@@ -39,6 +39,8 @@ namespace Diagnostic.Tests
             TestDatabase.Add(database, "MacId", 204, 12, AttributeDataType.DATA_TYPE_UINT8, 1, "0");
             TestDatabase.Add(database, "Counter", 204, 13, AttributeDataType.DATA_TYPE_UINT16, 2, "0");
             TestDatabase.Add(database, "Rate", 204, 14, AttributeDataType.DATA_TYPE_F32, 4, "0");
+            TestDatabase.Add(database, "Offset", 204, 15, AttributeDataType.DATA_TYPE_INT8, 1, "0");
+            TestDatabase.Add(database, "Tag", 204, 16, AttributeDataType.DATA_TYPE_STRING, 16, "none");
 
             var access = new AccessLevels();
             dataService = new DataService(null, access, null);
@@ -65,6 +67,13 @@ namespace Diagnostic.Tests
             Assert.Contains("READ of 'PipeSize', Value: '500' successful.", processor.LastOperationResult);
             Assert.True(await processor.ProcessInput("PipeSize=PipeSize-100"));
             Assert.Equal(400, Read("PipeSize").Uint16type);
+
+            // Signed 8-bit math keeps the sign; a quoted string keeps its spaces.
+            Assert.True(await processor.ProcessInput("Offset = -5"));
+            Assert.True(await processor.ProcessInput("Offset=Offset+3"));
+            Assert.Equal((sbyte) -2, Read("Offset").GetValue());
+            Assert.True(await processor.ProcessInput("Tag = \"Pump room 2\""));
+            Assert.Equal("Pump room 2", Read("Tag").Stringtype);
 
             // "!3" reads three times.
             var before = port.Writes;
@@ -117,11 +126,15 @@ namespace Diagnostic.Tests
                 "Rate=Rate+0.5",
                 "}",
                 "delay(0)",
+                "delay(20,ms)",
                 "exit()",
                 "PipeSize=999",
             };
 
-            Assert.True(await processor.ProcessInput(script));
+            // A delay in milliseconds must not wait minutes.
+            var run = processor.ProcessInput(script);
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+            Assert.True(await run);
 
             Assert.Equal(pipeSize, Read("PipeSize").Uint16type);
             Assert.Equal(rate, Read("Rate").F32type);
@@ -141,6 +154,8 @@ namespace Diagnostic.Tests
             Assert.Equal(AttributeDataType.DATA_TYPE_UINT16, byName.DataType);
             Assert.Equal("PipeSize", byIds.Id);
             Assert.True(byName == byIds);
+            Assert.False(byName == null);
+            Assert.True(byName != null);
             Assert.Throws<DataException>(() => new DeviceAttribute(204, 1, 99));
             Assert.Throws<TaskCanceledException>(() => new DeviceAttribute("NoSuchAttribute"));
         }

@@ -37,6 +37,7 @@ namespace Diagnostic.Common.Data
         public ushort Uint16type => Number<ushort>();
         public uint Uint32type => Number<uint>();
         public ulong Uint64type => Number<ulong>();
+        public sbyte Int8type => Number<sbyte>();
         public short Int16type => Number<short>();
         public int Int32type => Number<int>();
         public long Int64type => Number<long>();

@@ -449,7 +449,12 @@ namespace Diagnostic.Common.Scripts
 				// Second argument of delay parameters in the script is a number, WHICH UNIT OF MEASURE?
                 switch (um.Trim()[0])
                 {
-                    // Only the first character of the unit is read, so "ms" also means minutes.
+                    // Only the first character of the unit is read, except that "ms" means
+                    // milliseconds; any other unit starting with 'm' means minutes.
+                    case 'm' when um.Trim() == "ms":
+                        Task.Delay(TimeSpan.FromMilliseconds(asDouble)).GetAwaiter().GetResult();
+                        break;
+
                     case 'm':
 						Task.Delay(TimeSpan.FromMinutes(asDouble)).GetAwaiter().GetResult();
 						break;

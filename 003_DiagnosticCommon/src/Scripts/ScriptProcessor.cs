@@ -143,8 +143,8 @@ namespace Diagnostic.Common.Scripts
                 LogFile.LogInfo("Entered text: " + input);
 
                 bool success;
-                // Spaces are removed from the whole input, including quoted string values.
-                var lines = input.Replace(" ", string.Empty);
+                // Spaces are removed outside quotes; a quoted string value keeps its own.
+                var lines = string.Join("\"", input.Split('"').Select((part, index) => index % 2 == 0 ? part.Replace(" ", string.Empty) : part));
                 var matchIfInline = Regex.Match(lines, IF_INLINE);
 
                 if (!matchIfInline.Success)
@@ -465,7 +465,7 @@ namespace Diagnostic.Common.Scripts
                 case AttributeDataType.DATA_TYPE_UINT32: return dataContainer.Uint32type.DoOperation (uint.Parse(term2), operation).ToString();
                 case AttributeDataType.DATA_TYPE_UINT64: return dataContainer.Uint64type.DoOperation (ulong.Parse(term2), operation).ToString();
 
-                case AttributeDataType.DATA_TYPE_INT8:  return dataContainer.Uint8type.DoOperation  (byte.Parse(term2), operation).ToString();
+                case AttributeDataType.DATA_TYPE_INT8:  return dataContainer.Int8type.DoOperation   (sbyte.Parse(term2), operation).ToString();
                 case AttributeDataType.DATA_TYPE_INT16: return dataContainer.Int16type.DoOperation  (short.Parse(term2), operation).ToString();
                 case AttributeDataType.DATA_TYPE_INT32: return dataContainer.Int32type.DoOperation  (int.Parse(term2), operation).ToString();
                 case AttributeDataType.DATA_TYPE_INT64: return dataContainer.Int64type.DoOperation  (long.Parse(term2), operation).ToString();
