@@ -315,8 +315,8 @@ namespace DiagnosticGui
                                             // A failed field adds only a separator, and the next
                                             // successful field adds one more when first is already
                                             // false, so a failure can shift later columns. Rows in
-                                            // this mode are never written to the file; they are
-                                            // only added to the average list.
+                                            // this mode are written to the file and also added to
+                                            // the average list.
                                             record += ",";
                                         }
                                         else
@@ -357,6 +357,7 @@ namespace DiagnosticGui
                                 }
 
                                 strLocation = "H";
+                                outfile.WriteLine(record);
                                 // Confirm that this record has been successfully saved to file
                                 if (successFlag == 1)
                                 {

@@ -170,7 +170,7 @@ namespace Diagnostic.Tests
         private readonly SimulatedLink link = new SimulatedLink();
 
         [Fact]
-        public void AveragesModeWritesOnlyTheTwoMinuteAverage()
+        public void AveragesModeWritesEachSampleAndTheTwoMinuteAverage()
         {
             // One sample per two-minute window: every sample closes a window (about two minutes).
             var path = SimulatedLink.TempFile("avg.csv");
@@ -182,8 +182,9 @@ namespace Diagnostic.Tests
             SimulatedLink.WaitFor(record.CheckIfThreadIsDone, 150);
 
             var rows = File.ReadAllLines(path.Replace(".csv", "1.csv")).SkipWhile(x => x != "Time,FlowRate,PipeSize").Skip(1).ToList();
-            Assert.Single(rows);
-            Assert.Matches("^" + TimeStamp + ",12.5,300,2 min average,$", rows[0]);
+            Assert.Equal(2, rows.Count);
+            Assert.Matches("^" + TimeStamp + ",12.5,300$", rows[0]);
+            Assert.Matches("^" + TimeStamp + ",12.5,300,2 min average,$", rows[1]);
         }
     }
 
