@@ -117,14 +117,12 @@ public class USBDeviceMonitor : ICommunicationMonitor
             // Ordinal, case-sensitive comparison; ids must match exactly as WMI reported them.
             if (string.Equals(this.deviceId, id))
             {
-                // Only the tracked device's removal disconnects.
+                // Only the tracked device's removal disconnects and clears the tracked id, so
+                // tracking restarts at the next insertion.
                 this.communicationService.Disconnect(CancellationToken.None);
+                LogFile.LogInfo(MethodBase.GetCurrentMethod()?.Name, $"Device {this.deviceId} removed.");
+                this.deviceId = string.Empty;
             }
-
-            // Any hub removal clears the tracked id, even when it was not the tracked device, so
-            // tracking restarts at the next insertion.
-            LogFile.LogInfo(MethodBase.GetCurrentMethod()?.Name, $"Device {this.deviceId} removed.");
-            this.deviceId = string.Empty;
         }
     }
 }

@@ -925,14 +925,14 @@ namespace DiagnosticGui.Service
 
                 // Probes every brief COM port name at the chosen baud rate and keeps the first one
                 // that answers a MAC ID read.
-                if (GetSerialPortForMeter(true, applicationService.ConnectionDetails.BaudRate, out string sLongCOMPortNameWithMatchingMeterFound))
+                if (GetSerialPortForMeter(true, applicationService.ConnectionDetails.BaudRate, out string sShortCOMPortNameWithMatchingMeterFound))
                 {
-                    applicationService.ConnectionDetails.LongPort = sLongCOMPortNameWithMatchingMeterFound;
-                    // Port keeps its previous value if no extended description contains
+                    applicationService.ConnectionDetails.Port = sShortCOMPortNameWithMatchingMeterFound;
+                    // LongPort keeps its previous value if no extended description contains
                     // "(<port>)".
-                    if (GetSerialPortDescriptionFromCOMPortName(sLongCOMPortNameWithMatchingMeterFound, out string sShortCOMPortNameWithMatchingMeterFound))
+                    if (GetSerialPortDescriptionFromCOMPortName(sShortCOMPortNameWithMatchingMeterFound, out string sLongCOMPortNameWithMatchingMeterFound))
                     {
-                        applicationService.ConnectionDetails.Port = sShortCOMPortNameWithMatchingMeterFound;
+                        applicationService.ConnectionDetails.LongPort = sLongCOMPortNameWithMatchingMeterFound;
                     }
 
                     LogFile.LogInfo("Connecting to MPE via Serial Port using " + applicationService.ConnectionDetails.Port + ", please wait..");

@@ -2,6 +2,7 @@ using Diagnostic.Common.Constants;
 using Diagnostic.Common.Events.Args;
 using Diagnostic.Common.Handler;
 using Diagnostic.Common.Loading;
+using Diagnostic.Common.Logging;
 using Diagnostic.Common.Services.Abstract;
 using Prism.Ioc;
 using Prism.Unity;
@@ -64,13 +65,21 @@ namespace DiagnosticGui.Service
          var count = this.loaders.Count() + 1;
 
          this.ActivityHandler?.Invoke(this, new ActivityArgs(true));
-         foreach (var loader in this.loaders)
+         try
          {
-            await loader.Load();
-            // The value is integer division of count by index. With three loaders, count is 4, so
-            // it reports 4, 2, 1 after each load.
-            this.ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs($"Loading {loader.GetType().Name}", count / index, null));
-            index++;
+            foreach (var loader in this.loaders)
+            {
+               await loader.Load();
+               // The value is integer division of count by index. With three loaders, count is 4,
+               // so it reports 4, 2, 1 after each load.
+               this.ActivityProgressHandler?.Invoke(this, new ActivityProgressEventArgs($"Loading {loader.GetType().Name}", count / index, null));
+               index++;
+            }
+         }
+         catch (Exception ex)
+         {
+            // An async void method must not let a failed load escape: it would end the process.
+            LogFile.LogError(nameof(this.OnLoad), ex.Message, ex);
          }
          this.ActivityHandler?.Invoke(this, new ActivityArgs(false));
       }

@@ -650,17 +650,24 @@ namespace DiagnosticGui.ViewModels
                     // again.
                     ApplicationService.DataLoggingDetails.PromptForExportFilename = false;
 
-                    //----------------------------------------------------------------
-                    //----------------------------------------------------------------
-                    string filenameAndPathForCsv = ApplicationService.GetOutputFilename(FileTypeEnum.EXPORT_FILE, path);
-                    // Each export starts a new file rather than adding to an earlier one.
-                    bool appendFile = false; //app level, append file: no
-                    bool restartLog = false;
-                    recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(filenameAndPathForCsv, appendFile, restartLog, FileTypeEnum.EXPORT_FILE, false);
-                    //----------------------------------------------------------------
-                    //----------------------------------------------------------------
-                    ApplicationService.DataLoggingDetails.IsActive = false;
-                    ApplicationService.DataLoggingDetails.PromptForExportFilename = promptForExportFilename;
+                    try
+                    {
+                        //----------------------------------------------------------------
+                        //----------------------------------------------------------------
+                        string filenameAndPathForCsv = ApplicationService.GetOutputFilename(FileTypeEnum.EXPORT_FILE, path);
+                        // Each export starts a new file rather than adding to an earlier one.
+                        bool appendFile = false; //app level, append file: no
+                        bool restartLog = false;
+                        recordOperationsService.ReadAttributesFromDeviceAndWriteToExportFile(filenameAndPathForCsv, appendFile, restartLog, FileTypeEnum.EXPORT_FILE, false);
+                        //----------------------------------------------------------------
+                        //----------------------------------------------------------------
+                    }
+                    finally
+                    {
+                        // Put back even when the export throws, so later exports still run.
+                        ApplicationService.DataLoggingDetails.IsActive = false;
+                        ApplicationService.DataLoggingDetails.PromptForExportFilename = promptForExportFilename;
+                    }
                 }
             }
             catch (Exception ex)

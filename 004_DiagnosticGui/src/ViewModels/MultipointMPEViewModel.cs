@@ -151,6 +151,8 @@ namespace DiagnosticGui.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    // A failed save jumps past the clear above, so the busy state ends here.
+                    UiServices.ClearBusyState();
                     var msg = "Error Saving MPC Attributes";
                     LogFile.LogError(function, msg, ex, false, false, false);
                 }

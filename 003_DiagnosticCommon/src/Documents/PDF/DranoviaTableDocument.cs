@@ -136,8 +136,9 @@ namespace Diagnostic.Common.Documents.PDF
         }
 
         /// <summary>
-        /// Widths grow with position and total less than TableWidth. With 3 columns, they are 115,
-        /// 230 and 345, summing to 690 over 460 only when (n)/2 &gt; 1; the sum is n*TableWidth/2.
+        /// Widths grow with position and total no more than TableWidth: one column takes half of
+        /// it, two take a third and two thirds, and three or more share it 1:2:3... (with 3
+        /// columns, 76, 153 and 230).
         /// </summary>
         private void SetColumns(Table table, int columnCount)
         {
@@ -145,7 +146,7 @@ namespace Diagnostic.Common.Documents.PDF
             {
                 Column column = table.AddColumn();
                 column.Format.Alignment = ParagraphAlignment.Left;
-                column.Width = (i + 1) * TableWidth / (columnCount + 1);
+                column.Width = (i + 1) * TableWidth / Math.Max(columnCount + 1, columnCount * (columnCount + 1) / 2);
             }
         }
     }
